@@ -1,0 +1,643 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+using RalmeTec.Common;
+using RalmeTec.ViewModel;
+using RalmeTec.ViewModel.AnalyzeViewModel;
+using RalmeTec.ConditionVerify;
+using RalmeTec.Common.Security;
+using RalmeTec.OptimizerMechanism;
+
+namespace OSOT.CollectorMechanism
+{
+    /// <summary>
+    /// Class used to call actual collector methods
+    /// </summary>
+    class CollectorXMLParser
+    {
+        #region Data
+
+        //Template status update handler
+        private IProgressReporter _statusUpdate;
+
+        private bool _isLoaded = false;
+
+        //Collector Class
+        private IAbstractCollectorFactory collectorClass;
+        private IAbstractRegistryCollector registryCollector;
+        private IAbstractServicesCollector servicesCollector;
+        private IAbstractSchedulerCollector schedulerCollector;
+        private IAbstractDiskCollector diskCollector;
+        private IAbstractProgramCollector programCollector;
+
+        // Xml collection
+        private XmlDocument _templateXMLDocNode;
+        #endregion
+        #region properties
+        /// <summary>
+        /// Whether the propeates are properly loaded.
+        /// </summary>
+        public bool IsLoaded
+        {
+            get { return _isLoaded; }
+        }
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Default contstructor where we take xml doc from argument
+        /// </summary>
+        public CollectorXMLParser(XmlDocument xmlDocNode, IAbstractCollectorFactory collectorFactory)
+        {
+            collectorClass = collectorFactory;
+            // load xml doc if input param is not null
+            if (xmlDocNode != null)
+            {
+                _templateXMLDocNode = xmlDocNode;
+                _isLoaded = true;
+            }
+        }
+
+        public void SetProgressUpdateHandler(IProgressReporter reporter)
+        {
+            _statusUpdate = reporter;
+        }
+        #endregion
+        #region methods
+        /// <summary>
+        /// method to collect values by reading and parsing xmldoc file
+        /// we use XML as collection formats to lend it to use with stand alone collection module too
+        /// </summary>
+        public XmlDocument SetCollectionValues()
+        {
+            try
+            {
+                if (_isLoaded == false)
+                    return null;
+
+                //First select all the type nodes which tells us the collection type
+                //1) Registry
+                //2) Services
+                //3) Schedule Task
+                var customOptimizationActionNodes = _templateXMLDocNode.SelectNodes("//action");
+                if (customOptimizationActionNodes == null)
+                    return null;
+                int total = customOptimizationActionNodes.Count;
+                int count = 0;
+
+                int error;
+                string errorMsg;
+
+                // Loads the default user's hive under HKEY_USERS\temp so default-user registry
+                // paths can be read during collection; the finally block always unloads it, even
+                // when collection throws.
+                RegistryHelper.Instance.Load(".", OptimizationManager.ModuleName, "HKEY_USERS\\temp", "C:\\Users\\Default\\NTUSER.DAT", out error, out errorMsg);
+
+                // Each action gets one collection element appended, plus a second one for a nested
+                // customOptimization node if present.
+                foreach (XmlNode actionNode in customOptimizationActionNodes)
+                {
+                    if (_statusUpdate != null)
+                    {
+                        // Progress is reported before the action is processed, so the first report
+                        // is 0 and the last is below 100; for example, with 4 actions the reports
+                        // are 0, 25, 50 and 75.
+                        double div = ((double)count / (double)total) * 100;
+                        // A parent without a name attribute throws here, because only the parent
+                        // itself is null-checked.
+                        var name = actionNode.ParentNode?.Attributes["name"].Value;
+                        var localName = actionNode.ParentNode?.Attributes["localName"]?.Value;
+                        _statusUpdate.ReportProgress(Convert.ToInt32(div),localName??name );
+                    }
+
+                    SetNodeCollection(actionNode);
+                    ++count;
+
+                    // custom optimizaion may meet condition when default optimizaiton is not pass
+                    XmlNode limitNodeRes = actionNode.SelectSingleNode(".//customOptimization");
+                    if (limitNodeRes != null)
+                    {
+                        // A custom optimization is collected separately, because it may meet its
+                        // condition when the default optimization does not pass.
+                        SetNodeCollection(limitNodeRes);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // On failure the document is dropped, so any later call returns null because the
+                // field is null.
+                _templateXMLDocNode = null;
+                throw;
+            }
+            finally
+            {
+                int unloadError;
+                string unloadErrorMsg;
+                RegistryHelper.Instance.Unload(".", OptimizationManager.ModuleName, "HKEY_USERS\\temp", out unloadError, out unloadErrorMsg);
+            }
+
+            return _templateXMLDocNode;
+        }
+        /// <summary>
+        /// method to set collection values for given node
+        /// </summary>
+        private void SetNodeCollection(XmlNode actionNode)
+        {
+            // Nodes without a type child are left without a collection element.
+            if (actionNode == null)
+                return;
+
+            //1) Registry
+            //2) Services
+            //3) Schedule Task
+            XmlNode valType = actionNode.SelectSingleNode("./type");
+            if (valType == null)
+                return;
+            XmlNode paramNode = actionNode.SelectSingleNode("./params");
+
+
+
+            //create a collection node
+            XmlNode collectionRootNode = _templateXMLDocNode.CreateElement("collection");
+
+            //generate collection nodes
+            bool bIsRegCollected = true;
+            bool bIsServicesCollected = true;
+
+            Boolean bIsregAction = false;
+            bool bIsserviceAction = false;
+            bool bIscheduleTaskAction = false;
+
+            string strResult = "";
+            string strExpected = "";
+            bool meetRule = false;
+            // The type is matched case-insensitively; unknown types record "N.A" for both the
+            // actual and the expected value.
+            switch (valType.InnerText.ToLower())
+            {
+                case "registry": //case 1)
+                    if (registryCollector == null)
+                        registryCollector = collectorClass.CreateRegistryCollector();
+                    if (registryCollector != null)
+                    {
+                        if (paramNode != null)
+                        {
+                            XmlNodeList paramNodeChildren = paramNode.ChildNodes;
+                            if (paramNodeChildren != null)
+                            {
+                                // These start empty, so a missing param child passes an empty
+                                // string to the collector rather than null.
+                                string strKeyName = string.Empty;
+                                string strValueName = string.Empty;
+                                string strValType = string.Empty;
+
+                                foreach (XmlNode node in paramNodeChildren)
+                                {
+                                    switch (node.Name.ToLower())
+                                    {
+                                        case "keyname":
+                                            strKeyName = node.InnerText;
+                                            break;
+                                        case "valuename":
+                                        case "filename":
+                                            strValueName = node.InnerText;
+                                            break;
+                                        case "type":
+                                            strValType = node.InnerText;
+                                            break;
+                                        case "data":
+                                            strExpected = node.InnerText;
+                                            break;
+
+                                    }
+                                }
+
+                                //Get Value of registry key
+                                var command = actionNode.SelectSingleNode("./command");
+                                if (command != null)
+                                { 
+                                    switch (command.InnerText.ToLower())
+                                    {
+                                        case "add":
+                                            // For add, a missing HKCU value is retried against the
+                                            // default-user path when sync to default user is on.
+                                            bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+
+                                            //if collection failed and there is a HKEY_CURRENT_USER key,
+                                            //maybe this key only doesn't exist in current user, but the value in Default user is default value
+                                            //reset value to default user and collect again.
+
+                                            if (bIsRegCollected == false)
+                                            {
+                                                if (CommonOptionsModel.SyncToDefaultUser)
+                                                {
+                                                    if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
+                                                    {
+                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+                                                    }
+                                                }
+                                            }
+
+                                            break;
+
+                                        // For deletevalue, a value that cannot be found is treated
+                                        // as already deleted, so the result is cleared instead of
+                                        // reported as an error. Setting the regAction flag also
+                                        // suppresses the error node.
+                                        case "deletevalue":
+                                            //Try to get value from current user key
+                                            bIsRegCollected=registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+
+                                            //if collection failed and there is a HKEY_CURRENT_USER key,
+                                            //maybe this key only doesn't exist in current user, but the value in Default user is default value
+                                            //reset value to default user and collect again.
+
+                                            if (bIsRegCollected==false)
+                                            {
+                                                if (CommonOptionsModel.SyncToDefaultUser)
+                                                {
+                                                    if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
+                                                    {
+                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+
+                                                        //if continue failed, don't report error
+                                                        if (bIsRegCollected == false)
+                                                        {
+                                                            strResult = string.Empty;
+                                                        }
+
+                                                        // This break leaves the switch early, so
+                                                        // bIsregAction stays false on this path even though
+                                                        // the result was cleared.
+                                                        break;
+                                                    }
+                                                }
+                                            }
+
+                                            if(bIsRegCollected==false)
+                                            {
+                                                strResult = string.Empty;
+                                            }
+
+
+                                            bIsregAction = true;
+                                            break;
+
+                                        case "deletekey":
+                                            // Success is inverted here: a key that cannot be
+                                            // collected counts as the desired deleted state.
+                                            bIsRegCollected = !registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+
+                                            if (bIsRegCollected == false)
+                                            {
+                                                strResult = string.Empty;
+                                            }
+                                            break;
+
+                                        case "load":
+                                            int out_errorCode00=0;
+                                                bIsRegCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out out_errorCode00, out strResult);
+                                            break;
+                                        case "unload":
+                                            int out_errorCode01=0;
+                                            bIsRegCollected = registryCollector.UnLoadRegistryKey(strKeyName, out out_errorCode01, out strResult);
+                                            break;
+
+                                        default:
+                                            strResult = "[Error -> TemplateParser Module] Inavlid Command specified for this registry setting.";
+                                            break;
+                                    }
+
+                                    // Any failed registry collection overwrites the detailed
+                                    // message with "N.A"; the error node below then carries "N.A"
+                                    // as its text.
+                                    if (bIsRegCollected == false)
+                                    {
+                                        strResult = "N.A";
+                                    }
+                                   
+                                }
+                                else
+                                {
+                                    bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                    if (bIsRegCollected == false)
+                                    {
+                                        strResult = "N.A";
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting";
+                            }
+                        }
+                        else
+                        {
+                            strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting.";
+                        }
+                    }
+                    else
+                    {
+                        strResult = "[Error -> TemplateParser Module] Unable to instantiate the Registry collector.";
+                    }
+                    break;
+
+                case "service": //case 2
+                    bIsserviceAction = true;
+                    if (servicesCollector == null)
+                        servicesCollector = collectorClass.CreateServiceCollector();
+                    if (servicesCollector != null)
+                    {
+                        if (paramNode != null)
+                        {
+                            XmlNodeList paramNodeChildren = paramNode.ChildNodes;
+                            if (paramNodeChildren != null)
+                            {
+                                string serviceName = "";
+                                string dataType = "";
+
+                                foreach (XmlNode node in paramNodeChildren)
+                                {
+                                    // Any child that is not servicename is taken as the attribute
+                                    // to compare; if there are several, the last one wins.
+                                    if (node.Name.ToLower() == "servicename")
+                                    {
+                                        serviceName = node.InnerText;
+                                    }
+                                    else
+                                    {
+                                        dataType = node.Name;
+                                        strExpected = node.InnerText;
+                                    }
+                                }
+
+                                bIsServicesCollected = servicesCollector.Collect(serviceName, dataType, ref strResult);
+                                if (bIsServicesCollected)
+                                {
+                                    string strResult2 = "";
+                                    // The service state is appended after the requested attribute,
+                                    // giving values such as "Manual , Stopped".
+                                    bIsServicesCollected = servicesCollector.Collect(serviceName, "state", ref strResult2);
+                                    strResult += " , " + strResult2;
+                                }
+                                if (!bIsServicesCollected)
+                                {
+                                    strResult = "N.A";
+                                }
+                            }
+                            else
+                            {
+                                strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this setting.";
+                            }
+                        }
+                        else
+                        {
+                            strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this setting.";
+                        }
+                    }
+                    else
+                    {
+                        strResult = "[Error -> TemplateParser Module] Unable to instantiate the Services collector.";
+                    }
+                    break;
+
+                case "schtasks":    //case 3
+                    bIscheduleTaskAction = true;
+                    if (schedulerCollector == null)
+                        schedulerCollector = collectorClass.CreateSchedulerCollector();
+                    if (schedulerCollector != null)
+                    {
+                        if (paramNode != null)
+                        {
+                            XmlNodeList paramNodeChildren = paramNode.ChildNodes;
+                            if (paramNodeChildren != null)
+                            {
+                                string taskName = "";
+                                string dataType = "";
+
+                                foreach (XmlNode node in paramNodeChildren)
+                                {
+                                    switch (node.Name.ToLower())
+                                    {
+                                        case "taskname":
+                                            taskName = node.InnerText;
+                                            break;
+
+                                        case "status":
+                                            dataType = node.Name;
+                                            strExpected = node.InnerText;
+                                            break;
+
+                                    }
+                                }
+
+                                bIsRegCollected = schedulerCollector.Collect(taskName, dataType, ref strResult);
+                                if (!bIsRegCollected)
+                                {
+                                    // A task that cannot be read reports the expected value as the
+                                    // actual value, so a missing task is not shown as a mismatch.
+                                    strResult = strExpected;
+                                }
+                            }
+                            else
+                            {
+                                strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this setting.";
+                            }
+                        }
+                        else
+                        {
+                            strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this setting.";
+                        }
+                    }
+                    else
+                    {
+                        strResult = "[Error -> TemplateParser Module] Unable to instantiate the Schedule collector.";
+                    }
+                    break;
+
+                case "custom check":
+                    {
+                        // The kind of custom check comes from the element that directly follows
+                        // type; an unknown kind still writes a pass node set to false.
+                        switch (valType.NextSibling.InnerText)
+                        {
+                            case "Disk Count":
+                                // Unlike the other collectors, disk and program collectors are
+                                // recreated on every call rather than cached.
+                                diskCollector = collectorClass.CreateDiskCollector();
+                                int count = diskCollector.GetDiskCount();
+                                strResult = count.ToString();
+                                if (paramNode != null)
+                                {
+                                    List<string> listExpected = new List<string>();
+                                    XmlNodeList paramNodeChildren = paramNode.ChildNodes;
+                                    if (paramNodeChildren != null)
+                                    {
+                                        // Missing bounds default to the full long range, so an
+                                        // absent limit never fails the check.
+                                        long noGreater = long.MaxValue, noLess = long.MinValue;
+
+                                        foreach (XmlNode node in paramNodeChildren)
+                                        {
+                                            switch (node.Name)
+                                            {
+                                                case "noGreater":
+                                                    noGreater = Convert.ToInt64(node.InnerText);
+                                                    break;
+
+                                                case "noLess":
+                                                    noLess = Convert.ToInt64(node.InnerText);
+                                                    break;
+                                            }
+
+                                            // Each param becomes text like "NoGreater 2"; all
+                                            // children are listed, not only the bounds.
+                                            listExpected.Add(node.Name.Substring(0, 1).ToUpper() + node.Name.Substring(1) + " " + node.InnerText);
+                                        }
+
+                                        var userCount = Convert.ToInt64(strResult);
+
+                                        if (userCount <= noGreater && userCount >= noLess)
+                                        {
+                                            meetRule = true;
+                                        }
+                                    }
+
+                                strExpected = string.Join(",", listExpected.ToArray());
+                            }
+                                break;
+
+                            case "Disk Space":
+                                diskCollector = collectorClass.CreateDiskCollector();
+                                List<double> listDisk = diskCollector.GetDiskSpace(ref strResult);
+                                if (paramNode != null)
+                                {
+                                    List<string> listExpected = new List<string>();
+                                    XmlNodeList paramNodeChildren = paramNode.ChildNodes;
+                                    if (paramNodeChildren != null)
+                                    {
+                                        // The bounds are compared against sizes in whatever unit
+                                        // the disk collector chose, so a disk under 1 GB is
+                                        // compared in MB or KB, not GB.
+                                        long noGreater = long.MaxValue, noLess = long.MinValue;
+
+                                        foreach (XmlNode node in paramNodeChildren)
+                                        {
+                                            switch (node.Name)
+                                            {
+                                                case "noGreater":
+                                                    noGreater = Convert.ToInt64(node.InnerText);
+                                                    break;
+
+                                                case "noLess":
+                                                    noLess = Convert.ToInt64(node.InnerText);
+                                                    break;
+                                            }
+
+                                            listExpected.Add(node.Name.Substring(0, 1).ToUpper() + node.Name.Substring(1) + " " + node.InnerText + " GB");
+                                        }
+                                        // Every disk must be within range. With no disks, meetRule
+                                        // stays false.
+                                        foreach (var cur in listDisk)
+                                        {
+                                            if (cur <= noGreater && cur >= noLess)
+                                            {
+                                                meetRule = true;
+                                            }
+                                            else
+                                            {
+                                                meetRule = false;
+                                                break;
+                                            }
+                                        }
+
+                                    }
+
+                                    strExpected = string.Join(",", listExpected.ToArray());
+                                }
+
+                                break;
+
+                            case "Installed Program":
+                                programCollector = collectorClass.CreateProgramCollector();
+                                if (paramNode != null)
+                                {
+                                    // A params node without a programName child throws a null
+                                    // reference here.
+                                    string programName = paramNode.SelectSingleNode(".//programName").InnerText;
+                                    bIsRegCollected = programCollector.Collect(programName, ref strResult);
+                                    if (bIsRegCollected == false)
+                                    {
+                                        strResult = "N.A";
+                                    }
+                                    else
+                                    {
+                                        meetRule = true;
+                                    }
+                                }
+
+                                break;
+                        }
+
+                        XmlNode passNode = _templateXMLDocNode.CreateElement("pass");
+                        passNode.InnerText = meetRule.ToString();
+                        collectionRootNode.AppendChild(passNode);
+
+                        break;
+                    }
+
+                default:
+                    strResult = "N.A";
+                    strExpected = "N.A";
+                    break;
+            }
+
+            //  ---------- condition meet   ----------
+            var helper = new ConditionHelper(new ConditionVerifyFactory());
+            // The template's own condition is evaluated independently of whether collection
+            // succeeded.
+            bool meetCondition = helper.MeetCondition(actionNode);
+
+            XmlNode strActualValue = _templateXMLDocNode.CreateElement("actualValue");
+            XmlNode strExpectedValue = _templateXMLDocNode.CreateElement("expectedValue");
+            XmlNode strMeetCondition = _templateXMLDocNode.CreateElement("meetCondition");
+            strExpectedValue.InnerText = strExpected;
+
+            collectionRootNode.AppendChild(strActualValue);
+            collectionRootNode.AppendChild(strExpectedValue);
+            strMeetCondition.InnerText = meetCondition ? string.Empty : "condition not met";
+            collectionRootNode.AppendChild(strMeetCondition);
+
+
+            //add result value only when only one type is to be collected
+            if ((bIsRegCollected == false) && (!bIsregAction) && (!bIsserviceAction) && (!bIscheduleTaskAction))
+            {
+                XmlNode errNode = _templateXMLDocNode.CreateElement("error");
+
+                XmlNode errorCodeNode = _templateXMLDocNode.CreateElement("errorCode");
+                XmlNode errorStringNode = _templateXMLDocNode.CreateElement("errorString");
+
+                errorCodeNode.InnerText = Convert.ToInt32(CollectionErrorCodes.COLLECTION_FAIL).ToString();
+                errorStringNode.InnerText = strResult;
+
+                errNode.AppendChild(errorCodeNode);
+                errNode.AppendChild(errorStringNode);
+                collectionRootNode.AppendChild(errNode);
+
+                if (valType.InnerText.ToLower() == "service")
+                {
+                    strActualValue.InnerText = strResult;
+                }
+            }
+            // The actual value is always written, which makes the service branch above redundant
+            // in effect.
+            strActualValue.InnerText = strResult;
+            actionNode.AppendChild(collectionRootNode);
+        }
+        #endregion
+    }
+}

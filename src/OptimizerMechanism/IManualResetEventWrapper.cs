@@ -1,0 +1,11 @@
+namespace RalmeTec.OptimizerMechanism
+{
+    public interface IManualResetEventWrapper
+    {
+        /// <summary>
+        /// Same shape as WaitHandle.WaitOne(int, bool); false means the timeout elapsed.
+        /// </summary>
+        bool WaitOne(int iTimeOutInMs, bool exitContent);
+        bool Set();
+    }
+}
