@@ -2,7 +2,7 @@ using System;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
-using RalmeTec._Logger;
+using _Logger;
 
 namespace RalmeTec.Common
 {

@@ -1,3 +1,4 @@
+using Logger = _Logger;
 using RalmeTec.Common;
 using RalmeTec.ConditionVerify;
 using RalmeTec.RestoreMechanism;

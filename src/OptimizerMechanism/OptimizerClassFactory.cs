@@ -1,3 +1,4 @@
+using Logger = _Logger;
 using Microsoft.Win32.TaskScheduler;
 using RalmeTec.Common;
 using System;
