@@ -17,7 +17,7 @@ using OSOT.Common;
 using Control = System.Windows.Controls.Control;
 using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.Forms.MessageBox;
-using MessageBoxEx = System.Windows.Forms.MessageBoxEx;
+using MessageBoxEx = RalmeTec.BAL.SafeAutoClosingMessageBox;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using TabControl = System.Windows.Controls.TabControl;
@@ -136,8 +136,7 @@ namespace RalmeTec
             {
                 // The message box closes itself after 30000 ms (30 seconds) when nobody dismisses
                 // it.
-                MessageBoxEx.Show("Waiting 30 seconds for machine cool off...", "Restore Mode", MessageBoxButtons.OK,
-                    MessageBoxIcon.Asterisk, 30000);
+                MessageBoxEx.Show("Waiting 30 seconds for machine cool off...", "Restore Mode", 30000);
                 OptimizeAfterReboot.Instance.RestoreState();
             }
         }

@@ -17,6 +17,7 @@ namespace RalmeTec.OptimizerMechanism
         Create = 6,
         ChangeStartMode = 7,
         Change = 8,
-        ChangeTaskState=9
+        ChangeTaskState=9,
+        SetStringValue = 10
     }
 }

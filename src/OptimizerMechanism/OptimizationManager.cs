@@ -326,10 +326,10 @@ namespace RalmeTec.OptimizerMechanism
                             changeProperty = ServiceParams.attributeName.ToString();
                         }
                         // A service restore puts back the collected start mode or attribute as the
-                        // target value.
+                        // target value: the part before the collected state ("Auto , Running").
                         if (bCondition)
                         {
-                            dtParams[changeProperty] = dtParams[Result.actualValue.ToString()];
+                            dtParams[changeProperty] = dtParams[Result.actualValue.ToString()].Split(',')[0].Trim();
                             break;
                         }
                         break;
@@ -377,9 +377,14 @@ namespace RalmeTec.OptimizerMechanism
             try
             {
                 LocalParams localParams = new LocalParams { Action = eActionType, Rollback = bRollback, Skip = false };
-                // Skip and Error set during selection are kept, but the optimizer still runs
-                // afterwards and its errorCode and message replace them.
+                // A step skipped during selection is reported as skipped and its optimizer is not
+                // run.
                 SelectActionWithParameters(actionNode, ref localParams, dtParams);
+                if (localParams.Skip)
+                {
+                    dtResult = GetResultDictonary(localParams);
+                    return true;
+                }
                 IOptimizer optBase = OptimizerClassFactory.CreateOptimizer(eActionType, dtParams);
                 if (optBase == null)
                 {
@@ -407,7 +412,7 @@ namespace RalmeTec.OptimizerMechanism
 
         /// <summary>
         /// The Default user hive is loaded at HKEY_USERS\temp for the run and always unloaded in
-        /// finally. The unload status overwrites the error code and message returned by Exec.
+        /// finally. The error code and message returned are those of Exec.
         /// </summary>
         public bool Optimize(bool bRollback, out int iErrorCode, out string strErrorMessage)
         {
@@ -422,7 +427,7 @@ namespace RalmeTec.OptimizerMechanism
             }
             finally
             {
-                RegistryHelper.Instance.Unload(".", ModuleName, @"HKEY_USERS\temp", out iErrorCode, out strErrorMessage);
+                RegistryHelper.Instance.Unload(".", ModuleName, @"HKEY_USERS\temp", out _, out _);
             }
         }
 

@@ -66,7 +66,7 @@ namespace RalmeTec.OptimizerMechanism
                     var objOwnerReadyEvent = new ManualResetEventWrapper(new ManualResetEvent(false));
                     var mWatcher = new ManagementEventWatcherWrapper(new ManagementEventWatcher(mMsConnection, wmqQuery));
                     var mProcess = new ManagementClassWrapper(new ManagementClass(mMsConnection, mMsConnection.Path, new ObjectGetOptions())); // Win32_process path is root\CIMV2:Win32_Process. So no need to explicitly mention,
-                    var mStartInfo = new ManagementClassWrapper(new ManagementClass(mMsConnection, new ManagementPath("CMIV2:Win32_ProcessStartup"), new ObjectGetOptions()));
+                    var mStartInfo = new ManagementClassWrapper(new ManagementClass(mMsConnection, new ManagementPath("CIMV2:Win32_ProcessStartup"), new ObjectGetOptions()));
                     optBase = new WmiCommandLineOptimizer(objOwnerReadyEvent, mWatcher, mProcess, mStartInfo);
                     break;
                 default:

@@ -2,7 +2,7 @@ namespace RalmeTec.OptimizerMechanism
 {
     #region usings
     using RalmeTec.Common;
-    using RalmeTec.ViewModel;
+    using AnalyzeViewModel = RalmeTec.ViewModel.AnalyzeViewModel;
     using System;
     using System.Collections.Generic;
     #endregion usings

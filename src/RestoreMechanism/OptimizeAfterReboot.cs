@@ -324,9 +324,8 @@ namespace RalmeTec.RestoreMechanism
                 AddDefaultLoginToRegistry(userName, password);
 
             }
-            System.Windows.Forms.MessageBoxEx.Show("A reboot is specified for completion of optimization. Restarting the machine...", "Restart machine", System.Windows.Forms.MessageBoxButtons.OK,
-                                                      System.Windows.Forms.MessageBoxIcon.Information, 5000);
-            // Runs after the notice is closed. MessageBoxEx here receives a 5000 argument.
+            BAL.SafeAutoClosingMessageBox.Show("A reboot is specified for completion of optimization. Restarting the machine...", "Restart machine", 5000);
+            // Runs after the notice is closed, by the user or after 5000 ms.
             RebootMachine();
         }
 

@@ -1,0 +1,6 @@
+namespace RalmeTec.OptimizerMechanism
+{
+    internal interface IServiceOptimizer : IOptimizer
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System.Threading;
+
+namespace RalmeTec.OptimizerMechanism
+{
+    public class ManualResetEventWrapper : IManualResetEventWrapper
+    {
+        private readonly ManualResetEvent _event;
+
+        public ManualResetEventWrapper(ManualResetEvent manualResetEvent)
+        {
+            _event = manualResetEvent;
+        }
+
+        public bool WaitOne(int iTimeOutInMs, bool exitContent)
+        {
+            return _event.WaitOne(iTimeOutInMs, exitContent);
+        }
+
+        public bool Set()
+        {
+            return _event.Set();
+        }
+    }
+}

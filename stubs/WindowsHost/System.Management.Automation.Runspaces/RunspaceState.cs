@@ -1,0 +1,18 @@
+// Stand-in for System.Management.Automation.Runspaces.RunspaceState (PowerShellStandard.Library).
+// src/View/Configuration/TemplateManagement.6.xaml.cs imports this namespace without naming any
+// of its types; this one real type makes the namespace exist so that its using compiles.
+namespace System.Management.Automation.Runspaces
+{
+    public enum RunspaceState
+    {
+        BeforeOpen = 0,
+        Opening = 1,
+        Opened = 2,
+        Closed = 3,
+        Closing = 4,
+        Broken = 5,
+        Disconnecting = 6,
+        Disconnected = 7,
+        Connecting = 8
+    }
+}

@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using Microsoft.Win32;
+using Microsoft.Win32.TaskScheduler;
+using RalmeTec.Common;
+using RalmeTec.ConditionVerify;
+using RalmeTec.OptimizerMechanism;
+using Xunit;
+
+namespace RalmeTec.Tests
+{
+    /// <summary>
+    /// Steps of each action type run through OptimizationManager's per-step Run as its step loop
+    /// (Exec, which Mono cannot compile) calls it: parameters from OptimizerXmlParser, the result
+    /// written back by the parser.
+    /// </summary>
+    public class EngineTests
+    {
+        public EngineTests()
+        {
+            TestHost.Init();
+        }
+
+        private static XmlDocument Template(string action, string stepAttributes = "", string stepContent = "")
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence name='t'><group name='g'><step name='s' " + stepAttributes + ">" + stepContent
+                        + "<action>" + action + "</action></step></group></sequence>");
+            return doc;
+        }
+
+        /// <summary>Runs action 0 of the document as Exec does and returns its result.</summary>
+        private static Dictionary<string, string> RunStep(XmlDocument doc, bool rollback = false)
+        {
+            var parser = new OptimizerXmlParser(doc);
+            var manager = new OptimizationManager(parser, new ConditionHelper(new ConditionVerifyFactory()), ProgressReporterUtil.NullReporter);
+            Assert.True(parser.GetAction(0, out OptimizerMechanism.ActionType type, rollback, out var parameters, out XmlNode actionNode));
+            object[] args = { actionNode, type, parameters, rollback, null };
+            bool ran = (bool)typeof(OptimizationManager).GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, args);
+            var result = (Dictionary<string, string>)args[4];
+            if (ran)
+            {
+                Assert.True(parser.SetActionResult(0, rollback ? "rollback" : "optimization", result));
+            }
+            return result;
+        }
+
+        private static string Registry(string command, string key, string parameters = "")
+        {
+            return $"<type>Registry</type><command>{command}</command><params><keyName>{key}</keyName>{parameters}</params>";
+        }
+
+        [Theory]
+        [InlineData("REG_SZ", "text", "text")]
+        [InlineData("REG_EXPAND_SZ", "%TEMP%\\x", "%TEMP%\\x")]
+        [InlineData("REG_DWORD", "0x10", 16)]
+        [InlineData("REG_DWORD", "42", 42)]
+        [InlineData("REG_QWORD", "5000000000", 5000000000L)]
+        [InlineData("REG_MULTI_SZ", "a b", new[] { "a", "b" })]
+        [InlineData("REG_BINARY", "0A FF", new byte[] { 0x0A, 0xFF })]
+        public void RegistryAddWritesEachValueType(string type, string data, object expected)
+        {
+            string key = TestHost.NewKey();
+            var doc = Template(Registry("ADD", key, $"<valueName>v</valueName><type>{type}</type><data>{data}</data>"));
+
+            Assert.Equal("SUCCESS", RunStep(doc)["result"]);
+
+            using (RegistryKey written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key.Substring(key.IndexOf('\\') + 1)))
+            {
+                Assert.Equal(expected, written.GetValue("v", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            }
+            Assert.Equal("SUCCESS", doc.SelectSingleNode("//action/optimization/result").InnerText);
+        }
+
+        [Fact]
+        public void RegistryDeleteValueAndDeleteKey()
+        {
+            string key = TestHost.NewKey();
+            Microsoft.Win32.Registry.SetValue(key, "a", "1");
+            Microsoft.Win32.Registry.SetValue(key, "b", "2");
+
+            Assert.Equal("SUCCESS", RunStep(Template(Registry("DELETEVALUE", key, "<valueName>a</valueName>")))["result"]);
+            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "a", null));
+            Assert.Equal("2", Microsoft.Win32.Registry.GetValue(key, "b", null));
+
+            Assert.Equal("SUCCESS", RunStep(Template(Registry("DELETEKEY", key)))["result"]);
+            Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key.Substring(key.IndexOf('\\') + 1)));
+        }
+
+        [Fact]
+        public void HiveLoadAndUnloadFailCleanlyWithoutTheWin32RegistryApi()
+        {
+            var load = RunStep(Template(Registry("LOAD", @"HKEY_USERS\temp", @"<fileName>C:\Users\Default\NTUSER.DAT</fileName>")));
+            var unload = RunStep(Template(Registry("UNLOAD", @"HKEY_USERS\temp")));
+
+            Assert.Equal("FAILED", load["result"]);
+            Assert.Contains("HKEY_USERS\\temp", load["errorString"]);
+            Assert.Equal("FAILED", unload["result"]);
+        }
+
+        [Fact]
+        public void RegistryAddWithAnUnknownRootFails()
+        {
+            var result = RunStep(Template(Registry("ADD", @"HKEY_NOWHERE\Software\X", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>")));
+
+            Assert.Equal("FAILED", result["result"]);
+            Assert.Contains("invalid registry Key", result["errorString"]);
+        }
+
+        [Fact]
+        public void UnknownRegistryCommandIsNotRun()
+        {
+            var doc = Template(Registry("MOVE", TestHost.NewKey()));
+
+            Assert.Empty(RunStep(doc));
+            Assert.Null(doc.SelectSingleNode("//action/optimization"));
+        }
+
+        private static string ServiceKey(string name)
+        {
+            return @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name;
+        }
+
+        [Fact]
+        public void ServiceStartModeIsChanged()
+        {
+            string name = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Microsoft.Win32.Registry.SetValue(ServiceKey(name), "Start", 3, RegistryValueKind.DWord);
+
+            var result = RunStep(Template($"<type>Service</type><params><serviceName>{name}</serviceName><startMode>Disabled</startMode></params>"));
+
+            Assert.Equal("SUCCESS", result["result"]);
+            Assert.Equal(4, Microsoft.Win32.Registry.GetValue(ServiceKey(name), "Start", null));
+        }
+
+        [Fact]
+        public void MissingServiceFails()
+        {
+            var result = RunStep(Template("<type>Service</type><params><serviceName>ralmetec-none</serviceName><startMode>Disabled</startMode></params>"));
+
+            Assert.Equal("FAILED", result["result"]);
+        }
+
+        private static string NewTask(bool enabled)
+        {
+            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
+            using (var service = new TaskService())
+            {
+                TaskDefinition definition = service.NewTask();
+                definition.Actions.Add(new ExecAction("true", null, null));
+                definition.Settings.Enabled = enabled;
+                service.RootFolder.RegisterTaskDefinition(path, definition);
+            }
+            return path;
+        }
+
+        private static bool TaskEnabled(string path)
+        {
+            using (var service = new TaskService())
+            {
+                return service.GetTask(path).Enabled;
+            }
+        }
+
+        [Theory]
+        [InlineData("false")]
+        [InlineData("true")]
+        public void ScheduledTaskIsDisabledDirectlyOrElevated(string elevated)
+        {
+            string path = NewTask(true);
+
+            var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Disabled</status><elevated>{elevated}</elevated></params>"));
+
+            Assert.Equal("SUCCESS", result["result"]);
+            Assert.False(TaskEnabled(path));
+        }
+
+        [Fact]
+        public void ScheduledTaskWithAnInvalidStateFails()
+        {
+            string path = NewTask(true);
+
+            var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Paused</status></params>"));
+
+            Assert.Equal("FAILED", result["result"]);
+            Assert.True(TaskEnabled(path));
+        }
+
+        [Fact]
+        public void ShellExecuteRunsTheCommandAndWaitsForItsExit()
+        {
+            string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+
+            var ran = RunStep(Template($"<type>ShellExecute</type><command>echo ran &gt; {file}</command>"));
+            var failed = RunStep(Template("<type>ShellExecute</type><command>exit 3</command>"));
+
+            Assert.Equal("SUCCESS", ran["result"]);
+            Assert.Equal("ran", File.ReadAllText(file).Trim());
+            Assert.Equal("FAILED", failed["result"]);
+            Assert.Equal("3", failed["errorCode"]);
+        }
+
+        [Fact]
+        public void InternalClassPinsTheWindowsUpdateTargetRelease()
+        {
+            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            Microsoft.Win32.Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
+            Microsoft.Win32.Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
+            Microsoft.Win32.Registry.SetValue(currentVersion, "InstallationType", "Client");
+            Microsoft.Win32.Registry.SetValue(currentVersion, "ProductName", "Windows 10 Pro");
+            Microsoft.Win32.Registry.SetValue(currentVersion, "DisplayVersion", "23H2");
+            const string policy = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+
+            var result = RunStep(Template("<type>InternalClass</type><command>RalmeTec.OptimizerMechanism.SetWindowsUpdateTargetRelease</command>"
+                                          + "<params><deferFeatureUpdate>true</deferFeatureUpdate></params>"));
+
+            Assert.Equal("SUCCESS", result["result"]);
+            Assert.Equal("Windows 11", Microsoft.Win32.Registry.GetValue(policy, "ProductVersion", null));
+            Assert.Equal(1, Microsoft.Win32.Registry.GetValue(policy, "TargetReleaseVersion", null));
+            Assert.Equal("23H2", Microsoft.Win32.Registry.GetValue(policy, "TargetReleaseVersionInfo", null));
+        }
+
+        [Fact]
+        public void UnknownInternalClassFails()
+        {
+            var result = RunStep(Template("<type>InternalClass</type><command>RalmeTec.OptimizerMechanism.Nothing</command>"));
+
+            Assert.Equal("FAILED", result["result"]);
+        }
+
+        [Fact]
+        public void UnmetConditionSkipsTheStep()
+        {
+            string key = TestHost.NewKey();
+            var doc = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"), "",
+                "<conditions><condition><type>System environment</type><key>RALMETEC_TEST_UNSET</key><operator>Equals</operator><value>1</value></condition></conditions>");
+
+            Assert.Equal("SKIPPED", RunStep(doc)["result"]);
+            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "v", null));
+        }
+
+        private static string Analysed(string actual, string result = "SUCCESS")
+        {
+            return $"<collection><actualValue>{actual}</actualValue><expectedValue/><meetCondition/></collection><optimization><result>{result}</result></optimization>";
+        }
+
+        [Fact]
+        public void RollbackPutsBackTheCollectedValues()
+        {
+            string key = TestHost.NewKey();
+            Microsoft.Win32.Registry.SetValue(key, "v", 9, RegistryValueKind.DWord);
+            var registry = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("9"));
+            var added = Template(Registry("ADD", key, "<valueName>w</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("N.A"));
+            Microsoft.Win32.Registry.SetValue(key, "w", 1, RegistryValueKind.DWord);
+            string name = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Microsoft.Win32.Registry.SetValue(ServiceKey(name), "Start", 4, RegistryValueKind.DWord);
+            var service = Template($"<type>Service</type><params><serviceName>{name}</serviceName><startMode>Disabled</startMode></params>" + Analysed("Auto , Running"));
+            string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+            var command = Template($"<type>ShellExecute</type><command>echo ran &gt; {file}</command>" + Analysed(""));
+
+            Assert.True(new OptimizerXmlParser(registry).IsRollbackValid(0));
+            Assert.Equal("SUCCESS", RunStep(registry, true)["result"]);
+            Assert.Equal("SUCCESS", RunStep(added, true)["result"]);
+            Assert.Equal("SUCCESS", RunStep(service, true)["result"]);
+            Assert.Equal("SKIPPED", RunStep(command, true)["result"]);
+
+            Assert.Equal(9, Microsoft.Win32.Registry.GetValue(key, "v", null));
+            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "w", null));
+            Assert.Equal(2, Microsoft.Win32.Registry.GetValue(ServiceKey(name), "Start", null));
+            Assert.False(File.Exists(file));
+            Assert.Equal("SUCCESS", registry.SelectSingleNode("//action/rollback/result").InnerText);
+        }
+
+        [Fact]
+        public void CustomRollbackRunsInsteadOfRestoring()
+        {
+            string key = TestHost.NewKey();
+            var doc = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>new</data>")
+                               + "<customRollback>" + Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>custom</data>") + "</customRollback>"
+                               + Analysed("old"));
+
+            Assert.Equal("SUCCESS", RunStep(doc, true)["result"]);
+            Assert.Equal("custom", Microsoft.Win32.Registry.GetValue(key, "v", null));
+        }
+
+        [Fact]
+        public void OnlySucceededStepsAreRolledBackAndStepsAtTargetAreNotRerun()
+        {
+            var failed = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey()) + Analysed("1", "FAILED")));
+            var atTarget = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey())
+                + "<collection><actualValue>1</actualValue><expectedValue>1</expectedValue><meetCondition/></collection>"));
+            var collectionError = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey())
+                + "<collection><actualValue>N.A</actualValue><expectedValue>1</expectedValue><meetCondition/><error><errorCode>1</errorCode></error></collection>"));
+
+            Assert.False(failed.IsRollbackValid(0));
+            Assert.True(atTarget.CompareActualExpected(0));
+            Assert.False(collectionError.CompareActualExpected(0));
+        }
+
+        [Fact]
+        public void RunResumesAfterTheStepThatRequiredAReboot()
+        {
+            var doc = Template("<type>ShellExecute</type><command>true</command>", "isRebootRequired='true'");
+            var parser = new OptimizerXmlParser(doc);
+
+            Assert.Equal(0, parser.GetNewActionIndexAndRemoveLast());
+            Assert.True(parser.SetLastRebootIdIfRequired(0));
+            Assert.Equal(1, new OptimizerXmlParser(doc).GetNewActionIndexAndRemoveLast());
+            Assert.Equal(0, new OptimizerXmlParser(doc).GetNewActionIndexAndRemoveLast());
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+
+namespace RalmeTec.Tests
+{
+    /// <summary>
+    /// Prepares the stand-in Windows host for the tests: a ProgramData folder of their own and
+    /// the stand-in Windows programs (stubs/bin) first on PATH.
+    /// </summary>
+    internal static class TestHost
+    {
+        public static readonly string ProgramData = Path.Combine(Path.GetTempPath(), "ralmetec-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestHost()
+        {
+            Directory.CreateDirectory(ProgramData);
+            Environment.SetEnvironmentVariable("ProgramData", ProgramData);
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (folder != null && !Directory.Exists(Path.Combine(folder, "stubs", "bin")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            if (folder != null)
+            {
+                Environment.SetEnvironmentVariable("PATH", Path.Combine(folder, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            }
+        }
+
+        public static void Init()
+        {
+        }
+
+        /// <summary>A registry key of the current user's that no other test uses.</summary>
+        public static string NewKey()
+        {
+            return @"HKEY_CURRENT_USER\Software\RalmeTecTests\" + Guid.NewGuid().ToString("N");
+        }
+    }
+}
