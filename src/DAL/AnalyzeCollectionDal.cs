@@ -1,5 +1,6 @@
 using RalmeTec.DataAccess;
 using RalmeTec.Model;
+using AnalyzeModel = RalmeTec.Model.AnalyzeModel;
 using OSOT.Common;
 using System;
 using System.Collections.Generic;

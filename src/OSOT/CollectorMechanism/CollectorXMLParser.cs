@@ -7,7 +7,6 @@ using RalmeTec.Common;
 using RalmeTec.ViewModel;
 using RalmeTec.ViewModel.AnalyzeViewModel;
 using RalmeTec.ConditionVerify;
-using RalmeTec.Common.Security;
 using RalmeTec.OptimizerMechanism;
 
 namespace OSOT.CollectorMechanism
@@ -270,9 +269,7 @@ namespace OSOT.CollectorMechanism
                                                             strResult = string.Empty;
                                                         }
 
-                                                        // This break leaves the switch early, so
-                                                        // bIsregAction stays false on this path even though
-                                                        // the result was cleared.
+                                                        bIsregAction = true;
                                                         break;
                                                     }
                                                 }

@@ -73,8 +73,8 @@ namespace OSOT.CollectorMechanism.Local
 
         public override bool Collect(string strKeyPath, string valueName, string valType, ref string strResult)
         {
-            // A null value name means only the existence of the key is checked.
-            if (valueName != null)
+            // An empty value name means only the existence of the key is checked.
+            if (!string.IsNullOrEmpty(valueName))
                 return GetValue(strKeyPath, valueName, valType, ref strResult);
 
             return RegKeyExists(strKeyPath, ref strResult);
@@ -179,8 +179,7 @@ namespace OSOT.CollectorMechanism.Local
         }
 
         /// <summary>
-        /// This always returns true; a missing key is signalled only through the message text in
-        /// strResult.
+        /// A missing key returns false, with the message text in strResult.
         /// </summary>
         public bool RegKeyExists(string strKeyPath, ref string strResult)
         {
@@ -196,6 +195,7 @@ namespace OSOT.CollectorMechanism.Local
                 if (iRet != 0)
                 {
                     strResult = "Registry key not found.";
+                    return false;
                 }
             }
             catch (Exception e)
@@ -203,6 +203,7 @@ namespace OSOT.CollectorMechanism.Local
                 strResult = "Registry key not found.";
                 Logger.Write(LogLevel.Error, "[WMIRegistryCollector::EnumerateKeys] Key [" + strKeyPath + "] does not exist");
                 Logger.Write(e);
+                return false;
             }
 
             return true;

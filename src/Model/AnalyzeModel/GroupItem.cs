@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace RalmeTec.Model.AnalyzeModel
+{
+    /// <summary>
+    /// A template group as the optimization tree shows it, read from a &lt;group&gt; element.
+    /// </summary>
+    [XmlRoot("group")]
+    public class GroupItem
+    {
+        [XmlAttribute("name")]
+        public string Name { get; set; }
+
+        [XmlElement("group")]
+        public List<GroupItem> SubGroups { get; set; } = new List<GroupItem>();
+
+        [XmlElement("step")]
+        public List<StepItem> Steps { get; set; } = new List<StepItem>();
+
+        /// <summary>True when every step below is selected, false when none is, null otherwise.</summary>
+        [XmlIgnore]
+        public bool? IsChecked { get; set; }
+
+        [XmlIgnore]
+        public bool IsVisibleInResult { get; set; }
+
+        [XmlIgnore]
+        public bool ExpandedInResult { get; set; }
+
+        /// <summary>
+        /// Drops the steps that only load or unload a registry hive for editing, in the whole
+        /// tree: the analysis gives them no row.
+        /// </summary>
+        public static void ExcludeStepByStepType(GroupItem group)
+        {
+            group.Steps.RemoveAll(step => step.IsHiveStep);
+            group.SubGroups.ForEach(ExcludeStepByStepType);
+        }
+
+        public static void InitGroupSelection(GroupItem group)
+        {
+            group.SubGroups.ForEach(InitGroupSelection);
+            var states = group.Steps.Select(step => (bool?)step.IsChecked).Concat(group.SubGroups.Select(sub => sub.IsChecked)).Distinct().ToList();
+            group.IsChecked = states.Count == 1 ? states[0] : (bool?)null;
+        }
+    }
+}
