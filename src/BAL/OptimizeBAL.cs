@@ -8,6 +8,7 @@ using OSOT.CollectorMechanism;
 using OSOT.CollectorMechanism.Local;
 using RalmeTec.Model;
 using RalmeTec.DAL;
+using RalmeTec.DataAccess;
 using RalmeTec.Model.AnalyzeModel;
 using RalmeTec.Report;
 using System.Windows.Documents;

@@ -971,7 +971,7 @@ namespace RalmeTec.CLI
 
         private bool DoOptimizationForSpecifiedTemplate(XmlDocument objXmlDoc)
         {
-            IOptimization optimizationManager = _loadHelper.GetOptimizationManagerInstance(objXmlDoc);
+            OptimizerMechanism.IOptimizationManager optimizationManager = _loadHelper.GetOptimizationManagerInstance(objXmlDoc);
             if (!optimizationManager.Optimize(false, out int errLine, out string message))
             {
                 message = errLine + ": " + message;

@@ -2,8 +2,6 @@ using RalmeTec.BAL;
 using RalmeTec.Common;
 using RalmeTec.DataAccess;
 using RalmeTec.Model;
-using RalmeTec.TemplateExecution;
-using RalmeTec.WpfApplication.ViewModel;
 using OSOT;
 using OSOT.Common;
 using System;

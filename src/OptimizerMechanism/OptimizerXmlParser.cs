@@ -195,20 +195,25 @@ namespace RalmeTec.OptimizerMechanism
         }
 
         /// <summary>
-        /// True when analysis found the expected value already in place (the actual value holds
-        /// it, ignoring case) without a collection error.
+        /// True when analysis found the expected value already in place, ignoring case, without a
+        /// collection error. Steps with nothing to compare ("N.A", such as commands) always run. A service's actual value also holds its state ("Disabled , Stopped"):
+        /// only the part before the comma is compared.
         /// </summary>
         public bool CompareActualExpected(int iActIndx)
         {
-            XmlNode collection = GetActionNode(iActIndx)?.SelectSingleNode("./collection");
+            XmlNode actionNode = GetActionNode(iActIndx);
+            XmlNode collection = actionNode?.SelectSingleNode("./collection");
             if (collection == null || GetText(collection, "./error/errorCode") != string.Empty)
             {
                 return false;
             }
             string expected = GetText(collection, "./expectedValue");
             string actual = GetText(collection, "./actualValue");
-            return expected != string.Empty && actual != "N.A"
-                   && actual.IndexOf(expected, StringComparison.OrdinalIgnoreCase) >= 0;
+            if (GetText(actionNode, "./type").Equals(ActionType.Service.ToString(), StringComparison.OrdinalIgnoreCase))
+            {
+                actual = actual.Split(',')[0].Trim();
+            }
+            return expected != string.Empty && expected != "N.A" && actual.Equals(expected, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

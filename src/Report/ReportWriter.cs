@@ -215,12 +215,12 @@ namespace RalmeTec.Report
                                                                ref strExpectedValue,
                                                                ref strActualValue);
 
-                                        // Only an exact, case-sensitive "FAIL" becomes a link. Its
+                                        // Only an exact, case-sensitive "FAILED" becomes a link. Its
                                         // onclick shows the hidden err_tr row that follows it,
                                         // which holds "errorCode: errorString".
-                                        if (result != null && result.Equals("FAIL"))
+                                        if (result != null && result.Equals("FAILED"))
                                         {
-                                            result = "<a href='javascript: void(0)' onclick='toggleErrInfo(this)'>FAIL</a>";
+                                            result = "<a href='javascript: void(0)' onclick='toggleErrInfo(this)'>FAILED</a>";
                                         }
                                         // The visible row has six cells. The error row spans the
                                         // table (colspan 10) and starts hidden with display: none.

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Xml;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using RalmeTec.Common;
-using RalmeTec.ConditionVerify;
 using RalmeTec.OptimizerMechanism;
 using Xunit;
 
@@ -35,17 +33,7 @@ namespace RalmeTec.Tests
         /// <summary>Runs action 0 of the document as Exec does and returns its result.</summary>
         private static Dictionary<string, string> RunStep(XmlDocument doc, bool rollback = false)
         {
-            var parser = new OptimizerXmlParser(doc);
-            var manager = new OptimizationManager(parser, new ConditionHelper(new ConditionVerifyFactory()), ProgressReporterUtil.NullReporter);
-            Assert.True(parser.GetAction(0, out OptimizerMechanism.ActionType type, rollback, out var parameters, out XmlNode actionNode));
-            object[] args = { actionNode, type, parameters, rollback, null };
-            bool ran = (bool)typeof(OptimizationManager).GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, args);
-            var result = (Dictionary<string, string>)args[4];
-            if (ran)
-            {
-                Assert.True(parser.SetActionResult(0, rollback ? "rollback" : "optimization", result));
-            }
-            return result;
+            return StepLoop.RunStep(new OptimizerXmlParser(doc), 0, rollback);
         }
 
         private static string Registry(string command, string key, string parameters = "")

@@ -10,6 +10,7 @@ namespace RalmeTec.Tests
     /// <summary>
     /// Archiving optimization and rollback results and reading the history back.
     /// </summary>
+    [Collection("Command line")]
     public class HistoryTests
     {
         private static XmlDocument Result(string description)

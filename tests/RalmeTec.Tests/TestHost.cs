@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 namespace RalmeTec.Tests
 {
@@ -23,6 +24,26 @@ namespace RalmeTec.Tests
             if (folder != null)
             {
                 Environment.SetEnvironmentVariable("PATH", Path.Combine(folder, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            }
+            StartUp();
+        }
+
+        /// <summary>
+        /// Runs the start-up steps Launcher.Main runs before any job. InitTemplateDirectory creates
+        /// the template folders, then stops where it copies resources (CopyResourceToDestination
+        /// names a WPF type, which Mono cannot load).
+        /// </summary>
+        private static void StartUp()
+        {
+            foreach (string step in new[] { "InitTemplateDirectory", "InitTemplateLocalizationData" })
+            {
+                try
+                {
+                    typeof(Launcher).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                }
+                catch (TargetInvocationException ex) when (ex.InnerException is FileNotFoundException missing && missing.Message.Contains("PresentationFramework"))
+                {
+                }
             }
         }
 

@@ -39,7 +39,7 @@ namespace OSOT.Common
         public static string ErrXMLNotLoad = " could not be loaded. ";
 
         /// <summary>Name of the built-in step document that turns Windows Update back on.</summary>
-        public static string EnableWindowsUpdateConfig = "RalmeTec.Templates.EnableWindowsUpdate.xml";
+        public static string EnableWindowsUpdateConfig = "RalmeTec.Tools.EnableWindowsUpdate.xml";
 
         /// <summary>Base name of the HTML report written by the command line optimization.</summary>
         public static string CliReportName = "OptimizationResult";

@@ -3,6 +3,7 @@ namespace RalmeTec.View.Configuration
     using RalmeTec.Model;
     using RalmeTec.Properties;
     using RalmeTec.ViewModel;
+    using AnalyzeViewModel = RalmeTec.ViewModel.AnalyzeViewModel;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,0 +1,258 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Xml;
+using Microsoft.Win32;
+using Microsoft.Win32.TaskScheduler;
+using RalmeTec.BAL;
+using RalmeTec.CLI;
+using RalmeTec.Report;
+using RalmeTec.View.Configuration;
+using Xunit;
+
+namespace RalmeTec.Tests
+{
+    /// <summary>
+    /// The command line as Launcher.LaunchConsole joins it: CmdOptions.Parse, then the
+    /// ConsoleModel it builds and the job method.
+    /// </summary>
+    [Collection("Command line")]
+    public class CliTests
+    {
+        public CliTests()
+        {
+            TestHost.Init();
+        }
+
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [DllImport("libc")]
+        private static extern int dup2(int oldFd, int newFd);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags, int mode);
+
+        [DllImport("libc")]
+        private static extern int close(int fd);
+
+        /// <summary>
+        /// Runs parse and returns what it printed. The help sets Console.OutputEncoding, which
+        /// makes Mono write to a new writer on the standard output, so the output is taken from
+        /// the standard output file itself.
+        /// </summary>
+        private static string Run(Func<bool> parse, out bool parsed)
+        {
+            string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+            TextWriter console = Console.Out;
+            Console.Out.Flush();
+            int saved = dup(1);
+            int target = open(file, 0x41 /* O_WRONLY | O_CREAT */, 0x180 /* 0600 */);
+            dup2(target, 1);
+            close(target);
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                parsed = parse();
+            }
+            finally
+            {
+                Console.Out.Flush();
+                dup2(saved, 1);
+                close(saved);
+                Console.SetOut(console);
+            }
+            return output + File.ReadAllText(file);
+        }
+
+        [Fact]
+        public void HelpPrintsTheOptionsAndTheTemplates()
+        {
+            string help = Run(() => CmdOptions.Parse(new[] { "-h" }), out bool parsed);
+
+            Assert.False(parsed);
+            Assert.Contains("-optimize | -o [all-item | no-item]", help);
+            Assert.Contains("\t. Renvivan Templates\\Windows 11 and Server 2022, 2025", help);
+            Assert.Contains("\t. Renvivan Templates\\Windows 7", help);
+        }
+
+        [Theory]
+        [InlineData("-bogus")]
+        [InlineData("-optimize", "fast")]
+        [InlineData("-optimize", "-t")]
+        public void ParseRefusesUnknownOptionsAndValues(params string[] args)
+        {
+            Run(() => CmdOptions.Parse(args), out bool parsed);
+
+            Assert.False(parsed);
+        }
+    
+        private const string Windows11 = @"Renvivan Templates\Windows 11 and Server 2022, 2025";
+
+        private static string ServiceKey(string name)
+        {
+            return @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name;
+        }
+
+        private static object Value(RegistryKey root, string key, string name)
+        {
+            using (RegistryKey opened = root.OpenSubKey(key))
+            {
+                return opened?.GetValue(name);
+            }
+        }
+
+        private static bool TaskEnabled(string path)
+        {
+            using (var service = new TaskService())
+            {
+                return service.GetTask(path).Enabled;
+            }
+        }
+
+        /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
+        private static void SeedWindows11Host()
+        {
+            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
+            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0, RegistryValueKind.DWord);
+            // Closed at once: Mono's registry serves a key held open from its own copy, and
+            // powercfg, another process, changes this one.
+            using (RegistryKey power = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Power"))
+            {
+                power.SetValue("HibernateEnabled", 1, RegistryValueKind.DWord);
+            }
+            foreach (string service in new[] { "WSearch", "SysMain" })
+            {
+                Registry.SetValue(ServiceKey(service), "Start", 2, RegistryValueKind.DWord);
+            }
+            using (var taskService = new TaskService())
+            {
+                foreach (string task in new[] { @"\Microsoft\Windows\Defrag\ScheduledDefrag", @"\Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector" })
+                {
+                    TaskDefinition definition = taskService.NewTask();
+                    definition.Actions.Add(new ExecAction("true", null, null));
+                    taskService.RootFolder.RegisterTaskDefinition(task, definition);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Parses the line and builds the ConsoleModel as LaunchConsole does for -optimize and -r,
+        /// with the step loop as the engine.
+        /// </summary>
+        private static ConsoleModel OptimizeModel(out LoaderHelper loaderHelper, params string[] args)
+        {
+            Assert.True(CmdOptions.Parse(args));
+            loaderHelper = new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose);
+            return new ConsoleModel(new StepLoopLoaderHelper(loaderHelper),
+                CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
+        }
+
+        private static XmlDocument Template(ConsoleModel model)
+        {
+            return (XmlDocument)typeof(ConsoleModel).GetField("_xmlDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
+        }
+
+        [Fact]
+        public void OptimizeChangesTheHostArchivesTheResultAndDropsTheRecord()
+        {
+            SeedWindows11Host();
+            ConsoleModel model = OptimizeModel(out LoaderHelper loaderHelper, "-optimize", "-t", Windows11, "-v");
+            string archive = HistoryManager.Instance.ArchiveFolder;
+            int archived = Directory.Exists(archive) ? Directory.GetFiles(archive).Length : 0;
+
+            string output = Run(() => model.AnalysisAndOptimize(), out bool optimized);
+
+            // Everything runs up to the HTML report, whose ReportWriter.WriteTo names WPF types.
+            Assert.False(optimized);
+            Assert.Contains("PresentationFramework", output);
+            Assert.Contains("[Analyzing]", output);
+            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop", "MenuShowDelay"));
+            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop\WindowMetrics", "MinAnimate"));
+            Assert.Equal(1, Value(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR"));
+            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\WSearch", "Start"));
+            Assert.Equal(0, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled"));
+            Assert.False(TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
+            Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
+            OptimizationRecord record = loaderHelper.GetOptimizationRecord();
+            Assert.Equal(@"Renvivan\Windows 11 and Server 2022, 2025", record.TemplateName);
+            Assert.Equal(8, record.TemplateItemList.Count(item => item.IsSelected));
+
+            string result = Directory.GetFiles(archive).OrderBy(File.GetLastWriteTime).Last();
+            Assert.Equal(archived + 1, Directory.GetFiles(archive).Length);
+            Assert.StartsWith("Windows 11 and Server 2022, 2025[", Path.GetFileName(result));
+            var doc = new XmlDocument();
+            doc.Load(result);
+            Assert.Equal(8, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
+            Assert.NotNull(doc.SelectSingleNode("/sequence/globalVarList/optDetails"));
+
+            var report = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
+            report.SetOptimizationResultDetails(doc);
+            string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+            Assert.Contains("<td>SUCCESS</td>", html);
+            Assert.Contains("Disable Windows Search service", html);
+        }
+
+        [Fact]
+        public void ReportLocalizesFiltersAndAnalysesTheTemplate()
+        {
+            string folder = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
+            try
+            {
+                ConsoleModel model = OptimizeModel(out _, "-r", folder, "-t", Windows11);
+
+                // Every report value is set before ReportWriter.WriteTo, which names WPF types.
+                var failure = Assert.Throws<FileNotFoundException>(() => model.GenerateAnalysisReport());
+                Assert.Contains("PresentationFramework", failure.Message);
+
+                XmlDocument doc = Template(model);
+                Assert.NotNull(doc.SelectSingleNode("//group[@name='Effets visuels']/step[@name='Désactiver les animations des fenêtres']"));
+                Assert.NotNull(doc.SelectSingleNode("//step[@name='Disable menu show delay']"));
+                Assert.Equal(8, doc.SelectNodes("//action/collection").Count);
+                var report = new ReportWriter(ReportType.REPORTANALYSIS);
+                report.SetAnalysisDetails(doc);
+                string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+                Assert.Contains("Effets visuels", html);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void TemplateIsTheOneForThisWindowsUnlessNamedOrGivenByPath()
+        {
+            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
+            Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
+            Registry.SetValue(currentVersion, "InstallationType", "Client");
+            string file = Path.Combine(TestHost.ProgramData, "mine");
+            File.WriteAllText(file + ".xml", "<sequence name='Mine' uid='1' supportCommonOptions='false'><group name='g'/></sequence>");
+
+            Assert.Equal("Windows 11 and Server 2022, 2025", Template(OptimizeModel(out _, "-optimize")).DocumentElement.GetAttribute("name"));
+            Assert.Equal("Windows 8.1", Template(OptimizeModel(out _, "-optimize", "-t", @"Renvivan Templates\Windows 8.1")).DocumentElement.GetAttribute("name"));
+            Assert.Equal("Mine", Template(OptimizeModel(out _, "-optimize", "-t", file)).DocumentElement.GetAttribute("name"));
+            Run(() => Template(OptimizeModel(out _, "-optimize", "-t", @"Renvivan Templates\Nothing")) == null, out bool missing);
+            Assert.True(missing);
+        }
+
+        [Fact]
+        public void NoItemDeselectsEveryStep()
+        {
+            ConsoleModel model = OptimizeModel(out _, "-optimize", "no-item", "-t", Windows11);
+            model.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
+
+            Assert.Equal(0, Template(model).SelectNodes("//step[@defaultSelected='true']").Count);
+        }
+    }
+}
