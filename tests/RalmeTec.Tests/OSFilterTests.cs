@@ -1,0 +1,52 @@
+using System.Linq;
+using System.Xml;
+using RalmeTec.BAL;
+using Xunit;
+
+namespace RalmeTec.Tests
+{
+    /// <summary>
+    /// The rules OSFilterBAL filters a template's steps by: runOnOs ids and osReleaseId ranges.
+    /// </summary>
+    public class OSFilterTests
+    {
+        [Theory]
+        [InlineData("1809+", 2009, true)]
+        [InlineData("1809+", 1803, false)]
+        [InlineData("1809-2004", 2004, true)]
+        [InlineData("1809-2004", 2009, false)]
+        [InlineData("1809+, !(2004, 2009)", 2009, false)]
+        [InlineData("1809+, !(2004, 2009)", 2104, true)]
+        [InlineData("1809-2104, !(2004)", 2004, false)]
+        public void ReleaseIdRanges(string rule, int releaseId, bool runs)
+        {
+            Assert.True(OSFilterBAL.ValidateAttributeSyntax(rule));
+            Assert.Equal(runs, OSFilterBAL.ValidateOSReleaseIdWithTargetConfiguration(rule, releaseId));
+        }
+
+        [Theory]
+        [InlineData("1809")]
+        [InlineData("1809 +")]
+        [InlineData("18090+")]
+        public void OtherReleaseIdFormsAreNotRules(string rule)
+        {
+            Assert.False(OSFilterBAL.ValidateAttributeSyntax(rule));
+        }
+
+        [Fact]
+        public void StepsForUnknownSystemsAreDroppedOrMarked()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence><group name='g'>"
+                        + "<step name='any' runOnOs='*'/><step name='win11' runOnOs='11'/><step name='none' runOnOs='9999'/>"
+                        + "<step name='all'/></group></sequence>");
+            var marked = (XmlDocument)doc.Clone();
+
+            Assert.True(new OSFilterBAL().GetFilteredTemplate(doc, false));
+            new OSFilterBAL().GetFilteredTemplate(marked, true);
+
+            Assert.Equal("any win11 all", string.Join(" ", doc.SelectNodes("//step").Cast<XmlNode>().Select(s => s.Attributes["name"].Value)));
+            Assert.Equal("none", marked.SelectSingleNode("//step[@skipStep='true']").Attributes["name"].Value);
+        }
+    }
+}
