@@ -1160,6 +1160,8 @@ namespace RalmeTec.CLI
                 // removal. An unknown name fails, and "--exclude" with nothing after it fails.
                 if (args[i].Trim().Equals("--exclude"))
                 {
+                    CommonOptions.BuildInApp.KeepAllBuildInApps = false;
+                    CommonOptions.BuildInApp.RemoveAllBuildInApps = true;
                     ++i;
                     if (i >= args.Length)
                     {

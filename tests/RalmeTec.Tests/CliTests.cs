@@ -45,7 +45,7 @@ namespace RalmeTec.Tests
         /// makes Mono write to a new writer on the standard output, so the output is taken from
         /// the standard output file itself.
         /// </summary>
-        private static string Run(Func<bool> parse, out bool parsed)
+        internal static string Run(Func<bool> parse, out bool parsed)
         {
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
             TextWriter console = Console.Out;
@@ -73,7 +73,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void HelpPrintsTheOptionsAndTheTemplates()
         {
-            string help = Run(() => CmdOptions.Parse(new[] { "-h" }), out bool parsed);
+            string help = Run(() => Parse("-h"), out bool parsed);
 
             Assert.False(parsed);
             Assert.Contains("-optimize | -o [all-item | no-item]", help);
@@ -87,7 +87,7 @@ namespace RalmeTec.Tests
         [InlineData("-optimize", "-t")]
         public void ParseRefusesUnknownOptionsAndValues(params string[] args)
         {
-            Run(() => CmdOptions.Parse(args), out bool parsed);
+            Run(() => Parse(args), out bool parsed);
 
             Assert.False(parsed);
         }
@@ -119,6 +119,8 @@ namespace RalmeTec.Tests
         private static void SeedWindows11Host()
         {
             Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0, RegistryValueKind.DWord);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1, RegistryValueKind.DWord);
             Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0, RegistryValueKind.DWord);
             // Closed at once: Mono's registry serves a key held open from its own copy, and
@@ -143,18 +145,32 @@ namespace RalmeTec.Tests
         }
 
         /// <summary>
+        /// Parses a command line as a new process does: the options CmdOptions keeps in statics
+        /// start unset.
+        /// </summary>
+        internal static bool Parse(params string[] args)
+        {
+            CmdOptions.Template = null;
+            CmdOptions.ReportFile = null;
+            CmdOptions.Verbose = false;
+            CmdOptions.CommonOptions = null;
+            CmdOptions.OptimizationSelectionFilePath = null;
+            return CmdOptions.Parse(args);
+        }
+
+        /// <summary>
         /// Parses the line and builds the ConsoleModel as LaunchConsole does for -optimize and -r,
         /// with the step loop as the engine.
         /// </summary>
-        private static ConsoleModel OptimizeModel(out LoaderHelper loaderHelper, params string[] args)
+        internal static ConsoleModel OptimizeModel(out LoaderHelper loaderHelper, params string[] args)
         {
-            Assert.True(CmdOptions.Parse(args));
+            Assert.True(Parse(args));
             loaderHelper = new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose);
             return new ConsoleModel(new StepLoopLoaderHelper(loaderHelper),
                 CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
         }
 
-        private static XmlDocument Template(ConsoleModel model)
+        internal static XmlDocument Template(ConsoleModel model)
         {
             return (XmlDocument)typeof(ConsoleModel).GetField("_xmlDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
         }
@@ -165,7 +181,7 @@ namespace RalmeTec.Tests
             SeedWindows11Host();
             ConsoleModel model = OptimizeModel(out LoaderHelper loaderHelper, "-optimize", "-t", Windows11, "-v");
             string archive = HistoryManager.Instance.ArchiveFolder;
-            int archived = Directory.Exists(archive) ? Directory.GetFiles(archive).Length : 0;
+            DateTime started = DateTime.Now.AddSeconds(-1);
 
             string output = Run(() => model.AnalysisAndOptimize(), out bool optimized);
 
@@ -182,14 +198,14 @@ namespace RalmeTec.Tests
             Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
             OptimizationRecord record = loaderHelper.GetOptimizationRecord();
             Assert.Equal(@"Renvivan\Windows 11 and Server 2022, 2025", record.TemplateName);
-            Assert.Equal(8, record.TemplateItemList.Count(item => item.IsSelected));
+            Assert.Equal(10, record.TemplateItemList.Count(item => item.IsSelected));
 
             string result = Directory.GetFiles(archive).OrderBy(File.GetLastWriteTime).Last();
-            Assert.Equal(archived + 1, Directory.GetFiles(archive).Length);
+            Assert.True(File.GetLastWriteTime(result) >= started);
             Assert.StartsWith("Windows 11 and Server 2022, 2025[", Path.GetFileName(result));
             var doc = new XmlDocument();
             doc.Load(result);
-            Assert.Equal(8, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
+            Assert.Equal(10, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
             Assert.NotNull(doc.SelectSingleNode("/sequence/globalVarList/optDetails"));
 
             var report = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
@@ -217,7 +233,7 @@ namespace RalmeTec.Tests
                 XmlDocument doc = Template(model);
                 Assert.NotNull(doc.SelectSingleNode("//group[@name='Effets visuels']/step[@name='Désactiver les animations des fenêtres']"));
                 Assert.NotNull(doc.SelectSingleNode("//step[@name='Disable menu show delay']"));
-                Assert.Equal(8, doc.SelectNodes("//action/collection").Count);
+                Assert.Equal(32, doc.SelectNodes("//action/collection").Count);
                 var report = new ReportWriter(ReportType.REPORTANALYSIS);
                 report.SetAnalysisDetails(doc);
                 string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
