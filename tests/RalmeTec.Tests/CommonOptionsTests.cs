@@ -112,6 +112,25 @@ namespace RalmeTec.Tests
             Assert.Contains("Disable window animations", steps);
         }
 
+        [Fact]
+        public void WindowsUpdateCommandsArePatchedWithTheDeferrals()
+        {
+            var options = new ViewModel.AnalyzeViewModel.CommonOptionsModel();
+            options.WindowsUpdate.DisableWindowsUpdate = true;
+            var bal = new BAL.CommonOptionsBal();
+
+            var names = bal.GenerateCommonOptionTemplate(options, new ViewModel.AnalyzeViewModel.CommonOptionsModel());
+            var doc = bal.ComposeCommonOptionsCommand(names, options).Single();
+
+            Assert.Equal(new[] { "WindowsUpdate.Disable" }, names);
+            string Data(string step) => doc.SelectSingleNode($"//step[@name='{step}']/action/params/data").InnerText;
+            Assert.Equal("1", Data("Configure Feature Updates receiving(1/4)"));
+            Assert.Equal("365", Data("Configure Feature Updates receiving(3/4)"));
+            Assert.Equal("2015-10-10", Data("Configure Feature Updates receiving(4/4)"));
+            Assert.Equal("30", Data("Configure Quality Updates receiving(2/3)"));
+            Assert.NotNull(doc.SelectSingleNode("//step/action/collection"));
+        }
+
         [Theory]
         [InlineData("-VisualEffect Fast")]
         [InlineData("-VisualEffect Balanced Performance")]

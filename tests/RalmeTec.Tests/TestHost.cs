@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 
+// The tests share one host (the registry, the stand-in services and tasks, the program's static
+// state), so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalmeTec.Tests
 {
     /// <summary>
