@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace RalmeTec.Tests
 {
@@ -11,6 +12,9 @@ namespace RalmeTec.Tests
     internal static class TestHost
     {
         public static readonly string ProgramData = Path.Combine(Path.GetTempPath(), "ralmetec-tests-" + Guid.NewGuid().ToString("N"));
+
+        [DllImport("libc")]
+        private static extern int symlink(string target, string link);
 
         static TestHost()
         {
@@ -23,7 +27,13 @@ namespace RalmeTec.Tests
             }
             if (folder != null)
             {
-                Environment.SetEnvironmentVariable("PATH", Path.Combine(folder, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+                // The code starts sysprep by its Windows path, which /bin/sh looks up on PATH as one
+                // file name: a folder of this run links that name to the stand-in (MONO_IOMAP would
+                // turn its backslashes into folders, so the link is made through libc).
+                string bin = Path.Combine(folder, "stubs", "bin"), windowsPaths = Path.Combine(ProgramData, "bin");
+                Directory.CreateDirectory(windowsPaths);
+                symlink(Path.Combine(bin, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
+                Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             }
             StartUp();
         }
