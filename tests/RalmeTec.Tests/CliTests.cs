@@ -45,7 +45,7 @@ namespace RalmeTec.Tests
         /// makes Mono write to a new writer on the standard output, so the output is taken from
         /// the standard output file itself.
         /// </summary>
-        private static string Run(Func<bool> parse, out bool parsed)
+        internal static string Run(Func<bool> parse, out bool parsed)
         {
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
             TextWriter console = Console.Out;
@@ -154,7 +154,7 @@ namespace RalmeTec.Tests
                 CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
         }
 
-        private static XmlDocument Template(ConsoleModel model)
+        internal static XmlDocument Template(ConsoleModel model)
         {
             return (XmlDocument)typeof(ConsoleModel).GetField("_xmlDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
         }
