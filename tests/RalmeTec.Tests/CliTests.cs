@@ -246,6 +246,84 @@ namespace RalmeTec.Tests
             Assert.True(missing);
         }
 
+        /// <summary>
+        /// Runs job with the stand-ins for SDelete and LGPO shipped next to the program, where
+        /// FinalizeBal copies them from. Mono's Environment.SystemDirectory is empty, so the system
+        /// folder they are copied to is the current directory: here a folder of the test's own,
+        /// given to job.
+        /// </summary>
+        private static void WithFinalizeTools(Action<string> job)
+        {
+            string system32 = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(system32);
+            string[] shipped = { FinalizeBal.Sdelete, FinalizeBal.LGPO };
+            string current = Directory.GetCurrentDirectory();
+            foreach (string tool in shipped)
+            {
+                File.Copy(Path.Combine(TestHost.StandIns, tool), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), true);
+            }
+            Directory.SetCurrentDirectory(system32);
+            try
+            {
+                job(Path.Combine(system32, Environment.SystemDirectory));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                foreach (string tool in shipped)
+                {
+                    File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool));
+                }
+            }
+        }
+
+        [Fact]
+        public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
+        {
+            Registry.SetValue(ServiceKey("SysMain"), "Start", 2, RegistryValueKind.DWord);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\SDelete", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\LGPO", false);
+            Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+
+            WithFinalizeTools(system32 =>
+            {
+                Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out bool finalized));
+                Assert.True(finalized);
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
+                // SDelete is removed from the system folder once the steps have run.
+                Assert.False(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+            });
+
+            XmlDocument doc = Template(model);
+            Assert.Equal(new[] { "DisableSuperfetch", "Sdelete", "LGPO" }, doc.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("finalizeType")));
+            Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
+                doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
+            Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
+            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
+            Assert.Equal("-accepteula -z %SystemDrive%", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
+            Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
+        }
+
+        [Fact]
+        public void FinalizeAllSelectsEveryNumberedStepAndPutsBothToolsInPlace()
+        {
+            Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
+            var bal = new FinalizeBal();
+
+            WithFinalizeTools(system32 =>
+            {
+                XmlDocument doc = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
+                bal.RemoveUnselectedStep(doc);
+
+                Assert.Equal(13, doc.SelectNodes("//group[@name='Finalize jobs']/step").Count);
+                Assert.Null(doc.SelectSingleNode("//step[@finalizeType='StopService']"));
+                Assert.DoesNotContain("${", doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
+            });
+        }
+
         [Fact]
         public void NoItemDeselectsEveryStep()
         {

@@ -12,6 +12,9 @@ namespace RalmeTec.Tests
     {
         public static readonly string ProgramData = Path.Combine(Path.GetTempPath(), "ralmetec-tests-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The stand-in Windows programs (stubs/bin).</summary>
+        public static readonly string StandIns;
+
         static TestHost()
         {
             Directory.CreateDirectory(ProgramData);
@@ -23,7 +26,8 @@ namespace RalmeTec.Tests
             }
             if (folder != null)
             {
-                Environment.SetEnvironmentVariable("PATH", Path.Combine(folder, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+                StandIns = Path.Combine(folder, "stubs", "bin");
+                Environment.SetEnvironmentVariable("PATH", StandIns + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             }
             StartUp();
         }
