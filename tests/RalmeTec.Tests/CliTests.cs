@@ -324,6 +324,50 @@ namespace RalmeTec.Tests
             });
         }
 
+        private static string NewTask(bool enabled)
+        {
+            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
+            using (var service = new TaskService())
+            {
+                TaskDefinition definition = service.NewTask();
+                definition.Actions.Add(new ExecAction("true", null, null));
+                definition.Settings.Enabled = enabled;
+                service.RootFolder.RegisterTaskDefinition(path, definition);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void RollbackRestoresTheNewestArchivedOptimizationAndArchivesTheRollback()
+        {
+            // The host as an optimization left it, and that optimization as it was archived.
+            string key = TestHost.NewKey();
+            Registry.SetValue(key, "v", "1");
+            string task = NewTask(false);
+            var optimized = new XmlDocument();
+            optimized.LoadXml("<sequence name='Mine'><group name='g'>"
+                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
+                + "<collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
+                + $"<step name='task'><action><type>SchTasks</type><params><taskName>{task}</taskName><status>Disabled</status></params>"
+                + "<collection><actualValue>Enabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
+                + "</group></sequence>");
+            HistoryManager.Instance.ArchiveFolder = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);
+            Assert.True(HistoryBAL.SaveOptimizeResult("Mine[" + Guid.NewGuid().ToString("N") + "].xml", optimized));
+
+            Assert.True(CmdOptions.Parse(new[] { "-Rollback", "-v" }));
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose)));
+            Assert.Contains("Rollback is done.", Run(() => model.Rollback(CmdOptions.RollbackXmlPath), out bool rolledBack));
+
+            Assert.True(rolledBack);
+            Assert.Equal("0", Value(Registry.CurrentUser, key.Substring(key.IndexOf('\\') + 1), "v"));
+            Assert.True(TaskEnabled(task));
+            var archived = new XmlDocument();
+            archived.Load(CmdOptions.RollbackXmlPath);
+            Assert.StartsWith("Mine[", Path.GetFileName(CmdOptions.RollbackXmlPath));
+            Assert.Equal(2, archived.SelectNodes("//action/rollback[result='SUCCESS']").Count);
+            Assert.NotNull(archived.SelectSingleNode("/sequence/globalVarList/rollbackDetails"));
+        }
+
         [Fact]
         public void NoItemDeselectsEveryStep()
         {
