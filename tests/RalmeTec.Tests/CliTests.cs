@@ -368,6 +368,26 @@ namespace RalmeTec.Tests
             Assert.NotNull(archived.SelectSingleNode("/sequence/globalVarList/rollbackDetails"));
         }
 
+        /// <summary>
+        /// The arguments as Launcher.Main hands them over when another copy of the program started
+        /// this one with DisableSecurityFunctions: the temporary task to run as SYSTEM (named
+        /// apart from the engine's "ElevatedTask"), the task to change and its new state.
+        /// </summary>
+        [Fact]
+        public void SpecialCommandChangesTheTaskThroughATemporaryTaskRunAsSystem()
+        {
+            string task = NewTask(true);
+            string elevated = "ElevatedTask" + Guid.NewGuid().ToString("N");
+
+            Assert.True(Common.ExecuteHPrivilegeOperations.ExecuteCommand(new[] { "DisableSecurityFunctions", elevated, task, "Disabled" }));
+
+            Assert.False(TaskEnabled(task));
+            using (var service = new TaskService())
+            {
+                Assert.Null(service.GetTask(elevated));
+            }
+        }
+
         [Fact]
         public void NoItemDeselectsEveryStep()
         {
