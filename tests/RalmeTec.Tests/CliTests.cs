@@ -85,6 +85,7 @@ namespace RalmeTec.Tests
         [InlineData("-bogus")]
         [InlineData("-optimize", "fast")]
         [InlineData("-optimize", "-t")]
+        [InlineData("-finalize", "12")]
         public void ParseRefusesUnknownOptionsAndValues(params string[] args)
         {
             Run(() => CmdOptions.Parse(args), out bool parsed);
@@ -385,6 +386,33 @@ namespace RalmeTec.Tests
             using (var service = new TaskService())
             {
                 Assert.Null(service.GetTask(elevated));
+            }
+        }
+
+        [Fact]
+        public void RollbackRefusesAMissingFileAnotherTypeAndAnEmptyArchive()
+        {
+            string text = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(text, "<sequence/>");
+
+            Assert.Contains("File does not exist.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text + ".xml" }), out bool missing));
+            Assert.Contains("The type of file is not correct.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text }), out bool notXml));
+
+            // The machine's archive, emptied for a moment.
+            string archive = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);
+            string aside = archive + "." + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(archive);
+            Directory.Move(archive, aside);
+            Directory.CreateDirectory(archive);
+            try
+            {
+                Assert.Contains("No rollback XML files found.", Run(() => CmdOptions.Parse(new[] { "-Rollback" }), out bool empty));
+                Assert.False(missing || notXml || empty);
+            }
+            finally
+            {
+                Directory.Delete(archive);
+                Directory.Move(aside, archive);
             }
         }
 
