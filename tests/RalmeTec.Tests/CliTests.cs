@@ -85,6 +85,7 @@ namespace RalmeTec.Tests
         [InlineData("-bogus")]
         [InlineData("-optimize", "fast")]
         [InlineData("-optimize", "-t")]
+        [InlineData("-finalize", "12")]
         public void ParseRefusesUnknownOptionsAndValues(params string[] args)
         {
             Run(() => Parse(args), out bool parsed);
@@ -260,6 +261,175 @@ namespace RalmeTec.Tests
             Assert.Equal("Mine", Template(OptimizeModel(out _, "-optimize", "-t", file)).DocumentElement.GetAttribute("name"));
             Run(() => Template(OptimizeModel(out _, "-optimize", "-t", @"Renvivan Templates\Nothing")) == null, out bool missing);
             Assert.True(missing);
+        }
+
+        /// <summary>
+        /// Runs job with the stand-ins for SDelete and LGPO shipped next to the program, where
+        /// FinalizeBal copies them from. Mono's Environment.SystemDirectory is empty, so the system
+        /// folder they are copied to is the current directory: here a folder of the test's own,
+        /// given to job.
+        /// </summary>
+        private static void WithFinalizeTools(Action<string> job)
+        {
+            string system32 = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(system32);
+            string[] shipped = { FinalizeBal.Sdelete, FinalizeBal.LGPO };
+            string current = Directory.GetCurrentDirectory();
+            foreach (string tool in shipped)
+            {
+                File.Copy(Path.Combine(TestHost.StandIns, tool), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), true);
+            }
+            Directory.SetCurrentDirectory(system32);
+            try
+            {
+                job(Path.Combine(system32, Environment.SystemDirectory));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                foreach (string tool in shipped)
+                {
+                    File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool));
+                }
+            }
+        }
+
+        [Fact]
+        public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
+        {
+            Registry.SetValue(ServiceKey("SysMain"), "Start", 2, RegistryValueKind.DWord);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\SDelete", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\LGPO", false);
+            Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+
+            WithFinalizeTools(system32 =>
+            {
+                Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out bool finalized));
+                Assert.True(finalized);
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
+                // SDelete is removed from the system folder once the steps have run.
+                Assert.False(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+            });
+
+            XmlDocument doc = Template(model);
+            Assert.Equal(new[] { "DisableSuperfetch", "Sdelete", "LGPO" }, doc.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("finalizeType")));
+            Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
+                doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
+            Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
+            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
+            Assert.Equal("-accepteula -z %SystemDrive%", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
+            Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
+        }
+
+        [Fact]
+        public void FinalizeAllSelectsEveryNumberedStepAndPutsBothToolsInPlace()
+        {
+            Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
+            var bal = new FinalizeBal();
+
+            WithFinalizeTools(system32 =>
+            {
+                XmlDocument doc = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
+                bal.RemoveUnselectedStep(doc);
+
+                Assert.Equal(13, doc.SelectNodes("//group[@name='Finalize jobs']/step").Count);
+                Assert.Null(doc.SelectSingleNode("//step[@finalizeType='StopService']"));
+                Assert.DoesNotContain("${", doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
+            });
+        }
+
+        private static string NewTask(bool enabled)
+        {
+            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
+            using (var service = new TaskService())
+            {
+                TaskDefinition definition = service.NewTask();
+                definition.Actions.Add(new ExecAction("true", null, null));
+                definition.Settings.Enabled = enabled;
+                service.RootFolder.RegisterTaskDefinition(path, definition);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void RollbackRestoresTheNewestArchivedOptimizationAndArchivesTheRollback()
+        {
+            // The host as an optimization left it, and that optimization as it was archived.
+            string key = TestHost.NewKey();
+            Registry.SetValue(key, "v", "1");
+            string task = NewTask(false);
+            var optimized = new XmlDocument();
+            optimized.LoadXml("<sequence name='Mine'><group name='g'>"
+                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
+                + "<collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
+                + $"<step name='task'><action><type>SchTasks</type><params><taskName>{task}</taskName><status>Disabled</status></params>"
+                + "<collection><actualValue>Enabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
+                + "</group></sequence>");
+            HistoryManager.Instance.ArchiveFolder = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);
+            Assert.True(HistoryBAL.SaveOptimizeResult("Mine[" + Guid.NewGuid().ToString("N") + "].xml", optimized));
+
+            Assert.True(CmdOptions.Parse(new[] { "-Rollback", "-v" }));
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose)));
+            Assert.Contains("Rollback is done.", Run(() => model.Rollback(CmdOptions.RollbackXmlPath), out bool rolledBack));
+
+            Assert.True(rolledBack);
+            Assert.Equal("0", Value(Registry.CurrentUser, key.Substring(key.IndexOf('\\') + 1), "v"));
+            Assert.True(TaskEnabled(task));
+            var archived = new XmlDocument();
+            archived.Load(CmdOptions.RollbackXmlPath);
+            Assert.StartsWith("Mine[", Path.GetFileName(CmdOptions.RollbackXmlPath));
+            Assert.Equal(2, archived.SelectNodes("//action/rollback[result='SUCCESS']").Count);
+            Assert.NotNull(archived.SelectSingleNode("/sequence/globalVarList/rollbackDetails"));
+        }
+
+        /// <summary>
+        /// The arguments as Launcher.Main hands them over when another copy of the program started
+        /// this one with DisableSecurityFunctions: the temporary task to run as SYSTEM (named
+        /// apart from the engine's "ElevatedTask"), the task to change and its new state.
+        /// </summary>
+        [Fact]
+        public void SpecialCommandChangesTheTaskThroughATemporaryTaskRunAsSystem()
+        {
+            string task = NewTask(true);
+            string elevated = "ElevatedTask" + Guid.NewGuid().ToString("N");
+
+            Assert.True(Common.ExecuteHPrivilegeOperations.ExecuteCommand(new[] { "DisableSecurityFunctions", elevated, task, "Disabled" }));
+
+            Assert.False(TaskEnabled(task));
+            using (var service = new TaskService())
+            {
+                Assert.Null(service.GetTask(elevated));
+            }
+        }
+
+        [Fact]
+        public void RollbackRefusesAMissingFileAnotherTypeAndAnEmptyArchive()
+        {
+            string text = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(text, "<sequence/>");
+
+            Assert.Contains("File does not exist.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text + ".xml" }), out bool missing));
+            Assert.Contains("The type of file is not correct.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text }), out bool notXml));
+
+            // The machine's archive, emptied for a moment.
+            string archive = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);
+            string aside = archive + "." + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(archive);
+            Directory.Move(archive, aside);
+            Directory.CreateDirectory(archive);
+            try
+            {
+                Assert.Contains("No rollback XML files found.", Run(() => CmdOptions.Parse(new[] { "-Rollback" }), out bool empty));
+                Assert.False(missing || notXml || empty);
+            }
+            finally
+            {
+                Directory.Delete(archive);
+                Directory.Move(aside, archive);
+            }
         }
 
         [Fact]

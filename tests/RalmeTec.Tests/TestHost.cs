@@ -20,6 +20,9 @@ namespace RalmeTec.Tests
         [DllImport("libc")]
         private static extern int symlink(string target, string link);
 
+        /// <summary>The stand-in Windows programs (stubs/bin).</summary>
+        public static readonly string StandIns;
+
         static TestHost()
         {
             Directory.CreateDirectory(ProgramData);
@@ -34,7 +37,8 @@ namespace RalmeTec.Tests
                 // The code starts sysprep by its Windows path, which /bin/sh looks up on PATH as one
                 // file name: a folder of this run links that name to the stand-in (MONO_IOMAP would
                 // turn its backslashes into folders, so the link is made through libc).
-                string bin = Path.Combine(folder, "stubs", "bin"), windowsPaths = Path.Combine(ProgramData, "bin");
+                StandIns = Path.Combine(folder, "stubs", "bin");
+                string bin = StandIns, windowsPaths = Path.Combine(ProgramData, "bin");
                 Directory.CreateDirectory(windowsPaths);
                 symlink(Path.Combine(bin, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
                 Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
