@@ -28,5 +28,35 @@ namespace RalmeTec.Properties {
                 this["template_repos"] = value;
             }
         }
+
+        /// <summary>
+        ///   The public template repository used when config.txt names none.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://templates.example/repository/")]
+        public string public_template_repository {
+            get {
+                return ((string)(this["public_template_repository"]));
+            }
+            set {
+                this["public_template_repository"] = value;
+            }
+        }
+        
+        /// <summary>
+        ///   The address whose text names the latest version of the program.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://templates.example/version")]
+        public string version_url {
+            get {
+                return ((string)(this["version_url"]));
+            }
+            set {
+                this["version_url"] = value;
+            }
+        }
     }
 }
