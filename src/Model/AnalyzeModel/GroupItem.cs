@@ -29,6 +29,10 @@ namespace RalmeTec.Model.AnalyzeModel
         [XmlIgnore]
         public bool ExpandedInResult { get; set; }
 
+        /// <summary>The subgroups, then the steps: the rows below this group in the result tree.</summary>
+        [XmlIgnore]
+        public IEnumerable<object> Children => SubGroups.Cast<object>().Concat(Steps);
+
         /// <summary>
         /// Drops the steps that only load or unload a registry hive for editing, in the whole
         /// tree: the analysis gives them no row.
