@@ -13,7 +13,7 @@ namespace RalmeTec.View.Configuration
     using System.Windows.Data;
     using System.Windows.Input;
     using System.Xml;
-    using static OSOT.Common;
+    using OSOT.Common;
 
     public partial class History : Page
     {
@@ -48,10 +48,11 @@ namespace RalmeTec.View.Configuration
                     Description = record.Description
                 };
                 // Strips the folder and extension, then cuts at the last '['. For example,
-                // "Base[yyyy_MM_dd_HH_mm_ss]" becomes "Base". A name without '[' makes Substring
-                // throw ArgumentOutOfRangeException.
+                // "Base[yyyy_MM_dd_HH_mm_ss]" becomes "Base". A name without '[' (a rollback the
+                // command line archived under its file's name) is shown whole.
                 string templatename = Path.GetFileNameWithoutExtension(record.TemplateName.Substring(record.TemplateName.LastIndexOf('\\') + 1));
-                hist.TemplateName = templatename.Substring(0, templatename.LastIndexOf('['));
+                hist.TemplateName = templatename.Contains("[") ? templatename.Substring(0, templatename.LastIndexOf('[')) : templatename;
+                hist.ArchiveName = templatename;
                 hist.IsRollbackEnabled = record.IsTemplateRollback;
                 historylist.Add(hist);
             }
@@ -81,13 +82,9 @@ namespace RalmeTec.View.Configuration
         private void chkHistory_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
             btnRollback.IsEnabled = true;
-            _templatename = ((HistoryModel)((FrameworkElement)sender).DataContext).TemplateName;
-            string date = ((HistoryModel)((FrameworkElement)sender).DataContext).Date;
-            string time = ((HistoryModel)((FrameworkElement)sender).DataContext).Time;
-            // Rebuilds the archive file name from the row. MM/dd/yyyy and HH:mm:ss become
-            // [yyyy_MM_dd_HH_mm_ss], so this must mirror the formats used in FillHistoryDetails.
-            _templatename = _templatename + "[" + date.Split('/')[2] + "_" + date.Split('/')[0] + "_" + date.Split('/')[1]
-                            + "_" + time.Split(':')[0] + "_" + time.Split(':')[1] + "_" + time.Split(':')[2] + "]";
+            // The archive file the row was read from, without its folder and extension: the row's
+            // date and time are those of the run, which may differ from the file name's stamp.
+            _templatename = ((HistoryModel)((FrameworkElement)sender).DataContext).ArchiveName;
             _strTemplatePath = Environment.CurrentDirectory;
             _strTemplatePath = HistoryManager.Instance.ArchiveFolder + @"\" + this._templatename + ".xml";
             // A missing archive only warns and reloads the list. The button stays enabled and the
@@ -182,7 +179,7 @@ namespace RalmeTec.View.Configuration
                 switch (o.Type.ToLower())
                 {
                     case "optimization":
-                        if (!o._isRollbackEnabled)
+                        if (!o.IsRollbackEnabled)
                             return DefaultTemplate;
                         else
                             return AlternateTemplate;
