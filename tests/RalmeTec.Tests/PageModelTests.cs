@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using RalmeTec.BAL;
+using RalmeTec.Model;
+using RalmeTec.ViewModel.GeneralizeModel;
+using Xunit;
+
+namespace RalmeTec.Tests
+{
+    /// <summary>
+    /// What the Generalize and Finalize pages check before they run: the user name and password
+    /// typed for the answer file, the finalize options ticked and the tools they need.
+    /// </summary>
+    [Collection("Command line")]
+    public class PageModelTests
+    {
+        public PageModelTests()
+        {
+            TestHost.Init();
+        }
+
+        [Theory]
+        [InlineData("Administrator", true)]
+        [InlineData("first last", true)]
+        [InlineData("", false)]
+        [InlineData("abcdefghijklmnopqrstu", false)]
+        [InlineData("domain\\user", false)]
+        [InlineData("user@host", false)]
+        [InlineData(". .", false)]
+        public void UserNameFollowsWindowsRules(string userName, bool legal)
+        {
+            Assert.Equal(legal, GeneralizeHelper.IsLegalUsername(userName));
+        }
+
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("P@ss word;1", true)]
+        [InlineData("tab\there", false)]
+        [InlineData(null, false)]
+        public void PasswordFollowsWindowsRules(string password, bool legal)
+        {
+            Assert.Equal(legal, GeneralizeHelper.IsLegalPassword(password));
+        }
+
+        [Fact]
+        public void PasswordOfMoreThan127CharactersIsRefused()
+        {
+            Assert.True(GeneralizeHelper.IsLegalPassword(new string('x', 127)));
+            Assert.False(GeneralizeHelper.IsLegalPassword(new string('x', 128)));
+        }
+
+        [Fact]
+        public void FinalizeNeedsAnOptionOtherThanStoppingWindowsUpdate()
+        {
+            var bal = new FinalizeBal();
+            var model = new FinalizeModel();
+            Assert.True(bal.NoOptionSelected(model));
+
+            model.StopService = true;
+            Assert.True(bal.NoOptionSelected(model));
+
+            model.Sdelete = true;
+            Assert.False(bal.NoOptionSelected(model));
+        }
+
+        [Fact]
+        public void ToolOptionsAreOfferedOnlyWithTheToolNextToTheProgram()
+        {
+            var bal = new FinalizeBal();
+            string placed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FinalizeBal.LGPO);
+            File.Delete(placed);
+            Assert.False(bal.CheckFileInCurrentDirOrSystem32(FinalizeBal.LGPO));
+
+            File.Copy(Path.Combine(TestHost.StandIns, FinalizeBal.LGPO), placed);
+            try
+            {
+                Assert.True(bal.CheckFileInCurrentDirOrSystem32(FinalizeBal.LGPO));
+            }
+            finally
+            {
+                File.Delete(placed);
+            }
+        }
+    }
+}
