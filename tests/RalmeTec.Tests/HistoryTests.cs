@@ -49,6 +49,23 @@ namespace RalmeTec.Tests
             Assert.False(history[1].IsTemplateRollback);
         }
 
+        /// <summary>
+        /// The History page rolls back the file a row names: the row keeps the archived file's
+        /// name, whose stamp is not the run's recorded date and time.
+        /// </summary>
+        [Fact]
+        public void HistoryRowNamesTheArchivedFileWhateverTheRunsTime()
+        {
+            string folder = NewArchive();
+            Assert.True(HistoryBAL.SaveOptimizeResult("Win11[2020_01_02_03_04_05].xml", Result("run")));
+
+            var row = HistoryManager.Instance.GetHistoryDetails().Single();
+
+            Assert.NotEqual(new DateTime(2020, 1, 2, 3, 4, 5), row.TimeStamp);
+            Assert.Equal("Win11[2020_01_02_03_04_05]", Path.GetFileNameWithoutExtension(row.TemplateName));
+            Assert.True(File.Exists(row.TemplateName));
+        }
+
         [Fact]
         public void DocumentWithoutSequenceIsNotArchived()
         {
