@@ -20,13 +20,10 @@ namespace RalmeTec.DAL
         /// <returns></returns>
         public ObservableCollection<AnalyzeModel.GroupItem> GetOptimizationCollection(XmlDocument templateXmlDoc)
         {
-            // Only the first /sequence/group is turned into a model; the result holds zero or one
-            // items.
-            XmlNode groupNode = templateXmlDoc.SelectSingleNode("/sequence/group");
-
+            // Each top-level /sequence/group is turned into a model, in template order.
             ObservableCollection<AnalyzeModel.GroupItem> groupItems = new ObservableCollection<AnalyzeModel.GroupItem>();
 
-            if (groupNode != null)
+            foreach (XmlNode groupNode in templateXmlDoc.SelectNodes("/sequence/group"))
             {
                 AnalyzeModel.GroupItem groupItem = DeserializeToObject<AnalyzeModel.GroupItem>(groupNode.OuterXml);
                 AnalyzeModel.GroupItem.ExcludeStepByStepType(groupItem);
