@@ -29,6 +29,10 @@ namespace RalmeTec.Model.AnalyzeModel
         [XmlIgnore]
         public bool ExpandedInResult { get; set; }
 
+        /// <summary>The subgroups, then the steps: the rows below this group in a tree.</summary>
+        [XmlIgnore]
+        public IEnumerable<object> Children => SubGroups.Cast<object>().Concat(Steps);
+
         /// <summary>
         /// Drops the steps that only load or unload a registry hive for editing, in the whole
         /// tree: the analysis gives them no row.
@@ -44,6 +48,18 @@ namespace RalmeTec.Model.AnalyzeModel
             group.SubGroups.ForEach(InitGroupSelection);
             var states = group.Steps.Select(step => (bool?)step.IsChecked).Concat(group.SubGroups.Select(sub => sub.IsChecked)).Distinct().ToList();
             group.IsChecked = states.Count == 1 ? states[0] : (bool?)null;
+        }
+
+        /// <summary>
+        /// Adds the group and every group below it to groups, and their steps to steps, keyed by
+        /// group name and step name joined, as the analysis rows and the optimization results
+        /// name a step.
+        /// </summary>
+        public static void Flatten(GroupItem group, List<GroupItem> groups, Dictionary<string, StepItem> steps)
+        {
+            groups.Add(group);
+            group.Steps.ForEach(step => steps[group.Name + step.Name] = step);
+            group.SubGroups.ForEach(sub => Flatten(sub, groups, steps));
         }
     }
 }

@@ -39,5 +39,9 @@ namespace RalmeTec.Model.AnalyzeModel
 
         [XmlIgnore]
         public bool IsVisibleInResult { get; set; }
+
+        /// <summary>The analysis row of this step, once the template is analysed.</summary>
+        [XmlIgnore]
+        public AnalyzeCollectionModel Analysis { get; set; }
     }
 }
