@@ -290,7 +290,7 @@ namespace RalmeTec.CLI
                 // the Count access throws, and the catch reports it as an unsupported format.
                 if (_optRec.TemplateItemList.Count == 0)
                 {
-                    _optRec = View.Configuration.Configuration.ConvertSelectionRecord(content);
+                    _optRec = OptimizationRecord.ConvertSelectionRecord(content);
                 }
             }
             catch (Exception ex)

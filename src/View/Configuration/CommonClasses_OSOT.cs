@@ -8,6 +8,7 @@ namespace RalmeTec.View.Configuration
     using System.Collections.Generic;
     using System.Linq;
     using System.Security.Cryptography;
+    using Newtonsoft.Json;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
@@ -55,6 +56,28 @@ namespace RalmeTec.View.Configuration
             this.TemplateName = string.Empty;
             this.TemplateItemList = new List<TemplateItem>();
             this.SupportedOsList = new List<OSInfo>();
+        }
+
+        /// <summary>
+        /// Reads a saved selection record in either form: an OptimizationRecord as it is exported,
+        /// or an EditedOptimizationRecord, whose items are keyed and hold their selection as text.
+        /// </summary>
+        public static OptimizationRecord ConvertSelectionRecord(string json)
+        {
+            var record = JsonConvert.DeserializeObject<OptimizationRecord>(json);
+            if (record.TemplateItemList.Count > 0)
+            {
+                return record;
+            }
+            var edited = JsonConvert.DeserializeObject<EditedOptimizationRecord>(json);
+            return new OptimizationRecord
+            {
+                TemplateName = edited.TemplateName,
+                CommonOptions = edited.CommonOptions,
+                SupportedOsList = edited.SupportedOsList,
+                TemplateItemList = edited.EditedItemDic.Values
+                    .Select(item => new TemplateItem(item.Entity, item.Step, bool.Parse(item.IsSelected))).ToList()
+            };
         }
     }
     
