@@ -546,6 +546,12 @@ namespace RalmeTec
             {
                 if (isSuccessful)
                 {
+                    // "restoreOptimizeAfterReboot" (the reboot's RunOnce entry) resumes in the GUI.
+                    if (CmdOptions.LaunchGui)
+                    {
+                        LaunchGui();
+                        return;
+                    }
                     // Embedded assemblies have to be registered before any console model touches
                     // SQLite, JSON or the task scheduler.
                     LoadDlls(true);

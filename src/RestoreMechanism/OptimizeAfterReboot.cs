@@ -205,8 +205,8 @@ namespace RalmeTec.RestoreMechanism
                     }
                 }
 
-                // Get assembly path of the executable
-                string entryAssemblyFilePath = Assembly.GetEntryAssembly()?.Location;
+                // Get assembly path of the executable, quoted: it may hold spaces
+                string entryAssemblyFilePath = "\"" + Assembly.GetEntryAssembly()?.Location + "\"";
 
                 // Append restore parameter
                 entryAssemblyFilePath += " restoreoptimizeafterreboot";
