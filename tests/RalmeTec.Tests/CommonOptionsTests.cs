@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using OSOT.Common;
@@ -25,13 +26,9 @@ namespace RalmeTec.Tests
         }
 
         /// <summary>Runs -optimize on the template with the options; returns the selection it recorded.</summary>
-        private static OptimizationRecord Optimize(string options, string applyFile = null)
+        private static OptimizationRecord Optimize(string options)
         {
             var args = new[] { "-optimize", "-t", Windows11 }.Concat(options.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
-            if (applyFile != null)
-            {
-                args = args.Concat(new[] { "-ApplyOptimization", applyFile });
-            }
             ConsoleModel model = CliTests.OptimizeModel(out LoaderHelper loaderHelper, args.ToArray());
             CliTests.Run(() => model.AnalysisAndOptimize(), out _);
             return loaderHelper.GetOptimizationRecord();
@@ -78,38 +75,49 @@ namespace RalmeTec.Tests
             Assert.Equal("17 34 51", Value(@"Control Panel\Colors", "Background"));
         }
 
+        // A second run that finds an interrupted run's record, and -ApplyOptimization, read the
+        // record with ConsoleModel.ValidateImportedSelection, which names the Analyze page (a WPF
+        // type Mono cannot load): those branches of AnalysisAndOptimize are checked by reading,
+        // and the tests below run what they do after reading the record.
+
         [Fact]
-        public void ASecondRunAppliesTheOptionsChangedSinceTheInterruptedOne()
+        public void OptionsChangedSinceTheRecordedRunAreCommandsOfTheirOwn()
         {
+            const string policy = @"Software\Policies\Microsoft\Windows\Explorer";
             OptimizationRecord first = Optimize("-Notification Disable");
-            // A run stopped by a reboot keeps its selection record.
-            File.WriteAllText(CAction.OptimizedTemplateDataFilePath, JsonConvert.SerializeObject(first));
+            Assert.Equal(1, Value(policy, "DisableNotificationCenter"));
+            var recorded = JsonConvert.DeserializeObject<OptimizationRecord>(JsonConvert.SerializeObject(first));
+            Assert.True(CliTests.Parse("-optimize", "-Notification", "Enable", "-VisualEffect", "Quality"));
+            var bal = new BAL.CommonOptionsBal();
 
-            Optimize("-Notification Enable");
+            var names = bal.GenerateCommonOptionTemplate(CmdOptions.CommonOptions, recorded.CommonOptions);
+            foreach (var command in bal.ComposeCommonOptionsCommand(names, CmdOptions.CommonOptions))
+            {
+                new StepLoop(command).Optimize(false, out _, out _);
+            }
 
-            // The Notification.Enable command ran before the template was analysed again.
-            string result = Directory.GetFiles(HistoryManager.Instance.ArchiveFolder).OrderBy(File.GetLastWriteTime).Last();
-            var doc = new System.Xml.XmlDocument();
-            doc.Load(result);
-            Assert.Equal("0", doc.SelectSingleNode("//step[@name='Disable notification center']/action/collection/actualValue").InnerText);
-            Assert.False(File.Exists(CAction.OptimizedTemplateDataFilePath));
+            Assert.Equal(new[] { "VisualEffect.BestQuality", "Notification.Enable" }, names);
+            Assert.Equal(0, Value(policy, "DisableNotificationCenter"));
+            Assert.Equal(1, Value(@"Software\Microsoft\Windows\CurrentVersion\Explorer\VisualEffects", "VisualFXSetting"));
         }
 
         [Fact]
-        public void ApplyOptimizationUsesTheRecordsOptionsThenItsItems()
+        public void ARecordsItemsSelectTheTemplatesSteps()
         {
             // The other record form: items keyed, their selection as text.
-            var record = new EditedOptimizationRecord { CommonOptions = new ViewModel.AnalyzeViewModel.CommonOptionsModel() };
-            record.CommonOptions.Security.Antivirus = true;
-            record.EditedItemDic["1"] = new ItemIdentity("Visual Effects", "Disable menu show delay", "false");
-            string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, JsonConvert.SerializeObject(record));
+            var edited = new EditedOptimizationRecord();
+            edited.EditedItemDic["1"] = new ItemIdentity("Visual Effects", "Disable menu show delay", "false");
+            edited.EditedItemDic["2"] = new ItemIdentity("Security", "Disable antivirus", "true");
+            OptimizationRecord record = OptimizationRecord.ConvertSelectionRecord(JsonConvert.SerializeObject(edited));
+            ConsoleModel model = CliTests.OptimizeModel(out _, "-optimize", "-t", Windows11);
 
-            string[] steps = Selected(Optimize("", file));
+            typeof(ConsoleModel).GetMethod("UpdateTemplateByOptimizationRecord", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(model, new object[] { record.TemplateItemList });
 
-            Assert.Contains("Disable antivirus", steps);
-            Assert.DoesNotContain("Disable menu show delay", steps);
-            Assert.Contains("Disable window animations", steps);
+            var doc = CliTests.Template(model);
+            Assert.Equal("false", doc.SelectSingleNode("//step[@name='Disable menu show delay']/@defaultSelected").Value);
+            Assert.Equal("true", doc.SelectSingleNode("//step[@name='Disable antivirus']/@defaultSelected").Value);
+            Assert.Equal("true", doc.SelectSingleNode("//step[@name='Disable window animations']/@defaultSelected").Value);
         }
 
         [Fact]
