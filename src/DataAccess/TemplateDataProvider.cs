@@ -1,5 +1,4 @@
 using RalmeTec.Model.Common;
-using RalmeTec.Model.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Windows;
