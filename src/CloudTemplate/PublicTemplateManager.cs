@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using RalmeTec.LocalTemplate;
 using OSOT.Common;
-using WebServices;
 using RalmeTec.Common;
 using RalmeTec.Model;
 using OSOT;
