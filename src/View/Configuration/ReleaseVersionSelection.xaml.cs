@@ -1,7 +1,6 @@
 using RalmeTec.BAL;
 using RalmeTec.Common;
 using RalmeTec.Model;
-using RalmeTec.ViewModel.CommonOptionsModel;
 using System;
 using System.Collections.Generic;
 using System.Windows;
