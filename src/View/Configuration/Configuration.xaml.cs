@@ -9,6 +9,12 @@ namespace RalmeTec.View.Configuration
     public partial class Configuration
     {
         /// <summary>
+        /// Set by Template Management when a template was added, saved, imported or deleted, so
+        /// the template list is read again.
+        /// </summary>
+        public static bool FlagNewTemplateAdd { get; set; }
+
+        /// <summary>
         /// Reads a selection record saved in the other form, an EditedOptimizationRecord whose
         /// items are keyed and hold their selection as text, as an OptimizationRecord.
         /// </summary>

@@ -3,6 +3,7 @@ namespace RalmeTec.View.Configuration
     
     using RalmeTec.Properties;
     using RalmeTec.ViewModel;
+    using MyTemplateViewModel = RalmeTec.ViewModel.MyTemplateViewModel;
     using System.Windows;
     using System.Windows.Input;
 

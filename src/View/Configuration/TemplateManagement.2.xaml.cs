@@ -9,9 +9,10 @@ namespace RalmeTec.View.Configuration
     using System.Windows.Controls;
     using System.Xml;
     using System.Xml.Linq;
-    using RalmeTec.View.Main;
     using RalmeTec.LocalTemplate;
     using RalmeTec.ViewModel;
+    using TemplateManagementViewModel = RalmeTec.ViewModel.TemplateManagementViewModel;
+    using MyTemplateViewModel = RalmeTec.ViewModel.MyTemplateViewModel;
     using System.Windows.Forms;
     using Microsoft.Win32;
     using RalmeTec.DataAccess;
@@ -179,7 +180,7 @@ namespace RalmeTec.View.Configuration
         /// </summary>
         private void ResetTree(Group groups, List<object> selectedList)
         {
-            foreach (var node in groups.Items)
+            foreach (var node in groups.SubNodes)
             {
                 if (node is Step)
                 {
@@ -187,7 +188,7 @@ namespace RalmeTec.View.Configuration
                     {
                         if (!(o is Step))
                             continue;
-                        // Every item in groups.Items is assumed to be either a Step or a Group,
+                        // Every item in groups.SubNodes is assumed to be either a Step or a Group,
                         // because the else branch casts to Group unconditionally.
                         if ( ((Step)o).Name.Equals(((Step)node).Name))
                         {
@@ -227,7 +228,7 @@ namespace RalmeTec.View.Configuration
         /// </summary>
         private void FlattenPropertiesTree(Group groups)
         {
-            foreach (var node in groups.Items)
+            foreach (var node in groups.SubNodes)
             {
                 if (node is Step)
                 {
@@ -1060,7 +1061,7 @@ namespace RalmeTec.View.Configuration
                 if (stepNode.Attributes["runOnOs"] != null)
                 {
                     this.cmbRunOnOS.Items.Clear();
-                    List<KeyValuePair<string, string>> objOsFilters = objStepXMLBAL.GetOSFilterlist(stepNode.Attributes["runOnOs"].Value.ToString());
+                    Dictionary<string, string> objOsFilters = objStepXMLBAL.GetOSFilterlist(stepNode.Attributes["runOnOs"].Value.ToString());
                     foreach (KeyValuePair<string, string> objOs in objOsFilters)
                     {
                         ComboBoxItem objOSFilterItem = new ComboBoxItem();

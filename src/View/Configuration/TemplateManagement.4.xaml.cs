@@ -1,15 +1,11 @@
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RalmeTec.Model;
 using RalmeTec.Properties;
-using RalmeTec.Service;
 using OSOT.Common;
-using OSOT.Common.Logger;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -13,7 +13,6 @@ using RalmeTec.BAL;
 using RalmeTec.DAL;
 using RalmeTec.ViewModel;
 using RalmeTec.View;
-using RalmeTec.View.Common;
 using ComboBoxOption = RalmeTec.ViewModel.GeneralizeModel.ComboBoxOption;
 
 namespace RalmeTec.View.Configuration

@@ -6,15 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using RalmeTec.DAL;
-using RalmeTec.ViewModel.XmlModel;
 using RalmeTec.Properties;
-using RalmeTec.Resources;
 using RalmeTec.BAL;
 using RalmeTec.ViewModel.GeneralizeModel;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using RalmeTec.Model;
-using RalmeTec.View.Configuration.ActionParamSet;
 using System.Xml.Linq;
 
 namespace RalmeTec.View.Configuration

@@ -14,6 +14,7 @@ using OSOT.Common;
 using System.Xml.Linq;
 using RalmeTec.Model;
 using RalmeTec.ViewModel;
+using TemplateManagementViewModel = RalmeTec.ViewModel.TemplateManagementViewModel;
 using RalmeTec.LocalTemplate;
 using Microsoft.Win32.TaskScheduler;
 using RalmeTec.Common;

@@ -65,6 +65,15 @@ namespace RalmeTec.View.Configuration
         bool flagAddTypeStar;
 
         private int selectedNodeId;
+        /// <summary>
+        /// The last Id given to a group or step of the tree; the next one added takes nodeId + 1.
+        /// </summary>
+        private int nodeId;
+        private TemplateFileViewModel selected;
+        /// <summary>
+        /// The id of the template the public templates tab is to show (set by View).
+        /// </summary>
+        public static string viewId = string.Empty;
         private CommitType commitType;
         public bool bGroupModified;
         public bool bStepModified;
