@@ -479,6 +479,13 @@ namespace RalmeTec.View.Configuration
             // Any condition edit enables the add and clear buttons.
             btnAddStep.IsEnabled = true;
             btnAddStepClear.IsEnabled = true;
+            // On an existing step the edit is marked, so it is written back into the template.
+            if (!flagAddInTemplate)
+            {
+                bStepModified = true;
+                btnReset.IsEnabled = true;
+                ((Step)treeViewTemplate.SelectedItem).IsChanged = true;
+            }
         }
 
         private void SetConditionType(ref Dictionary<string, string> dicConditionParams)

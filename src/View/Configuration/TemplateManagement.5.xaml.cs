@@ -314,7 +314,7 @@ namespace RalmeTec.View.Configuration
                             break;
                         }
                     // DELETEVALUE puts the HKU checkbox in row 4, not row 6 as in ADD, because it
-                    // has no type or data rows. Its checkbox has no focus tracking.
+                    // has no type or data rows.
                     case "DELETEVALUE":
                         {
                             Label lblKeyName = new Label();
@@ -365,6 +365,8 @@ namespace RalmeTec.View.Configuration
                             gridActionParam.Children.Add(cbSkipForHku);
                             cbSkipForHku.Checked += chbSkipForHku_Checked;
                             cbSkipForHku.Unchecked += chbSkipForHku_Unchecked;
+                            cbSkipForHku.GotFocus += chbSkipForHku_GotFocus;
+                            cbSkipForHku.LostFocus += chbSkipForHku_LostFocus;
 
                             TextBox txtKeyName = new TextBox();
                             txtKeyName.Name = "txtKeyName";

@@ -198,6 +198,14 @@ namespace RalmeTec.View.Configuration
                 // is unformatted.
                 var doc = XDocument.Parse(xmlDocAddStep.InnerXml.ToString());
                 txtPreview.Text = doc.ToString();
+                // On an existing step the removal is marked, so it is written back into the
+                // template.
+                if (!flagAddInTemplate)
+                {
+                    bStepModified = true;
+                    btnReset.IsEnabled = true;
+                    ((Step)treeViewTemplate.SelectedItem).IsChanged = true;
+                }
                 ClearActionParam();
             }
             catch (Exception ex)

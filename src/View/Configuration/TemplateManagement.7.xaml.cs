@@ -99,13 +99,12 @@ namespace RalmeTec.View.Configuration
                                                 }
                                             }
                                             // The grid row of the skip-for-HKU CheckBox depends on
-                                            // the command: row 6 for ADD, row 4 for DELETEVALUE,
-                                            // and row 0 for every other command. Row 0 is the
-                                            // messageOnly box, so for LOAD, DELETEKEY and UNLOAD
-                                            // the skipForHku value copies messageOnly. Changing
-                                            // the control layout of any command means updating
-                                            // these row numbers.
-                                            int line = 0;
+                                            // the command: row 6 for ADD and row 4 for DELETEVALUE.
+                                            // LOAD, DELETEKEY and UNLOAD have no such box, so no
+                                            // skipForHku is written for them. Changing the control
+                                            // layout of any command means updating these row
+                                            // numbers.
+                                            int line = -1;
 
                                             if (kle.Equals("ADD"))
                                             {
@@ -120,7 +119,7 @@ namespace RalmeTec.View.Configuration
                                        .Cast<UIElement>()
                                        .OfType<CheckBox>()
                                        .Where(c => Grid.GetRow(c) == line)
-                                       .First();
+                                       .FirstOrDefault();
 
                                             if (skip != null)
                                             {

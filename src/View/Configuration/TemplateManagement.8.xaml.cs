@@ -150,9 +150,9 @@ namespace RalmeTec.View.Configuration
                                             comboBox2.SelectedIndex = 0;
                                         System.Xml.XmlNode xmlNode6 = nextSibling1.SelectSingleNode("./data");
                                         System.Windows.Controls.TextBox textBox3 = System.Linq.Enumerable.First<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Where<System.Windows.Controls.TextBox>(System.Linq.Enumerable.OfType<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.gridActionParam.Children)), (System.Func<System.Windows.Controls.TextBox, bool>)(c => System.Windows.Controls.Grid.GetRow((System.Windows.UIElement)c) == 5)));
-                                        // skipForHku is shown only for ADD commands, in the row 6
-                                        // check box. The other registry commands leave that check
-                                        // box as it was.
+                                        // skipForHku is shown for ADD in the row 6 check box and
+                                        // for DELETEVALUE in row 4. The other registry commands
+                                        // have no such box.
                                         System.Linq.Enumerable.First<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.Where<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.OfType<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.gridActionParam.Children)), (System.Func<System.Windows.Controls.CheckBox, bool>)(c => System.Windows.Controls.Grid.GetRow((System.Windows.UIElement)c) == 6))).IsChecked = new bool?(flag2);
                                         // data fills row 5. A missing data element clears the box,
                                         // so ADD steps never carry over data from an earlier step.
@@ -186,6 +186,7 @@ namespace RalmeTec.View.Configuration
                                         break;
                                     case "DELETEVALUE":
                                         comboBox1.SelectedIndex = 2;
+                                        System.Linq.Enumerable.First<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.Where<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.OfType<System.Windows.Controls.CheckBox>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.gridActionParam.Children)), (System.Func<System.Windows.Controls.CheckBox, bool>)(c => System.Windows.Controls.Grid.GetRow((System.Windows.UIElement)c) == 4))).IsChecked = new bool?(flag2);
                                         System.Xml.XmlNode nextSibling2 = xmlNode2.NextSibling;
                                         System.Xml.XmlNode xmlNode8 = nextSibling2.SelectSingleNode("./keyName");
                                         System.Windows.Controls.TextBox textBox5 = System.Linq.Enumerable.First<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Where<System.Windows.Controls.TextBox>(System.Linq.Enumerable.OfType<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.gridActionParam.Children)), (System.Func<System.Windows.Controls.TextBox, bool>)(c => System.Windows.Controls.Grid.GetRow((System.Windows.UIElement)c) == 2)));

@@ -220,6 +220,14 @@ namespace RalmeTec.View.Configuration
                         return;
 
                     SetStep();
+                    if (!flagAddInTemplate)
+                    {
+                        Step step = (Step)this.treeViewTemplate.SelectedItem;
+                        step.IsChanged = true;
+
+                        bStepModified = true;
+                        btnReset.IsEnabled = true;
+                    }
                 }
             }
             catch (Exception error)
