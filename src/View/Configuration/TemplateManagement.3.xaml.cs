@@ -116,7 +116,7 @@ namespace RalmeTec.View.Configuration
                         {
                             System.Windows.Controls.ContextMenu txtImageMenu2 = image2.ContextMenu;
                             System.Windows.Controls.ContextMenu txtMenu2 = textBlock2.ContextMenu;
-                            if (txtImageMenu2 != null && textBlock2 != null)
+                            if (txtImageMenu2 != null && txtMenu2 != null)
                             {
                                 // This uses the same template-type rule as for groups: a key file
                                 // is needed for Renvivan templates, and MyTemplates are always
@@ -451,11 +451,11 @@ namespace RalmeTec.View.Configuration
                             ((System.Windows.Controls.TextBox)children).Text = "";
                         }
                     }
-                    // The required-field star added for some add types sits in row 3 under the
+                    // The required-field star added for some add types sits in row 4 under the
                     // name lblStarFlag. Only that label is removed, and the flag records that it
                     // is gone.
                     System.Collections.Generic.IEnumerable<System.Windows.Controls.Label> labels =
-                        gridActionParam.Children.Cast<System.Windows.UIElement>().OfType<System.Windows.Controls.Label>().Where(c => System.Windows.Controls.Grid.GetRow(c) == 3);
+                        gridActionParam.Children.Cast<System.Windows.UIElement>().OfType<System.Windows.Controls.Label>().Where(c => System.Windows.Controls.Grid.GetRow(c) == 4);
                     System.Windows.Controls.Label label = null;
                     foreach (System.Windows.Controls.Label item2 in labels)
                     {

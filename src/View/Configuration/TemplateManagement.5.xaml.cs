@@ -483,7 +483,7 @@ namespace RalmeTec.View.Configuration
 
                     if (!txtaddStepName.Text.Equals(""))
                     {
-                        // When the value is emptied, any label named lblStarFlag in row 3 is
+                        // When the value is emptied, any label named lblStarFlag in row 4 is
                         // removed and flagAddTypeStar is reset. The parameters are then stored as
                         // for any other edit.
                         if (that.Text.Equals(""))
@@ -491,7 +491,7 @@ namespace RalmeTec.View.Configuration
                             IEnumerable<Label> lblFlags = gridActionParam.Children
                                                                     .Cast<UIElement>()
                                                                     .OfType<Label>()
-                                                                    .Where(c => Grid.GetRow(c) == 3);
+                                                                    .Where(c => Grid.GetRow(c) == 4);
 
                             Label lblFlag = null;
 

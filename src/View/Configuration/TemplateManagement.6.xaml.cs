@@ -326,12 +326,12 @@ namespace RalmeTec.View.Configuration
 
                         if (xmlDocuSelectNode.Attributes["category"] != null)
                         {
-                            ComboBoxItem cmbbox = null;
+                            ComboBoxOption cmbbox = null;
                             object sltNodeComboBoxItem = cmbAddStepType.SelectedItem;
                             if (sltNodeComboBoxItem != null)
                             {
-                                cmbbox = (ComboBoxItem)sltNodeComboBoxItem;
-                                xmlDocuSelectNode.Attributes["category"].Value = cmbbox.Content.ToString();
+                                cmbbox = (ComboBoxOption)sltNodeComboBoxItem;
+                                xmlDocuSelectNode.Attributes["category"].Value = cmbbox.FieldValue;
                             }
                         }
 
