@@ -181,7 +181,8 @@ namespace RalmeTec.DataAccess
             templateDirectory.Type = TemplateType.Renvivan;
             templateDirectory.Name = "Renvivan Templates (Read Only)";
             List<TemplateFile> templateFileList = new List<TemplateFile>();
-            List<string> embeddedTemplateNames = LoadEmbeddedTemplateNames();
+            // A copy: the names a template file replaces are removed from it, not from the cache.
+            List<string> embeddedTemplateNames = new List<string>(GetEmbeddedTemplateNames());
 
             DirectoryInfo directoryInfo = new DirectoryInfo(LocalTemplateManager.GetRenvivanTemplatePath());
             // File reads are done under the shared file lock used by LocalTemplateManager.
