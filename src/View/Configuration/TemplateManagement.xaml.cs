@@ -66,7 +66,8 @@ namespace RalmeTec.View.Configuration
 
         private int selectedNodeId;
         /// <summary>
-        /// The last Id given to a group or step of the tree; the next one added takes nodeId + 1.
+        /// Counts the Ids given to the tree's groups and steps, which are also written into the
+        /// template xml as their Id attributes.
         /// </summary>
         private int nodeId;
         private TemplateFileViewModel selected;

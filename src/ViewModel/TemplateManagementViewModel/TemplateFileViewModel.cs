@@ -35,7 +35,8 @@ namespace RalmeTec.ViewModel.TemplateManagementViewModel
 
         public override int GetHashCode()
         {
-            return TemplateFile == null ? 0 : TemplateFile.GetHashCode();
+            // The path, not the name, so a renamed template keeps its hash.
+            return TemplateFile?.Path == null ? 0 : TemplateFile.Path.GetHashCode();
         }
 
         private void OnPropertyChanged(string propertyName)
