@@ -13,6 +13,7 @@ using RalmeTec.Common;
 using RalmeTec.LocalTemplate;
 using RalmeTec.RestoreMechanism;
 using RalmeTec.View.Configuration;
+using WebServices;
 using OSOT.Common;
 using Control = System.Windows.Controls.Control;
 using DialogResult = System.Windows.Forms.DialogResult;
@@ -46,6 +47,8 @@ namespace RalmeTec
             // folder.
             InitRepository();
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // Created here, before Window_Loaded starts a restore that replays into it.
+            frameConfiguration.Content = new Configuration();
             //check for target machine version
             if (CommonHelper.GetCurrentBuildNumber() >= 10240)
             {
@@ -61,6 +64,7 @@ namespace RalmeTec
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             _templateManagement = new TemplateManagement();
+            frameTemplateManagement.Content = _templateManagement;
             if (CmdOptions.RestoreOptimizeAfterReboot)
             {
                 // The restore starts at background priority, so the window can finish loading and
@@ -70,6 +74,10 @@ namespace RalmeTec
 
             versionLable.Text = GetVersionLabel();
             btnNewVersion.Visibility = Visibility.Hidden;
+            var bwVersionCheck = new BackgroundWorker();
+            bwVersionCheck.DoWork += BwVersionCheck_DoWork;
+            bwVersionCheck.RunWorkerCompleted += BwVersionCheck_RunWorkerCompleted;
+            bwVersionCheck.RunWorkerAsync();
         }
 
         private void BwVersionCheck_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -194,6 +202,12 @@ namespace RalmeTec
 
         private void TabControlEvteTo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            // The results page reads the result the Analyze page leaves in the application's
+            // properties, so it is created when the tab is first shown after an optimization.
+            if (tabOptimize.IsSelected && frameoptMaster.Content == null && Application.Current.Properties.Contains("OptimizeResult"))
+            {
+                frameoptMaster.Content = new Optimize();
+            }
         }
 
         private void TMLogo_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)

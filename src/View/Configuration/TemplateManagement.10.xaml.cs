@@ -731,6 +731,39 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
+        /// Publishes the selected template to the public template store on a worker, or updates it
+        /// when this machine holds its author key (commitType).
+        /// </summary>
+        private void btnPublish_Click(object sender, RoutedEventArgs e)
+        {
+            TemplateFile templateFile = SelectedTemplateFileViewModel?.TemplateFile;
+            if (templateFile == null)
+            {
+                return;
+            }
+            LocalTemplateInfo templInfo = templateFile.TemplateInfo;
+            PublishInfo pInfo = new PublishInfo
+            {
+                Info = new OSOT.CloudTemplate.TemplateInfo
+                {
+                    Id = templInfo.Id,
+                    Name = templInfo.Name,
+                    Description = templInfo.Description,
+                    Author = templInfo.Author,
+                    Version = templInfo.Version,
+                    Publisher = PublisherType.Renvivan,
+                    Content = TemplateCollectionManager.LoadTemplate(templateFile.Path).OuterXml
+                },
+                Type = templateFile.ParentNode.Type,
+                Path = templateFile.Path
+            };
+            BackgroundWorker bw = new BackgroundWorker();
+            bw.DoWork += bw_DoWork;
+            bw.RunWorkerCompleted += bw_RunWorkerCompleted;
+            bw.RunWorkerAsync(pInfo);
+        }
+
+        /// <summary>
         /// publish a template.
         /// </summary>
         /// <param name="sender"></param>

@@ -314,7 +314,7 @@ namespace RalmeTec.View.Configuration
                             break;
                         }
                     // DELETEVALUE puts the HKU checkbox in row 4, not row 6 as in ADD, because it
-                    // has no type or data rows. Its checkbox has no focus tracking.
+                    // has no type or data rows.
                     case "DELETEVALUE":
                         {
                             Label lblKeyName = new Label();
@@ -365,6 +365,8 @@ namespace RalmeTec.View.Configuration
                             gridActionParam.Children.Add(cbSkipForHku);
                             cbSkipForHku.Checked += chbSkipForHku_Checked;
                             cbSkipForHku.Unchecked += chbSkipForHku_Unchecked;
+                            cbSkipForHku.GotFocus += chbSkipForHku_GotFocus;
+                            cbSkipForHku.LostFocus += chbSkipForHku_LostFocus;
 
                             TextBox txtKeyName = new TextBox();
                             txtKeyName.Name = "txtKeyName";
@@ -481,7 +483,7 @@ namespace RalmeTec.View.Configuration
 
                     if (!txtaddStepName.Text.Equals(""))
                     {
-                        // When the value is emptied, any label named lblStarFlag in row 3 is
+                        // When the value is emptied, any label named lblStarFlag in row 4 is
                         // removed and flagAddTypeStar is reset. The parameters are then stored as
                         // for any other edit.
                         if (that.Text.Equals(""))
@@ -489,7 +491,7 @@ namespace RalmeTec.View.Configuration
                             IEnumerable<Label> lblFlags = gridActionParam.Children
                                                                     .Cast<UIElement>()
                                                                     .OfType<Label>()
-                                                                    .Where(c => Grid.GetRow(c) == 3);
+                                                                    .Where(c => Grid.GetRow(c) == 4);
 
                             Label lblFlag = null;
 

@@ -13,7 +13,6 @@ using RalmeTec.BAL;
 using RalmeTec.DAL;
 using RalmeTec.ViewModel;
 using RalmeTec.View;
-using RalmeTec.View.Common;
 using ComboBoxOption = RalmeTec.ViewModel.GeneralizeModel.ComboBoxOption;
 
 namespace RalmeTec.View.Configuration
@@ -199,6 +198,14 @@ namespace RalmeTec.View.Configuration
                 // is unformatted.
                 var doc = XDocument.Parse(xmlDocAddStep.InnerXml.ToString());
                 txtPreview.Text = doc.ToString();
+                // On an existing step the removal is marked, so it is written back into the
+                // template.
+                if (!flagAddInTemplate)
+                {
+                    bStepModified = true;
+                    btnReset.IsEnabled = true;
+                    ((Step)treeViewTemplate.SelectedItem).IsChanged = true;
+                }
                 ClearActionParam();
             }
             catch (Exception ex)
@@ -319,12 +326,12 @@ namespace RalmeTec.View.Configuration
 
                         if (xmlDocuSelectNode.Attributes["category"] != null)
                         {
-                            ComboBoxItem cmbbox = null;
+                            ComboBoxOption cmbbox = null;
                             object sltNodeComboBoxItem = cmbAddStepType.SelectedItem;
                             if (sltNodeComboBoxItem != null)
                             {
-                                cmbbox = (ComboBoxItem)sltNodeComboBoxItem;
-                                xmlDocuSelectNode.Attributes["category"].Value = cmbbox.Content.ToString();
+                                cmbbox = (ComboBoxOption)sltNodeComboBoxItem;
+                                xmlDocuSelectNode.Attributes["category"].Value = cmbbox.FieldValue;
                             }
                         }
 

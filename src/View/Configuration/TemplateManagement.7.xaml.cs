@@ -6,15 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using RalmeTec.DAL;
-using RalmeTec.ViewModel.XmlModel;
 using RalmeTec.Properties;
-using RalmeTec.Resources;
 using RalmeTec.BAL;
 using RalmeTec.ViewModel.GeneralizeModel;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using RalmeTec.Model;
-using RalmeTec.View.Configuration.ActionParamSet;
 using System.Xml.Linq;
 
 namespace RalmeTec.View.Configuration
@@ -102,13 +99,12 @@ namespace RalmeTec.View.Configuration
                                                 }
                                             }
                                             // The grid row of the skip-for-HKU CheckBox depends on
-                                            // the command: row 6 for ADD, row 4 for DELETEVALUE,
-                                            // and row 0 for every other command. Row 0 is the
-                                            // messageOnly box, so for LOAD, DELETEKEY and UNLOAD
-                                            // the skipForHku value copies messageOnly. Changing
-                                            // the control layout of any command means updating
-                                            // these row numbers.
-                                            int line = 0;
+                                            // the command: row 6 for ADD and row 4 for DELETEVALUE.
+                                            // LOAD, DELETEKEY and UNLOAD have no such box, so no
+                                            // skipForHku is written for them. Changing the control
+                                            // layout of any command means updating these row
+                                            // numbers.
+                                            int line = -1;
 
                                             if (kle.Equals("ADD"))
                                             {
@@ -123,7 +119,7 @@ namespace RalmeTec.View.Configuration
                                        .Cast<UIElement>()
                                        .OfType<CheckBox>()
                                        .Where(c => Grid.GetRow(c) == line)
-                                       .First();
+                                       .FirstOrDefault();
 
                                             if (skip != null)
                                             {

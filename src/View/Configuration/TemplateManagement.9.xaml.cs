@@ -14,6 +14,7 @@ using OSOT.Common;
 using System.Xml.Linq;
 using RalmeTec.Model;
 using RalmeTec.ViewModel;
+using TemplateManagementViewModel = RalmeTec.ViewModel.TemplateManagementViewModel;
 using RalmeTec.LocalTemplate;
 using Microsoft.Win32.TaskScheduler;
 using RalmeTec.Common;
@@ -219,6 +220,14 @@ namespace RalmeTec.View.Configuration
                         return;
 
                     SetStep();
+                    if (!flagAddInTemplate)
+                    {
+                        Step step = (Step)this.treeViewTemplate.SelectedItem;
+                        step.IsChanged = true;
+
+                        bStepModified = true;
+                        btnReset.IsEnabled = true;
+                    }
                 }
             }
             catch (Exception error)

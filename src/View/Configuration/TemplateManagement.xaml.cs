@@ -65,6 +65,16 @@ namespace RalmeTec.View.Configuration
         bool flagAddTypeStar;
 
         private int selectedNodeId;
+        /// <summary>
+        /// Counts the Ids given to the tree's groups and steps, which are also written into the
+        /// template xml as their Id attributes.
+        /// </summary>
+        private int nodeId;
+        private TemplateFileViewModel selected;
+        /// <summary>
+        /// The id of the template the public templates tab is to show (set by View).
+        /// </summary>
+        public static string viewId { get => PublicTemplate.ViewId; set => PublicTemplate.ViewId = value; }
         private CommitType commitType;
         public bool bGroupModified;
         public bool bStepModified;

@@ -1,10 +1,10 @@
 using System;
 
-namespace RalmeTec.Common
+namespace RalmeTec.Model
 {
     /// <summary>
-    /// An error whose message is meant for the user as it is, such as a step's filter the OS
-    /// or release-version dialog cannot read.
+    /// An error whose message is meant for the user, such as an OS or release filter that cannot
+    /// be shown.
     /// </summary>
     public class CustomException : Exception
     {
