@@ -108,14 +108,6 @@ namespace RalmeTec.Tests
             }
         }
 
-        private static bool TaskEnabled(string path)
-        {
-            using (var service = new TaskService())
-            {
-                return service.GetTask(path).Enabled;
-            }
-        }
-
         /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
         private static void SeedWindows11Host()
         {
@@ -195,7 +187,7 @@ namespace RalmeTec.Tests
             Assert.Equal(1, Value(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR"));
             Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\WSearch", "Start"));
             Assert.Equal(0, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled"));
-            Assert.False(TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
+            Assert.False(TestHost.TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
             Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
             OptimizationRecord record = loaderHelper.GetOptimizationRecord();
             Assert.Equal(@"Renvivan\Windows 11 and Server 2022, 2025", record.TemplateName);
@@ -341,26 +333,13 @@ namespace RalmeTec.Tests
             });
         }
 
-        private static string NewTask(bool enabled)
-        {
-            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
-            using (var service = new TaskService())
-            {
-                TaskDefinition definition = service.NewTask();
-                definition.Actions.Add(new ExecAction("true", null, null));
-                definition.Settings.Enabled = enabled;
-                service.RootFolder.RegisterTaskDefinition(path, definition);
-            }
-            return path;
-        }
-
         [Fact]
         public void RollbackRestoresTheNewestArchivedOptimizationAndArchivesTheRollback()
         {
             // The host as an optimization left it, and that optimization as it was archived.
             string key = TestHost.NewKey();
             Registry.SetValue(key, "v", "1");
-            string task = NewTask(false);
+            string task = TestHost.NewTask(false);
             var optimized = new XmlDocument();
             optimized.LoadXml("<sequence name='Mine'><group name='g'>"
                 + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
@@ -377,7 +356,7 @@ namespace RalmeTec.Tests
 
             Assert.True(rolledBack);
             Assert.Equal("0", Value(Registry.CurrentUser, key.Substring(key.IndexOf('\\') + 1), "v"));
-            Assert.True(TaskEnabled(task));
+            Assert.True(TestHost.TaskEnabled(task));
             var archived = new XmlDocument();
             archived.Load(CmdOptions.RollbackXmlPath);
             Assert.StartsWith("Mine[", Path.GetFileName(CmdOptions.RollbackXmlPath));
@@ -393,12 +372,12 @@ namespace RalmeTec.Tests
         [Fact]
         public void SpecialCommandChangesTheTaskThroughATemporaryTaskRunAsSystem()
         {
-            string task = NewTask(true);
+            string task = TestHost.NewTask(true);
             string elevated = "ElevatedTask" + Guid.NewGuid().ToString("N");
 
             Assert.True(Common.ExecuteHPrivilegeOperations.ExecuteCommand(new[] { "DisableSecurityFunctions", elevated, task, "Disabled" }));
 
-            Assert.False(TaskEnabled(task));
+            Assert.False(TestHost.TaskEnabled(task));
             using (var service = new TaskService())
             {
                 Assert.Null(service.GetTask(elevated));

@@ -132,49 +132,28 @@ namespace RalmeTec.Tests
             Assert.Equal("FAILED", result["result"]);
         }
 
-        private static string NewTask(bool enabled)
-        {
-            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
-            using (var service = new TaskService())
-            {
-                TaskDefinition definition = service.NewTask();
-                definition.Actions.Add(new ExecAction("true", null, null));
-                definition.Settings.Enabled = enabled;
-                service.RootFolder.RegisterTaskDefinition(path, definition);
-            }
-            return path;
-        }
-
-        private static bool TaskEnabled(string path)
-        {
-            using (var service = new TaskService())
-            {
-                return service.GetTask(path).Enabled;
-            }
-        }
-
         [Theory]
         [InlineData("false")]
         [InlineData("true")]
         public void ScheduledTaskIsDisabledDirectlyOrElevated(string elevated)
         {
-            string path = NewTask(true);
+            string path = TestHost.NewTask(true);
 
             var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Disabled</status><elevated>{elevated}</elevated></params>"));
 
             Assert.Equal("SUCCESS", result["result"]);
-            Assert.False(TaskEnabled(path));
+            Assert.False(TestHost.TaskEnabled(path));
         }
 
         [Fact]
         public void ScheduledTaskWithAnInvalidStateFails()
         {
-            string path = NewTask(true);
+            string path = TestHost.NewTask(true);
 
             var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Paused</status></params>"));
 
             Assert.Equal("FAILED", result["result"]);
-            Assert.True(TaskEnabled(path));
+            Assert.True(TestHost.TaskEnabled(path));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace RalmeTec.Tests
         /// <summary>C:\Windows\System32\Sysprep\unattend.xml, where the code writes it, as MONO_IOMAP maps it.</summary>
         private const string AnswerFile = "C:/Windows/System32/Sysprep/unattend.xml";
         private const string Sysprep = @"SOFTWARE\WindowsHost\Sysprep";
-        private readonly List<Action> _restore = new List<Action>();
+        private readonly HostValues _values = new HostValues();
 
         /// <summary>
         /// A Windows 11 machine in audit mode, Windows Update stopped, Windows Defender running;
@@ -37,37 +37,20 @@ namespace RalmeTec.Tests
             Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
             Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
             Registry.SetValue(currentVersion, "InstallationType", "Client");
-            Seed(@"SYSTEM\Setup\Status", "AuditBoot", 1);
-            Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "Start", 3);
-            Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Stopped");
-            Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "Start", 2);
-            Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Running");
-            Seed(Sysprep, "Arguments", "");
+            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 1);
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "Start", 3);
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Stopped");
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "Start", 2);
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Running");
+            _values.Seed(Sysprep, "Arguments", "");
             CmdOptions.SysprepPath = null;
             CmdOptions.DisableAntivirusInFirstLogon = false;
         }
 
         public void Dispose()
         {
-            _restore.ForEach(restore => restore());
+            _values.Dispose();
             Directory.Delete("C:", true);
-        }
-
-        /// <summary>Sets an HKLM value; the values before are put back after the test, last first.</summary>
-        private void Seed(string key, string name, object value)
-        {
-            using (RegistryKey opened = Registry.LocalMachine.CreateSubKey(key))
-            {
-                object before = opened.GetValue(name);
-                _restore.Insert(0, () =>
-                {
-                    using (RegistryKey reopened = Registry.LocalMachine.CreateSubKey(key))
-                    {
-                        if (before == null) reopened.DeleteValue(name, false); else reopened.SetValue(name, before);
-                    }
-                });
-                opened.SetValue(name, value);
-            }
         }
 
         private static string Setting(XmlDocument answerFile, string path)
@@ -101,7 +84,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void GeneralizeWritesTheAnswerFileFromThisMachineAndRunsSysprep()
         {
-            Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Stopped");
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Stopped");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Nls\Locale", "", "00000409");
             Registry.SetValue(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
@@ -130,7 +113,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void MdtGeneralizeTakesTheSettingsFromTheJsonWithoutAuditMode()
         {
-            Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
             string json = "{\"TimeZone\":\"Tokyo Standard Time\",\"AutoLogon\":true,\"UserName\":\"Admin\",\"AdminPassword\":\"Secret 1\"}";
             Assert.True(CmdOptions.Parse(new[] { "-mdtg", Uri.EscapeDataString(json), "-DisableAntivirus" }));
             Assert.True(new GeneralizeBal().GetGeneralizePrecheckResult(out _)); // as LaunchConsole checks before the job
@@ -163,7 +146,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void GeneralizeRefusesOutsideAuditMode()
         {
-            Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
             Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
 
             string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
@@ -176,7 +159,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void GeneralizeStopsOnAFailedPrecheck()
         {
-            Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Running");
+            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Running");
             Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
 
             string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);

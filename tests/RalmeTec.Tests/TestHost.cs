@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Microsoft.Win32.TaskScheduler;
 using System.Runtime.InteropServices;
 
 // The tests share one host (the registry, the stand-in services and tasks, the program's static
@@ -67,6 +68,28 @@ namespace RalmeTec.Tests
 
         public static void Init()
         {
+        }
+
+        /// <summary>Registers an enabled or disabled task of the stand-in host; returns its path.</summary>
+        public static string NewTask(bool enabled)
+        {
+            string path = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
+            using (var service = new TaskService())
+            {
+                TaskDefinition definition = service.NewTask();
+                definition.Actions.Add(new ExecAction("true", null, null));
+                definition.Settings.Enabled = enabled;
+                service.RootFolder.RegisterTaskDefinition(path, definition);
+            }
+            return path;
+        }
+
+        public static bool TaskEnabled(string path)
+        {
+            using (var service = new TaskService())
+            {
+                return service.GetTask(path).Enabled;
+            }
         }
 
         /// <summary>A registry key of the current user's that no other test uses.</summary>

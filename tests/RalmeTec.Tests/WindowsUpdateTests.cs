@@ -22,7 +22,7 @@ namespace RalmeTec.Tests
         private const string Office = @"SOFTWARE\Policies\Microsoft\office\16.0\common\officeupdate";
         private const string Services = @"SYSTEM\CurrentControlSet\Services\";
         private const string Tasks = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\Microsoft\Windows\";
-        private readonly List<Action> _restore = new List<Action>();
+        private readonly HostValues _values = new HostValues();
         private readonly IWindowsUpdateBal _bal = new WindowsUpdateBal(new WindowsUpdateDal());
 
         public WindowsUpdateTests()
@@ -33,25 +33,8 @@ namespace RalmeTec.Tests
 
         public void Dispose()
         {
-            _restore.ForEach(restore => restore());
+            _values.Dispose();
             File.Delete(CAction.RecoverWindowsUpdateConfig);
-        }
-
-        /// <summary>Sets (or, given null, deletes) an HKLM value; the values before are put back after the test.</summary>
-        private void Seed(string key, string name, object value)
-        {
-            using (RegistryKey opened = Registry.LocalMachine.CreateSubKey(key))
-            {
-                object before = opened.GetValue(name);
-                _restore.Insert(0, () =>
-                {
-                    using (RegistryKey reopened = Registry.LocalMachine.CreateSubKey(key))
-                    {
-                        if (before == null) reopened.DeleteValue(name, false); else reopened.SetValue(name, before);
-                    }
-                });
-                if (value == null) opened.DeleteValue(name, false); else opened.SetValue(name, value);
-            }
         }
 
         private static string Text(XmlDocument doc, string step, string path)
@@ -65,16 +48,16 @@ namespace RalmeTec.Tests
         /// </summary>
         private void SeedTurnedOff()
         {
-            Seed(Policy, "DeferFeatureUpdates", 1);
-            Seed(Policy, "DeferQualityUpdates", null);
-            Seed(Policy, "ProductVersion", "Windows 11");
-            Seed(Policy, "TargetReleaseVersion", null);
-            Seed(Policy + @"\AU", "NoAutoUpdate", 1);
-            Seed(Services + "wuauserv", "Start", 4);
-            Seed(Services + "UsoSvc", "Start", 2);
-            Seed(Tasks + @"WindowsUpdate\Scheduled Start", "Enabled", 0);
-            Seed(Tasks + @"UpdateOrchestrator\Schedule Scan", "Enabled", 0);
-            Seed(Office, "enableautomaticupdates", 0);
+            _values.Seed(Policy, "DeferFeatureUpdates", 1);
+            _values.Seed(Policy, "DeferQualityUpdates", null);
+            _values.Seed(Policy, "ProductVersion", "Windows 11");
+            _values.Seed(Policy, "TargetReleaseVersion", null);
+            _values.Seed(Policy + @"\AU", "NoAutoUpdate", 1);
+            _values.Seed(Services + "wuauserv", "Start", 4);
+            _values.Seed(Services + "UsoSvc", "Start", 2);
+            _values.Seed(Tasks + @"WindowsUpdate\Scheduled Start", "Enabled", 0);
+            _values.Seed(Tasks + @"UpdateOrchestrator\Schedule Scan", "Enabled", 0);
+            _values.Seed(Office, "enableautomaticupdates", 0);
         }
 
         [Theory]
@@ -82,7 +65,7 @@ namespace RalmeTec.Tests
         [InlineData(false, true, "17763", "0|32|0||1|30|", "false")]
         public void EnableDocumentCarriesTheChosenDeferrals(bool deferFeature, bool deferQuality, string build, string data, string deferParam)
         {
-            Seed(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", build);
+            _values.Seed(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", build);
 
             XmlDocument doc = _bal.EnableWindowsUpdateConfig(deferFeature, deferQuality);
 
@@ -119,8 +102,8 @@ namespace RalmeTec.Tests
             Assert.Equal("0", Text(backup, "Recover Office Update Feature - Machine Policy", "params/data"));
 
             string first = File.ReadAllText(CAction.RecoverWindowsUpdateConfig);
-            Seed(Services + "wuauserv", "Start", 3);
-            Seed(Policy, "DeferFeatureUpdates", 0);
+            _values.Seed(Services + "wuauserv", "Start", 3);
+            _values.Seed(Policy, "DeferFeatureUpdates", 0);
             _bal.BackupWindowsUpdateRelatedStep(_bal.EnableWindowsUpdateConfig(true, true));
             Assert.Equal(first, File.ReadAllText(CAction.RecoverWindowsUpdateConfig));
         }
@@ -143,7 +126,7 @@ namespace RalmeTec.Tests
         [InlineData(false, 0)]
         public void OfficeChoiceSetsThePolicy(bool enable, int value)
         {
-            Seed(Office, "enableautomaticupdates", 1 - value);
+            _values.Seed(Office, "enableautomaticupdates", 1 - value);
 
             _bal.UpdateOfficeUpdateConfig(enable);
 
