@@ -37,11 +37,6 @@ namespace RalmeTec.BAL
 
         private readonly IGeneralizeDal _dal;
 
-        /// <summary>
-        /// The steps of the last DoGeneralize, whose results PostAction checks.
-        /// </summary>
-        private XmlDocument _lastStepXml;
-
         public GeneralizeBal() : this(new GeneralizeDal())
         {
         }
@@ -238,7 +233,6 @@ namespace RalmeTec.BAL
             }
             _dal.WriteAnswerFile(answerFileXml);
             TerminateCleanupProcess();
-            _lastStepXml = stepXml;
             var generalizeWindow = new ProgressBar(stepXml, ActionName.Generalize);
             generalizeWindow.ShowDialog();
         }
@@ -261,16 +255,10 @@ namespace RalmeTec.BAL
         }
 
         /// <summary>
-        /// Restarts (reboot) or shuts the machine down through shutdown.exe, unless a step of the
-        /// last DoGeneralize did not succeed.
+        /// Restarts (reboot) or shuts the machine down through shutdown.exe.
         /// </summary>
         public void PostAction(bool reboot)
         {
-            if (_lastStepXml != null && !AllStepsSucceeded(_lastStepXml))
-            {
-                _Logger.Logger.Write(_Logger.LogLevel.Error, "Generalize did not succeed, so the machine is not " + (reboot ? "restarted." : "shut down."));
-                return;
-            }
             string arguments = reboot ? "-f -r -t 5" : "-f -s -t 5";
             _Logger.Logger.Write("shutdown " + arguments);
             Process.Start("shutdown", arguments);
@@ -313,22 +301,6 @@ namespace RalmeTec.BAL
                 _Logger.Logger.Write(_Logger.LogLevel.Error, "Generalize precheck: " + failure);
             }
             return failures.Count == 0;
-        }
-
-        /// <summary>
-        /// True when every action ran and succeeded or was skipped.
-        /// </summary>
-        private static bool AllStepsSucceeded(XmlDocument stepXml)
-        {
-            foreach (XmlNode action in stepXml.SelectNodes("//action"))
-            {
-                string result = action.SelectSingleNode(ActionType.optimization + "/" + Result.result)?.InnerText;
-                if (result != ResultValue.SUCCESS.ToString() && result != ResultValue.SKIPPED.ToString())
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         private static XmlDocument LoadResource(string resourceName)

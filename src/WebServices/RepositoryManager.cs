@@ -31,7 +31,6 @@ namespace WebServices
                 catch (Exception ex)
                 {
                     _Logger.Logger.Write(_Logger.LogLevel.Error, "Reading the template repository list failed: " + ex.Message);
-                    repositories = new List<string> { Settings.Default.public_template_repository };
                 }
                 finally
                 {
@@ -57,7 +56,7 @@ namespace WebServices
                 foreach (string line in File.ReadAllLines(filePath))
                 {
                     string url = line.Trim();
-                    if (url.Length > 0 && !list.Contains(url))
+                    if (url.Length > 0)
                     {
                         list.Add(url);
                     }

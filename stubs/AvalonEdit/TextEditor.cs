@@ -15,7 +15,7 @@ namespace ICSharpCode.AvalonEdit
             AcceptsTab = true;
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-            TextArea = new Editing.TextArea(this);
+            TextArea = new Editing.TextArea();
         }
 
         /// <summary>The name of the highlighting, such as "XML"; text is shown without colours.</summary>
@@ -25,6 +25,6 @@ namespace ICSharpCode.AvalonEdit
 
         public Editing.TextArea TextArea { get; }
 
-        public Document.TextDocument Document => new Document.TextDocument(Text);
+        public Document.TextDocument Document => new Document.TextDocument();
     }
 }

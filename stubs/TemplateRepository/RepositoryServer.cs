@@ -136,7 +136,7 @@ namespace TemplateRepository
             }
             else if (parts.Length == 1 && parts[0] == "templates" && method == "GET")
             {
-                Json(context, List(request.QueryString["keyword"]));
+                Json(context, List());
             }
             else if (parts.Length == 1 && parts[0] == "templates" && method == "POST")
             {
@@ -187,7 +187,7 @@ namespace TemplateRepository
             return id != null && SafeId.IsMatch(id) ? Path.Combine(templates, id + ".xml") : null;
         }
 
-        private List<object> List(string keyword)
+        private List<object> List()
         {
             Dictionary<string, List<string>> likes = ReadLikes();
             var list = new List<object>();
@@ -197,19 +197,14 @@ namespace TemplateRepository
                 var doc = new XmlDocument();
                 doc.Load(file);
                 XmlElement sequence = doc.DocumentElement;
-                string name = sequence.GetAttribute("name"), description = sequence.GetAttribute("description"), author = sequence.GetAttribute("author");
-                if (!string.IsNullOrEmpty(keyword) && !new[] { name, description, author }.Any(s => s.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0))
-                {
-                    continue;
-                }
                 Meta meta = ReadMeta(id);
                 list.Add(new
                 {
                     Id = id,
                     Publisher = 1,
-                    Name = name,
-                    Description = description,
-                    Author = author,
+                    Name = sequence.GetAttribute("name"),
+                    Description = sequence.GetAttribute("description"),
+                    Author = sequence.GetAttribute("author"),
                     Version = sequence.GetAttribute("version"),
                     Certified = meta != null && meta.Certified,
                     Likes = likes.TryGetValue(id, out List<string> clients) ? clients.Count : 0,

@@ -10,7 +10,7 @@ namespace OSOT.CloudTemplate
     /// <summary>
     /// The client of one public template repository, over HTTP with plain JSON. Paths are
     /// relative to the repository URL:
-    ///   GET    templates[?keyword=k]      the templates, as TemplateInfo without Content and AuthorKey
+    ///   GET    templates                  the templates, as TemplateInfo without Content and AuthorKey
     ///   POST   templates                  a TemplateInfo with Content and AuthorKey: {"Result": 0 failed, 1 done, 2 wrong author key}
     ///   GET    templates/{id}             the template XML (404: no such template)
     ///   GET    templates/{id}/changelog   the template's changeLog element (404: no such template)
@@ -33,12 +33,7 @@ namespace OSOT.CloudTemplate
 
         public List<TemplateInfo> List(ListFilter filter)
         {
-            string path = "templates";
-            if (filter != null && !string.IsNullOrEmpty(filter.Keyword))
-            {
-                path += "?keyword=" + Uri.EscapeDataString(filter.Keyword);
-            }
-            return JsonConvert.DeserializeObject<List<TemplateInfo>>(Send("GET", path, null, false));
+            return JsonConvert.DeserializeObject<List<TemplateInfo>>(Send("GET", "templates", null, false));
         }
 
         public int Update(TemplateInfo t)

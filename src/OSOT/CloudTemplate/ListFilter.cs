@@ -5,9 +5,5 @@ namespace OSOT.CloudTemplate
     /// </summary>
     public class ListFilter
     {
-        /// <summary>
-        /// Text the template's name, description or author must contain (case-insensitive).
-        /// </summary>
-        public string Keyword { get; set; }
     }
 }

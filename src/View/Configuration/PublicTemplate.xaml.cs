@@ -48,11 +48,6 @@ namespace RalmeTec.View.Configuration
             LoadTemplates();
         }
 
-        private void btnSearch_Click(object sender, RoutedEventArgs e)
-        {
-            LoadTemplates();
-        }
-
         /// <summary>
         /// Lists the templates in the background: the repositories may be slow or down.
         /// </summary>
@@ -65,16 +60,15 @@ namespace RalmeTec.View.Configuration
             loading = true;
             txtMessage.Text = "Loading public templates...";
 
-            ListFilter filter = string.IsNullOrWhiteSpace(txtSearch.Text) ? null : new ListFilter { Keyword = txtSearch.Text.Trim() };
             var bwList = new BackgroundWorker();
             bwList.DoWork += bwList_DoWork;
             bwList.RunWorkerCompleted += bwList_RunWorkerCompleted;
-            bwList.RunWorkerAsync(filter);
+            bwList.RunWorkerAsync();
         }
 
         private static void bwList_DoWork(object sender, DoWorkEventArgs e)
         {
-            e.Result = PublicTemplateItem.LoadAll(e.Argument as ListFilter);
+            e.Result = PublicTemplateItem.LoadAll(null);
         }
 
         private void bwList_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -1,13 +1,10 @@
-// Stand-in for AvalonEdit's TextDocument: the text of the editor.
+// Stand-in for AvalonEdit's TextDocument: the document of a TextEditor.
 namespace ICSharpCode.AvalonEdit.Document
 {
     public class TextDocument
     {
-        public TextDocument(string text)
+        internal TextDocument()
         {
-            Text = text ?? string.Empty;
         }
-
-        public string Text { get; }
     }
 }

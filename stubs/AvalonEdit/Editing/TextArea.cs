@@ -3,11 +3,8 @@ namespace ICSharpCode.AvalonEdit.Editing
 {
     public class TextArea
     {
-        internal TextArea(TextEditor editor)
+        internal TextArea()
         {
-            Editor = editor;
         }
-
-        internal TextEditor Editor { get; }
     }
 }

@@ -1,24 +1,18 @@
-// Stand-in for AvalonEdit's FoldingManager: keeps the foldable sections of a text area as start
-// and end offsets (the plain text box shows them all unfolded).
-using System.Collections.Generic;
+// Stand-in for AvalonEdit's FoldingManager: the plain text box of the TextEditor stand-in shows
+// every section unfolded, so there is nothing to manage.
 using ICSharpCode.AvalonEdit.Editing;
 
 namespace ICSharpCode.AvalonEdit.Folding
 {
     public class FoldingManager
     {
-        private FoldingManager(TextArea textArea)
+        private FoldingManager()
         {
-            TextArea = textArea;
         }
-
-        public TextArea TextArea { get; }
-
-        public List<KeyValuePair<int, int>> Foldings { get; } = new List<KeyValuePair<int, int>>();
 
         public static FoldingManager Install(TextArea textArea)
         {
-            return new FoldingManager(textArea);
+            return new FoldingManager();
         }
     }
 }

@@ -94,8 +94,6 @@ namespace WindowsHost
                     return Get(root, subKey, name, RegistryValueKind.Binary, "uValue", outParams);
                 case "getdwordvalue":
                     return Get(root, subKey, name, RegistryValueKind.DWord, "uValue", outParams);
-                case "getqwordvalue":
-                    return Get(root, subKey, name, RegistryValueKind.QWord, "uValue", outParams);
                 default:
                     return null;
             }
@@ -182,9 +180,6 @@ namespace WindowsHost
                         break;
                     case RegistryValueKind.DWord:
                         value = unchecked((uint)Convert.ToInt32(value));
-                        break;
-                    case RegistryValueKind.QWord:
-                        value = unchecked((ulong)Convert.ToInt64(value));
                         break;
                 }
                 outParams[outName] = value;

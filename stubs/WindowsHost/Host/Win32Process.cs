@@ -1,5 +1,5 @@
 // Windows host stand-in: the WMI class root\cimv2:Win32_Process. Its instances are the live
-// processes of this machine (/proc); Create starts a command line through /bin/sh -c and raises
+// processes of this machine (/proc: ProcessId, ParentProcessId); Create starts a command line through /bin/sh -c and raises
 // Win32_ProcessStopTrace (ProcessId, ExitStatus) when that process exits.
 using System;
 using System.Collections.Generic;
@@ -31,11 +31,9 @@ namespace WindowsHost
                     continue;
                 }
                 string stat;
-                string commandLine;
                 try
                 {
                     stat = File.ReadAllText(Path.Combine(directory, "stat"));
-                    commandLine = File.ReadAllText(Path.Combine(directory, "cmdline")).Replace('\0', ' ').Trim();
                 }
                 catch (IOException)
                 {
@@ -46,15 +44,10 @@ namespace WindowsHost
                     continue;
                 }
                 // stat is "pid (name) state ppid ...", and the name may hold spaces and parentheses.
-                int open = stat.IndexOf('(');
-                int close = stat.LastIndexOf(')');
-                string[] fields = stat.Substring(close + 2).Split(' ');
+                string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
                 Dictionary<string, object> row = Row();
-                row["Handle"] = processId.ToString();
                 row["ProcessId"] = processId;
                 row["ParentProcessId"] = uint.Parse(fields[1]);
-                row["Name"] = stat.Substring(open + 1, close - open - 1);
-                row["CommandLine"] = commandLine;
                 yield return row;
             }
         }

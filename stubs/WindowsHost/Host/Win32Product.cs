@@ -22,7 +22,6 @@ namespace WindowsHost
                         if (key?.GetValue("DisplayName") is string displayName)
                         {
                             Dictionary<string, object> row = Row();
-                            row["IdentifyingNumber"] = name;
                             row["Name"] = displayName;
                             row["Version"] = key.GetValue("DisplayVersion") as string;
                             rows.Add(row);

@@ -69,7 +69,6 @@ namespace Microsoft.Win32.TaskScheduler
 
     public enum TaskState
     {
-        Unknown = 0,
         Disabled = 1,
         Queued = 2,
         Ready = 3,

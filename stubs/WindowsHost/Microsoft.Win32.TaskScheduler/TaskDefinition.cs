@@ -37,7 +37,6 @@ namespace Microsoft.Win32.TaskScheduler
 
     public enum TaskRunLevel
     {
-        LUA = 0,
         Highest = 1
     }
 }

@@ -49,23 +49,12 @@ namespace Microsoft.Win32.TaskScheduler
 
     public enum TaskCreation
     {
-        ValidateOnly = 1,
-        Create = 2,
-        Update = 4,
-        CreateOrUpdate = 6,
-        Disable = 8,
-        DontAddPrincipalAce = 16,
-        IgnoreRegistrationTriggers = 32
+        CreateOrUpdate = 6
     }
 
     public enum TaskLogonType
     {
-        None = 0,
-        Password = 1,
         S4U = 2,
-        InteractiveToken = 3,
-        Group = 4,
-        ServiceAccount = 5,
-        InteractiveTokenOrPassword = 6
+        ServiceAccount = 5
     }
 }

@@ -5,14 +5,6 @@ namespace System.Management.Automation.Runspaces
 {
     public enum RunspaceState
     {
-        BeforeOpen = 0,
-        Opening = 1,
-        Opened = 2,
-        Closed = 3,
-        Closing = 4,
-        Broken = 5,
-        Disconnecting = 6,
-        Disconnected = 7,
-        Connecting = 8
+        BeforeOpen = 0
     }
 }

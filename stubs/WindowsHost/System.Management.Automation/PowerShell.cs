@@ -1,7 +1,7 @@
 // Stand-in for System.Management.Automation.PowerShell (PowerShellStandard.Library). It runs the
-// two scripts the program sends, (Get-Service -Name $name).StartType and
-// (Get-ScheduledTask -TaskName $name).State, from the stand-in host's service table and task
-// store, and fails on any other script.
+// two scripts the program sends, param($name) (Get-Service -Name $name).StartType and
+// param($name) (Get-ScheduledTask -TaskName $name).State, from the stand-in host's service table
+// and task store, and fails on any other script.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -13,8 +13,8 @@ namespace System.Management.Automation
 {
     public sealed class PowerShell : IDisposable
     {
-        private const string Param = @"^\s*(?:param\s*\([^)]*\)\s*)?";
-        private const string Argument = @"\s+(?<argument>\$\w+|'[^']*'|""[^""]*""|[^\s)]+)\s*\)";
+        private const string Param = @"^\s*param\s*\([^)]*\)\s*";
+        private const string Argument = @"\s+\$(?<argument>\w+)\s*\)";
 
         private static readonly Regex GetServiceStartType = new Regex(
             Param + @"\(\s*Get-Service\s+-Name" + Argument + @"\.StartType\s*$", RegexOptions.IgnoreCase);
@@ -81,15 +81,11 @@ namespace System.Management.Automation
         {
         }
 
-        /// <summary>The value of a script argument: a $parameter, a quoted string or a bare word.</summary>
-        private string Value(string argument)
+        /// <summary>The value of the script's $parameter.</summary>
+        private string Value(string parameter)
         {
-            if (argument.StartsWith("$"))
-            {
-                parameters.TryGetValue(argument.Substring(1), out object value);
-                return value?.ToString();
-            }
-            return argument.Trim('\'', '"');
+            parameters.TryGetValue(parameter, out object value);
+            return value?.ToString();
         }
     }
 }

@@ -17,22 +17,11 @@ namespace System.Management
 
     public enum ImpersonationLevel
     {
-        Default = 0,
-        Anonymous = 1,
-        Identify = 2,
-        Impersonate = 3,
-        Delegate = 4
+        Impersonate = 3
     }
 
     public enum AuthenticationLevel
     {
-        Unchanged = -1,
-        Default = 0,
-        None = 1,
-        Connect = 2,
-        Call = 3,
-        Packet = 4,
-        PacketIntegrity = 5,
-        PacketPrivacy = 6
+        Default = 0
     }
 }
