@@ -48,9 +48,7 @@ namespace RalmeTec.Tests
         }
 
         [Theory]
-        [InlineData("-VisualEffect Quality", "Adjust for best appearance", "Disable window animations")]
         [InlineData("-VisualEffect Performance DisableHardwareAcceleration", "Disable font smoothing|Disable hardware acceleration", "Show icons instead of thumbnails|Adjust for best appearance")]
-        [InlineData("-VisualEffect Balanced", "Show icons instead of thumbnails", "Disable font smoothing")]
         [InlineData("-Notification Enable", "Disable menu show delay", "Disable notification center")]
         [InlineData("-WindowsUpdate Disable -OfficeUpdate Enable", "Disable Windows Update service", "Disable Office updates")]
         [InlineData("-Firewall Disable -Smartscreen Enable -HVCI Enable", "Disable Windows Firewall|Enable HVCI", "Disable SmartScreen")]

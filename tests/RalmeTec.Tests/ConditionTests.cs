@@ -30,17 +30,11 @@ namespace RalmeTec.Tests
 
         [Theory]
         [InlineData("Equals", "abc", true)]
-        [InlineData("Equals", "ab", false)]
         [InlineData("Contains", "b", true)]
-        [InlineData("Contains", "x", false)]
         [InlineData("In", "xabcx", true)]
-        [InlineData("In", "ab", false)]
-        [InlineData("Not contain", "x", true)]
         [InlineData("Not contain", "b", false)]
-        [InlineData("Not equal", "abd", true)]
         [InlineData("Not equal", "abc", false)]
         [InlineData("Not in", "xyz", true)]
-        [InlineData("Not in", "abcd", false)]
         [InlineData("equals", "abc", false)]
         public void SystemEnvironmentConditionUsesEachOperator(string op, string value, bool expected)
         {

@@ -22,7 +22,7 @@ namespace RalmeTec.Tests
 
         private static string NewArchive()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ralmetec-archive-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(TestHost.ProgramData, "archive-" + Guid.NewGuid().ToString("N"));
             HistoryManager.Instance.ArchiveFolder = folder;
             return folder;
         }
@@ -50,11 +50,12 @@ namespace RalmeTec.Tests
         }
 
         /// <summary>
-        /// The History page rolls back the file a row names: the row keeps the archived file's
-        /// name, whose stamp is not the run's recorded date and time.
+        /// The History page rolls back the file a record names: the record keeps the archived
+        /// file's name, whose stamp is not the run's recorded date and time. (The page's rows are
+        /// built in a WPF method, which Mono cannot run.)
         /// </summary>
         [Fact]
-        public void HistoryRowNamesTheArchivedFileWhateverTheRunsTime()
+        public void HistoryRecordNamesTheArchivedFileWhateverTheRunsTime()
         {
             string folder = NewArchive();
             Assert.True(HistoryBAL.SaveOptimizeResult("Win11[2020_01_02_03_04_05].xml", Result("run")));

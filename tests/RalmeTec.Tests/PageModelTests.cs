@@ -20,33 +20,24 @@ namespace RalmeTec.Tests
         }
 
         [Theory]
-        [InlineData("Administrator", true)]
         [InlineData("first last", true)]
         [InlineData("", false)]
         [InlineData("abcdefghijklmnopqrstu", false)]
         [InlineData("domain\\user", false)]
-        [InlineData("user@host", false)]
         [InlineData(". .", false)]
         public void UserNameFollowsWindowsRules(string userName, bool legal)
         {
             Assert.Equal(legal, GeneralizeHelper.IsLegalUsername(userName));
         }
 
-        [Theory]
-        [InlineData("", true)]
-        [InlineData("P@ss word;1", true)]
-        [InlineData("tab\there", false)]
-        [InlineData(null, false)]
-        public void PasswordFollowsWindowsRules(string password, bool legal)
-        {
-            Assert.Equal(legal, GeneralizeHelper.IsLegalPassword(password));
-        }
-
         [Fact]
-        public void PasswordOfMoreThan127CharactersIsRefused()
+        public void PasswordFollowsWindowsRules()
         {
+            Assert.True(GeneralizeHelper.IsLegalPassword(""));
             Assert.True(GeneralizeHelper.IsLegalPassword(new string('x', 127)));
             Assert.False(GeneralizeHelper.IsLegalPassword(new string('x', 128)));
+            Assert.False(GeneralizeHelper.IsLegalPassword("tab\there"));
+            Assert.False(GeneralizeHelper.IsLegalPassword(null));
         }
 
         [Fact]

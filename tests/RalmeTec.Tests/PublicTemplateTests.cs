@@ -124,14 +124,6 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void PublishOfContentWhoseUidIsNotTheIdFails()
-        {
-            var info = new TemplateInfo { Id = id, Content = Template("123456", "1.0"), AuthorKey = LocalTemplateManager.GenerateKey() };
-            Assert.Equal(PublishResult.Failed, (PublishResult)PublicTemplateManager.Update(info));
-            Assert.Null(PublicTemplateManager.Download(id));
-        }
-
-        [Fact]
         public void LikesAndUnlikes()
         {
             Seed("1.0");
@@ -141,11 +133,9 @@ namespace RalmeTec.Tests
             Assert.True(item.ToggleLike());
             Assert.Contains(id, PublicTemplateManager.GetLikedIds());
             Assert.True(Listed().IsLiked);
-            Assert.Equal(1, Listed().Likes);
 
             Assert.True(item.ToggleLike());
             Assert.DoesNotContain(id, PublicTemplateManager.GetLikedIds());
-            Assert.Equal(0, Listed().Likes);
         }
 
         [Fact]

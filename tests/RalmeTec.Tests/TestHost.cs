@@ -16,7 +16,11 @@ namespace RalmeTec.Tests
     /// </summary>
     internal static class TestHost
     {
-        public static readonly string ProgramData = Path.Combine(Path.GetTempPath(), "ralmetec-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The run's ProgramData folder, in the tests' output folder, emptied at the start of each run.</summary>
+        public static readonly string ProgramData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramData");
+
+        /// <summary>The registry as the run found it.</summary>
+        public static readonly HostSnapshot Start;
 
         [DllImport("libc")]
         private static extern int symlink(string target, string link);
@@ -26,6 +30,12 @@ namespace RalmeTec.Tests
 
         static TestHost()
         {
+            // Each test ends with the host as the run found it (RestoreHostAttribute).
+            Start = HostSnapshot.Take();
+            if (Directory.Exists(ProgramData))
+            {
+                Directory.Delete(ProgramData, true);
+            }
             Directory.CreateDirectory(ProgramData);
             Environment.SetEnvironmentVariable("ProgramData", ProgramData);
             string folder = AppDomain.CurrentDomain.BaseDirectory;
