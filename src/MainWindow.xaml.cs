@@ -203,8 +203,8 @@ namespace RalmeTec
         private void TabControlEvteTo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // The results page reads the result the Analyze page leaves in the application's
-            // properties, so it is created when the tab is first shown after an optimization.
-            if (tabOptimize.IsSelected && frameoptMaster.Content == null && Application.Current.Properties.Contains("OptimizeResult"))
+            // properties, so it is created when the tab is first shown after each optimization.
+            if (tabOptimize.IsSelected && (frameoptMaster.Content == null || Optimize.FlagIsFirstLoad) && Application.Current.Properties.Contains("OptimizeResult"))
             {
                 frameoptMaster.Content = new Optimize();
             }

@@ -398,12 +398,19 @@ namespace RalmeTec.View.Configuration
 
         /// <summary>
         /// Runs the optimization, hands the result to the optimization results page through the
-        /// application's properties and shows that page.
+        /// application's properties and shows a new results page, which saves it for History.
         /// </summary>
         private void RunOptimization(XmlDocument optimizeDoc)
         {
             new ProgressBar(optimizeDoc, ActionName.Optimize).ShowDialog();
 
+            // A step of an earlier optimization of the same analysis shows no result of it.
+            foreach (StepItem step in _flatSteps.Values)
+            {
+                step.Result = null;
+                step.IsVisibleInResult = false;
+            }
+            Optimize.FlagIsFirstLoad = true;
             Application.Current.Properties["OptimizeResult"] = optimizeDoc;
             Application.Current.Properties["OptimizationTreeListResult"] = _groups;
             Application.Current.Properties["OptimizationTreeListFlatResult"] = _flatSteps;

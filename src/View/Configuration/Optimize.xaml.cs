@@ -39,8 +39,9 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
-        /// Static, so it is shared by every Optimize page in the process: once the first page has
-        /// loaded, later instances skip filling the tree and keep an empty grid.
+        /// Static, so it is shared by every Optimize page in the process: once a page has loaded,
+        /// later loads skip filling the tree, until the Analyze page sets it back for its next
+        /// optimization.
         /// </summary>
         public static bool FlagIsFirstLoad = true;
 
@@ -240,8 +241,8 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
-        /// Runs only on the first load in the process; it persists the result, turns the flat step
-        /// results into grouped rows and binds the tree.
+        /// Runs only on the first load after each optimization; it persists the result, turns the
+        /// flat step results into grouped rows and binds the tree.
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
