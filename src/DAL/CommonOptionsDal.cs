@@ -45,11 +45,17 @@ namespace RalmeTec.DAL
         /// <summary>
         /// Writes the chosen colour, as Windows stores it ("R G B" in decimal), into the data of
         /// every registry value named Background set by the template's solid background steps
-        /// (useCaseCategory Background, useCaseLevel SolidBackground). Throws ArgumentException
-        /// when ColorValue is not a colour, for example "#12".
+        /// (useCaseCategory Background, useCaseLevel SolidBackground). No colour leaves the
+        /// template's data as it is; throws ArgumentException when ColorValue is not a colour,
+        /// for example "#12".
         /// </summary>
         public void MakeBackgroundTheme(XmlDocument templateDocNode, Background background)
         {
+            if (string.IsNullOrWhiteSpace(background.ColorValue))
+            {
+                _Logger.Logger.Write(_Logger.LogLevel.Information, "No solid background colour given; the template's colour is left as it is.");
+                return;
+            }
             string rgb = ToRgb(background.ColorValue);
             XmlNodeList dataNodes = templateDocNode.SelectNodes(
                 $"//step[@useCaseCategory='{TabType.Background}' and @useCaseLevel='SolidBackground']//params[valueName='Background']/data");
@@ -155,11 +161,6 @@ namespace RalmeTec.DAL
         /// </summary>
         private static string ToRgb(string colorValue)
         {
-            if (string.IsNullOrWhiteSpace(colorValue))
-            {
-                throw new ArgumentException("No background colour given.");
-            }
-
             Color color;
             try
             {

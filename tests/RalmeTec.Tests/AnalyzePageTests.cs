@@ -77,6 +77,8 @@ namespace RalmeTec.Tests
             options.VisualEffect.BestQuality = true;
             options.Notification.Disable = true;
             options.Security.Firewall = true;
+            // A solid background with the colour box left empty, as the page starts.
+            options.Background.AllowSolidBackground = true;
 
             new CommonOptionsBal(new CommonOptionsDal()).UpdateItemSelectionByCommonOptions(steps, rows, doc, options);
 
@@ -86,6 +88,7 @@ namespace RalmeTec.Tests
             Assert.Equal("False/False", Selection("Visual Effects", "Disable window animations"));
             Assert.Equal("True/True", Selection("Common Options", "Disable notification center"));
             Assert.Equal("True/True", Selection("Security", "Disable Windows Firewall"));
+            Assert.Equal("True/True", Selection("Common Options", "Set a solid color background"));
             // SmartScreen not kept selects the step that turns it off.
             Assert.Equal("True/True", Selection("Security", "Disable SmartScreen"));
             Assert.Equal(untagged, rows.Single(row => row.Step == "Disable Windows Search service").ValueChildIsChecked);
