@@ -94,6 +94,22 @@ namespace RalmeTec.Tests
             Assert.Equal(untagged, rows.Single(row => row.Step == "Disable Windows Search service").ValueChildIsChecked);
         }
 
+        [Fact]
+        public void HiveLoadAndUnloadStepsGetNoRowInTheTree()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence><group name='g'>"
+                        + "<step name='Load HKCU for editing'><action><type>Registry</type><command>LOAD</command><params><keyName>HKLM\\DU</keyName><fileName>ntuser.dat</fileName></params></action></step>"
+                        + "<step name='set'><action><type>Registry</type><command>ADD</command><params><keyName>HKLM\\DU\\k</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params></action></step>"
+                        + "<group name='sub'><step name='Unload HKCU for editing'><action><type>Registry</type><command>UNLOAD</command><params><keyName>HKLM\\DU</keyName></params></action></step></group>"
+                        + "</group></sequence>");
+
+            GroupItem group = new AnalyzeCollectionBAL().GetOptimizationCollection(doc).Single();
+
+            Assert.Equal(new[] { "set" }, group.Steps.Select(step => step.Name));
+            Assert.Empty(group.SubGroups.Single().Steps);
+        }
+
         /// <summary>Writes the state as SaveInstance does and reads it back as LoadInstance does.</summary>
         private static OptimizeAfterReboot SaveAndLoad(params IActions[] actions)
         {

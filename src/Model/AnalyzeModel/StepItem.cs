@@ -16,7 +16,7 @@ namespace RalmeTec.Model.AnalyzeModel
         [XmlAttribute("defaultSelected")]
         public string DefaultSelected { get; set; }
 
-        [XmlElement("action")]
+        [XmlAnyElement("action")]
         public XmlElement Action { get; set; }
 
         [XmlIgnore]
