@@ -71,19 +71,9 @@ namespace RalmeTec.View.Configuration
         {
             try
             {
-                if (strRunOnOsValue != string.Empty)
-                {
-                    List<string> strOsList = new List<string>(strRunOnOsValue.Split('\u0002')); //delimeter unified to U+0002
-                    if (strOsList != null)
-                    {
-                        foreach (String strOs in strOsList)
-                        {
-                            ComboBoxItem cbo = new ComboBoxItem();
-                            cbo.Content = strOs.Split('\u0004')[1];
-                            cbo.Tag = strOs.Split('\u0004')[0];
-                        }
-                    }
-                }
+                // The dialog gives one rule and its caption, separated by U+0004, or nothing for
+                // no rule; the rule goes into the release id box, which SetStep writes.
+                this.txtaddStepOsReleaseId.Text = strRunOnOsValue.Split('\u0004')[0];
             }
             catch (Exception error)
             {
@@ -116,10 +106,12 @@ namespace RalmeTec.View.Configuration
                     xmlAttribOsReleaseId = xmlNodeStep.Attributes["osReleaseId"];
                 }
 
+                // As with the OS dialog, the dialog gets a newly created attribute holding the
+                // rule shown in txtaddStepOsReleaseId.
                 xmlAttribOsReleaseId = xmlDocAddStep.CreateAttribute("osReleaseId");
                 if (xmlAttribOsReleaseId != null)
                 {
-                    String strOsValues = string.Empty;
+                    String strOsValues = this.txtaddStepOsReleaseId.Text;
                     xmlAttribOsReleaseId.Value = strOsValues;
                 }
 
@@ -143,11 +135,16 @@ namespace RalmeTec.View.Configuration
                     if (txtaddStepName.Text.Equals(""))
                         return;
 
-                    // In this branch the selected tree item must be a Step.
-                    Step step = (Step)this.treeViewTemplate.SelectedItem;
-                    step.IsChanged = true;
-
                     SetStep();
+                    // While a new step is added a group is selected: only an existing step is marked.
+                    if (!flagAddInTemplate)
+                    {
+                        Step step = (Step)this.treeViewTemplate.SelectedItem;
+                        step.IsChanged = true;
+
+                        bStepModified = true;
+                        btnReset.IsEnabled = true;
+                    }
                 }
             }
             catch (Exception error)
