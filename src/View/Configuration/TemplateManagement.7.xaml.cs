@@ -278,15 +278,15 @@ namespace RalmeTec.View.Configuration
                                                     XDocument xAddXMLDocLOAD = XDocument.Parse(xmlDocAddStep.InnerXml.ToString());
                                                     txtPreview.Text = xAddXMLDocLOAD.ToString();
                                                     break;
-                                                // The key name and value name are checked and added
-                                                // only when their focus flags, bKeyNameFocus and
-                                                // bValueFocus, are set. With a flag unset, an empty
-                                                // field is not checked and its entry is left out of
-                                                // the parameters entirely.
+                                                // The key name and value name are both added, as
+                                                // FillStepParams rebuilds the parameters. An empty
+                                                // one is not checked while the other box is typed
+                                                // in (bKeyNameFocus, bValueFocus); its entry is then
+                                                // left out.
                                                 case "DELETEVALUE":
                                                     if (actionkeyNameText != null)
                                                     {
-                                                        if (this.bKeyNameFocus == true)
+                                                        if (actionkeyNameText.Text != string.Empty || !this.bValueFocus)
                                                         {
                                                             if (actionkeyNameText.Text == string.Empty)
                                                             {
@@ -304,7 +304,7 @@ namespace RalmeTec.View.Configuration
                                                     }
                                                     if (actionValueText != null)
                                                     {
-                                                        if (this.bValueFocus == true)
+                                                        if (actionValueText.Text != string.Empty || !this.bKeyNameFocus)
                                                         {
                                                             if (actionValueText.Text == string.Empty)
                                                             {
