@@ -451,6 +451,7 @@ namespace RalmeTec.View.Configuration
                     this.btnImport.Visibility = Visibility.Hidden;
                     this.btnExport.Visibility = Visibility.Hidden;
                     this.btnDelete.Visibility = Visibility.Hidden;
+                    this.btnPublish.Visibility = Visibility.Hidden;
                     this.btnSave.Visibility = Visibility.Hidden;
                     this.btnCopyEdit.Visibility = Visibility.Hidden;
                     this.btnReset.Visibility = Visibility.Hidden;
@@ -503,6 +504,7 @@ namespace RalmeTec.View.Configuration
                     this.btnImport.Visibility = Visibility.Visible;
                     this.btnExport.Visibility = Visibility.Visible;
                     this.btnDelete.Visibility = Visibility.Visible;
+                    this.btnPublish.Visibility = Visibility.Visible;
                     this.btnSave.Visibility = Visibility.Visible;
                     this.btnCopyEdit.Visibility = Visibility.Visible;
                     this.btnReset.Visibility = Visibility.Visible;
@@ -731,13 +733,15 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
-        /// Publishes the selected template to the public template store on a worker, or updates it
-        /// when this machine holds its author key (commitType).
+        /// Publishes the template selected in the template tree to the public template store on a
+        /// worker, or updates it when this machine holds its author key (commitType). A folder, or
+        /// a template that cannot be loaded, publishes nothing.
         /// </summary>
         private void btnPublish_Click(object sender, RoutedEventArgs e)
         {
-            TemplateFile templateFile = SelectedTemplateFileViewModel?.TemplateFile;
-            if (templateFile == null)
+            TemplateFile templateFile = (treeViewTemplateFiles.SelectedItem as TemplateFileViewModel)?.TemplateFile;
+            XmlDocument templateDoc = templateFile == null ? null : TemplateCollectionManager.LoadTemplate(templateFile.Path);
+            if (templateDoc == null)
             {
                 return;
             }
@@ -752,7 +756,7 @@ namespace RalmeTec.View.Configuration
                     Author = templInfo.Author,
                     Version = templInfo.Version,
                     Publisher = PublisherType.Renvivan,
-                    Content = TemplateCollectionManager.LoadTemplate(templateFile.Path).OuterXml
+                    Content = templateDoc.OuterXml
                 },
                 Type = templateFile.ParentNode.Type,
                 Path = templateFile.Path
