@@ -311,7 +311,16 @@ namespace RalmeTec.View.Configuration
                     SupportedOsList = _templateInfo.supportedOSList,
                     TemplateItemList = _rows.Select(row => new TemplateItem(row.Entity, row.Step, row.ValueChildIsChecked)).ToList()
                 };
-                File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(record));
+                try
+                {
+                    File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(record));
+                    MessageBox.Show(Properties.MessageBox.content_export_selection_suc, CAction.StrInformation, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    _Logger.Logger.Write(_Logger.LogLevel.Error, ex);
+                    MessageBox.Show(Properties.MessageBox.content_export_selection_fail + " " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -348,11 +357,12 @@ namespace RalmeTec.View.Configuration
                         }
                     }
                     RefreshSelection();
+                    MessageBox.Show(Properties.MessageBox.content_import_selection_suc, CAction.StrInformation, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 catch (Exception ex)
                 {
                     _Logger.Logger.Write(_Logger.LogLevel.Error, ex);
-                    MessageBox.Show("The selection could not be read: " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Properties.MessageBox.content_import_selection_fail + " " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
