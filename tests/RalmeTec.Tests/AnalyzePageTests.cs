@@ -77,6 +77,8 @@ namespace RalmeTec.Tests
             options.VisualEffect.BestQuality = true;
             options.Notification.Disable = true;
             options.Security.Firewall = true;
+            // A solid background with the colour box left empty, as the page starts.
+            options.Background.AllowSolidBackground = true;
 
             new CommonOptionsBal(new CommonOptionsDal()).UpdateItemSelectionByCommonOptions(steps, rows, doc, options);
 
@@ -86,9 +88,26 @@ namespace RalmeTec.Tests
             Assert.Equal("False/False", Selection("Visual Effects", "Disable window animations"));
             Assert.Equal("True/True", Selection("Common Options", "Disable notification center"));
             Assert.Equal("True/True", Selection("Security", "Disable Windows Firewall"));
+            Assert.Equal("True/True", Selection("Common Options", "Set a solid color background"));
             // SmartScreen not kept selects the step that turns it off.
             Assert.Equal("True/True", Selection("Security", "Disable SmartScreen"));
             Assert.Equal(untagged, rows.Single(row => row.Step == "Disable Windows Search service").ValueChildIsChecked);
+        }
+
+        [Fact]
+        public void HiveLoadAndUnloadStepsGetNoRowInTheTree()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence><group name='g'>"
+                        + "<step name='Load HKCU for editing'><action><type>Registry</type><command>LOAD</command><params><keyName>HKLM\\DU</keyName><fileName>ntuser.dat</fileName></params></action></step>"
+                        + "<step name='set'><action><type>Registry</type><command>ADD</command><params><keyName>HKLM\\DU\\k</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params></action></step>"
+                        + "<group name='sub'><step name='Unload HKCU for editing'><action><type>Registry</type><command>UNLOAD</command><params><keyName>HKLM\\DU</keyName></params></action></step></group>"
+                        + "</group></sequence>");
+
+            GroupItem group = new AnalyzeCollectionBAL().GetOptimizationCollection(doc).Single();
+
+            Assert.Equal(new[] { "set" }, group.Steps.Select(step => step.Name));
+            Assert.Empty(group.SubGroups.Single().Steps);
         }
 
         /// <summary>Writes the state as SaveInstance does and reads it back as LoadInstance does.</summary>

@@ -311,7 +311,16 @@ namespace RalmeTec.View.Configuration
                     SupportedOsList = _templateInfo.supportedOSList,
                     TemplateItemList = _rows.Select(row => new TemplateItem(row.Entity, row.Step, row.ValueChildIsChecked)).ToList()
                 };
-                File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(record));
+                try
+                {
+                    File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(record));
+                    MessageBox.Show(Properties.MessageBox.content_export_selection_suc, CAction.StrInformation, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    _Logger.Logger.Write(_Logger.LogLevel.Error, ex);
+                    MessageBox.Show(Properties.MessageBox.content_export_selection_fail + " " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -348,11 +357,12 @@ namespace RalmeTec.View.Configuration
                         }
                     }
                     RefreshSelection();
+                    MessageBox.Show(Properties.MessageBox.content_import_selection_suc, CAction.StrInformation, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 catch (Exception ex)
                 {
                     _Logger.Logger.Write(_Logger.LogLevel.Error, ex);
-                    MessageBox.Show("The selection could not be read: " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Properties.MessageBox.content_import_selection_fail + " " + ex.Message, CAction.StrError, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -398,12 +408,19 @@ namespace RalmeTec.View.Configuration
 
         /// <summary>
         /// Runs the optimization, hands the result to the optimization results page through the
-        /// application's properties and shows that page.
+        /// application's properties and shows a new results page, which saves it for History.
         /// </summary>
         private void RunOptimization(XmlDocument optimizeDoc)
         {
             new ProgressBar(optimizeDoc, ActionName.Optimize).ShowDialog();
 
+            // A step of an earlier optimization of the same analysis shows no result of it.
+            foreach (StepItem step in _flatSteps.Values)
+            {
+                step.Result = null;
+                step.IsVisibleInResult = false;
+            }
+            Optimize.FlagIsFirstLoad = true;
             Application.Current.Properties["OptimizeResult"] = optimizeDoc;
             Application.Current.Properties["OptimizationTreeListResult"] = _groups;
             Application.Current.Properties["OptimizationTreeListFlatResult"] = _flatSteps;
