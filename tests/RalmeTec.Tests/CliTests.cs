@@ -310,7 +310,7 @@ namespace RalmeTec.Tests
                 doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
             Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
             Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
-            Assert.Equal("-accepteula -z %SystemDrive%", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
+            Assert.Equal("-accepteula -z C:", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
             Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
         }
 

@@ -161,8 +161,8 @@ namespace RalmeTec.Tests
         {
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
 
-            var ran = RunStep(Template($"<type>ShellExecute</type><command>echo ran &gt; {file}</command>"));
-            var failed = RunStep(Template("<type>ShellExecute</type><command>exit 3</command>"));
+            var ran = RunStep(Template($"<type>ShellExecute</type><command>cmd.exe /c echo ran &gt; {file}</command>"));
+            var failed = RunStep(Template("<type>ShellExecute</type><command>cmd.exe /c exit 3</command>"));
 
             Assert.Equal("SUCCESS", ran["result"]);
             Assert.Equal("ran", File.ReadAllText(file).Trim());
@@ -226,7 +226,7 @@ namespace RalmeTec.Tests
             Microsoft.Win32.Registry.SetValue(ServiceKey(name), "Start", 4, RegistryValueKind.DWord);
             var service = Template($"<type>Service</type><params><serviceName>{name}</serviceName><startMode>Disabled</startMode></params>" + Analysed("Auto , Running"));
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
-            var command = Template($"<type>ShellExecute</type><command>echo ran &gt; {file}</command>" + Analysed(""));
+            var command = Template($"<type>ShellExecute</type><command>cmd.exe /c echo ran &gt; {file}</command>" + Analysed(""));
 
             Assert.True(new OptimizerXmlParser(registry).IsRollbackValid(0));
             Assert.Equal("SUCCESS", RunStep(registry, true)["result"]);

@@ -28,6 +28,7 @@ namespace RalmeTec.Tests
         {
             Directory.CreateDirectory(ProgramData);
             Environment.SetEnvironmentVariable("ProgramData", ProgramData);
+            Environment.SetEnvironmentVariable("SystemDrive", "C:");
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (folder != null && !Directory.Exists(Path.Combine(folder, "stubs", "bin")))
             {
@@ -35,13 +36,15 @@ namespace RalmeTec.Tests
             }
             if (folder != null)
             {
-                // The code starts sysprep by its Windows path, which /bin/sh looks up on PATH as one
-                // file name: a folder of this run links that name to the stand-in (MONO_IOMAP would
-                // turn its backslashes into folders, so the link is made through libc).
+                // The code starts sysprep by its Windows path, and SDelete in the system folder, which
+                // Mono names "": /bin/sh looks each up on PATH as one file name, so a folder of this
+                // run links those names to the stand-ins (MONO_IOMAP would turn their backslashes
+                // into folders, so the links are made through libc).
                 StandIns = Path.Combine(folder, "stubs", "bin");
                 string bin = StandIns, windowsPaths = Path.Combine(ProgramData, "bin");
                 Directory.CreateDirectory(windowsPaths);
                 symlink(Path.Combine(bin, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
+                symlink(Path.Combine(bin, "sdelete64.exe"), windowsPaths + "/" + @"\sdelete64.exe");
                 Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             }
             StartUp();

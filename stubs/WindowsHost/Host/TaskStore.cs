@@ -156,7 +156,7 @@ namespace WindowsHost
                 {
                     foreach (ExecAction action in actions)
                     {
-                        using (var process = Shell.Start(Shell.Quote(action.Path) + " " + action.Arguments, action.WorkingDirectory))
+                        using (var process = Shell.Start("\"" + action.Path + "\" " + action.Arguments, action.WorkingDirectory))
                         {
                             process.WaitForExit();
                             result = process.ExitCode;

@@ -1,5 +1,5 @@
 // Windows host stand-in: the WMI class root\cimv2:Win32_Process. Its instances are the live
-// processes of this machine (/proc); Create starts a command line through /bin/sh -c and raises
+// processes of this machine (/proc); Create starts a Windows command line (see Shell) and raises
 // Win32_ProcessStopTrace (ProcessId, ExitStatus) when that process exits.
 using System;
 using System.Collections.Generic;
