@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -331,6 +332,60 @@ namespace RalmeTec.Tests
                 Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
                 Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
             });
+        }
+
+        /// <summary>
+        /// -finalize all on a Windows host as the steps find it: SysMain starting automatically, an
+        /// event log, a Disk Cleanup handler, and the 64-bit .NET Framework and slmgr.vbs under
+        /// C:\Windows, which the stand-ins, run in the program's folder, look up there as "C:/Windows".
+        /// </summary>
+        [Fact]
+        public void FinalizeAllRunsEveryStepOnTheHost()
+        {
+            string windows = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "C:", "Windows");
+            Directory.CreateDirectory(Path.Combine(windows, "Microsoft.NET", "Framework64"));
+            Directory.CreateDirectory(Path.Combine(windows, "System32"));
+            File.WriteAllText(Path.Combine(windows, "System32", "slmgr.vbs"), "");
+            const string handler = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\VolumeCaches\Temporary Files";
+            var requests = new Dictionary<string, string>
+            {
+                ["Ngen"] = "update /force",
+                ["Dism"] = "/online /Cleanup-Image /StartComponentCleanup",
+                ["Compact"] = "/CompactOS:always",
+                ["Cleanmgr"] = "/sagerun:100",
+                ["Wevtutil"] = "cl application",
+                ["SDelete"] = "-accepteula -z C:",
+                ["LGPO"] = "/b " + TestHost.ProgramData + @"\Renvivan\Renvivan OS Optimization Tool",
+                ["CScript"] = @"//nologo C:\Windows\System32\slmgr.vbs /ckms",
+                ["IPConfig"] = "/release"
+            };
+            using (var values = new HostValues())
+            {
+                values.Seed(@"SYSTEM\CurrentControlSet\Services\SysMain", "Start", 2);
+                values.Seed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WINEVT\Channels\Application", "Enabled", 1);
+                values.Seed(handler, "StateFlags0100", null);
+                foreach (string program in requests.Keys)
+                {
+                    values.Seed(@"SOFTWARE\WindowsHost\" + program, "Arguments", "");
+                }
+                Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
+                var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+                try
+                {
+                    WithFinalizeTools(system32 => Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out _)));
+                }
+                finally
+                {
+                    Directory.Delete(Path.GetDirectoryName(windows), true);
+                }
+
+                XmlElement[] steps = Template(model).SelectNodes("//step").Cast<XmlElement>().ToArray();
+                Assert.Equal(13, steps.Length);
+                Assert.All(steps, step => Assert.Equal(step.GetAttribute("name") + ": SUCCESS", step.GetAttribute("name") + ": " + step.SelectSingleNode("action/optimization/result")?.InnerText));
+                Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
+                Assert.Equal(2, Value(Registry.LocalMachine, handler, "StateFlags0100"));
+                Assert.Equal(requests, requests.ToDictionary(request => request.Key, request => (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\" + request.Key, "Arguments")));
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.Win32.TaskScheduler;
+using OSOT.Common;
 using System.Runtime.InteropServices;
 
 // The tests share one host (the registry, the stand-in services and tasks, the program's static
@@ -28,6 +29,7 @@ namespace RalmeTec.Tests
         {
             Directory.CreateDirectory(ProgramData);
             Environment.SetEnvironmentVariable("ProgramData", ProgramData);
+            Environment.SetEnvironmentVariable("windir", @"C:\Windows");
             Environment.SetEnvironmentVariable("SystemDrive", "C:");
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (folder != null && !Directory.Exists(Path.Combine(folder, "stubs", "bin")))
@@ -36,14 +38,16 @@ namespace RalmeTec.Tests
             }
             if (folder != null)
             {
-                // The code starts sysprep by its Windows path, and SDelete in the system folder, which
-                // Mono names "": /bin/sh looks each up on PATH as one file name, so a folder of this
-                // run links those names to the stand-ins (MONO_IOMAP would turn their backslashes
-                // into folders, so the links are made through libc).
+                // The code starts sysprep and ngen by their Windows paths, and SDelete in the system
+                // folder, which Mono names "": /bin/sh looks each up on PATH as one file name, so a
+                // folder of this run links those names to the stand-ins (MONO_IOMAP would turn their
+                // backslashes into folders, so the links are made through libc).
                 StandIns = Path.Combine(folder, "stubs", "bin");
                 string bin = StandIns, windowsPaths = Path.Combine(ProgramData, "bin");
                 Directory.CreateDirectory(windowsPaths);
                 symlink(Path.Combine(bin, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
+                symlink(Path.Combine(bin, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework\v4.0.30319\ngen.exe");
+                symlink(Path.Combine(bin, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\ngen.exe");
                 symlink(Path.Combine(bin, "sdelete64.exe"), windowsPaths + "/" + @"\sdelete64.exe");
                 Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             }
@@ -53,7 +57,8 @@ namespace RalmeTec.Tests
         /// <summary>
         /// Runs the start-up steps Launcher.Main runs before any job. InitTemplateDirectory creates
         /// the template folders, then stops where it copies resources (CopyResourceToDestination
-        /// names a WPF type, which Mono cannot load).
+        /// names a WPF type, which Mono cannot load), so the files the finalize steps run are put
+        /// where it would copy them.
         /// </summary>
         private static void StartUp()
         {
@@ -65,6 +70,13 @@ namespace RalmeTec.Tests
                 }
                 catch (TargetInvocationException ex) when (ex.InnerException is FileNotFoundException missing && missing.Message.Contains("PresentationFramework"))
                 {
+                }
+            }
+            foreach (var (resource, file) in new[] { ("RalmeTec.Templates.cleanmgrscript", CAction.DiskCleanupScript), ("RalmeTec.Tools.del_file_ext.reg", CAction.DestOfDelFileExtScript) })
+            {
+                using (Stream from = typeof(Launcher).Assembly.GetManifestResourceStream(resource), to = File.Create(Path.Combine(ProgramData, file)))
+                {
+                    from.CopyTo(to);
                 }
             }
         }
