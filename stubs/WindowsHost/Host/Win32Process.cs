@@ -1,6 +1,6 @@
 // Windows host stand-in: the WMI class root\cimv2:Win32_Process. Its instances are the live
-// processes of this machine (/proc: ProcessId, ParentProcessId); Create starts a command line through /bin/sh -c and raises
-// Win32_ProcessStopTrace (ProcessId, ExitStatus) when that process exits.
+// processes of this machine (/proc: ProcessId, ParentProcessId); Create starts a Windows command
+// line (see Shell) and raises Win32_ProcessStopTrace (ProcessId, ExitStatus) when it exits.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
