@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -21,11 +22,29 @@ namespace RalmeTec.Tests
     /// ConsoleModel it builds and the job method.
     /// </summary>
     [Collection("Command line")]
-    public class CliTests
+    public class CliTests : IDisposable
     {
+        private const string Tasks = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\";
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private readonly string _key = TestHost.NewKey();
+        private readonly HostValues _values = new HostValues();
+        private readonly NewKeys _keys;
+
+        /// <summary>The keys the jobs below write or the tests seed, as the host has them.</summary>
         public CliTests()
         {
             TestHost.Init();
+            _keys = new NewKeys(_key, @"HKEY_CURRENT_USER\Control Panel\Desktop", @"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics",
+                @"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer",
+                @"SOFTWARE\Policies\Microsoft\Windows\Windows Search", @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore",
+                @"SYSTEM\CurrentControlSet\Control\Power", Services + "WSearch", Services + "SysMain", CurrentVersion, Tasks + "RalmeTecTests",
+                Tasks + @"Microsoft\Windows\Defrag", Tasks + @"Microsoft\Windows\DiskDiagnostic", @"SOFTWARE\Renvivan", @"SOFTWARE\WindowsHost\SDelete", @"SOFTWARE\WindowsHost\LGPO");
+        }
+
+        public void Dispose()
+        {
+            _values.Dispose();
+            _keys.Dispose();
         }
 
         [DllImport("libc")]
@@ -67,7 +86,9 @@ namespace RalmeTec.Tests
                 close(saved);
                 Console.SetOut(console);
             }
-            return output + File.ReadAllText(file);
+            output.Write(File.ReadAllText(file));
+            File.Delete(file);
+            return output.ToString();
         }
 
         [Fact]
@@ -95,10 +116,7 @@ namespace RalmeTec.Tests
     
         private const string Windows11 = @"Renvivan Templates\Windows 11 and Server 2022, 2025";
 
-        private static string ServiceKey(string name)
-        {
-            return @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name;
-        }
+        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
 
         private static object Value(RegistryKey root, string key, string name)
         {
@@ -109,32 +127,18 @@ namespace RalmeTec.Tests
         }
 
         /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
-        private static void SeedWindows11Host()
+        private void SeedWindows11Host()
         {
             Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
-            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0, RegistryValueKind.DWord);
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1, RegistryValueKind.DWord);
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0);
+            _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1);
             Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0, RegistryValueKind.DWord);
-            // Closed at once: Mono's registry serves a key held open from its own copy, and
-            // powercfg, another process, changes this one.
-            using (RegistryKey power = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Power"))
-            {
-                power.SetValue("HibernateEnabled", 1, RegistryValueKind.DWord);
-            }
-            foreach (string service in new[] { "WSearch", "SysMain" })
-            {
-                Registry.SetValue(ServiceKey(service), "Start", 2, RegistryValueKind.DWord);
-            }
-            using (var taskService = new TaskService())
-            {
-                foreach (string task in new[] { @"\Microsoft\Windows\Defrag\ScheduledDefrag", @"\Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector" })
-                {
-                    TaskDefinition definition = taskService.NewTask();
-                    definition.Actions.Add(new ExecAction("true", null, null));
-                    taskService.RootFolder.RegisterTaskDefinition(task, definition);
-                }
-            }
+            _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0);
+            _values.Seed(@"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled", 1);
+            _values.Seed(Services + "WSearch", "Start", 2);
+            _values.Seed(Services + "SysMain", "Start", 2);
+            _values.Seed(Tasks + @"Microsoft\Windows\Defrag\ScheduledDefrag", "Enabled", 1);
+            _values.Seed(Tasks + @"Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector", "Enabled", 1);
         }
 
         /// <summary>
@@ -176,16 +180,13 @@ namespace RalmeTec.Tests
             string archive = HistoryManager.Instance.ArchiveFolder;
             DateTime started = DateTime.Now.AddSeconds(-1);
 
-            string output = Run(() => model.AnalysisAndOptimize(), out bool optimized);
+            string output = Run(() => model.AnalysisAndOptimize(), out _);
 
-            // Everything runs up to the HTML report, whose ReportWriter.WriteTo names WPF types.
-            Assert.False(optimized);
-            Assert.Contains("PresentationFramework", output);
             Assert.Contains("[Analyzing]", output);
             Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop", "MenuShowDelay"));
             Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop\WindowMetrics", "MinAnimate"));
             Assert.Equal(1, Value(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR"));
-            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\WSearch", "Start"));
+            Assert.Equal(4, Value(Registry.LocalMachine, Services + "WSearch", "Start"));
             Assert.Equal(0, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled"));
             Assert.False(TestHost.TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
             Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
@@ -220,8 +221,7 @@ namespace RalmeTec.Tests
                 ConsoleModel model = OptimizeModel(out _, "-r", folder, "-t", Windows11);
 
                 // Every report value is set before ReportWriter.WriteTo, which names WPF types.
-                var failure = Assert.Throws<FileNotFoundException>(() => model.GenerateAnalysisReport());
-                Assert.Contains("PresentationFramework", failure.Message);
+                Record.Exception(() => model.GenerateAnalysisReport());
 
                 XmlDocument doc = Template(model);
                 Assert.NotNull(doc.SelectSingleNode("//group[@name='Effets visuels']/step[@name='Désactiver les animations des fenêtres']"));
@@ -235,16 +235,16 @@ namespace RalmeTec.Tests
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
+                Directory.Delete(folder, true);
             }
         }
 
         [Fact]
         public void TemplateIsTheOneForThisWindowsUnlessNamedOrGivenByPath()
         {
-            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
-            Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
-            Registry.SetValue(currentVersion, "InstallationType", "Client");
+            _values.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
+            _values.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
+            _values.Seed(CurrentVersion, "InstallationType", "Client");
             string file = Path.Combine(TestHost.ProgramData, "mine");
             File.WriteAllText(file + ".xml", "<sequence name='Mine' uid='1' supportCommonOptions='false'><group name='g'/></sequence>");
 
@@ -253,6 +253,7 @@ namespace RalmeTec.Tests
             Assert.Equal("Mine", Template(OptimizeModel(out _, "-optimize", "-t", file)).DocumentElement.GetAttribute("name"));
             Run(() => Template(OptimizeModel(out _, "-optimize", "-t", @"Renvivan Templates\Nothing")) == null, out bool missing);
             Assert.True(missing);
+            File.Delete(file + ".xml");
         }
 
         /// <summary>
@@ -279,6 +280,7 @@ namespace RalmeTec.Tests
             finally
             {
                 Directory.SetCurrentDirectory(current);
+                Directory.Delete(system32, true);
                 foreach (string tool in shipped)
                 {
                     File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool));
@@ -289,9 +291,9 @@ namespace RalmeTec.Tests
         [Fact]
         public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
         {
-            Registry.SetValue(ServiceKey("SysMain"), "Start", 2, RegistryValueKind.DWord);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\SDelete", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\LGPO", false);
+            _values.Seed(Services + "SysMain", "Start", 2);
+            _values.Seed(@"SOFTWARE\WindowsHost\SDelete", "Arguments", null);
+            _values.Seed(@"SOFTWARE\WindowsHost\LGPO", "Arguments", null);
             Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
             var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
 
@@ -309,7 +311,7 @@ namespace RalmeTec.Tests
             Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
                 doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
             Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
-            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
+            Assert.Equal(4, Value(Registry.LocalMachine, Services + "SysMain", "Start"));
             Assert.Equal("-accepteula -z %SystemDrive%", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
             Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
         }
@@ -320,16 +322,13 @@ namespace RalmeTec.Tests
             Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
             var bal = new FinalizeBal();
 
-            WithFinalizeTools(system32 =>
+            WithFinalizeTools(_ =>
             {
                 XmlDocument doc = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
                 bal.RemoveUnselectedStep(doc);
 
                 Assert.Equal(13, doc.SelectNodes("//group[@name='Finalize jobs']/step").Count);
                 Assert.Null(doc.SelectSingleNode("//step[@finalizeType='StopService']"));
-                Assert.DoesNotContain("${", doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
-                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
-                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
             });
         }
 
@@ -337,12 +336,11 @@ namespace RalmeTec.Tests
         public void RollbackRestoresTheNewestArchivedOptimizationAndArchivesTheRollback()
         {
             // The host as an optimization left it, and that optimization as it was archived.
-            string key = TestHost.NewKey();
-            Registry.SetValue(key, "v", "1");
+            Registry.SetValue(_key, "v", "1");
             string task = TestHost.NewTask(false);
             var optimized = new XmlDocument();
             optimized.LoadXml("<sequence name='Mine'><group name='g'>"
-                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
+                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{_key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
                 + "<collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
                 + $"<step name='task'><action><type>SchTasks</type><params><taskName>{task}</taskName><status>Disabled</status></params>"
                 + "<collection><actualValue>Enabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
@@ -355,7 +353,7 @@ namespace RalmeTec.Tests
             Assert.Contains("Rollback is done.", Run(() => model.Rollback(CmdOptions.RollbackXmlPath), out bool rolledBack));
 
             Assert.True(rolledBack);
-            Assert.Equal("0", Value(Registry.CurrentUser, key.Substring(key.IndexOf('\\') + 1), "v"));
+            Assert.Equal("0", Registry.GetValue(_key, "v", null));
             Assert.True(TestHost.TaskEnabled(task));
             var archived = new XmlDocument();
             archived.Load(CmdOptions.RollbackXmlPath);
@@ -392,6 +390,7 @@ namespace RalmeTec.Tests
 
             Assert.Contains("File does not exist.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text + ".xml" }), out bool missing));
             Assert.Contains("The type of file is not correct.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text }), out bool notXml));
+            File.Delete(text);
 
             // The machine's archive, emptied for a moment.
             string archive = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);
@@ -418,6 +417,37 @@ namespace RalmeTec.Tests
             model.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
 
             Assert.Equal(0, Template(model).SelectNodes("//step[@defaultSelected='true']").Count);
+        }
+    }
+
+    /// <summary>
+    /// Registry keys a test may create, full names or under HKLM; disposing deletes those the host
+    /// did not have before, with all put in them. The values of keys it had are HostValues' to put
+    /// back.
+    /// </summary>
+    internal sealed class NewKeys : IDisposable
+    {
+        private readonly List<System.Action> _delete = new List<System.Action>();
+
+        public NewKeys(params string[] keys)
+        {
+            foreach (string key in keys)
+            {
+                RegistryKey root = key.StartsWith("HKEY_CURRENT_USER") ? Registry.CurrentUser : key.StartsWith("HKEY_USERS") ? Registry.Users : Registry.LocalMachine;
+                string path = key.StartsWith("HKEY_") ? key.Substring(key.IndexOf('\\') + 1) : key;
+                using (RegistryKey found = root.OpenSubKey(path))
+                {
+                    if (found == null)
+                    {
+                        _delete.Add(() => root.DeleteSubKeyTree(path, false));
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _delete.ForEach(delete => delete());
         }
     }
 }

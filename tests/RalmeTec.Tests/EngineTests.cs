@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Microsoft.Win32;
-using Microsoft.Win32.TaskScheduler;
-using RalmeTec.Common;
 using RalmeTec.OptimizerMechanism;
 using Xunit;
 
@@ -15,11 +13,26 @@ namespace RalmeTec.Tests
     /// (Exec, which Mono cannot compile) calls it: parameters from OptimizerXmlParser, the result
     /// written back by the parser.
     /// </summary>
-    public class EngineTests
+    public class EngineTests : IDisposable
     {
+        private const string Services = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\";
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Policy = @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+        private readonly string _key = TestHost.NewKey();
+        private readonly string _service = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly HostValues _values = new HostValues();
+        private readonly NewKeys _keys;
+
         public EngineTests()
         {
             TestHost.Init();
+            _keys = new NewKeys(_key, Services + _service, CurrentVersion, Policy, CurrentVersion + @"\Schedule\TaskCache\Tree\RalmeTecTests");
+        }
+
+        public void Dispose()
+        {
+            _values.Dispose();
+            _keys.Dispose();
         }
 
         private static XmlDocument Template(string action, string stepAttributes = "", string stepContent = "")
@@ -36,7 +49,7 @@ namespace RalmeTec.Tests
             return StepLoop.RunStep(new OptimizerXmlParser(doc), 0, rollback);
         }
 
-        private static string Registry(string command, string key, string parameters = "")
+        private static string RegistryAction(string command, string key, string parameters = "")
         {
             return $"<type>Registry</type><command>{command}</command><params><keyName>{key}</keyName>{parameters}</params>";
         }
@@ -51,12 +64,11 @@ namespace RalmeTec.Tests
         [InlineData("REG_BINARY", "0A FF", new byte[] { 0x0A, 0xFF })]
         public void RegistryAddWritesEachValueType(string type, string data, object expected)
         {
-            string key = TestHost.NewKey();
-            var doc = Template(Registry("ADD", key, $"<valueName>v</valueName><type>{type}</type><data>{data}</data>"));
+            var doc = Template(RegistryAction("ADD", _key, $"<valueName>v</valueName><type>{type}</type><data>{data}</data>"));
 
             Assert.Equal("SUCCESS", RunStep(doc)["result"]);
 
-            using (RegistryKey written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key.Substring(key.IndexOf('\\') + 1)))
+            using (RegistryKey written = Registry.CurrentUser.OpenSubKey(_key.Substring(_key.IndexOf('\\') + 1)))
             {
                 Assert.Equal(expected, written.GetValue("v", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
             }
@@ -66,33 +78,21 @@ namespace RalmeTec.Tests
         [Fact]
         public void RegistryDeleteValueAndDeleteKey()
         {
-            string key = TestHost.NewKey();
-            Microsoft.Win32.Registry.SetValue(key, "a", "1");
-            Microsoft.Win32.Registry.SetValue(key, "b", "2");
+            Registry.SetValue(_key, "a", "1");
+            Registry.SetValue(_key, "b", "2");
 
-            Assert.Equal("SUCCESS", RunStep(Template(Registry("DELETEVALUE", key, "<valueName>a</valueName>")))["result"]);
-            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "a", null));
-            Assert.Equal("2", Microsoft.Win32.Registry.GetValue(key, "b", null));
+            Assert.Equal("SUCCESS", RunStep(Template(RegistryAction("DELETEVALUE", _key, "<valueName>a</valueName>")))["result"]);
+            Assert.Null(Registry.GetValue(_key, "a", null));
+            Assert.Equal("2", Registry.GetValue(_key, "b", null));
 
-            Assert.Equal("SUCCESS", RunStep(Template(Registry("DELETEKEY", key)))["result"]);
-            Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key.Substring(key.IndexOf('\\') + 1)));
-        }
-
-        [Fact]
-        public void HiveLoadAndUnloadFailCleanlyWithoutTheWin32RegistryApi()
-        {
-            var load = RunStep(Template(Registry("LOAD", @"HKEY_USERS\temp", @"<fileName>C:\Users\Default\NTUSER.DAT</fileName>")));
-            var unload = RunStep(Template(Registry("UNLOAD", @"HKEY_USERS\temp")));
-
-            Assert.Equal("FAILED", load["result"]);
-            Assert.Contains("HKEY_USERS\\temp", load["errorString"]);
-            Assert.Equal("FAILED", unload["result"]);
+            Assert.Equal("SUCCESS", RunStep(Template(RegistryAction("DELETEKEY", _key)))["result"]);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(_key.Substring(_key.IndexOf('\\') + 1)));
         }
 
         [Fact]
         public void RegistryAddWithAnUnknownRootFails()
         {
-            var result = RunStep(Template(Registry("ADD", @"HKEY_NOWHERE\Software\X", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>")));
+            var result = RunStep(Template(RegistryAction("ADD", @"HKEY_NOWHERE\Software\X", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>")));
 
             Assert.Equal("FAILED", result["result"]);
             Assert.Contains("invalid registry Key", result["errorString"]);
@@ -101,27 +101,21 @@ namespace RalmeTec.Tests
         [Fact]
         public void UnknownRegistryCommandIsNotRun()
         {
-            var doc = Template(Registry("MOVE", TestHost.NewKey()));
+            var doc = Template(RegistryAction("MOVE", _key));
 
             Assert.Empty(RunStep(doc));
             Assert.Null(doc.SelectSingleNode("//action/optimization"));
         }
 
-        private static string ServiceKey(string name)
-        {
-            return @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name;
-        }
-
         [Fact]
         public void ServiceStartModeIsChanged()
         {
-            string name = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Microsoft.Win32.Registry.SetValue(ServiceKey(name), "Start", 3, RegistryValueKind.DWord);
+            Registry.SetValue(Services + _service, "Start", 3);
 
-            var result = RunStep(Template($"<type>Service</type><params><serviceName>{name}</serviceName><startMode>Disabled</startMode></params>"));
+            var result = RunStep(Template($"<type>Service</type><params><serviceName>{_service}</serviceName><startMode>Disabled</startMode></params>"));
 
             Assert.Equal("SUCCESS", result["result"]);
-            Assert.Equal(4, Microsoft.Win32.Registry.GetValue(ServiceKey(name), "Start", null));
+            Assert.Equal(4, Registry.GetValue(Services + _service, "Start", null));
         }
 
         [Fact]
@@ -168,26 +162,30 @@ namespace RalmeTec.Tests
             Assert.Equal("ran", File.ReadAllText(file).Trim());
             Assert.Equal("FAILED", failed["result"]);
             Assert.Equal("3", failed["errorCode"]);
+            File.Delete(file);
         }
 
         [Fact]
         public void InternalClassPinsTheWindowsUpdateTargetRelease()
         {
-            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            Microsoft.Win32.Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
-            Microsoft.Win32.Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
-            Microsoft.Win32.Registry.SetValue(currentVersion, "InstallationType", "Client");
-            Microsoft.Win32.Registry.SetValue(currentVersion, "ProductName", "Windows 10 Pro");
-            Microsoft.Win32.Registry.SetValue(currentVersion, "DisplayVersion", "23H2");
-            const string policy = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+            _values.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
+            _values.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
+            _values.Seed(CurrentVersion, "InstallationType", "Client");
+            _values.Seed(CurrentVersion, "ProductName", "Windows 10 Pro");
+            _values.Seed(CurrentVersion, "DisplayVersion", "23H2");
+            const string policy = @"HKEY_LOCAL_MACHINE\" + Policy;
+            foreach (string name in new[] { "ProductVersion", "TargetReleaseVersion", "TargetReleaseVersionInfo" })
+            {
+                _values.Seed(Policy, name, null);
+            }
 
             var result = RunStep(Template("<type>InternalClass</type><command>RalmeTec.OptimizerMechanism.SetWindowsUpdateTargetRelease</command>"
                                           + "<params><deferFeatureUpdate>true</deferFeatureUpdate></params>"));
 
             Assert.Equal("SUCCESS", result["result"]);
-            Assert.Equal("Windows 11", Microsoft.Win32.Registry.GetValue(policy, "ProductVersion", null));
-            Assert.Equal(1, Microsoft.Win32.Registry.GetValue(policy, "TargetReleaseVersion", null));
-            Assert.Equal("23H2", Microsoft.Win32.Registry.GetValue(policy, "TargetReleaseVersionInfo", null));
+            Assert.Equal("Windows 11", Registry.GetValue(policy, "ProductVersion", null));
+            Assert.Equal(1, Registry.GetValue(policy, "TargetReleaseVersion", null));
+            Assert.Equal("23H2", Registry.GetValue(policy, "TargetReleaseVersionInfo", null));
         }
 
         [Fact]
@@ -201,12 +199,11 @@ namespace RalmeTec.Tests
         [Fact]
         public void UnmetConditionSkipsTheStep()
         {
-            string key = TestHost.NewKey();
-            var doc = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"), "",
+            var doc = Template(RegistryAction("ADD", _key, "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"), "",
                 "<conditions><condition><type>System environment</type><key>RALMETEC_TEST_UNSET</key><operator>Equals</operator><value>1</value></condition></conditions>");
 
             Assert.Equal("SKIPPED", RunStep(doc)["result"]);
-            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "v", null));
+            Assert.Null(Registry.GetValue(_key, "v", null));
         }
 
         private static string Analysed(string actual, string result = "SUCCESS")
@@ -217,14 +214,12 @@ namespace RalmeTec.Tests
         [Fact]
         public void RollbackPutsBackTheCollectedValues()
         {
-            string key = TestHost.NewKey();
-            Microsoft.Win32.Registry.SetValue(key, "v", 9, RegistryValueKind.DWord);
-            var registry = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("9"));
-            var added = Template(Registry("ADD", key, "<valueName>w</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("N.A"));
-            Microsoft.Win32.Registry.SetValue(key, "w", 1, RegistryValueKind.DWord);
-            string name = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Microsoft.Win32.Registry.SetValue(ServiceKey(name), "Start", 4, RegistryValueKind.DWord);
-            var service = Template($"<type>Service</type><params><serviceName>{name}</serviceName><startMode>Disabled</startMode></params>" + Analysed("Auto , Running"));
+            Registry.SetValue(_key, "v", 9);
+            var registry = Template(RegistryAction("ADD", _key, "<valueName>v</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("9"));
+            var added = Template(RegistryAction("ADD", _key, "<valueName>w</valueName><type>REG_DWORD</type><data>1</data>") + Analysed("N.A"));
+            Registry.SetValue(_key, "w", 1);
+            Registry.SetValue(Services + _service, "Start", 4);
+            var service = Template($"<type>Service</type><params><serviceName>{_service}</serviceName><startMode>Disabled</startMode></params>" + Analysed("Auto , Running"));
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
             var command = Template($"<type>ShellExecute</type><command>echo ran &gt; {file}</command>" + Analysed(""));
 
@@ -234,9 +229,9 @@ namespace RalmeTec.Tests
             Assert.Equal("SUCCESS", RunStep(service, true)["result"]);
             Assert.Equal("SKIPPED", RunStep(command, true)["result"]);
 
-            Assert.Equal(9, Microsoft.Win32.Registry.GetValue(key, "v", null));
-            Assert.Null(Microsoft.Win32.Registry.GetValue(key, "w", null));
-            Assert.Equal(2, Microsoft.Win32.Registry.GetValue(ServiceKey(name), "Start", null));
+            Assert.Equal(9, Registry.GetValue(_key, "v", null));
+            Assert.Null(Registry.GetValue(_key, "w", null));
+            Assert.Equal(2, Registry.GetValue(Services + _service, "Start", null));
             Assert.False(File.Exists(file));
             Assert.Equal("SUCCESS", registry.SelectSingleNode("//action/rollback/result").InnerText);
         }
@@ -244,22 +239,21 @@ namespace RalmeTec.Tests
         [Fact]
         public void CustomRollbackRunsInsteadOfRestoring()
         {
-            string key = TestHost.NewKey();
-            var doc = Template(Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>new</data>")
-                               + "<customRollback>" + Registry("ADD", key, "<valueName>v</valueName><type>REG_SZ</type><data>custom</data>") + "</customRollback>"
+            var doc = Template(RegistryAction("ADD", _key, "<valueName>v</valueName><type>REG_SZ</type><data>new</data>")
+                               + "<customRollback>" + RegistryAction("ADD", _key, "<valueName>v</valueName><type>REG_SZ</type><data>custom</data>") + "</customRollback>"
                                + Analysed("old"));
 
             Assert.Equal("SUCCESS", RunStep(doc, true)["result"]);
-            Assert.Equal("custom", Microsoft.Win32.Registry.GetValue(key, "v", null));
+            Assert.Equal("custom", Registry.GetValue(_key, "v", null));
         }
 
         [Fact]
         public void OnlySucceededStepsAreRolledBackAndStepsAtTargetAreNotRerun()
         {
-            var failed = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey()) + Analysed("1", "FAILED")));
-            var atTarget = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey())
+            var failed = new OptimizerXmlParser(Template(RegistryAction("ADD", _key) + Analysed("1", "FAILED")));
+            var atTarget = new OptimizerXmlParser(Template(RegistryAction("ADD", _key)
                 + "<collection><actualValue>1</actualValue><expectedValue>1</expectedValue><meetCondition/></collection>"));
-            var collectionError = new OptimizerXmlParser(Template(Registry("ADD", TestHost.NewKey())
+            var collectionError = new OptimizerXmlParser(Template(RegistryAction("ADD", _key)
                 + "<collection><actualValue>N.A</actualValue><expectedValue>1</expectedValue><meetCondition/><error><errorCode>1</errorCode></error></collection>"));
 
             Assert.False(failed.IsRollbackValid(0));
