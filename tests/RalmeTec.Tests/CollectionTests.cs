@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml;
 using Microsoft.Win32;
-using Microsoft.Win32.TaskScheduler;
 using OSOT.Common;
 using OSOT.CollectorMechanism;
 using OSOT.CollectorMechanism.Local;
@@ -17,15 +16,23 @@ namespace RalmeTec.Tests
     /// Analysis as the program runs it: CollectorXMLParser with WMICollectorFactory writes each
     /// action's collection, AnalyzeCollectionBAL turns the document into rows and chart counts.
     /// </summary>
-    public class CollectionTests
+    public class CollectionTests : IDisposable
     {
+        private const string Uninstall = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
         private readonly string _key = TestHost.NewKey();
         private readonly string _service = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private readonly string _task = @"RalmeTecTests\" + Guid.NewGuid().ToString("N");
+        private readonly NewKeys _keys;
 
         public CollectionTests()
         {
             TestHost.Init();
+            _keys = new NewKeys(_key, _key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), @"SYSTEM\CurrentControlSet\Services\" + _service, Uninstall + _service,
+                @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\RalmeTecTests");
+        }
+
+        public void Dispose()
+        {
+            _keys.Dispose();
         }
 
         private static string Step(string name, string action, string category = "recommended", string extra = "")
@@ -33,7 +40,7 @@ namespace RalmeTec.Tests
             return $"<step name='{name}' category='{category}'>{extra}<action>{action}</action></step>";
         }
 
-        private string Registry(string command, string parameters, string key = null)
+        private string RegistryAction(string command, string parameters, string key = null)
         {
             return $"<type>Registry</type><command>{command}</command><params><keyName>{key ?? _key}</keyName>{parameters}</params>";
         }
@@ -55,37 +62,32 @@ namespace RalmeTec.Tests
         [Fact]
         public void EveryKindOfStepIsCollectedAndCounted()
         {
-            Microsoft.Win32.Registry.SetValue(_key, "dword", 1, RegistryValueKind.DWord);
-            Microsoft.Win32.Registry.SetValue(_key, "text", "old");
-            Microsoft.Win32.Registry.SetValue(_key, "bin", new byte[] { 0x0A, 0xFF }, RegistryValueKind.Binary);
-            Microsoft.Win32.Registry.SetValue(_key, "multi", new[] { "a", "b" }, RegistryValueKind.MultiString);
-            Microsoft.Win32.Registry.SetValue(_key + @"\Present", "x", "1");
+            Registry.SetValue(_key, "dword", 1);
+            Registry.SetValue(_key, "text", "old");
+            Registry.SetValue(_key, "bin", new byte[] { 0x0A, 0xFF });
+            Registry.SetValue(_key, "multi", new[] { "a", "b" });
+            Registry.SetValue(_key + @"\Present", "x", "1");
             string serviceKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + _service;
-            Microsoft.Win32.Registry.SetValue(serviceKey, "Start", 4, RegistryValueKind.DWord);
-            Microsoft.Win32.Registry.SetValue(serviceKey, "State", "Running");
-            using (var taskService = new TaskService())
-            {
-                TaskDefinition definition = taskService.NewTask();
-                definition.Actions.Add(new ExecAction("true", null, null));
-                taskService.RootFolder.RegisterTaskDefinition(_task, definition);
-            }
+            Registry.SetValue(serviceKey, "Start", 4);
+            Registry.SetValue(serviceKey, "State", "Running");
+            string task = TestHost.NewTask(true);
             string program = "RalmeTec Test " + _service;
-            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + _service, "DisplayName", program);
-            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + _service, "DisplayVersion", "1.2");
+            Registry.SetValue(Uninstall + _service, "DisplayName", program);
+            Registry.SetValue(Uninstall + _service, "DisplayVersion", "1.2");
 
             var doc = Analyse("<group name='Registry'>"
-                + Step("dword", Registry("ADD", "<valueName>dword</valueName><type>REG_DWORD</type><data>1</data>"))
-                + Step("text", Registry("ADD", "<valueName>text</valueName><type>REG_SZ</type><data>new</data>"))
-                + Step("bin", Registry("ADD", "<valueName>bin</valueName><type>REG_BINARY</type><data>0AFF</data>"))
-                + Step("multi", Registry("ADD", "<valueName>multi</valueName><type>REG_MULTI_SZ</type><data>a b</data>"))
-                + Step("missing", Registry("ADD", "<valueName>none</valueName><type>REG_SZ</type><data>x</data>"))
-                + Step("delete value", Registry("DELETEVALUE", "<valueName>text</valueName>"))
-                + Step("delete absent key", Registry("DELETEKEY", "", _key + @"\Absent"))
-                + Step("delete present key", Registry("DELETEKEY", "", _key + @"\Present"))
-                + Step("Load HKCU for editing", Registry("LOAD", @"<fileName>C:\Users\Default\NTUSER.DAT</fileName>", @"HKEY_USERS\edit"))
+                + Step("dword", RegistryAction("ADD", "<valueName>dword</valueName><type>REG_DWORD</type><data>1</data>"))
+                + Step("text", RegistryAction("ADD", "<valueName>text</valueName><type>REG_SZ</type><data>new</data>"))
+                + Step("bin", RegistryAction("ADD", "<valueName>bin</valueName><type>REG_BINARY</type><data>0AFF</data>"))
+                + Step("multi", RegistryAction("ADD", "<valueName>multi</valueName><type>REG_MULTI_SZ</type><data>a b</data>"))
+                + Step("missing", RegistryAction("ADD", "<valueName>none</valueName><type>REG_SZ</type><data>x</data>"))
+                + Step("delete value", RegistryAction("DELETEVALUE", "<valueName>text</valueName>"))
+                + Step("delete absent key", RegistryAction("DELETEKEY", "", _key + @"\Absent"))
+                + Step("delete present key", RegistryAction("DELETEKEY", "", _key + @"\Present"))
+                + Step("Load HKCU for editing", RegistryAction("LOAD", @"<fileName>C:\Users\Default\NTUSER.DAT</fileName>", @"HKEY_USERS\edit"))
                 + "</group><group name='System'>"
                 + Step("service", $"<type>Service</type><params><serviceName>{_service}</serviceName><startMode>Disabled</startMode></params>")
-                + Step("task", $"<type>SchTasks</type><params><taskName>{_task}</taskName><status>Disabled</status></params>")
+                + Step("task", $"<type>SchTasks</type><params><taskName>{task}</taskName><status>Disabled</status></params>")
                 + Step("disks", "<type>Custom Check</type><command>Disk Count</command><params><noLess>1</noLess></params>", "optional")
                 + Step("space", "<type>Custom Check</type><command>Disk Space</command><params><noLess>0</noLess></params>", "optional")
                 + Step("program", $"<type>Custom Check</type><command>Installed Program</command><params><programName>{program}</programName></params>", "optional")
@@ -125,9 +127,8 @@ namespace RalmeTec.Tests
         [Fact]
         public void CurrentUserValueFallsBackToTheDefaultUserWhenSynced()
         {
-            string subKey = _key.Substring(_key.IndexOf('\\') + 1);
-            Microsoft.Win32.Registry.SetValue(@"HKEY_USERS\temp\" + subKey, "v", "default user");
-            string step = Step("synced", Registry("ADD", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"));
+            Registry.SetValue(_key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), "v", "default user");
+            string step = Step("synced", RegistryAction("ADD", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"));
 
             CommonOptionsModel.SyncToDefaultUser = false;
             var unsynced = Analyse("<group name='g'>" + step + "</group>");
@@ -150,7 +151,7 @@ namespace RalmeTec.Tests
             var doc = Analyse("<group name='g'>"
                 + Step("service", "<type>Service</type><params><serviceName>ralmetec-none</serviceName><startMode>Disabled</startMode></params>")
                 + Step("task", @"<type>SchTasks</type><params><taskName>RalmeTecTests\none</taskName><status>Disabled</status></params>")
-                + Step("condition", Registry("ADD", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"), "recommended",
+                + Step("condition", RegistryAction("ADD", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>"), "recommended",
                     "<conditions><condition><type>System environment</type><key>RALMETEC_TEST_UNSET</key><operator>Equals</operator><value>1</value></condition></conditions>")
                 + "</group>");
 

@@ -23,6 +23,11 @@ namespace RalmeTec.Tests
         /// <summary>C:\Windows\System32\Sysprep\unattend.xml, where the code writes it, as MONO_IOMAP maps it.</summary>
         private const string AnswerFile = "C:/Windows/System32/Sysprep/unattend.xml";
         private const string Sysprep = @"SOFTWARE\WindowsHost\Sysprep";
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
+        private const string Control = @"SYSTEM\CurrentControlSet\Control\";
+        private readonly NewKeys _keys = new NewKeys(@"SYSTEM\Setup\Status", Services + "wuauserv", Services + "windefend", Sysprep, CurrentVersion,
+            Control + "TimeZoneInformation", Control + @"Nls\Locale", @"HKEY_CURRENT_USER\Keyboard Layout\Preload");
         private readonly HostValues _values = new HostValues();
 
         /// <summary>
@@ -33,15 +38,14 @@ namespace RalmeTec.Tests
         {
             TestHost.Init();
             Directory.CreateDirectory(Path.GetDirectoryName(AnswerFile));
-            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
-            Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
-            Registry.SetValue(currentVersion, "InstallationType", "Client");
+            _values.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
+            _values.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
+            _values.Seed(CurrentVersion, "InstallationType", "Client");
             _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 1);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "Start", 3);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Stopped");
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "Start", 2);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Running");
+            _values.Seed(Services + "wuauserv", "Start", 3);
+            _values.Seed(Services + "wuauserv", "State", "Stopped");
+            _values.Seed(Services + "windefend", "Start", 2);
+            _values.Seed(Services + "windefend", "State", "Running");
             _values.Seed(Sysprep, "Arguments", "");
             CmdOptions.SysprepPath = null;
             CmdOptions.DisableAntivirusInFirstLogon = false;
@@ -50,6 +54,7 @@ namespace RalmeTec.Tests
         public void Dispose()
         {
             _values.Dispose();
+            _keys.Dispose();
             Directory.Delete("C:", true);
         }
 
@@ -84,9 +89,9 @@ namespace RalmeTec.Tests
         [Fact]
         public void GeneralizeWritesTheAnswerFileFromThisMachineAndRunsSysprep()
         {
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Stopped");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Nls\Locale", "", "00000409");
+            _values.Seed(Services + "windefend", "State", "Stopped");
+            _values.Seed(Control + "TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
+            _values.Seed(Control + @"Nls\Locale", "", "00000409");
             Registry.SetValue(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
             Assert.True(CmdOptions.Parse(new[] { "-generalize", "-v" }));
             ConsoleModel model = GeneralizeModel();
@@ -159,7 +164,7 @@ namespace RalmeTec.Tests
         [Fact]
         public void GeneralizeStopsOnAFailedPrecheck()
         {
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Running");
+            _values.Seed(Services + "wuauserv", "State", "Running");
             Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
 
             string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
@@ -175,10 +180,11 @@ namespace RalmeTec.Tests
         [InlineData("Generalize and Finalize are not allowed to run at the same time.", "-generalize", "-finalize", "all")]
         public void ParseRefusesAnAnswerFileThatIsNotXmlAndGeneralizeWithFinalize(string message, params string[] args)
         {
-            File.WriteAllText(Path.Combine(TestHost.ProgramData, "unattend.txt"), "<unattend xmlns=\"urn:schemas-microsoft-com:unattend\"/>");
-            args = args.Select(arg => arg == "unattend.txt" ? Path.Combine(TestHost.ProgramData, arg) : arg).ToArray();
+            string file = Path.Combine(TestHost.ProgramData, "unattend.txt");
+            File.WriteAllText(file, "<unattend xmlns=\"urn:schemas-microsoft-com:unattend\"/>");
 
-            string output = CliTests.Run(() => CmdOptions.Parse(args), out bool parsed);
+            string output = CliTests.Run(() => CmdOptions.Parse(args.Select(arg => arg == "unattend.txt" ? file : arg).ToArray()), out bool parsed);
+            File.Delete(file);
 
             Assert.False(parsed);
             Assert.Contains(message, output);

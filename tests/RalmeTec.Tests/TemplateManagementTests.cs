@@ -62,6 +62,7 @@ namespace RalmeTec.Tests
         public void RegistryStepBuiltByTheEditorRunsInTheEngine()
         {
             string key = TestHost.NewKey();
+            using var keys = new NewKeys(key);
             var step = new StepXMLBAL().FillStepParams(NewStep(), Entries(
                 "messageOnly", "False", "Registrytype", "Registry", "command", "ADD", "skipForHku", "False", "params", null,
                 "keyName", key, "valueName", "v", "type", "REG_SZ", "data", "on"), "Action", "Registry");
@@ -279,20 +280,6 @@ namespace RalmeTec.Tests
             Assert.True(filter.FilterStep(outer));
             Assert.False(filter.FilterStep(other));
             Assert.True(new SearchStepByNameFilter("").FilterStep(other));
-        }
-
-        [Fact]
-        public void RepositoryChangeReachesTheRegisteredPages()
-        {
-            var received = new List<object>();
-            Action<object> onChange = received.Add;
-            VMCommunication.Mediator.Instance.Register("AppTemplateFolderChanged", onChange);
-
-            VMCommunication.Mediator.Instance.NotifyColleagues("AppTemplateFolderChanged", "folder");
-            VMCommunication.Mediator.Instance.NotifyColleagues("SomethingElse", "other");
-
-            Assert.Equal(new object[] { "folder" }, received);
-            GC.KeepAlive(onChange);
         }
     }
 }

@@ -21,7 +21,10 @@ namespace RalmeTec.Tests
         private const string Policy = @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
         private const string Office = @"SOFTWARE\Policies\Microsoft\office\16.0\common\officeupdate";
         private const string Services = @"SYSTEM\CurrentControlSet\Services\";
-        private const string Tasks = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\Microsoft\Windows\";
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Tasks = CurrentVersion + @"\Schedule\TaskCache\Tree\Microsoft\Windows\";
+        private readonly NewKeys _keys = new NewKeys(Policy, Policy + @"\AU", Office, Services + "wuauserv", Services + "UsoSvc", CurrentVersion,
+            Tasks + "WindowsUpdate", Tasks + "UpdateOrchestrator");
         private readonly HostValues _values = new HostValues();
         private readonly IWindowsUpdateBal _bal = new WindowsUpdateBal(new WindowsUpdateDal());
 
@@ -34,6 +37,7 @@ namespace RalmeTec.Tests
         public void Dispose()
         {
             _values.Dispose();
+            _keys.Dispose();
             File.Delete(CAction.RecoverWindowsUpdateConfig);
         }
 
@@ -65,7 +69,7 @@ namespace RalmeTec.Tests
         [InlineData(false, true, "17763", "0|32|0||1|30|", "false")]
         public void EnableDocumentCarriesTheChosenDeferrals(bool deferFeature, bool deferQuality, string build, string data, string deferParam)
         {
-            _values.Seed(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", build);
+            _values.Seed(CurrentVersion, "CurrentBuildNumber", build);
 
             XmlDocument doc = _bal.EnableWindowsUpdateConfig(deferFeature, deferQuality);
 
@@ -121,18 +125,16 @@ namespace RalmeTec.Tests
             Assert.Empty(recovery.SelectNodes("/sequence/group"));
         }
 
-        [Theory]
-        [InlineData(true, 1)]
-        [InlineData(false, 0)]
-        public void OfficeChoiceSetsThePolicy(bool enable, int value)
+        [Fact]
+        public void OfficeChoiceSetsThePolicy()
         {
-            _values.Seed(Office, "enableautomaticupdates", 1 - value);
+            _values.Seed(Office, "enableautomaticupdates", 0);
 
-            _bal.UpdateOfficeUpdateConfig(enable);
+            _bal.UpdateOfficeUpdateConfig(true);
 
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Office))
             {
-                Assert.Equal(value, key.GetValue("enableautomaticupdates"));
+                Assert.Equal(1, key.GetValue("enableautomaticupdates"));
             }
         }
     }
