@@ -28,13 +28,13 @@ namespace RalmeTec.Tests
         private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private readonly string _key = TestHost.NewKey();
         private readonly HostValues _values = new HostValues();
-        private readonly NewKeys _keys;
+        private readonly HostKeys _keys;
 
         /// <summary>The keys the jobs below write or the tests seed, as the host has them.</summary>
         public CliTests()
         {
             TestHost.Init();
-            _keys = new NewKeys(_key, @"HKEY_CURRENT_USER\Control Panel\Desktop", @"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics",
+            _keys = new HostKeys(_key, @"HKEY_CURRENT_USER\Control Panel\Desktop", @"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics",
                 @"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer",
                 @"SOFTWARE\Policies\Microsoft\Windows\Windows Search", @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore",
                 @"SYSTEM\CurrentControlSet\Control\Power", Services + "WSearch", Services + "SysMain", CurrentVersion, Tasks + "RalmeTecTests",
@@ -129,10 +129,10 @@ namespace RalmeTec.Tests
         /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
         private void SeedWindows11Host()
         {
-            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
-            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0);
+            _keys.SeedUser(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
+            _keys.SeedUser(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0);
             _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1);
-            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
+            _keys.SeedUser(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
             _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0);
             _values.Seed(@"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled", 1);
             _values.Seed(Services + "WSearch", "Start", 2);
@@ -421,33 +421,60 @@ namespace RalmeTec.Tests
     }
 
     /// <summary>
-    /// Registry keys a test may create, full names or under HKLM; disposing deletes those the host
-    /// did not have before, with all put in them. The values of keys it had are HostValues' to put
-    /// back.
+    /// What a test changes on the host that HostValues (HKLM values) does not put back: the keys a
+    /// test or the job it runs may create, full names or under HKLM, and the current user's values.
+    /// Disposing puts back the values, then deletes with all put in it the outermost key of each
+    /// that the host did not have before (creating a key creates the parents it lacks).
     /// </summary>
-    internal sealed class NewKeys : IDisposable
+    internal sealed class HostKeys : IDisposable
     {
-        private readonly List<System.Action> _delete = new List<System.Action>();
+        private readonly List<System.Action> _restore = new List<System.Action>();
 
-        public NewKeys(params string[] keys)
+        public HostKeys(params string[] keys)
         {
             foreach (string key in keys)
             {
                 RegistryKey root = key.StartsWith("HKEY_CURRENT_USER") ? Registry.CurrentUser : key.StartsWith("HKEY_USERS") ? Registry.Users : Registry.LocalMachine;
-                string path = key.StartsWith("HKEY_") ? key.Substring(key.IndexOf('\\') + 1) : key;
-                using (RegistryKey found = root.OpenSubKey(path))
+                string[] names = (key.StartsWith("HKEY_") ? key.Substring(key.IndexOf('\\') + 1) : key).Split('\\');
+                for (int count = 1; count <= names.Length; count++)
                 {
-                    if (found == null)
+                    string path = string.Join("\\", names, 0, count);
+                    using (RegistryKey found = root.OpenSubKey(path))
                     {
-                        _delete.Add(() => root.DeleteSubKeyTree(path, false));
+                        if (found == null)
+                        {
+                            _restore.Add(() => root.DeleteSubKeyTree(path, false));
+                            break;
+                        }
                     }
                 }
             }
         }
 
+        /// <summary>Sets a value of the current user's (key: HKEY_CURRENT_USER\...).</summary>
+        public void SeedUser(string key, string name, object value)
+        {
+            object before = Registry.GetValue(key, name, null);
+            _restore.Insert(0, () =>
+            {
+                using (RegistryKey opened = Registry.CurrentUser.CreateSubKey(key.Substring(key.IndexOf('\\') + 1)))
+                {
+                    if (before == null)
+                    {
+                        opened.DeleteValue(name, false);
+                    }
+                    else
+                    {
+                        opened.SetValue(name, before);
+                    }
+                }
+            });
+            Registry.SetValue(key, name, value);
+        }
+
         public void Dispose()
         {
-            _delete.ForEach(delete => delete());
+            _restore.ForEach(restore => restore());
         }
     }
 }

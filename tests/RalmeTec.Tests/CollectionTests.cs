@@ -21,12 +21,12 @@ namespace RalmeTec.Tests
         private const string Uninstall = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
         private readonly string _key = TestHost.NewKey();
         private readonly string _service = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private readonly NewKeys _keys;
+        private readonly HostKeys _keys;
 
         public CollectionTests()
         {
             TestHost.Init();
-            _keys = new NewKeys(_key, _key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), @"SYSTEM\CurrentControlSet\Services\" + _service, Uninstall + _service,
+            _keys = new HostKeys(_key, _key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), @"SYSTEM\CurrentControlSet\Services\" + _service, Uninstall + _service,
                 @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\RalmeTecTests");
         }
 

@@ -21,12 +21,12 @@ namespace RalmeTec.Tests
         private readonly string _key = TestHost.NewKey();
         private readonly string _service = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly HostValues _values = new HostValues();
-        private readonly NewKeys _keys;
+        private readonly HostKeys _keys;
 
         public EngineTests()
         {
             TestHost.Init();
-            _keys = new NewKeys(_key, Services + _service, CurrentVersion, Policy, CurrentVersion + @"\Schedule\TaskCache\Tree\RalmeTecTests");
+            _keys = new HostKeys(_key, Services + _service, CurrentVersion, Policy, CurrentVersion + @"\Schedule\TaskCache\Tree\RalmeTecTests");
         }
 
         public void Dispose()

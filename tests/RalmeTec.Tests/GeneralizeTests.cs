@@ -26,7 +26,7 @@ namespace RalmeTec.Tests
         private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private const string Services = @"SYSTEM\CurrentControlSet\Services\";
         private const string Control = @"SYSTEM\CurrentControlSet\Control\";
-        private readonly NewKeys _keys = new NewKeys(@"SYSTEM\Setup\Status", Services + "wuauserv", Services + "windefend", Sysprep, CurrentVersion,
+        private readonly HostKeys _keys = new HostKeys(@"SYSTEM\Setup\Status", Services + "wuauserv", Services + "windefend", Sysprep, CurrentVersion,
             Control + "TimeZoneInformation", Control + @"Nls\Locale", @"HKEY_CURRENT_USER\Keyboard Layout\Preload");
         private readonly HostValues _values = new HostValues();
 
@@ -92,7 +92,7 @@ namespace RalmeTec.Tests
             _values.Seed(Services + "windefend", "State", "Stopped");
             _values.Seed(Control + "TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
             _values.Seed(Control + @"Nls\Locale", "", "00000409");
-            Registry.SetValue(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
+            _keys.SeedUser(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
             Assert.True(CmdOptions.Parse(new[] { "-generalize", "-v" }));
             ConsoleModel model = GeneralizeModel();
 

@@ -62,7 +62,7 @@ namespace RalmeTec.Tests
         public void RegistryStepBuiltByTheEditorRunsInTheEngine()
         {
             string key = TestHost.NewKey();
-            using var keys = new NewKeys(key);
+            using var keys = new HostKeys(key);
             var step = new StepXMLBAL().FillStepParams(NewStep(), Entries(
                 "messageOnly", "False", "Registrytype", "Registry", "command", "ADD", "skipForHku", "False", "params", null,
                 "keyName", key, "valueName", "v", "type", "REG_SZ", "data", "on"), "Action", "Registry");

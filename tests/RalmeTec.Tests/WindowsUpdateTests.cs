@@ -23,7 +23,7 @@ namespace RalmeTec.Tests
         private const string Services = @"SYSTEM\CurrentControlSet\Services\";
         private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private const string Tasks = CurrentVersion + @"\Schedule\TaskCache\Tree\Microsoft\Windows\";
-        private readonly NewKeys _keys = new NewKeys(Policy, Policy + @"\AU", Office, Services + "wuauserv", Services + "UsoSvc", CurrentVersion,
+        private readonly HostKeys _keys = new HostKeys(Policy, Policy + @"\AU", Office, Services + "wuauserv", Services + "UsoSvc", CurrentVersion,
             Tasks + "WindowsUpdate", Tasks + "UpdateOrchestrator");
         private readonly HostValues _values = new HostValues();
         private readonly IWindowsUpdateBal _bal = new WindowsUpdateBal(new WindowsUpdateDal());
