@@ -117,7 +117,7 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void SavedActionsOutliveTheStateFileAndReplayIntoThePage()
+        public void SavedActionsOutliveTheStateFileAndReplayIntoThePageOnlyOfTheirOwnTypes()
         {
             var analysis = new XmlDocument();
             analysis.LoadXml("<sequence name='t'><group name='g'><step name='s' defaultSelected='false'><action><collection><actualValue>1</actualValue></collection></action></step></group></sequence>");
@@ -143,6 +143,8 @@ namespace RalmeTec.Tests
             Assert.Equal(analysis.OuterXml, ((RenderAnalysisResultAction)page.Restored[1]).AnalysisResult.OuterXml);
             Assert.Equal(1, ((RestoreUserSelectionForOptimization)page.Restored[2]).CheckBoxStates);
             Assert.Equal("3", ((RestoreOptimization)page.Restored[3]).OptimizationResult.SelectSingleNode("//lastRebootId").InnerText);
+            // A state file naming a type from elsewhere is refused.
+            Assert.Throws<SerializationException>(() => SaveAndLoad(new ForeignAction()));
         }
 
         [Serializable]
@@ -157,12 +159,6 @@ namespace RalmeTec.Tests
             public void GetObjectData(SerializationInfo info, StreamingContext context)
             {
             }
-        }
-
-        [Fact]
-        public void StateFileNamingATypeFromElsewhereIsRefused()
-        {
-            Assert.Throws<SerializationException>(() => SaveAndLoad(new ForeignAction()));
         }
     }
 }

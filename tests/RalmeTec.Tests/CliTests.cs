@@ -24,8 +24,16 @@ namespace RalmeTec.Tests
     [Collection("Command line")]
     public class CliTests : IDisposable
     {
-        private const string Tasks = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\";
+        private const string Desktop = @"HKEY_CURRENT_USER\Control Panel\Desktop";
+        private const string Explorer = @"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer";
+        private const string Hklm = @"HKEY_LOCAL_MACHINE\";
+        private const string Search = @"SOFTWARE\Policies\Microsoft\Windows\Windows Search";
+        private const string Restore = @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore";
+        private const string Power = @"SYSTEM\CurrentControlSet\Control\Power";
+        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
         private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Tasks = CurrentVersion + @"\Schedule\TaskCache\Tree\";
+        private const string Tools = @"SOFTWARE\WindowsHost\";
         private readonly string _key = TestHost.NewKey();
         private readonly HostValues _values = new HostValues();
         private readonly HostKeys _keys;
@@ -34,11 +42,9 @@ namespace RalmeTec.Tests
         public CliTests()
         {
             TestHost.Init();
-            _keys = new HostKeys(_key, @"HKEY_CURRENT_USER\Control Panel\Desktop", @"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics",
-                @"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer",
-                @"SOFTWARE\Policies\Microsoft\Windows\Windows Search", @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore",
-                @"SYSTEM\CurrentControlSet\Control\Power", Services + "WSearch", Services + "SysMain", CurrentVersion, Tasks + "RalmeTecTests",
-                Tasks + @"Microsoft\Windows\Defrag", Tasks + @"Microsoft\Windows\DiskDiagnostic", @"SOFTWARE\Renvivan", @"SOFTWARE\WindowsHost\SDelete", @"SOFTWARE\WindowsHost\LGPO");
+            _keys = new HostKeys(_key, Desktop, Desktop + @"\WindowMetrics", Explorer, Search, Restore, Power, Services + "WSearch", Services + "SysMain",
+                CurrentVersion, Tasks + "RalmeTecTests", Tasks + @"Microsoft\Windows\Defrag", Tasks + @"Microsoft\Windows\DiskDiagnostic", @"SOFTWARE\Renvivan",
+                Tools + "SDelete", Tools + "LGPO");
         }
 
         public void Dispose()
@@ -116,30 +122,6 @@ namespace RalmeTec.Tests
     
         private const string Windows11 = @"Renvivan Templates\Windows 11 and Server 2022, 2025";
 
-        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
-
-        private static object Value(RegistryKey root, string key, string name)
-        {
-            using (RegistryKey opened = root.OpenSubKey(key))
-            {
-                return opened?.GetValue(name);
-            }
-        }
-
-        /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
-        private void SeedWindows11Host()
-        {
-            _keys.SeedUser(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
-            _keys.SeedUser(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0);
-            _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1);
-            _keys.SeedUser(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
-            _values.Seed(@"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled", 1);
-            _values.Seed(Services + "WSearch", "Start", 2);
-            _values.Seed(Services + "SysMain", "Start", 2);
-            _values.Seed(Tasks + @"Microsoft\Windows\Defrag\ScheduledDefrag", "Enabled", 1);
-            _values.Seed(Tasks + @"Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector", "Enabled", 1);
-        }
 
         /// <summary>
         /// Parses a command line as a new process does: the options CmdOptions keeps in statics
@@ -172,10 +154,26 @@ namespace RalmeTec.Tests
             return (XmlDocument)typeof(ConsoleModel).GetField("_xmlDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
         }
 
+        /// <summary>The report's HTML as its Set* methods leave it for WriteTo (which names WPF types).</summary>
+        internal static string Html(ReportWriter report)
+        {
+            return typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+        }
+
         [Fact]
         public void OptimizeChangesTheHostArchivesTheResultAndDropsTheRecord()
         {
-            SeedWindows11Host();
+            // The state the Windows 11 template changes, as it is before optimizing.
+            _keys.SeedUser(Desktop, "MenuShowDelay", "400");
+            _keys.SeedUser(Explorer, "DisableNotificationCenter", 0);
+            _values.Seed(Search, "AllowCortana", 1);
+            _keys.SeedUser(Desktop + @"\WindowMetrics", "MinAnimate", "1");
+            _values.Seed(Restore, "DisableSR", 0);
+            _values.Seed(Power, "HibernateEnabled", 1);
+            _values.Seed(Services + "WSearch", "Start", 2);
+            _values.Seed(Services + "SysMain", "Start", 2);
+            _values.Seed(Tasks + @"Microsoft\Windows\Defrag\ScheduledDefrag", "Enabled", 1);
+            _values.Seed(Tasks + @"Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector", "Enabled", 1);
             ConsoleModel model = OptimizeModel(out LoaderHelper loaderHelper, "-optimize", "-t", Windows11, "-v");
             string archive = HistoryManager.Instance.ArchiveFolder;
             DateTime started = DateTime.Now.AddSeconds(-1);
@@ -183,11 +181,11 @@ namespace RalmeTec.Tests
             string output = Run(() => model.AnalysisAndOptimize(), out _);
 
             Assert.Contains("[Analyzing]", output);
-            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop", "MenuShowDelay"));
-            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop\WindowMetrics", "MinAnimate"));
-            Assert.Equal(1, Value(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR"));
-            Assert.Equal(4, Value(Registry.LocalMachine, Services + "WSearch", "Start"));
-            Assert.Equal(0, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled"));
+            Assert.Equal("0", Registry.GetValue(Desktop, "MenuShowDelay", null));
+            Assert.Equal("0", Registry.GetValue(Desktop + @"\WindowMetrics", "MinAnimate", null));
+            Assert.Equal(1, Registry.GetValue(Hklm + Restore, "DisableSR", null));
+            Assert.Equal(4, Registry.GetValue(Hklm + Services + "WSearch", "Start", null));
+            Assert.Equal(0, Registry.GetValue(Hklm + Power, "HibernateEnabled", null));
             Assert.False(TestHost.TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
             Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
             OptimizationRecord record = loaderHelper.GetOptimizationRecord();
@@ -204,7 +202,7 @@ namespace RalmeTec.Tests
 
             var report = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
             report.SetOptimizationResultDetails(doc);
-            string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+            string html = Html(report);
             Assert.Contains("<td>SUCCESS</td>", html);
             Assert.Contains("Disable Windows Search service", html);
         }
@@ -229,7 +227,7 @@ namespace RalmeTec.Tests
                 Assert.Equal(32, doc.SelectNodes("//action/collection").Count);
                 var report = new ReportWriter(ReportType.REPORTANALYSIS);
                 report.SetAnalysisDetails(doc);
-                string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+                string html = Html(report);
                 Assert.Contains("Effets visuels", html);
             }
             finally
@@ -289,13 +287,14 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
+        public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlaceAndAllSelectsEveryNumberedStep()
         {
             _values.Seed(Services + "SysMain", "Start", 2);
-            _values.Seed(@"SOFTWARE\WindowsHost\SDelete", "Arguments", null);
-            _values.Seed(@"SOFTWARE\WindowsHost\LGPO", "Arguments", null);
+            _values.Seed(Tools + "SDelete", "Arguments", null);
+            _values.Seed(Tools + "LGPO", "Arguments", null);
             Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
-            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+            var bal = new FinalizeBal();
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, bal, null, true)), CmdOptions.FinalizeConfig);
 
             WithFinalizeTools(system32 =>
             {
@@ -304,6 +303,13 @@ namespace RalmeTec.Tests
                 Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
                 // SDelete is removed from the system folder once the steps have run.
                 Assert.False(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+
+                // "all" selects every numbered step, not StopService.
+                Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
+                XmlDocument all = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
+                bal.RemoveUnselectedStep(all);
+                Assert.Equal(13, all.SelectNodes("//group[@name='Finalize jobs']/step").Count);
+                Assert.Null(all.SelectSingleNode("//step[@finalizeType='StopService']"));
             });
 
             XmlDocument doc = Template(model);
@@ -311,25 +317,9 @@ namespace RalmeTec.Tests
             Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
                 doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
             Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
-            Assert.Equal(4, Value(Registry.LocalMachine, Services + "SysMain", "Start"));
-            Assert.Equal("-accepteula -z %SystemDrive%", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
-            Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
-        }
-
-        [Fact]
-        public void FinalizeAllSelectsEveryNumberedStepAndPutsBothToolsInPlace()
-        {
-            Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
-            var bal = new FinalizeBal();
-
-            WithFinalizeTools(_ =>
-            {
-                XmlDocument doc = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
-                bal.RemoveUnselectedStep(doc);
-
-                Assert.Equal(13, doc.SelectNodes("//group[@name='Finalize jobs']/step").Count);
-                Assert.Null(doc.SelectSingleNode("//step[@finalizeType='StopService']"));
-            });
+            Assert.Equal(4, Registry.GetValue(Hklm + Services + "SysMain", "Start", null));
+            Assert.Equal("-accepteula -z %SystemDrive%", Registry.GetValue(Hklm + Tools + "SDelete", "Arguments", null));
+            Assert.StartsWith("/b ", (string)Registry.GetValue(Hklm + Tools + "LGPO", "Arguments", null));
         }
 
         [Fact]

@@ -90,64 +90,45 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void RegistryAddWithAnUnknownRootFails()
+        public void RegistryStepWithAnUnknownRootFailsAndOneWithAnUnknownCommandIsNotRun()
         {
             var result = RunStep(Template(RegistryAction("ADD", @"HKEY_NOWHERE\Software\X", "<valueName>v</valueName><type>REG_SZ</type><data>x</data>")));
+            var doc = Template(RegistryAction("MOVE", _key));
 
             Assert.Equal("FAILED", result["result"]);
             Assert.Contains("invalid registry Key", result["errorString"]);
-        }
-
-        [Fact]
-        public void UnknownRegistryCommandIsNotRun()
-        {
-            var doc = Template(RegistryAction("MOVE", _key));
-
             Assert.Empty(RunStep(doc));
             Assert.Null(doc.SelectSingleNode("//action/optimization"));
         }
 
         [Fact]
-        public void ServiceStartModeIsChanged()
+        public void ServiceStartModeIsChangedAndAMissingServiceFails()
         {
             Registry.SetValue(Services + _service, "Start", 3);
 
             var result = RunStep(Template($"<type>Service</type><params><serviceName>{_service}</serviceName><startMode>Disabled</startMode></params>"));
+            var missing = RunStep(Template("<type>Service</type><params><serviceName>ralmetec-none</serviceName><startMode>Disabled</startMode></params>"));
 
             Assert.Equal("SUCCESS", result["result"]);
             Assert.Equal(4, Registry.GetValue(Services + _service, "Start", null));
+            Assert.Equal("FAILED", missing["result"]);
         }
 
         [Fact]
-        public void MissingServiceFails()
+        public void ScheduledTaskIsDisabledDirectlyOrElevatedAndAnInvalidStateFails()
         {
-            var result = RunStep(Template("<type>Service</type><params><serviceName>ralmetec-none</serviceName><startMode>Disabled</startMode></params>"));
+            foreach (string elevated in new[] { "false", "true" })
+            {
+                string path = TestHost.NewTask(true);
 
-            Assert.Equal("FAILED", result["result"]);
-        }
+                var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Disabled</status><elevated>{elevated}</elevated></params>"));
 
-        [Theory]
-        [InlineData("false")]
-        [InlineData("true")]
-        public void ScheduledTaskIsDisabledDirectlyOrElevated(string elevated)
-        {
-            string path = TestHost.NewTask(true);
-
-            var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Disabled</status><elevated>{elevated}</elevated></params>"));
-
-            Assert.Equal("SUCCESS", result["result"]);
-            Assert.False(TestHost.TaskEnabled(path));
-        }
-
-        [Fact]
-        public void ScheduledTaskWithAnInvalidStateFails()
-        {
-            string path = TestHost.NewTask(true);
-
-            var result = RunStep(Template($"<type>SchTasks</type><params><taskName>{path}</taskName><status>Paused</status></params>"));
-
-            Assert.Equal("FAILED", result["result"]);
-            Assert.True(TestHost.TaskEnabled(path));
+                Assert.Equal("SUCCESS", result["result"]);
+                Assert.False(TestHost.TaskEnabled(path));
+            }
+            string paused = TestHost.NewTask(true);
+            Assert.Equal("FAILED", RunStep(Template($"<type>SchTasks</type><params><taskName>{paused}</taskName><status>Paused</status></params>"))["result"]);
+            Assert.True(TestHost.TaskEnabled(paused));
         }
 
         [Fact]
@@ -166,7 +147,7 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void InternalClassPinsTheWindowsUpdateTargetRelease()
+        public void InternalClassPinsTheWindowsUpdateTargetReleaseAndAnUnknownOneFails()
         {
             _values.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
             _values.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
@@ -186,14 +167,7 @@ namespace RalmeTec.Tests
             Assert.Equal("Windows 11", Registry.GetValue(policy, "ProductVersion", null));
             Assert.Equal(1, Registry.GetValue(policy, "TargetReleaseVersion", null));
             Assert.Equal("23H2", Registry.GetValue(policy, "TargetReleaseVersionInfo", null));
-        }
-
-        [Fact]
-        public void UnknownInternalClassFails()
-        {
-            var result = RunStep(Template("<type>InternalClass</type><command>RalmeTec.OptimizerMechanism.Nothing</command>"));
-
-            Assert.Equal("FAILED", result["result"]);
+            Assert.Equal("FAILED", RunStep(Template("<type>InternalClass</type><command>RalmeTec.OptimizerMechanism.Nothing</command>"))["result"]);
         }
 
         [Fact]

@@ -78,14 +78,6 @@ namespace RalmeTec.Tests
             return new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(new GeneralizeBal(), null, new OptimizationRecord(), true)), CmdOptions.SysprepPath);
         }
 
-        private static string SysprepArguments()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Sysprep))
-            {
-                return key.GetValue("Arguments") as string;
-            }
-        }
-
         [Fact]
         public void GeneralizeWritesTheAnswerFileFromThisMachineAndRunsSysprep()
         {
@@ -112,7 +104,7 @@ namespace RalmeTec.Tests
             XmlDocument steps = CliTests.Template(model);
             Assert.Equal(new[] { "Sysprep" }, steps.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("name")));
             Assert.Equal("SUCCESS", steps.SelectSingleNode("//step/action/optimization/result").InnerText);
-            Assert.Equal(@"/generalize /oobe /quit /quiet /unattend:C:\Windows\System32\Sysprep\unattend.xml", SysprepArguments());
+            Assert.Equal(@"/generalize /oobe /quit /quiet /unattend:C:\Windows\System32\Sysprep\unattend.xml", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Fact]
@@ -133,7 +125,7 @@ namespace RalmeTec.Tests
             Assert.Equal("Admin", Setting(answerFile, "AutoLogon/Username"));
             Assert.Equal("Secret 1", Setting(answerFile, "AdministratorPassword/Value"));
             Assert.Equal("\"%SystemDrive%\\RalmeTec.exe\" -optimize no-item -Antivirus Disable", Setting(answerFile, "FirstLogonCommands/SynchronousCommand/CommandLine"));
-            Assert.StartsWith("/generalize /oobe", SysprepArguments());
+            Assert.StartsWith("/generalize /oobe", (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Fact]
@@ -149,30 +141,20 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void GeneralizeRefusesOutsideAuditMode()
-        {
-            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
-            Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
-
-            string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
-
-            Assert.False(generalized);
-            Assert.Contains("not in Audit Mode", output);
-            Assert.False(File.Exists(AnswerFile));
-        }
-
-        [Fact]
-        public void GeneralizeStopsOnAFailedPrecheck()
+        public void GeneralizeStopsOnAFailedPrecheckAndOutsideAuditMode()
         {
             _values.Seed(Services + "wuauserv", "State", "Running");
             Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
 
             string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
+            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            string notAudit = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalizedNotAudit);
 
-            Assert.False(generalized);
+            Assert.False(generalized || generalizedNotAudit);
             Assert.Contains("The Windows Update service (wuauserv) is running", output);
+            Assert.Contains("not in Audit Mode", notAudit);
             Assert.False(File.Exists(AnswerFile));
-            Assert.Equal("", SysprepArguments());
+            Assert.Equal("", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Theory]

@@ -60,13 +60,15 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void ReleaseRuleIsReadIntoTheListsAndWrittenBackAsARule()
+        public void ReleaseRuleIsReadIntoTheListsAndWrittenBackAsARuleAndAnUnreadableOneIsRefused()
         {
             var model = new ReleaseVersionSelectionModel(Attribute("osReleaseId", "1809-2004, !(1903)"));
 
             Assert.Equal(new[] { "1809", "1909", "2004" }, model.IncludeReleaseVersionCollection.Select(r => r.ReleaseVersionId));
             Assert.Equal(new[] { "1903" }, model.ExcludeReleaseVersionCollection.Select(r => r.ReleaseVersionId));
             Assert.Equal("1809-2004, !(1903)\u00041809-2004, !(1903)", model.GetSelectedReleaseVersionList());
+            var error = Assert.Throws<CustomException>(() => new ReleaseVersionSelectionModel(Attribute("osReleaseId", "21H2")));
+            Assert.Contains("\"21H2\"", error.Message);
         }
 
         [Fact]
@@ -86,13 +88,6 @@ namespace RalmeTec.Tests
 
             model.MoveAllToOSListFromInclude();
             Assert.Equal(string.Empty, model.GetSelectedReleaseVersionList());
-        }
-
-        [Fact]
-        public void AnUnreadableReleaseValueIsRefused()
-        {
-            var error = Assert.Throws<CustomException>(() => new ReleaseVersionSelectionModel(Attribute("osReleaseId", "21H2")));
-            Assert.Contains("\"21H2\"", error.Message);
         }
     }
 }

@@ -253,7 +253,7 @@ namespace RalmeTec.Tests
             report.Set("version", "1.0");
             report.Set("description", "d");
             report.SetTemplateDetails(doc);
-            string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+            string html = CliTests.Html(report);
 
             Assert.DoesNotContain("Empty</td>", html);
             Assert.Contains("<div class='expand'></div>Services</td>", html);

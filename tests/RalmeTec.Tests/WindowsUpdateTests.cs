@@ -73,14 +73,8 @@ namespace RalmeTec.Tests
 
             XmlDocument doc = _bal.EnableWindowsUpdateConfig(deferFeature, deferQuality);
 
-            string[] steps =
-            {
-                "Configure Feature Updates receiving(1/4)", "Configure Feature Updates receiving(2/4)",
-                "Configure Feature Updates receiving(3/4)", "Configure Feature Updates receiving(4/4)",
-                "Configure Quality Updates receiving(1/3)", "Configure Quality Updates receiving(2/3)",
-                "Configure Quality Updates receiving(3/3)"
-            };
-            Assert.Equal(data.Split('|'), steps.Select(step => Text(doc, step, "params/data")));
+            // The feature updates steps (1/4 to 4/4), then the quality updates steps (1/3 to 3/3).
+            Assert.Equal(data.Split('|'), doc.SelectNodes("//step[starts-with(@name, 'Configure ')]/action/params/data").Cast<XmlNode>().Select(node => node.InnerText));
             Assert.Equal(deferParam, Text(doc, "Set Windows Update target release - InternalClass", "params/deferFeatureUpdate"));
         }
 
