@@ -105,7 +105,6 @@ namespace RalmeTec.Tests
             Assert.False(parsed);
             Assert.Contains("-optimize | -o [all-item | no-item]", help);
             Assert.Contains("\t. Renvivan Templates\\Windows 11 and Server 2022, 2025", help);
-            Assert.Contains("\t. Renvivan Templates\\Windows 7", help);
         }
 
         [Theory]

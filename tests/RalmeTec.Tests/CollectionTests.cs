@@ -19,6 +19,7 @@ namespace RalmeTec.Tests
     public class CollectionTests : IDisposable
     {
         private const string Uninstall = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+        private const string Services = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\";
         private readonly string _key = TestHost.NewKey();
         private readonly string _service = "ralmetec" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly HostKeys _keys;
@@ -26,7 +27,7 @@ namespace RalmeTec.Tests
         public CollectionTests()
         {
             TestHost.Init();
-            _keys = new HostKeys(_key, _key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), @"SYSTEM\CurrentControlSet\Services\" + _service, Uninstall + _service,
+            _keys = new HostKeys(_key, _key.Replace("HKEY_CURRENT_USER", @"HKEY_USERS\temp"), Services + _service, Uninstall + _service,
                 @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\RalmeTecTests");
         }
 
@@ -67,9 +68,8 @@ namespace RalmeTec.Tests
             Registry.SetValue(_key, "bin", new byte[] { 0x0A, 0xFF });
             Registry.SetValue(_key, "multi", new[] { "a", "b" });
             Registry.SetValue(_key + @"\Present", "x", "1");
-            string serviceKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + _service;
-            Registry.SetValue(serviceKey, "Start", 4);
-            Registry.SetValue(serviceKey, "State", "Running");
+            Registry.SetValue(Services + _service, "Start", 4);
+            Registry.SetValue(Services + _service, "State", "Running");
             string task = TestHost.NewTask(true);
             string program = "RalmeTec Test " + _service;
             Registry.SetValue(Uninstall + _service, "DisplayName", program);
