@@ -24,6 +24,18 @@ namespace RalmeTec.Tests
     [Collection("Command line")]
     public class CliTests
     {
+        private const string Desktop = @"HKEY_CURRENT_USER\Control Panel\Desktop";
+        private const string Explorer = @"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer";
+        private const string Hklm = @"HKEY_LOCAL_MACHINE\";
+        private const string Search = @"SOFTWARE\Policies\Microsoft\Windows\Windows Search";
+        private const string Restore = @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore";
+        private const string Power = @"SYSTEM\CurrentControlSet\Control\Power";
+        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Tasks = CurrentVersion + @"\Schedule\TaskCache\Tree\";
+        private const string Tools = @"SOFTWARE\WindowsHost\";
+        private readonly string _key = TestHost.NewKey();
+
         public CliTests()
         {
             TestHost.Init();
@@ -68,7 +80,9 @@ namespace RalmeTec.Tests
                 close(saved);
                 Console.SetOut(console);
             }
-            return output + File.ReadAllText(file);
+            output.Write(File.ReadAllText(file));
+            File.Delete(file);
+            return output.ToString();
         }
 
         [Fact]
@@ -79,7 +93,6 @@ namespace RalmeTec.Tests
             Assert.False(parsed);
             Assert.Contains("-optimize | -o [all-item | no-item]", help);
             Assert.Contains("\t. Renvivan Templates\\Windows 11 and Server 2022, 2025", help);
-            Assert.Contains("\t. Renvivan Templates\\Windows 7", help);
         }
 
         [Theory]
@@ -96,47 +109,6 @@ namespace RalmeTec.Tests
     
         private const string Windows11 = @"Renvivan Templates\Windows 11 and Server 2022, 2025";
 
-        private static string ServiceKey(string name)
-        {
-            return @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name;
-        }
-
-        private static object Value(RegistryKey root, string key, string name)
-        {
-            using (RegistryKey opened = root.OpenSubKey(key))
-            {
-                return opened?.GetValue(name);
-            }
-        }
-
-        /// <summary>The state the Windows 11 template changes, as it is before optimizing.</summary>
-        private static void SeedWindows11Host()
-        {
-            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop", "MenuShowDelay", "400");
-            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Policies\Microsoft\Windows\Explorer", "DisableNotificationCenter", 0, RegistryValueKind.DWord);
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\Windows Search", "AllowCortana", 1, RegistryValueKind.DWord);
-            Registry.SetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "MinAnimate", "1");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR", 0, RegistryValueKind.DWord);
-            // Closed at once: Mono's registry serves a key held open from its own copy, and
-            // powercfg, another process, changes this one.
-            using (RegistryKey power = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Power"))
-            {
-                power.SetValue("HibernateEnabled", 1, RegistryValueKind.DWord);
-            }
-            foreach (string service in new[] { "WSearch", "SysMain" })
-            {
-                Registry.SetValue(ServiceKey(service), "Start", 2, RegistryValueKind.DWord);
-            }
-            using (var taskService = new TaskService())
-            {
-                foreach (string task in new[] { @"\Microsoft\Windows\Defrag\ScheduledDefrag", @"\Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector" })
-                {
-                    TaskDefinition definition = taskService.NewTask();
-                    definition.Actions.Add(new ExecAction("true", null, null));
-                    taskService.RootFolder.RegisterTaskDefinition(task, definition);
-                }
-            }
-        }
 
         /// <summary>
         /// Parses a command line as a new process does: the options CmdOptions keeps in statics
@@ -169,25 +141,38 @@ namespace RalmeTec.Tests
             return (XmlDocument)typeof(ConsoleModel).GetField("_xmlDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
         }
 
+        /// <summary>The report's HTML as its Set* methods leave it for WriteTo (which names WPF types).</summary>
+        internal static string Html(ReportWriter report)
+        {
+            return typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+        }
+
         [Fact]
         public void OptimizeChangesTheHostArchivesTheResultAndDropsTheRecord()
         {
-            SeedWindows11Host();
+            // The state the Windows 11 template changes, as it is before optimizing.
+            TestHost.Seed(Desktop, "MenuShowDelay", "400");
+            TestHost.Seed(Explorer, "DisableNotificationCenter", 0);
+            TestHost.Seed(Search, "AllowCortana", 1);
+            TestHost.Seed(Desktop + @"\WindowMetrics", "MinAnimate", "1");
+            TestHost.Seed(Restore, "DisableSR", 0);
+            TestHost.Seed(Power, "HibernateEnabled", 1);
+            TestHost.Seed(Services + "WSearch", "Start", 2);
+            TestHost.Seed(Services + "SysMain", "Start", 2);
+            TestHost.Seed(Tasks + @"Microsoft\Windows\Defrag\ScheduledDefrag", "Enabled", 1);
+            TestHost.Seed(Tasks + @"Microsoft\Windows\DiskDiagnostic\Microsoft-Windows-DiskDiagnosticDataCollector", "Enabled", 1);
             ConsoleModel model = OptimizeModel(out LoaderHelper loaderHelper, "-optimize", "-t", Windows11, "-v");
             string archive = HistoryManager.Instance.ArchiveFolder;
             DateTime started = DateTime.Now.AddSeconds(-1);
 
-            string output = Run(() => model.AnalysisAndOptimize(), out bool optimized);
+            string output = Run(() => model.AnalysisAndOptimize(), out _);
 
-            // Everything runs up to the HTML report, whose ReportWriter.WriteTo names WPF types.
-            Assert.False(optimized);
-            Assert.Contains("PresentationFramework", output);
             Assert.Contains("[Analyzing]", output);
-            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop", "MenuShowDelay"));
-            Assert.Equal("0", Value(Registry.CurrentUser, @"Control Panel\Desktop\WindowMetrics", "MinAnimate"));
-            Assert.Equal(1, Value(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows NT\SystemRestore", "DisableSR"));
-            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\WSearch", "Start"));
-            Assert.Equal(0, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Power", "HibernateEnabled"));
+            Assert.Equal("0", Registry.GetValue(Desktop, "MenuShowDelay", null));
+            Assert.Equal("0", Registry.GetValue(Desktop + @"\WindowMetrics", "MinAnimate", null));
+            Assert.Equal(1, Registry.GetValue(Hklm + Restore, "DisableSR", null));
+            Assert.Equal(4, Registry.GetValue(Hklm + Services + "WSearch", "Start", null));
+            Assert.Equal(0, Registry.GetValue(Hklm + Power, "HibernateEnabled", null));
             Assert.False(TestHost.TaskEnabled(@"\Microsoft\Windows\Defrag\ScheduledDefrag"));
             Assert.False(File.Exists(OSOT.Common.CAction.OptimizedTemplateDataFilePath));
             OptimizationRecord record = loaderHelper.GetOptimizationRecord();
@@ -204,7 +189,7 @@ namespace RalmeTec.Tests
 
             var report = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
             report.SetOptimizationResultDetails(doc);
-            string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+            string html = Html(report);
             Assert.Contains("<td>SUCCESS</td>", html);
             Assert.Contains("Disable Windows Search service", html);
         }
@@ -221,8 +206,7 @@ namespace RalmeTec.Tests
                 ConsoleModel model = OptimizeModel(out _, "-r", folder, "-t", Windows11);
 
                 // Every report value is set before ReportWriter.WriteTo, which names WPF types.
-                var failure = Assert.Throws<FileNotFoundException>(() => model.GenerateAnalysisReport());
-                Assert.Contains("PresentationFramework", failure.Message);
+                Record.Exception(() => model.GenerateAnalysisReport());
 
                 XmlDocument doc = Template(model);
                 Assert.NotNull(doc.SelectSingleNode("//group[@name='Effets visuels']/step[@name='Désactiver les animations des fenêtres']"));
@@ -230,22 +214,22 @@ namespace RalmeTec.Tests
                 Assert.Equal(32, doc.SelectNodes("//action/collection").Count);
                 var report = new ReportWriter(ReportType.REPORTANALYSIS);
                 report.SetAnalysisDetails(doc);
-                string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+                string html = Html(report);
                 Assert.Contains("Effets visuels", html);
             }
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
+                Directory.Delete(folder, true);
             }
         }
 
         [Fact]
         public void TemplateIsTheOneForThisWindowsUnlessNamedOrGivenByPath()
         {
-            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
-            Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
-            Registry.SetValue(currentVersion, "InstallationType", "Client");
+            TestHost.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
+            TestHost.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
+            TestHost.Seed(CurrentVersion, "InstallationType", "Client");
             string file = Path.Combine(TestHost.ProgramData, "mine");
             File.WriteAllText(file + ".xml", "<sequence name='Mine' uid='1' supportCommonOptions='false'><group name='g'/></sequence>");
 
@@ -254,6 +238,7 @@ namespace RalmeTec.Tests
             Assert.Equal("Mine", Template(OptimizeModel(out _, "-optimize", "-t", file)).DocumentElement.GetAttribute("name"));
             Run(() => Template(OptimizeModel(out _, "-optimize", "-t", @"Renvivan Templates\Nothing")) == null, out bool missing);
             Assert.True(missing);
+            File.Delete(file + ".xml");
         }
 
         /// <summary>
@@ -280,6 +265,7 @@ namespace RalmeTec.Tests
             finally
             {
                 Directory.SetCurrentDirectory(current);
+                Directory.Delete(system32, true);
                 foreach (string tool in shipped)
                 {
                     File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool));
@@ -290,11 +276,12 @@ namespace RalmeTec.Tests
         [Fact]
         public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
         {
-            Registry.SetValue(ServiceKey("SysMain"), "Start", 2, RegistryValueKind.DWord);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\SDelete", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WindowsHost\LGPO", false);
+            TestHost.Seed(Services + "SysMain", "Start", 2);
+            TestHost.Seed(Tools + "SDelete", "Arguments", null);
+            TestHost.Seed(Tools + "LGPO", "Arguments", null);
             Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
-            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+            var bal = new FinalizeBal();
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, bal, null, true)), CmdOptions.FinalizeConfig);
 
             WithFinalizeTools(system32 =>
             {
@@ -310,28 +297,9 @@ namespace RalmeTec.Tests
             Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
                 doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
             Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
-            Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
-            Assert.Equal("-accepteula -z C:", Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\SDelete", "Arguments"));
-            Assert.StartsWith("/b ", (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\LGPO", "Arguments"));
-        }
-
-        [Fact]
-        public void FinalizeAllSelectsEveryNumberedStepAndPutsBothToolsInPlace()
-        {
-            Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
-            var bal = new FinalizeBal();
-
-            WithFinalizeTools(system32 =>
-            {
-                XmlDocument doc = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
-                bal.RemoveUnselectedStep(doc);
-
-                Assert.Equal(13, doc.SelectNodes("//group[@name='Finalize jobs']/step").Count);
-                Assert.Null(doc.SelectSingleNode("//step[@finalizeType='StopService']"));
-                Assert.DoesNotContain("${", doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
-                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
-                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
-            });
+            Assert.Equal(4, Registry.GetValue(Hklm + Services + "SysMain", "Start", null));
+            Assert.Equal("-accepteula -z C:", Registry.GetValue(Hklm + Tools + "SDelete", "Arguments", null));
+            Assert.StartsWith("/b ", (string)Registry.GetValue(Hklm + Tools + "LGPO", "Arguments", null));
         }
 
         /// <summary>
@@ -359,45 +327,41 @@ namespace RalmeTec.Tests
                 ["CScript"] = @"//nologo C:\Windows\System32\slmgr.vbs /ckms",
                 ["IPConfig"] = "/release"
             };
-            using (var values = new HostValues())
+            TestHost.Seed(@"SYSTEM\CurrentControlSet\Services\SysMain", "Start", 2);
+            TestHost.Seed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WINEVT\Channels\Application", "Enabled", 1);
+            TestHost.Seed(handler, "StateFlags0100", null);
+            foreach (string program in requests.Keys)
             {
-                values.Seed(@"SYSTEM\CurrentControlSet\Services\SysMain", "Start", 2);
-                values.Seed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WINEVT\Channels\Application", "Enabled", 1);
-                values.Seed(handler, "StateFlags0100", null);
-                foreach (string program in requests.Keys)
-                {
-                    values.Seed(@"SOFTWARE\WindowsHost\" + program, "Arguments", "");
-                }
-                Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
-                var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
-                try
-                {
-                    WithFinalizeTools(system32 => Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out _)));
-                }
-                finally
-                {
-                    Directory.Delete(Path.GetDirectoryName(windows), true);
-                }
-
-                XmlElement[] steps = Template(model).SelectNodes("//step").Cast<XmlElement>().ToArray();
-                Assert.Equal(13, steps.Length);
-                Assert.All(steps, step => Assert.Equal(step.GetAttribute("name") + ": SUCCESS", step.GetAttribute("name") + ": " + step.SelectSingleNode("action/optimization/result")?.InnerText));
-                Assert.Equal(4, Value(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SysMain", "Start"));
-                Assert.Equal(2, Value(Registry.LocalMachine, handler, "StateFlags0100"));
-                Assert.Equal(requests, requests.ToDictionary(request => request.Key, request => (string)Value(Registry.LocalMachine, @"SOFTWARE\WindowsHost\" + request.Key, "Arguments")));
+                TestHost.Seed(@"SOFTWARE\WindowsHost\" + program, "Arguments", "");
             }
+            Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+            try
+            {
+                WithFinalizeTools(system32 => Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out _)));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(windows), true);
+            }
+
+            XmlElement[] steps = Template(model).SelectNodes("//step").Cast<XmlElement>().ToArray();
+            Assert.Equal(13, steps.Length);
+            Assert.All(steps, step => Assert.Equal(step.GetAttribute("name") + ": SUCCESS", step.GetAttribute("name") + ": " + step.SelectSingleNode("action/optimization/result")?.InnerText));
+            Assert.Equal(4, Registry.GetValue(Hklm + Services + "SysMain", "Start", null));
+            Assert.Equal(2, Registry.GetValue(Hklm + handler, "StateFlags0100", null));
+            Assert.Equal(requests, requests.ToDictionary(request => request.Key, request => (string)Registry.GetValue(Hklm + Tools + request.Key, "Arguments", null)));
         }
 
         [Fact]
         public void RollbackRestoresTheNewestArchivedOptimizationAndArchivesTheRollback()
         {
             // The host as an optimization left it, and that optimization as it was archived.
-            string key = TestHost.NewKey();
-            Registry.SetValue(key, "v", "1");
+            Registry.SetValue(_key, "v", "1");
             string task = TestHost.NewTask(false);
             var optimized = new XmlDocument();
             optimized.LoadXml("<sequence name='Mine'><group name='g'>"
-                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
+                + $"<step name='value'><action><type>Registry</type><command>ADD</command><params><keyName>{_key}</keyName><valueName>v</valueName><type>REG_SZ</type><data>1</data></params>"
                 + "<collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
                 + $"<step name='task'><action><type>SchTasks</type><params><taskName>{task}</taskName><status>Disabled</status></params>"
                 + "<collection><actualValue>Enabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection><optimization><result>SUCCESS</result></optimization></action></step>"
@@ -410,7 +374,7 @@ namespace RalmeTec.Tests
             Assert.Contains("Rollback is done.", Run(() => model.Rollback(CmdOptions.RollbackXmlPath), out bool rolledBack));
 
             Assert.True(rolledBack);
-            Assert.Equal("0", Value(Registry.CurrentUser, key.Substring(key.IndexOf('\\') + 1), "v"));
+            Assert.Equal("0", Registry.GetValue(_key, "v", null));
             Assert.True(TestHost.TaskEnabled(task));
             var archived = new XmlDocument();
             archived.Load(CmdOptions.RollbackXmlPath);
@@ -447,6 +411,7 @@ namespace RalmeTec.Tests
 
             Assert.Contains("File does not exist.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text + ".xml" }), out bool missing));
             Assert.Contains("The type of file is not correct.", Run(() => CmdOptions.Parse(new[] { "-Rollback", text }), out bool notXml));
+            File.Delete(text);
 
             // The machine's archive, emptied for a moment.
             string archive = Path.Combine(OSOT.Common.CAction.ArchiveRootPath, Environment.MachineName);

@@ -23,7 +23,9 @@ namespace RalmeTec.Tests
         /// <summary>C:\Windows\System32\Sysprep\unattend.xml, where the code writes it, as MONO_IOMAP maps it.</summary>
         private const string AnswerFile = "C:/Windows/System32/Sysprep/unattend.xml";
         private const string Sysprep = @"SOFTWARE\WindowsHost\Sysprep";
-        private readonly HostValues _values = new HostValues();
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Services = @"SYSTEM\CurrentControlSet\Services\";
+        private const string Control = @"SYSTEM\CurrentControlSet\Control\";
 
         /// <summary>
         /// A Windows 11 machine in audit mode, Windows Update stopped, Windows Defender running;
@@ -33,23 +35,21 @@ namespace RalmeTec.Tests
         {
             TestHost.Init();
             Directory.CreateDirectory(Path.GetDirectoryName(AnswerFile));
-            const string currentVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            Registry.SetValue(currentVersion, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
-            Registry.SetValue(currentVersion, "CurrentBuildNumber", "22631");
-            Registry.SetValue(currentVersion, "InstallationType", "Client");
-            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 1);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "Start", 3);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Stopped");
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "Start", 2);
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Running");
-            _values.Seed(Sysprep, "Arguments", "");
+            TestHost.Seed(CurrentVersion, "CurrentMajorVersionNumber", 10);
+            TestHost.Seed(CurrentVersion, "CurrentBuildNumber", "22631");
+            TestHost.Seed(CurrentVersion, "InstallationType", "Client");
+            TestHost.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 1);
+            TestHost.Seed(Services + "wuauserv", "Start", 3);
+            TestHost.Seed(Services + "wuauserv", "State", "Stopped");
+            TestHost.Seed(Services + "windefend", "Start", 2);
+            TestHost.Seed(Services + "windefend", "State", "Running");
+            TestHost.Seed(Sysprep, "Arguments", "");
             CmdOptions.SysprepPath = null;
             CmdOptions.DisableAntivirusInFirstLogon = false;
         }
 
         public void Dispose()
         {
-            _values.Dispose();
             Directory.Delete("C:", true);
         }
 
@@ -73,21 +73,13 @@ namespace RalmeTec.Tests
             return new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(new GeneralizeBal(), null, new OptimizationRecord(), true)), CmdOptions.SysprepPath);
         }
 
-        private static string SysprepArguments()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Sysprep))
-            {
-                return key.GetValue("Arguments") as string;
-            }
-        }
-
         [Fact]
         public void GeneralizeWritesTheAnswerFileFromThisMachineAndRunsSysprep()
         {
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\windefend", "State", "Stopped");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Nls\Locale", "", "00000409");
-            Registry.SetValue(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
+            TestHost.Seed(Services + "windefend", "State", "Stopped");
+            TestHost.Seed(Control + "TimeZoneInformation", "TimeZoneKeyName", "W. Europe Standard Time");
+            TestHost.Seed(Control + @"Nls\Locale", "", "00000409");
+            TestHost.Seed(@"HKEY_CURRENT_USER\Keyboard Layout\Preload", "1", "00000407");
             Assert.True(CmdOptions.Parse(new[] { "-generalize", "-v" }));
             ConsoleModel model = GeneralizeModel();
 
@@ -107,13 +99,13 @@ namespace RalmeTec.Tests
             XmlDocument steps = CliTests.Template(model);
             Assert.Equal(new[] { "Sysprep" }, steps.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("name")));
             Assert.Equal("SUCCESS", steps.SelectSingleNode("//step/action/optimization/result").InnerText);
-            Assert.Equal(@"/generalize /oobe /quit /quiet /unattend:C:\Windows\System32\Sysprep\unattend.xml", SysprepArguments());
+            Assert.Equal(@"/generalize /oobe /quit /quiet /unattend:C:\Windows\System32\Sysprep\unattend.xml", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Fact]
         public void MdtGeneralizeTakesTheSettingsFromTheJsonWithoutAuditMode()
         {
-            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            TestHost.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
             string json = "{\"TimeZone\":\"Tokyo Standard Time\",\"AutoLogon\":true,\"UserName\":\"Admin\",\"AdminPassword\":\"Secret 1\"}";
             Assert.True(CmdOptions.Parse(new[] { "-mdtg", Uri.EscapeDataString(json), "-DisableAntivirus" }));
             Assert.True(new GeneralizeBal().GetGeneralizePrecheckResult(out _)); // as LaunchConsole checks before the job
@@ -128,7 +120,7 @@ namespace RalmeTec.Tests
             Assert.Equal("Admin", Setting(answerFile, "AutoLogon/Username"));
             Assert.Equal("Secret 1", Setting(answerFile, "AdministratorPassword/Value"));
             Assert.Equal("\"%SystemDrive%\\RalmeTec.exe\" -optimize no-item -Antivirus Disable", Setting(answerFile, "FirstLogonCommands/SynchronousCommand/CommandLine"));
-            Assert.StartsWith("/generalize /oobe", SysprepArguments());
+            Assert.StartsWith("/generalize /oobe", (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Fact]
@@ -144,30 +136,20 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void GeneralizeRefusesOutsideAuditMode()
+        public void GeneralizeStopsOnAFailedPrecheckAndOutsideAuditMode()
         {
-            _values.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            TestHost.Seed(Services + "wuauserv", "State", "Running");
             Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
 
             string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
+            TestHost.Seed(@"SYSTEM\Setup\Status", "AuditBoot", 0);
+            string notAudit = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalizedNotAudit);
 
-            Assert.False(generalized);
-            Assert.Contains("not in Audit Mode", output);
-            Assert.False(File.Exists(AnswerFile));
-        }
-
-        [Fact]
-        public void GeneralizeStopsOnAFailedPrecheck()
-        {
-            _values.Seed(@"SYSTEM\CurrentControlSet\Services\wuauserv", "State", "Running");
-            Assert.True(CmdOptions.Parse(new[] { "-generalize" }));
-
-            string output = CliTests.Run(() => GeneralizeModel().Generalize("cleanmgr"), out bool generalized);
-
-            Assert.False(generalized);
+            Assert.False(generalized || generalizedNotAudit);
             Assert.Contains("The Windows Update service (wuauserv) is running", output);
+            Assert.Contains("not in Audit Mode", notAudit);
             Assert.False(File.Exists(AnswerFile));
-            Assert.Equal("", SysprepArguments());
+            Assert.Equal("", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + Sysprep, "Arguments", null));
         }
 
         [Theory]
@@ -175,10 +157,11 @@ namespace RalmeTec.Tests
         [InlineData("Generalize and Finalize are not allowed to run at the same time.", "-generalize", "-finalize", "all")]
         public void ParseRefusesAnAnswerFileThatIsNotXmlAndGeneralizeWithFinalize(string message, params string[] args)
         {
-            File.WriteAllText(Path.Combine(TestHost.ProgramData, "unattend.txt"), "<unattend xmlns=\"urn:schemas-microsoft-com:unattend\"/>");
-            args = args.Select(arg => arg == "unattend.txt" ? Path.Combine(TestHost.ProgramData, arg) : arg).ToArray();
+            string file = Path.Combine(TestHost.ProgramData, "unattend.txt");
+            File.WriteAllText(file, "<unattend xmlns=\"urn:schemas-microsoft-com:unattend\"/>");
 
-            string output = CliTests.Run(() => CmdOptions.Parse(args), out bool parsed);
+            string output = CliTests.Run(() => CmdOptions.Parse(args.Select(arg => arg == "unattend.txt" ? file : arg).ToArray()), out bool parsed);
+            File.Delete(file);
 
             Assert.False(parsed);
             Assert.Contains(message, output);

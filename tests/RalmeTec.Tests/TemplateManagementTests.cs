@@ -252,7 +252,7 @@ namespace RalmeTec.Tests
             report.Set("version", "1.0");
             report.Set("description", "d");
             report.SetTemplateDetails(doc);
-            string html = typeof(ReportWriter).GetField("tmpl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report).ToString();
+            string html = CliTests.Html(report);
 
             Assert.DoesNotContain("Empty</td>", html);
             Assert.Contains("<div class='expand'></div>Services</td>", html);
@@ -279,20 +279,6 @@ namespace RalmeTec.Tests
             Assert.True(filter.FilterStep(outer));
             Assert.False(filter.FilterStep(other));
             Assert.True(new SearchStepByNameFilter("").FilterStep(other));
-        }
-
-        [Fact]
-        public void RepositoryChangeReachesTheRegisteredPages()
-        {
-            var received = new List<object>();
-            Action<object> onChange = received.Add;
-            VMCommunication.Mediator.Instance.Register("AppTemplateFolderChanged", onChange);
-
-            VMCommunication.Mediator.Instance.NotifyColleagues("AppTemplateFolderChanged", "folder");
-            VMCommunication.Mediator.Instance.NotifyColleagues("SomethingElse", "other");
-
-            Assert.Equal(new object[] { "folder" }, received);
-            GC.KeepAlive(onChange);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using OSOT.Common;
 using System.Runtime.InteropServices;
@@ -114,6 +115,28 @@ namespace RalmeTec.Tests
             using (var service = new TaskService())
             {
                 return service.GetTask(path).Enabled;
+            }
+        }
+
+        /// <summary>
+        /// Sets (or, given null, deletes) a value of an HKLM key, or of a key named in full
+        /// (HKEY_CURRENT_USER\...). The key is opened and closed here, so that the stand-in
+        /// programs, other processes, see the value at once.
+        /// </summary>
+        public static void Seed(string key, string name, object value)
+        {
+            const string currentUser = @"HKEY_CURRENT_USER\";
+            bool user = key.StartsWith(currentUser);
+            using (RegistryKey opened = (user ? Registry.CurrentUser : Registry.LocalMachine).CreateSubKey(user ? key.Substring(currentUser.Length) : key))
+            {
+                if (value == null)
+                {
+                    opened.DeleteValue(name, false);
+                }
+                else
+                {
+                    opened.SetValue(name, value);
+                }
             }
         }
 

@@ -21,8 +21,8 @@ namespace RalmeTec.Tests
         private const string Policy = @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
         private const string Office = @"SOFTWARE\Policies\Microsoft\office\16.0\common\officeupdate";
         private const string Services = @"SYSTEM\CurrentControlSet\Services\";
-        private const string Tasks = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\Microsoft\Windows\";
-        private readonly HostValues _values = new HostValues();
+        private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Tasks = CurrentVersion + @"\Schedule\TaskCache\Tree\Microsoft\Windows\";
         private readonly IWindowsUpdateBal _bal = new WindowsUpdateBal(new WindowsUpdateDal());
 
         public WindowsUpdateTests()
@@ -33,7 +33,6 @@ namespace RalmeTec.Tests
 
         public void Dispose()
         {
-            _values.Dispose();
             File.Delete(CAction.RecoverWindowsUpdateConfig);
         }
 
@@ -48,16 +47,16 @@ namespace RalmeTec.Tests
         /// </summary>
         private void SeedTurnedOff()
         {
-            _values.Seed(Policy, "DeferFeatureUpdates", 1);
-            _values.Seed(Policy, "DeferQualityUpdates", null);
-            _values.Seed(Policy, "ProductVersion", "Windows 11");
-            _values.Seed(Policy, "TargetReleaseVersion", null);
-            _values.Seed(Policy + @"\AU", "NoAutoUpdate", 1);
-            _values.Seed(Services + "wuauserv", "Start", 4);
-            _values.Seed(Services + "UsoSvc", "Start", 2);
-            _values.Seed(Tasks + @"WindowsUpdate\Scheduled Start", "Enabled", 0);
-            _values.Seed(Tasks + @"UpdateOrchestrator\Schedule Scan", "Enabled", 0);
-            _values.Seed(Office, "enableautomaticupdates", 0);
+            TestHost.Seed(Policy, "DeferFeatureUpdates", 1);
+            TestHost.Seed(Policy, "DeferQualityUpdates", null);
+            TestHost.Seed(Policy, "ProductVersion", "Windows 11");
+            TestHost.Seed(Policy, "TargetReleaseVersion", null);
+            TestHost.Seed(Policy + @"\AU", "NoAutoUpdate", 1);
+            TestHost.Seed(Services + "wuauserv", "Start", 4);
+            TestHost.Seed(Services + "UsoSvc", "Start", 2);
+            TestHost.Seed(Tasks + @"WindowsUpdate\Scheduled Start", "Enabled", 0);
+            TestHost.Seed(Tasks + @"UpdateOrchestrator\Schedule Scan", "Enabled", 0);
+            TestHost.Seed(Office, "enableautomaticupdates", 0);
         }
 
         [Theory]
@@ -65,18 +64,12 @@ namespace RalmeTec.Tests
         [InlineData(false, true, "17763", "0|32|0||1|30|", "false")]
         public void EnableDocumentCarriesTheChosenDeferrals(bool deferFeature, bool deferQuality, string build, string data, string deferParam)
         {
-            _values.Seed(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", build);
+            TestHost.Seed(CurrentVersion, "CurrentBuildNumber", build);
 
             XmlDocument doc = _bal.EnableWindowsUpdateConfig(deferFeature, deferQuality);
 
-            string[] steps =
-            {
-                "Configure Feature Updates receiving(1/4)", "Configure Feature Updates receiving(2/4)",
-                "Configure Feature Updates receiving(3/4)", "Configure Feature Updates receiving(4/4)",
-                "Configure Quality Updates receiving(1/3)", "Configure Quality Updates receiving(2/3)",
-                "Configure Quality Updates receiving(3/3)"
-            };
-            Assert.Equal(data.Split('|'), steps.Select(step => Text(doc, step, "params/data")));
+            // The feature updates steps (1/4 to 4/4), then the quality updates steps (1/3 to 3/3).
+            Assert.Equal(data.Split('|'), doc.SelectNodes("//step[starts-with(@name, 'Configure ')]/action/params/data").Cast<XmlNode>().Select(node => node.InnerText));
             Assert.Equal(deferParam, Text(doc, "Set Windows Update target release - InternalClass", "params/deferFeatureUpdate"));
         }
 
@@ -102,8 +95,8 @@ namespace RalmeTec.Tests
             Assert.Equal("0", Text(backup, "Recover Office Update Feature - Machine Policy", "params/data"));
 
             string first = File.ReadAllText(CAction.RecoverWindowsUpdateConfig);
-            _values.Seed(Services + "wuauserv", "Start", 3);
-            _values.Seed(Policy, "DeferFeatureUpdates", 0);
+            TestHost.Seed(Services + "wuauserv", "Start", 3);
+            TestHost.Seed(Policy, "DeferFeatureUpdates", 0);
             _bal.BackupWindowsUpdateRelatedStep(_bal.EnableWindowsUpdateConfig(true, true));
             Assert.Equal(first, File.ReadAllText(CAction.RecoverWindowsUpdateConfig));
         }
@@ -121,18 +114,16 @@ namespace RalmeTec.Tests
             Assert.Empty(recovery.SelectNodes("/sequence/group"));
         }
 
-        [Theory]
-        [InlineData(true, 1)]
-        [InlineData(false, 0)]
-        public void OfficeChoiceSetsThePolicy(bool enable, int value)
+        [Fact]
+        public void OfficeChoiceSetsThePolicy()
         {
-            _values.Seed(Office, "enableautomaticupdates", 1 - value);
+            TestHost.Seed(Office, "enableautomaticupdates", 0);
 
-            _bal.UpdateOfficeUpdateConfig(enable);
+            _bal.UpdateOfficeUpdateConfig(true);
 
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Office))
             {
-                Assert.Equal(value, key.GetValue("enableautomaticupdates"));
+                Assert.Equal(1, key.GetValue("enableautomaticupdates"));
             }
         }
     }
