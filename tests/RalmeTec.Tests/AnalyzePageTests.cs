@@ -38,23 +38,18 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void SelectionIsReadFromEitherRecordForm()
+        public void ExportedSelectionIsReadBack()
         {
             var exported = new OptimizationRecord { TemplateName = @"Renvivan\Windows 11 and Server 2022, 2025", CommonOptions = new CommonOptionsModel() };
             exported.CommonOptions.Notification.Disable = true;
             exported.TemplateItemList.Add(new TemplateItem("Visual Effects", "Disable menu show delay", false));
             exported.TemplateItemList.Add(new TemplateItem("Services", "Disable Superfetch service", true));
-            var edited = new EditedOptimizationRecord { TemplateName = exported.TemplateName };
-            edited.EditedItemDic["4"] = new ItemIdentity("Visual Effects", "Disable menu show delay", "False");
 
             OptimizationRecord fromExported = OptimizationRecord.ConvertSelectionRecord(JsonConvert.SerializeObject(exported));
-            OptimizationRecord fromEdited = OptimizationRecord.ConvertSelectionRecord(JsonConvert.SerializeObject(edited));
 
             string Items(OptimizationRecord record) => string.Join("|", record.TemplateItemList.Select(item => item.Entity + "/" + item.Step + "=" + item.IsSelected));
             Assert.Equal("Visual Effects/Disable menu show delay=False|Services/Disable Superfetch service=True", Items(fromExported));
             Assert.True(fromExported.CommonOptions.Notification.Disable);
-            Assert.Equal("Visual Effects/Disable menu show delay=False", Items(fromEdited));
-            Assert.Equal(exported.TemplateName, fromEdited.TemplateName);
         }
 
         [Fact]

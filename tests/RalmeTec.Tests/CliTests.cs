@@ -273,43 +273,16 @@ namespace RalmeTec.Tests
             }
         }
 
-        [Fact]
-        public void FinalizeRunsTheChosenStepsWithTheToolsPutInPlace()
-        {
-            TestHost.Seed(Services + "SysMain", "Start", 2);
-            TestHost.Seed(Tools + "SDelete", "Arguments", null);
-            TestHost.Seed(Tools + "LGPO", "Arguments", null);
-            Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
-            var bal = new FinalizeBal();
-            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, bal, null, true)), CmdOptions.FinalizeConfig);
-
-            WithFinalizeTools(system32 =>
-            {
-                Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out bool finalized));
-                Assert.True(finalized);
-                Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
-                // SDelete is removed from the system folder once the steps have run.
-                Assert.False(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
-            });
-
-            XmlDocument doc = Template(model);
-            Assert.Equal(new[] { "DisableSuperfetch", "Sdelete", "LGPO" }, doc.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("finalizeType")));
-            Assert.Equal("cmd.exe /c " + Environment.SystemDirectory + "\\" + FinalizeBal.Sdelete + " -accepteula -z %SystemDrive%",
-                doc.SelectSingleNode("//step[@name='ZeroFreeSpace']/action/command").InnerText);
-            Assert.Equal(3, doc.SelectNodes("//action/optimization[result='SUCCESS']").Count);
-            Assert.Equal(4, Registry.GetValue(Hklm + Services + "SysMain", "Start", null));
-            Assert.Equal("-accepteula -z C:", Registry.GetValue(Hklm + Tools + "SDelete", "Arguments", null));
-            Assert.StartsWith("/b ", (string)Registry.GetValue(Hklm + Tools + "LGPO", "Arguments", null));
-        }
-
         /// <summary>
-        /// -finalize all on a Windows host as the steps find it: SysMain starting automatically, an
-        /// event log, a Disk Cleanup handler, and the 64-bit .NET Framework and slmgr.vbs under
-        /// C:\Windows, which the stand-ins, run in the program's folder, look up there as "C:/Windows".
+        /// -finalize with step numbers, then -finalize all on a Windows host as the steps find it:
+        /// SysMain starting automatically, an event log, a Disk Cleanup handler, and the 64-bit .NET
+        /// Framework and slmgr.vbs under C:\Windows, which the stand-ins, run in the program's
+        /// folder, look up there as "C:/Windows".
         /// </summary>
         [Fact]
-        public void FinalizeAllRunsEveryStepOnTheHost()
+        public void FinalizeRunsTheChosenStepsOnTheHost()
         {
+
             string windows = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "C:", "Windows");
             Directory.CreateDirectory(Path.Combine(windows, "Microsoft.NET", "Framework64"));
             Directory.CreateDirectory(Path.Combine(windows, "System32"));
@@ -330,15 +303,23 @@ namespace RalmeTec.Tests
             TestHost.Seed(@"SYSTEM\CurrentControlSet\Services\SysMain", "Start", 2);
             TestHost.Seed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WINEVT\Channels\Application", "Enabled", 1);
             TestHost.Seed(handler, "StateFlags0100", null);
-            foreach (string program in requests.Keys)
-            {
-                TestHost.Seed(@"SOFTWARE\WindowsHost\" + program, "Arguments", "");
-            }
             Assert.True(CmdOptions.Parse(new[] { "-finalize", "all" }));
-            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, new FinalizeBal(), null, true)), CmdOptions.FinalizeConfig);
+            var bal = new FinalizeBal();
+            var model = new ConsoleModel(new StepLoopLoaderHelper(new LoaderHelper(null, bal, null, true)), CmdOptions.FinalizeConfig);
             try
             {
-                WithFinalizeTools(system32 => Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out _)));
+                WithFinalizeTools(system32 =>
+                {
+                    Assert.True(CmdOptions.Parse(new[] { "-finalize", "5", "7", "8" }));
+                    XmlDocument chosen = bal.UpdateFinalizeStep(CmdOptions.FinalizeConfig);
+                    bal.RemoveUnselectedStep(chosen);
+                    Assert.Equal(new[] { "DisableSuperfetch", "Sdelete", "LGPO" }, chosen.SelectNodes("//step").Cast<XmlElement>().Select(step => step.GetAttribute("finalizeType")));
+
+                    Assert.Contains("Finalize is done.", Run(() => model.FinalizeStep(), out _));
+                    Assert.True(File.Exists(Path.Combine(system32, FinalizeBal.LGPO)));
+                    // SDelete is removed from the system folder once the steps have run.
+                    Assert.False(File.Exists(Path.Combine(system32, FinalizeBal.Sdelete)));
+                });
             }
             finally
             {

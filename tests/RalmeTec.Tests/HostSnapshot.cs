@@ -34,31 +34,31 @@ namespace RalmeTec.Tests
     {
         private static readonly RegistryKey[] Roots = { Registry.LocalMachine, Registry.Users, Registry.CurrentUser };
 
-        private readonly List<Dictionary<string, Values>> _roots = new List<Dictionary<string, Values>>();
+        private readonly Dictionary<string, Values>[] _roots = Roots.Select(Read).ToArray();
 
         public static HostSnapshot Take()
         {
-            var snapshot = new HostSnapshot();
-            foreach (RegistryKey root in Roots)
-            {
-                var keys = new Dictionary<string, Values>(StringComparer.OrdinalIgnoreCase);
-                Read(root, "", keys);
-                snapshot._roots.Add(keys);
-            }
-            return snapshot;
+            return new HostSnapshot();
         }
 
-        private static void Read(RegistryKey key, string path, Dictionary<string, Values> keys)
+        /// <summary>The root's keys by path ("" for the root itself), each with its values.</summary>
+        private static Dictionary<string, Values> Read(RegistryKey root)
         {
-            keys[path] = key.GetValueNames().ToDictionary(name => name,
-                name => Tuple.Create(key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), key.GetValueKind(name)));
-            foreach (string name in key.GetSubKeyNames())
+            var keys = new Dictionary<string, Values>(StringComparer.OrdinalIgnoreCase);
+            void ReadKey(RegistryKey key, string path)
             {
-                using (RegistryKey subKey = key.OpenSubKey(name))
+                keys[path] = key.GetValueNames().ToDictionary(name => name,
+                    name => Tuple.Create(key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), key.GetValueKind(name)));
+                foreach (string name in key.GetSubKeyNames())
                 {
-                    Read(subKey, path.Length == 0 ? name : path + "\\" + name, keys);
+                    using (RegistryKey subKey = key.OpenSubKey(name))
+                    {
+                        ReadKey(subKey, path.Length == 0 ? name : path + "\\" + name);
+                    }
                 }
             }
+            ReadKey(root, "");
+            return keys;
         }
 
         /// <summary>Deletes the keys and values added since, and sets the others back.</summary>
@@ -66,18 +66,15 @@ namespace RalmeTec.Tests
         {
             for (int i = 0; i < Roots.Length; i++)
             {
-                var now = new Dictionary<string, Values>(StringComparer.OrdinalIgnoreCase);
-                Read(Roots[i], "", now);
-                Dictionary<string, Values> before = _roots[i];
-                foreach (string added in now.Keys.Where(path => path.Length > 0 && !before.ContainsKey(path)).OrderBy(path => path.Length))
+                Dictionary<string, Values> now = Read(Roots[i]), before = _roots[i];
+                foreach (string added in now.Keys.Where(path => !before.ContainsKey(path)))
                 {
                     Roots[i].DeleteSubKeyTree(added, false);
                 }
                 foreach (KeyValuePair<string, Values> key in before)
                 {
-                    now.TryGetValue(key.Key, out Values values);
-                    values = values ?? new Values();
-                    if (values.Count == key.Value.Count && key.Value.All(value => values.TryGetValue(value.Key, out Tuple<object, RegistryValueKind> v) && Same(v, value.Value)))
+                    Values values = now.TryGetValue(key.Key, out Values found) ? found : new Values();
+                    if (values.Count == key.Value.Count && key.Value.All(value => values.TryGetValue(value.Key, out var v) && Same(v, value.Value)))
                     {
                         continue;
                     }
