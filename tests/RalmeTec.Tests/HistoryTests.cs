@@ -50,17 +50,22 @@ namespace RalmeTec.Tests
         }
 
         /// <summary>
-        /// The History page rolls back the file a record names: the record keeps the archived
-        /// file's name, whose stamp is not the run's recorded date and time. (The page's rows are
-        /// built in a WPF method, which Mono cannot run.)
+        /// The History page rolls back the file a row names: the record it reads each row from (by
+        /// enumerating HistoryManager.Instance) keeps the archived file's name, whose stamp is not
+        /// the run's recorded date and time.
         /// </summary>
         [Fact]
-        public void HistoryRecordNamesTheArchivedFileWhateverTheRunsTime()
+        public void HistoryRowNamesTheArchivedFileWhateverTheRunsTime()
         {
             string folder = NewArchive();
             Assert.True(HistoryBAL.SaveOptimizeResult("Win11[2020_01_02_03_04_05].xml", Result("run")));
 
-            var row = HistoryManager.Instance.GetHistoryDetails().Single();
+            var rows = new System.Collections.Generic.List<Model.HistoryDetails>();
+            foreach (var record in HistoryManager.Instance)
+            {
+                rows.Add(record);
+            }
+            var row = rows.Single();
 
             Assert.NotEqual(new DateTime(2020, 1, 2, 3, 4, 5), row.TimeStamp);
             Assert.Equal("Win11[2020_01_02_03_04_05]", Path.GetFileNameWithoutExtension(row.TemplateName));
