@@ -892,6 +892,21 @@ namespace RalmeTec.CLI
 
         private void ReportAnalysisResult(string path)
         {
+            ReportWriter writer = NewAnalysisReport(_templateInfo.Name);
+            if (_xmlDocAnalysis != null)
+            {
+                writer.SetAnalysisDetails(_xmlDocAnalysis);
+            }
+
+            writer.WriteTo(path, false);
+        }
+
+        /// <summary>
+        /// An analysis report with its headings, this machine's system information and the
+        /// template's name set; the Analyze page's report export starts from it too.
+        /// </summary>
+        internal static ReportWriter NewAnalysisReport(string templateName)
+        {
             ReportWriter writer = new ReportWriter(ReportType.REPORTANALYSIS);
             SystemInfoModel systemInfo = new SystemInfoBAL().getTemplateDetails();
             writer.Set("analysis_head", Properties.Optimize.analysis_summary);
@@ -924,18 +939,13 @@ namespace RalmeTec.CLI
             writer.Set("timestamp",
                 DateTime.Now.ToString(CultureInfo.InvariantCulture));
             writer.Set("template.title", Properties.Optimize.template);
-            writer.Set("template", _templateInfo.Name);
+            writer.Set("template", templateName);
             writer.Set("details", Properties.Template.step_details);
             writer.Set("step_th", Properties.Result.optimizations);
             writer.Set("description_th", Properties.Optimize.description);
             writer.Set("exp_val_th", Properties.Optimize.expected_value);
             writer.Set("act_val_th", Properties.Optimize.actual_value);
-            if (_xmlDocAnalysis != null)
-            {
-                writer.SetAnalysisDetails(_xmlDocAnalysis);
-            }
-
-            writer.WriteTo(path, false);
+            return writer;
         }
 
         public bool DoReport()

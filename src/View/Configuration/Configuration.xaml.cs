@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -240,43 +239,7 @@ namespace RalmeTec.View.Configuration
                 }
                 try
                 {
-                    ReportWriter writer = new ReportWriter(ReportType.REPORTANALYSIS);
-                    SystemInfoModel systemInfo = new SystemInfoBAL().getTemplateDetails();
-                    writer.Set("analysis_head", Properties.Optimize.analysis_summary);
-                    writer.Set("system_info", Properties.Optimize.system_info);
-                    writer.Set("OS.title", Properties.Optimize.system_info_os);
-                    writer.Set("OS", systemInfo.OsName);
-                    writer.Set("win.dir.title", Properties.Optimize.system_info_windows_directory);
-                    writer.Set("win.dir", systemInfo.WinDirectory);
-                    writer.Set("sys.ver.title", Properties.Optimize.system_info_version);
-                    writer.Set("sys.ver", systemInfo.VersionName);
-                    writer.Set("network.adapter.title", Properties.Optimize.system_info_network_adapter);
-                    writer.Set("network.adapter", systemInfo.NetworkAdapter);
-                    writer.Set("display.controller.title", Properties.Optimize.system_info_display_controller);
-                    writer.Set("display.controller", systemInfo.DisplayControl);
-                    writer.Set("display.ram.title", Properties.Optimize.system_info_display_adapter_ram);
-                    writer.Set("display.ram", systemInfo.DisplayAdapterRam);
-                    writer.Set("sys.name.title", Properties.Optimize.system_info_system_name);
-                    writer.Set("sys.name", Environment.MachineName);
-                    writer.Set("processor.title", Properties.Optimize.system_info_processor);
-                    writer.Set("processor", systemInfo.Processor);
-                    writer.Set("sys.type.title", Properties.Optimize.system_info_system_type);
-                    writer.Set("sys.type", systemInfo.SystemType);
-                    writer.Set("ram.title", Properties.Optimize.system_info_physical_memory);
-                    writer.Set("ram", systemInfo.Ram);
-                    writer.Set("user.name.title", Properties.Optimize.system_info_user_name);
-                    writer.Set("user.name", Environment.UserName);
-                    writer.Set("locale.title", Properties.Optimize.system_info_windows_locale);
-                    writer.Set("locale", systemInfo.Locate);
-                    writer.Set("timestamp.title", Properties.History.date);
-                    writer.Set("timestamp", DateTime.Now.ToString(CultureInfo.InvariantCulture));
-                    writer.Set("template.title", Properties.Optimize.template);
-                    writer.Set("template", _templateInfo.Name);
-                    writer.Set("details", Properties.Template.step_details);
-                    writer.Set("step_th", Properties.Result.optimizations);
-                    writer.Set("description_th", Properties.Optimize.description);
-                    writer.Set("exp_val_th", Properties.Optimize.expected_value);
-                    writer.Set("act_val_th", Properties.Optimize.actual_value);
+                    ReportWriter writer = CLI.ConsoleModel.NewAnalysisReport(_templateInfo.Name);
                     writer.SetAnalysisDetails(_rows);
                     writer.WriteTo(saveFileDialog.FileName, true);
                 }
