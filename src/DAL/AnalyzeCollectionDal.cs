@@ -177,13 +177,12 @@ namespace RalmeTec.DAL
                         detCollection.OsEdition = _strOsEdition;
                         XmlNode nodeType = node.SelectSingleNode(".//type");
                         // The non-short-circuit | is harmless here, because both sides are plain
-                        // bools. A Custom Check with no collection node throws at nodeColl when it
-                        // reads pass.
+                        // bools. A Custom Check with no collection node has no pass to read.
                         if (nodeType.InnerText.Equals("Custom Check") | messageOnly)
                         {
                             detCollection.IsShouldOptimize = false;
                             detCollection.ValueChildIsChecked = false;
-                            if (nodeType.InnerText == "Custom Check" && Convert.ToBoolean(nodeColl.SelectSingleNode(".//pass").InnerText))
+                            if (nodeType.InnerText == "Custom Check" && nodeColl != null && Convert.ToBoolean(nodeColl.SelectSingleNode(".//pass").InnerText))
                             {
                                 detCollection.Category = "default";
                             }

@@ -1,6 +1,7 @@
 using RalmeTec.Model;
 using System;
 using System.Collections.ObjectModel;
+using System.Net;
 using System.Text;
 using System.Windows;
 using System.Windows.Forms;
@@ -20,8 +21,8 @@ namespace RalmeTec.Report
 
         public void Set(string key, string actual)
         {
-            // replace in the template 
-            tmpl.Replace(key, actual);
+            // replace in the template, as text
+            tmpl.Replace(key, WebUtility.HtmlEncode(actual));
         }
 
         /// <summary>
@@ -48,7 +49,7 @@ namespace RalmeTec.Report
                     rows.AppendLine("<tr class='category_header' onclick='javascript:toggleGroup(this)'>" +
                                     "<td colspan='10'>" +
                                     "<div class='expand'></div>" +
-                                    entity + "</td></tr>");
+                                    WebUtility.HtmlEncode(entity) + "</td></tr>");
                     // reset entity count
                     cntPerEntity = 0;
                 }
@@ -69,14 +70,14 @@ namespace RalmeTec.Report
                 }
 
                 // Cell order must match the columns of the analysis template: status, step,
-                // description, expected, actual. Values are inserted as raw text into the HTML.
+                // description, expected, actual. Values are inserted HTML-encoded, as text.
                 rows.AppendFormat("<tr class='{0}'><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td></tr>\n",
                         rowClass,
                         statusIcon,
-                        analyzeCollectionModel.Step,
-                        analyzeCollectionModel.Description,
-                        analyzeCollectionModel._expectedValue,
-                        analyzeCollectionModel.ActualValue);                   
+                        WebUtility.HtmlEncode(analyzeCollectionModel.Step),
+                        WebUtility.HtmlEncode(analyzeCollectionModel.Description),
+                        WebUtility.HtmlEncode(analyzeCollectionModel._expectedValue),
+                        WebUtility.HtmlEncode(analyzeCollectionModel.ActualValue));                   
             }
 
             tmpl.Replace("<!--EXAMPLE_START-->", "<!--EXAMPLE_END-->", rows.ToString());
@@ -155,7 +156,7 @@ namespace RalmeTec.Report
                             rows.AppendLine("<tr class='category_header' onclick='javascript:toggleGroup(this)'>" +
                                             "<td colspan='10'>" +
                                             "<div class='expand'></div>" +
-                                            strGroupName + "</td></tr>");
+                                            WebUtility.HtmlEncode(strGroupName) + "</td></tr>");
                             // reset steo number
                             int sequenceIndex = 0;
                             foreach (System.Xml.XmlNode stepNode in stepNodes)
@@ -238,12 +239,12 @@ namespace RalmeTec.Report
                                             rowClass,
                                             result,
                                             category,
-                                            stepName,
-                                            description,
-                                            strExpectedValue,
-                                            strActualValue,
-                                            errorCode,
-                                            errorString);
+                                            WebUtility.HtmlEncode(stepName),
+                                            WebUtility.HtmlEncode(description),
+                                            WebUtility.HtmlEncode(strExpectedValue),
+                                            WebUtility.HtmlEncode(strActualValue),
+                                            WebUtility.HtmlEncode(errorCode),
+                                            WebUtility.HtmlEncode(errorString));
                                     }
                                 }
                             }
@@ -287,7 +288,7 @@ namespace RalmeTec.Report
                         rows.AppendLine("<tr class='category_header' onclick='javascript:toggleGroup(this)'>" +
                                         "<td colspan='10'>" +
                                         "<div class='expand'></div>" +
-                                        strGroupName + "</td></tr>");
+                                        WebUtility.HtmlEncode(strGroupName) + "</td></tr>");
                         // reset steo number
                         sequenceIndex = 0;      // append steps in this group
 
@@ -329,10 +330,10 @@ namespace RalmeTec.Report
                                     rows.AppendFormat("<tr class='{0}'><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td></tr>\n",
                                         rowClass,
                                         category,
-                                        stepName,
-                                        description,
-                                        strExpectedValue,
-                                        strActualValue);
+                                        WebUtility.HtmlEncode(stepName),
+                                        WebUtility.HtmlEncode(description),
+                                        WebUtility.HtmlEncode(strExpectedValue),
+                                        WebUtility.HtmlEncode(strActualValue));
                                 }
                             }   
                         }
@@ -671,7 +672,7 @@ namespace RalmeTec.Report
                         rows.AppendLine("<tr class='category_header' onclick='javascript:toggleGroup(this)'>" +
                                         "<td colspan='10'>" +
                                         "<div class='expand'></div>" +
-                                        strGroupName + "</td></tr>");
+                                        WebUtility.HtmlEncode(strGroupName) + "</td></tr>");
                         // reset steo number
                         sequenceIndex = 0;
 
@@ -719,9 +720,9 @@ namespace RalmeTec.Report
                                 if (!stepName.Equals("Load HKCU for editing") &&
                                     !stepName.Equals("Unload HKCU for editing"))
                                 {
-                                    // strDetails contains newline characters and sits inside a
-                                    // single-quoted title attribute. The tooltip shows one detail
-                                    // per line.
+                                    // strDetails contains newline characters and sits, HTML-encoded,
+                                    // inside a single-quoted title attribute. The tooltip shows one
+                                    // detail per line.
                                     rows.AppendFormat("<tr class='{0}'>" +
                                         "<td>{1}</td>" +
                                         "<td>{2}</td>" +
@@ -732,11 +733,11 @@ namespace RalmeTec.Report
                                         "</tr>\n",
                                         rowClass,
                                         category,
-                                        stepName,
-                                        description, 
-                                        strExpectedResult,
+                                        WebUtility.HtmlEncode(stepName),
+                                        WebUtility.HtmlEncode(description), 
+                                        WebUtility.HtmlEncode(strExpectedResult),
                                         strdefaultSelected,
-                                        strDetails,
+                                        WebUtility.HtmlEncode(strDetails),
                                         "Details");
                                 }
                             }

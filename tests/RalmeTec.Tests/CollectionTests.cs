@@ -7,6 +7,7 @@ using OSOT.CollectorMechanism;
 using OSOT.CollectorMechanism.Local;
 using RalmeTec.BAL;
 using RalmeTec.Common;
+using RalmeTec.Report;
 using RalmeTec.ViewModel.AnalyzeViewModel;
 using Xunit;
 
@@ -114,6 +115,43 @@ namespace RalmeTec.Tests
             Assert.Equal(6, CAction.AnalysisGraphData["recommended"].First);
             Assert.Equal(4, CAction.AnalysisGraphData["recommended"].Second);
             Assert.Equal(7, CAction.AnalysisGraphData["Total"].First);
+        }
+
+        [Fact]
+        public void ReportsShowCollectedValuesAsText()
+        {
+            Registry.SetValue(_key, "text", "<none>");
+            var doc = Analyse("<group name='g'>" + Step("text", RegistryAction("ADD", "<valueName>text</valueName><type>REG_SZ</type><data>x</data>")) + "</group>");
+
+            // The Analyze page's export writes the rows; the command line and the result report
+            // write the document.
+            var fromRows = new ReportWriter(ReportType.REPORTANALYSIS);
+            fromRows.SetAnalysisDetails(new AnalyzeCollectionBAL().getAnalyzeCollection(doc));
+            var fromDoc = new ReportWriter(ReportType.REPORTANALYSIS);
+            fromDoc.SetAnalysisDetails(doc);
+            var result = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
+            result.SetOptimizationResultDetails(doc);
+
+            foreach (ReportWriter report in new[] { fromRows, fromDoc, result })
+            {
+                Assert.Contains("<td>x</td><td>&lt;none&gt;</td>", CliTests.Html(report));
+            }
+        }
+
+        [Fact]
+        public void StepsNotYetCollectedGetRows()
+        {
+            // The command line's optimize records the selection from the rows before it analyses.
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence name='t'><group name='g'>"
+                + Step("disks", "<type>Custom Check</type><command>Disk Count</command><params><noLess>1</noLess></params>", "optional")
+                + Step("text", RegistryAction("ADD", "<valueName>text</valueName><type>REG_SZ</type><data>x</data>"))
+                + "</group></sequence>");
+
+            var rows = new AnalyzeCollectionBAL().getAnalyzeCollection(doc);
+
+            Assert.Equal(new[] { "disks", "text" }, rows.Select(row => row.Step));
+            Assert.All(rows, row => Assert.Equal("N.A", row.ActualValue));
         }
 
         [Fact]

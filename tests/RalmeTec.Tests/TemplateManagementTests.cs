@@ -245,12 +245,13 @@ namespace RalmeTec.Tests
             doc.LoadXml("<sequence name='t'><group name='Empty'/><group name='Services'>"
                         + "<step name='Load HKCU for editing'/>"
                         + "<step name='Stop it' description='stops' category='recommended'><action><type>Service</type><params><serviceName>S</serviceName><startMode>DISABLED</startMode></params></action></step>"
-                        + "<step name='Maybe' category='optional' defaultSelected='false'/></group></sequence>");
+                        + "<step name='Maybe' category='optional' defaultSelected='false'/>"
+                        + "<step name='Quiet' category='mandatory'><action><type>ShellExecute</type><command>cmd.exe /c echo don't &gt; nul</command></action></step></group></sequence>");
             var report = new ReportWriter(ReportType.REPORTTEMPLATE);
             report.Set("template", "t");
             report.Set("author", "me");
             report.Set("version", "1.0");
-            report.Set("description", "d");
+            report.Set("description", "For VDI & <RDSH> hosts");
             report.SetTemplateDetails(doc);
             string html = CliTests.Html(report);
 
@@ -263,6 +264,9 @@ namespace RalmeTec.Tests
             Assert.Contains("<td>Stop it</td><td>stops</td><td>DISABLED</td><td>Yes</td>", html);
             Assert.Contains("<td>Maybe</td><td></td><td></td><td></td>", html);
             Assert.Contains("Operation: Service", html);
+            // Template text is shown as text, in cells and in the details tooltip.
+            Assert.Contains("<td>For VDI &amp; &lt;RDSH&gt; hosts</td>", html);
+            Assert.Contains("title='Operation: ShellExecute\nCommand: cmd.exe /c echo don&#39;t &gt; nul\n'", html);
         }
 
         [Fact]
