@@ -306,6 +306,7 @@ namespace OSOT.CollectorMechanism
 
                                         default:
                                             strResult = "[Error -> TemplateParser Module] Inavlid Command specified for this registry setting.";
+                                            bIsRegCollected = false;
                                             break;
                                     }
 
@@ -330,16 +331,19 @@ namespace OSOT.CollectorMechanism
                             else
                             {
                                 strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting";
+                                bIsRegCollected = false;
                             }
                         }
                         else
                         {
                             strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting.";
+                            bIsRegCollected = false;
                         }
                     }
                     else
                     {
                         strResult = "[Error -> TemplateParser Module] Unable to instantiate the Registry collector.";
+                        bIsRegCollected = false;
                     }
                     break;
 

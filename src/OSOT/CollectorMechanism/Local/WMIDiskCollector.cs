@@ -26,7 +26,7 @@ namespace OSOT.CollectorMechanism.Local
 
         public override int GetDiskCount()
         {
-            var collection = _searcher.Get();
+            using var collection = _searcher.Get();
             return collection.Count;
         }
 
@@ -34,8 +34,13 @@ namespace OSOT.CollectorMechanism.Local
         {
             List<string> listDiskSpace= new List<string>();
             List<double> listValue = new List<double>();
-            foreach (ManagementObject wmi_HD in _searcher.Get())
+            using var disks = _searcher.Get();
+            foreach (ManagementObject wmi_HD in disks)
             {
+                // A drive with no media, such as an empty card reader, reports no size.
+                if (wmi_HD["Size"] == null)
+                    continue;
+
                 var caption = wmi_HD["Caption"].ToString();
 
                 var size = Convert.ToDouble(wmi_HD["Size"].ToString());

@@ -1,3 +1,4 @@
+using System;
 using System.Management;
 
 namespace OSOT.CollectorMechanism.Local
@@ -41,7 +42,7 @@ namespace OSOT.CollectorMechanism.Local
                 // Result is left unchanged and true is still returned.
                 foreach (ManagementBaseObject o in _searcher.Get())
                 {
-                    Result = o[attributeToCollect].ToString();
+                    Result = Convert.ToString(o[attributeToCollect]);
                 }
                 return true;
 

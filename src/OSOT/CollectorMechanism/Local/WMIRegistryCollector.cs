@@ -29,8 +29,10 @@ namespace OSOT.CollectorMechanism.Local
                 Logger.Write("[WMIRegistryCollector] WMI connection to server [" + Environment.MachineName + "] successful.");
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Write(LogLevel.Error, "[WMIRegistryCollector] WMI connection to server [" + Environment.MachineName + "] failed.");
+                Logger.Write(ex);
                 _isConnected = false;
             }
         }

@@ -27,12 +27,11 @@ namespace OSOT.CollectorMechanism.Local
             }
         }
 
-        public WMISchedulerCollector(string strServerName, string strUserName, string strDomain)
+        public WMISchedulerCollector(string strServerName, string strUserName, string strDomain, string strPassword)
         {
             try
             {
-                // The domain is passed as both the account domain and the password argument.
-                _tskService = new TaskService(strServerName, strUserName, strDomain, strDomain, false);
+                _tskService = new TaskService(strServerName, strUserName, strDomain, strPassword, false);
 
             }
             catch (Exception ex)

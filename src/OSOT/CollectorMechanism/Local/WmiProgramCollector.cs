@@ -18,9 +18,9 @@ namespace OSOT.CollectorMechanism.Local
             {
                 var escapedProgramName = (programName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
                 // The name is escaped so it stays inside the single-quoted WQL literal.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "Select Version from  Win32_Product where Name='" + escapedProgramName + "'");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "Select Version from  Win32_Product where Name='" + escapedProgramName + "'");
 
-                ManagementObjectCollection collection = searcher.Get();
+                using ManagementObjectCollection collection = searcher.Get();
                 if (collection.Count > 0)
                 {
                     // When several products share a name, only the first version returned is
