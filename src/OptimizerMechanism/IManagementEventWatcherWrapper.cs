@@ -10,5 +10,6 @@ namespace RalmeTec.OptimizerMechanism
         /// Add handlers before Start, so events that arrive early are not left unhandled.
         /// </summary>
         void AddEvent(EventArrivedEventHandler hdl);
+        void RemoveEvent(EventArrivedEventHandler hdl);
     }
 }

@@ -7,5 +7,6 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         bool WaitOne(int iTimeOutInMs, bool exitContent);
         bool Set();
+        bool Reset();
     }
 }

@@ -25,5 +25,10 @@ namespace RalmeTec.OptimizerMechanism
         {
             _watcher.EventArrived += hdl;
         }
+
+        public void RemoveEvent(EventArrivedEventHandler hdl)
+        {
+            _watcher.EventArrived -= hdl;
+        }
     }
 }

@@ -20,5 +20,10 @@ namespace RalmeTec.OptimizerMechanism
         {
             return _event.Set();
         }
+
+        public bool Reset()
+        {
+            return _event.Reset();
+        }
     }
 }

@@ -365,8 +365,8 @@ namespace RalmeTec.OptimizerMechanism
         }
 
         /// <summary>
-        /// It returns true whenever the optimizer ran, even if the step failed; the outcome is in
-        /// dtResult. It returns false only when no optimizer could be built or an exception was
+        /// It returns true whenever the step was skipped or its optimizer ran, even if the step
+        /// failed; the outcome is in dtResult. It returns false only when no optimizer could be built or an exception was
         /// thrown.
         /// </summary>
         private bool Run(XmlNode actionNode, ActionType eActionType, Dictionary<string, string> dtParams,
@@ -419,8 +419,11 @@ namespace RalmeTec.OptimizerMechanism
             try
             {
                 Logger.Logger.Write(Logger.LogLevel.Information, "Executing Request for " + ((bRollback) ? ActionType.rollback.ToString() : ActionType.optimization.ToString()));
-                RegistryHelper.Instance.Load(".", ModuleName, @"HKEY_USERS\temp", @"C:\Users\Default\NTUSER.DAT",
-                                                        out iErrorCode, out strErrorMessage);
+                if (!RegistryHelper.Instance.Load(".", ModuleName, @"HKEY_USERS\temp", @"C:\Users\Default\NTUSER.DAT",
+                                                        out iErrorCode, out strErrorMessage))
+                {
+                    Logger.Logger.Write(Logger.LogLevel.Error, iErrorCode.ToString() + ": " + strErrorMessage);
+                }
                 bool optimizationResult = this.Exec(bRollback, out iErrorCode, out strErrorMessage, this.Run);
                 Logger.Logger.Write((optimizationResult) ? Logger.LogLevel.Information : Logger.LogLevel.Error, "Status of Request for " + ((bRollback) ? ActionType.rollback.ToString() : ActionType.optimization.ToString()) + " is " + iErrorCode.ToString() + ": " + strErrorMessage);
                 return optimizationResult;

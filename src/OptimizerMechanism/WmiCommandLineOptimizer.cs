@@ -24,8 +24,14 @@ namespace RalmeTec.OptimizerMechanism
         int _mIExitCode;
         int _mIReturnValue;
         /// <summary>
-        /// Guards _mUiProcessId and _mIExitCode, which are written on the calling thread and on the
-        /// WMI event thread.
+        /// Exit status by process id of the processes that stopped while _mUiProcessId was 0, that
+        /// is before Win32_Process.Create returned the id; a command that ends that early is found
+        /// here.
+        /// </summary>
+        readonly Dictionary<uint, int> _mDtEarlyExitCodes = new Dictionary<uint, int>();
+        /// <summary>
+        /// Guards _mUiProcessId, _mIExitCode and _mDtEarlyExitCodes, which are written on the
+        /// calling thread and on the WMI event thread.
         /// </summary>
         object _lockthis = new object();
         readonly IManualResetEventWrapper _mMrEvent;
@@ -82,6 +88,16 @@ namespace RalmeTec.OptimizerMechanism
             strErrorMessage = string.Empty;
             try
             {
+                // Each call waits for its own process: no id, exit code or event of an earlier
+                // call is kept.
+                lock (_lockthis)
+                {
+                    _mUiProcessId = 0;
+                    _mIExitCode = 0;
+                    _mDtEarlyExitCodes.Clear();
+                }
+                _mIReturnValue = 0;
+                _mMrEvent.Reset();
                 // The watcher is subscribed and started before the process is created, so a
                 // process that ends quickly still raises an event.
                 _mMWatcher.AddEvent(ProcessStoptEventArrived);
@@ -136,17 +152,21 @@ namespace RalmeTec.OptimizerMechanism
                         lock (_lockthis)
                         {
                             // The id is published under the lock so that the event handler
-                            // compares each event against the id of this process.
+                            // compares each event against the id of this process; a process that
+                            // has already stopped is taken from the early exits.
                             _mUiProcessId = (uint)outParams["processId"];
+                            if (_mDtEarlyExitCodes.TryGetValue(_mUiProcessId, out _mIExitCode))
+                            {
+                                _mMrEvent.Set();
+                            }
                         }
-                        // On timeout the process is not stopped, and no error code or message is
-                        // set.
+                        // On timeout the process is not stopped.
                         if (_mMrEvent.WaitOne(iTimeOutInMs, false) == false)
                         {
-                            _mMWatcher.Stop();
+                            strErrorMessage = OptimizationManager.ModuleName + " The command " + strCommand + " did not finish within " + iTimeOutInMs.ToString() + " ms.";
+                            iErrorCode = CommonHelper.ErrorCode;
                             return false;
                         }
-                        _mMWatcher.Stop();
                     }
                 }
                 _Logger.Logger.Write("Process ID: " + _mUiProcessId.ToString());
@@ -187,6 +207,13 @@ namespace RalmeTec.OptimizerMechanism
                 }
                 iErrorCode = CommonHelper.GetErrorCode(ex);
             }
+            finally
+            {
+                // The watcher is stopped and the handler removed on every path, so a later call
+                // starts with one handler.
+                _mMWatcher.Stop();
+                _mMWatcher.RemoveEvent(ProcessStoptEventArrived);
+            }
             return bSuccess;
         }
 
@@ -206,6 +233,11 @@ namespace RalmeTec.OptimizerMechanism
                     // values wrap into negative ints.
                     _mIExitCode = (int)(uint)eaeArgs.NewEvent.Properties["ExitStatus"].Value;
                     _mMrEvent.Set();
+                }
+                else if (_mUiProcessId == 0)
+                {
+                    // Create has not returned the id yet: the exit is kept for Execute to match.
+                    _mDtEarlyExitCodes[(uint)eaeArgs.NewEvent.Properties["ProcessId"].Value] = (int)(uint)eaeArgs.NewEvent.Properties["ExitStatus"].Value;
                 }
             }
         }

@@ -78,7 +78,7 @@ namespace RalmeTec.OptimizerMechanism
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
             {
-                returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
+                returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2).Trim(), 16);
             }
             return returnBytes;
         }
@@ -92,7 +92,7 @@ namespace RalmeTec.OptimizerMechanism
         private static object GetValueOfType(string strData, string strDataType)
         {
             _Logger.Logger.Write("In method GetValueOfType of class WmiRegistryHelper.");
-            object strReturn = new object();
+            object strReturn = strData;
             switch (strDataType)
             {
                 case "REG_SZ":
@@ -212,7 +212,7 @@ namespace RalmeTec.OptimizerMechanism
 
                 //confgure registry value command
                 string strMethodName = MethodName.SetStringValue.ToString();
-                string strVariableName = string.Empty;
+                string strVariableName = "sValue";
                 if (!string.IsNullOrEmpty(strDataType))
                 {
                     // An unrecognised type returns empty names, and the WMI call then fails with a

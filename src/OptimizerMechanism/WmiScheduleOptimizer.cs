@@ -61,15 +61,15 @@ namespace RalmeTec.OptimizerMechanism
                     }
                     string strTaskName = dtInParams[SchTasksParams.taskName.ToString()];
                     string strState = dtInParams[SchTasksParams.status.ToString()];
-                    if (bool.Parse(dtInParams[SchTasksParams.elevated.ToString()]))
+                    if (dtInParams.ContainsKey(SchTasksParams.elevated.ToString()) && bool.Parse(dtInParams[SchTasksParams.elevated.ToString()]))
                     {
                         // Elevated tasks are handed to the helper with the raw state string, with
                         // no ENABLED or DISABLED check.
                         return _helper.RunTask(strTaskName, strState);
                     }
 
-                    // The state match ignores case, but ToUpper uses the current culture.
-                    switch (strState.ToUpper())
+                    // The state match ignores case, whatever the current culture.
+                    switch (strState.ToUpperInvariant())
                     {
                         case "DISABLED":
                             return _mTService.SetTaskStatusEnabled(strTaskName, false);

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Management;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Microsoft.Win32;
 using RalmeTec.OptimizerMechanism;
@@ -53,6 +56,7 @@ namespace RalmeTec.Tests
         [InlineData("REG_QWORD", "5000000000", 5000000000L)]
         [InlineData("REG_MULTI_SZ", "a b", new[] { "a", "b" })]
         [InlineData("REG_BINARY", "0A FF", new byte[] { 0x0A, 0xFF })]
+        [InlineData("", "text", "text")]
         public void RegistryAddWritesEachValueType(string type, string data, object expected)
         {
             var doc = Template(RegistryAction("ADD", _key, $"<valueName>v</valueName><type>{type}</type><data>{data}</data>"));
@@ -120,6 +124,37 @@ namespace RalmeTec.Tests
             string paused = TestHost.NewTask(true);
             Assert.Equal("FAILED", RunStep(Template($"<type>SchTasks</type><params><taskName>{paused}</taskName><status>Paused</status></params>"))["result"]);
             Assert.True(TestHost.TaskEnabled(paused));
+
+            // A request that does not say whether the task is elevated changes it directly.
+            string plain = TestHost.NewTask(true);
+            var request = new Dictionary<string, string> { ["methodName"] = "ChangeTaskState", ["taskName"] = plain, ["status"] = "Disabled" };
+            Assert.True(OptimizerClassFactory.CreateOptimizer(OptimizerMechanism.ActionType.SchTasks, request).Optimize(request, out _, out string message), message);
+            Assert.False(TestHost.TaskEnabled(plain));
+        }
+
+        /// <summary>Win32_Process whose Create reply comes late, after the started command has ended.</summary>
+        private class LateCreateReply : IManagementClassWrapper
+        {
+            private readonly IManagementClassWrapper _process;
+
+            public LateCreateReply(IManagementClassWrapper process)
+            {
+                _process = process;
+            }
+
+            public ManagementBaseObject InvokeMethod(string method, ManagementBaseObject inParams, InvokeMethodOptions options)
+            {
+                ManagementBaseObject reply = _process.InvokeMethod(method, inParams, options);
+                Thread.Sleep(2000);
+                return reply;
+            }
+
+            public ManagementBaseObject GetMethodParameters(string method) => _process.GetMethodParameters(method);
+            public uint ExecuteMethodWithParameters(string method, string strTmpStartMode, string strServiceName) => _process.ExecuteMethodWithParameters(method, strTmpStartMode, strServiceName);
+            public uint ExecuteMethodWithParameters(string method, uint uiRootKey, string strKey, string strValueName, string strVeriableName, object objValue)
+                => _process.ExecuteMethodWithParameters(method, uiRootKey, strKey, strValueName, strVeriableName, objValue);
+            public void AddProperty(string param, object value) => _process.AddProperty(param, value);
+            public ManagementClass Get() => _process.Get();
         }
 
         [Fact]
@@ -135,6 +170,24 @@ namespace RalmeTec.Tests
             Assert.Equal("FAILED", failed["result"]);
             Assert.Equal("3", failed["errorCode"]);
             File.Delete(file);
+
+            // One optimizer runs commands in turn, each reported with its own exit code.
+            var request = new Dictionary<string, string> { ["methodName"] = "Create", ["command"] = "cmd.exe /c exit 0", ["isRebootRequired"] = "False", ["timeOut"] = "" };
+            IOptimizer optimizer = OptimizerClassFactory.CreateOptimizer(OptimizerMechanism.ActionType.ShellExecute, request);
+            Assert.True(optimizer.Optimize(request, out _, out _));
+            request["command"] = "cmd.exe /c exit 3";
+            Assert.False(optimizer.Optimize(request, out int errorCode, out _));
+            Assert.Equal(3, errorCode);
+
+            // A command that has ended before Create's reply arrives.
+            var scope = new ManagementScope(@"\\.\root\CIMV2:Win32_Process");
+            var late = new WmiCommandLineOptimizer(new ManualResetEventWrapper(new ManualResetEvent(false)),
+                new ManagementEventWatcherWrapper(new ManagementEventWatcher(scope, new WqlEventQuery("Win32_ProcessStopTrace"))),
+                new LateCreateReply(new ManagementClassWrapper(new ManagementClass(scope, scope.Path, new ObjectGetOptions()))),
+                new ManagementClassWrapper(new ManagementClass(scope, new ManagementPath("CIMV2:Win32_ProcessStartup"), new ObjectGetOptions())));
+            var run = Task.Run(() => late.Optimize(request, out int code, out _) ? 0 : code);
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(3, run.Result);
         }
 
         [Fact]
