@@ -42,6 +42,8 @@ namespace RalmeTec.BAL
             List<string> osList = new List<string>();
             foreach (string s in Os.DicOS.Keys)
                 osList.Add(s);
+            // The key of this machine's OS, matched against the exclusion tokens.
+            string currentOs = GetCurrentOsKey();
 
 
             foreach (XmlNode stepNode in templateDoc.SelectNodes(".//step"))
@@ -78,17 +80,18 @@ namespace RalmeTec.BAL
                 if (!string.IsNullOrEmpty(runOnOsAttribute))
                 {
 
-                    bool isOsMatched = false;
                     string[] runOnOsNodeArray = runOnOsAttribute.Split(new char[] { ',' });
+                    // A list of exclusions only matches every OS it does not exclude.
+                    bool isOsMatched = runOnOsNodeArray.All(runOnOsNode => runOnOsNode.StartsWith("-"));
                     foreach (string runOnOsNode in runOnOsNodeArray)
                     {
-                        // An exclusion token whose OS is not a known key is ignored; one that
-                        // matches ends the scan as not matched, unless an earlier token already
-                        // matched and broke out. E.g. "-7601" alone never sets a match, so the
-                        // step is filtered out.
+                        // An exclusion token that is not this machine's OS is ignored; one that
+                        // is ends the scan as not matched, unless an earlier token already
+                        // matched and broke out. E.g. "-7601" keeps the step everywhere but on
+                        // Windows 7.
                         if (runOnOsNode.StartsWith("-"))
                         {
-                            if (osList.IndexOf(runOnOsNode.Substring(1)) == -1)
+                            if (!runOnOsNode.Substring(1).Equals(currentOs))
                                 continue;
 
                             isOsMatched = false;
@@ -173,6 +176,29 @@ namespace RalmeTec.BAL
 
 
             return true;
+        }
+
+        /// <summary>
+        /// The key of Os.DicOS that names this machine's OS, or null when none does.
+        /// </summary>
+        private static string GetCurrentOsKey()
+        {
+            switch (CommonHelper.GetCurrentOSVersion())
+            {
+                case OSVERSION.WINDOWS_7: return "7601";
+                case OSVERSION.WINDOWS_8: return "8400";
+                case OSVERSION.WINDOWS_8_1: return "9600";
+                case OSVERSION.WINDOWS_10: return "10";
+                case OSVERSION.WINDOWS_11: return "11";
+                case OSVERSION.WINDOWS_SERVER_2008_R2: return "2008";
+                case OSVERSION.WINDOWS_SERVER_2012: return "2012";
+                case OSVERSION.WINDOWS_SERVER_2012_R2: return "2012R2";
+                case OSVERSION.WINDOWS_SERVER_2016: return "2016";
+                case OSVERSION.WINDOWS_SERVER_2019: return "2019";
+                // Windows Server 2025 (build 26100 on) is reported as Windows Server 2022.
+                case OSVERSION.WINDOWS_SERVER_2022: return CommonHelper.GetCurrentBuildNumber() >= 26100 ? "2025" : "2022";
+                default: return null;
+            }
         }
 
         /// <summary>

@@ -28,19 +28,25 @@ namespace RalmeTec.Tests
         }
 
         [Fact]
-        public void StepsForUnknownSystemsAreDroppedOrMarked()
+        public void StepsForOtherSystemsAreDroppedOrMarked()
         {
+            // This machine is Windows 11.
+            const string currentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            TestHost.Seed(currentVersion, "CurrentMajorVersionNumber", 10);
+            TestHost.Seed(currentVersion, "CurrentBuildNumber", "22631");
+            TestHost.Seed(currentVersion, "InstallationType", "Client");
             var doc = new XmlDocument();
             doc.LoadXml("<sequence><group name='g'>"
                         + "<step name='any' runOnOs='*'/><step name='win11' runOnOs='11'/><step name='none' runOnOs='9999'/>"
+                        + "<step name='notWin7' runOnOs='-7601,-8400'/><step name='notWin11' runOnOs='-7601,-11'/><step name='anyButWin11' runOnOs='*,-11'/>"
                         + "<step name='all'/></group></sequence>");
             var marked = (XmlDocument)doc.Clone();
 
             Assert.True(new OSFilterBAL().GetFilteredTemplate(doc, false));
             new OSFilterBAL().GetFilteredTemplate(marked, true);
 
-            Assert.Equal("any win11 all", string.Join(" ", doc.SelectNodes("//step").Cast<XmlNode>().Select(s => s.Attributes["name"].Value)));
-            Assert.Equal("none", marked.SelectSingleNode("//step[@skipStep='true']").Attributes["name"].Value);
+            Assert.Equal("any win11 notWin7 all", string.Join(" ", doc.SelectNodes("//step").Cast<XmlNode>().Select(s => s.Attributes["name"].Value)));
+            Assert.Equal("none notWin11 anyButWin11", string.Join(" ", marked.SelectNodes("//step[@skipStep='true']").Cast<XmlNode>().Select(s => s.Attributes["name"].Value)));
         }
     }
 }
