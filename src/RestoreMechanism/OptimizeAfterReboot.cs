@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Reflection;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
@@ -115,7 +117,7 @@ namespace RalmeTec.RestoreMechanism
             // working directory.
             try
             {
-                Stream openFileStream = System.IO.File.Open("EvteToOptimizationTool.osl", FileMode.Open);
+                using Stream openFileStream = System.IO.File.Open("EvteToOptimizationTool.osl", FileMode.Open);
                 if (openFileStream != null)
                 {
                     BinaryFormatter serializationFormatter = new BinaryFormatter();
@@ -144,7 +146,7 @@ namespace RalmeTec.RestoreMechanism
         {
             try
             {
-                FileStream saveFileStream = System.IO.File.Open("EvteToOptimizationTool.osl", FileMode.Create);
+                using FileStream saveFileStream = System.IO.File.Open("EvteToOptimizationTool.osl", FileMode.Create);
 
                 BinaryFormatter serializationFormatter = new BinaryFormatter();
                 serializationFormatter.Serialize(saveFileStream, instance);
@@ -270,7 +272,7 @@ namespace RalmeTec.RestoreMechanism
         }
 
         /// <summary>
-        /// Stores the user and password information in the registry for automatic login during restore mode.
+        /// Stores the user in the registry and the password as an LSA secret for automatic login during restore mode.
         /// </summary>
         /// <param name="userName"></param>
         /// <param name="password"></param>
@@ -286,15 +288,16 @@ namespace RalmeTec.RestoreMechanism
             }
 
             // Winlogon reads AutoAdminLogon as a string, so it is stored as "1" rather than as a
-            // DWORD. The user name and password are written in plain text beside it.
+            // DWORD. The user name is written beside it; the password is kept as the LSA secret
+            // "DefaultPassword", which Winlogon reads too, not in plain text in the registry.
             winlogonKey.SetValue("AutoAdminLogon", "1");
             winlogonKey.SetValue("DefaultUserName", userName);
-            winlogonKey.SetValue("DefaultPassword", password);
+            StoreDefaultPassword(password);
             winlogonKey.Close();            
         }
 
         /// <summary>
-        /// Removes the default user and password information from the registry
+        /// Removes the default user from the registry and the password secret
         /// </summary>
         public static void RemoveDefaultLoginFromRegistry()
         {
@@ -306,8 +309,70 @@ namespace RalmeTec.RestoreMechanism
                 winlogonKey.DeleteValue("DefaultUserName", false);
                 winlogonKey.DeleteValue("DefaultPassword", false);
                 winlogonKey.DeleteValue("AutoAdminLogon", false);
+                StoreDefaultPassword(null);
 
                 winlogonKey.Close();
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class LsaUnicodeString
+        {
+            public ushort Length;
+            public ushort MaximumLength;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string Buffer;
+
+            public LsaUnicodeString(string value)
+            {
+                Buffer = value;
+                Length = (ushort)(value.Length * sizeof(char));
+                MaximumLength = (ushort)(Length + sizeof(char));
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class LsaObjectAttributes
+        {
+            public int Length = Marshal.SizeOf(typeof(LsaObjectAttributes));
+            public IntPtr RootDirectory;
+            public IntPtr ObjectName;
+            public uint Attributes;
+            public IntPtr SecurityDescriptor;
+            public IntPtr SecurityQualityOfService;
+        }
+
+        [DllImport("advapi32.dll")]
+        private static extern uint LsaOpenPolicy(LsaUnicodeString systemName, LsaObjectAttributes objectAttributes, uint desiredAccess, out IntPtr policyHandle);
+
+        [DllImport("advapi32.dll")]
+        private static extern uint LsaStorePrivateData(IntPtr policyHandle, LsaUnicodeString keyName, LsaUnicodeString privateData);
+
+        [DllImport("advapi32.dll")]
+        private static extern uint LsaClose(IntPtr policyHandle);
+
+        [DllImport("advapi32.dll")]
+        private static extern int LsaNtStatusToWinError(uint status);
+
+        private const uint POLICY_CREATE_SECRET = 0x20;
+        private const uint STATUS_OBJECT_NAME_NOT_FOUND = 0xC0000034;
+
+        /// <summary>
+        /// Keeps the password as the LSA secret "DefaultPassword" of this machine, where Winlogon
+        /// reads it for the automatic logon; null removes the secret.
+        /// </summary>
+        private static void StoreDefaultPassword(string password)
+        {
+            uint status = LsaOpenPolicy(null, new LsaObjectAttributes(), POLICY_CREATE_SECRET, out IntPtr policy);
+            if (status == 0)
+            {
+                status = LsaStorePrivateData(policy, new LsaUnicodeString("DefaultPassword"), password == null ? null : new LsaUnicodeString(password));
+                LsaClose(policy);
+            }
+            // Removing a secret that is not there succeeds, as DeleteValue does for a value.
+            if (status != 0 && !(password == null && status == STATUS_OBJECT_NAME_NOT_FOUND))
+            {
+                throw new Win32Exception(LsaNtStatusToWinError(status));
             }
         }
 
