@@ -429,34 +429,38 @@ namespace RalmeTec
            policyFile.Write(ConvertToUnicode("["));
            policyFile.Write(ConvertToUnicode(keyName + "\0" + ";"));
            policyFile.Write(ConvertToUnicode(name + "\0" + ";"));
-           // Uses the value's position in the enum's declared order, not its numeric value.
-           int typeNum = Array.IndexOf(Enum.GetValues(type.GetType()), type);
+           // The registry type's number, e.g. 7 for a multi-string value.
+           int typeNum = (int)type;
            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(typeNum)));
            policyFile.Write(ConvertToUnicode(";"));
             string dataValue;
             int dateSize;
+            // Binary, DWORD and QWORD data are written as their bytes, after dataValue.
+            byte[] dataBytes = null;
             switch(type)
             {
                 case RegistryValueKind.String:
                 case RegistryValueKind.ExpandString:
                 case RegistryValueKind.MultiString:
-                    // String kinds get a trailing null, and the size is counted in characters, not
-                    // bytes.
-                    dataValue = value.ToString() + "\0";
-                    dateSize = dataValue.Length;
+                    // String kinds get a trailing null (a multi-string one after each string, then
+                    // one more), and the size is counted in bytes.
+                    dataValue = (value is string[] strings ? string.Join("\0", strings) + "\0" : value.ToString()) + "\0";
+                    dateSize = dataValue.Length * sizeof(char);
                     break;
                 case RegistryValueKind.Binary:
-                    dataValue = value.ToString();
-                    dateSize = dataValue.Length;
+                    dataValue = "";
+                    dataBytes = (byte[])value;
+                    dateSize = dataBytes.Length;
                     break;
                 case RegistryValueKind.DWord:
-                    dataValue = Convert.ToInt32(value).ToString();
-                    // For DWORD and QWORD the size is the binary width while the data is written
-                    // as decimal text.
+                    dataValue = "";
+                    dataBytes = BitConverter.GetBytes(Convert.ToInt32(value));
+                    // For DWORD and QWORD the size is the binary width of the data.
                     dateSize = sizeof(Int32);
                     break;
                 case RegistryValueKind.QWord:
-                    dataValue = Convert.ToInt64(value).ToString();
+                    dataValue = "";
+                    dataBytes = BitConverter.GetBytes(Convert.ToInt64(value));
                     dateSize = sizeof(Int64);
                     break;
                 default:
@@ -468,6 +472,11 @@ namespace RalmeTec
             policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(dateSize)));
             policyFile.Write(";");
             policyFile.Write(ConvertToUnicode(dataValue));
+            if (dataBytes != null)
+            {
+                policyFile.Flush();
+                policyFile.BaseStream.Write(dataBytes, 0, dataBytes.Length);
+            }
             policyFile.Write("]");
        }
 

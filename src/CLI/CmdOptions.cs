@@ -414,6 +414,10 @@ namespace RalmeTec.CLI
         /// </summary>
         private static bool GetAnswerFileSetting(string[] args, ref int i)
         {
+            if (i >= args.Length)
+            {
+                return false;
+            }
             // Logs args[1], which is the escaped config only when -mdtg is the first argument.
             _Logger.Logger.Write("Escaped generalize cfg: " + args[1]);
             AnswerFileContent = Uri.UnescapeDataString(args[i++]);
@@ -766,7 +770,7 @@ namespace RalmeTec.CLI
 
             if (ServiceController.GetServices().Any(serviceController => serviceController.ServiceName.Equals(windefend)))
             {
-                ServiceController sc = new ServiceController(windefend);
+                using ServiceController sc = new ServiceController(windefend);
                 if (sc.Status == ServiceControllerStatus.Stopped ||
                     sc.Status == ServiceControllerStatus.StopPending)
                 {
@@ -1232,6 +1236,8 @@ namespace RalmeTec.CLI
                     return true;
 
                 }
+                // Any other word after remove-all is not an argument of it.
+                return false;
             }
             else
             {

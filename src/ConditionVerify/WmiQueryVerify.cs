@@ -15,7 +15,7 @@ namespace RalmeTec.ConditionVerify
         /// <returns>Return true or false</returns>
         public override bool Verify(string key, string strOperator, string value)
         {
-            var actualResult = GetWQLCollection(key);
+            using var actualResult = GetWQLCollection(key);
 
             return CompareWmiQueryResult(actualResult, strOperator);
         }
@@ -27,7 +27,7 @@ namespace RalmeTec.ConditionVerify
         /// <returns>Return the wql query result</returns>
         private ManagementObjectCollection GetWQLCollection(string wql)
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
             return searcher.Get();
         }
     }
