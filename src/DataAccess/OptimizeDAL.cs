@@ -79,6 +79,7 @@ namespace RalmeTec.DataAccess
          */
         private void ProcessCollection(XmlNode subchild, ref OptimizeDAL.Parameters prms)
         {
+            prms.IsCollected = true;
             foreach (XmlNode childNode in subchild.ChildNodes)
             {
                 if (childNode.NodeType == XmlNodeType.Element)
@@ -126,7 +127,7 @@ namespace RalmeTec.DataAccess
                             {
                                 // An error string is appended after "|". For example, code "5"
                                 // with string "Access denied" gives "5|Access denied". With no
-                                // code, the value begins with the earlier value or "|".
+                                // code, the value begins with "|".
                                 prms.Opterrorcode += "|" + childNode1.InnerText;
                             }
 
@@ -145,12 +146,15 @@ namespace RalmeTec.DataAccess
         {
             foreach (XmlNode child in objNodeListOptimize)
             {
-                // Only the states and IsCollected are reset for each node. Result, the error codes
-                // and the error string keep values from the previous action unless this action
-                // sets them.
+                // Everything an action reports is reset for each node, so an action never reports
+                // the values of the previous one; the error string starts again from its step's.
                 prms.RecommendedState = "N.A";
                 prms.CurrentState = "N.A";
                 prms.IsCollected = false;
+                prms.ErrorString = "Setting Type : " + prms.Category;
+                prms.ErrorCode = 0;
+                prms.Result = string.Empty;
+                prms.Opterrorcode = null;
                 if (child.NodeType == XmlNodeType.Element)
                 {
                     GetParametersFromParent(child, ref prms);

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Microsoft.Win32;
+using RalmeTec.BAL;
+using RalmeTec.Model;
+using RalmeTec.Model.AnalyzeModel;
 using RalmeTec.OptimizerMechanism;
 using Xunit;
 
@@ -224,6 +228,37 @@ namespace RalmeTec.Tests
             Assert.False(failed.IsRollbackValid(0));
             Assert.True(atTarget.CompareActualExpected(0));
             Assert.False(collectionError.CompareActualExpected(0));
+        }
+
+        /// <summary>
+        /// The Optimize page reads the run's result through OptimizeBAL: each action reports its
+        /// own collection and result, and a step the run left out shows no result.
+        /// </summary>
+        [Fact]
+        public void ResultPageReadsEachActionsOwnCollectionAndResult()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence name='t'><group name='g'><step name='s' category='recommended'>"
+                        + "<action><type>Registry</type><collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/>"
+                        + "<error><errorCode>1</errorCode><errorString>first</errorString></error></collection>"
+                        + "<optimization><result>FAILED</result><errorCode>5</errorCode><errorString>Access denied</errorString></optimization></action>"
+                        + "<action><type>Registry</type><collection><actualValue>0</actualValue><expectedValue>1</expectedValue><meetCondition/>"
+                        + "<error><errorCode>2</errorCode><errorString>second</errorString></error></collection>"
+                        + "<optimization><result>SUCCESS</result><errorCode>0</errorCode><errorString/></optimization></action></step>"
+                        + "<step name='u' category='optional'><action><type>Registry</type>"
+                        + "<collection><actualValue>1</actualValue><expectedValue>1</expectedValue><meetCondition/></collection></action></step></group></sequence>");
+            var steps = new Dictionary<string, StepItem> { ["gs"] = new StepItem { Name = "s" }, ["gu"] = new StepItem { Name = "u" } };
+
+            List<OptimizeModel> rows = new OptimizeBAL().FillOptimizeCollection(ref doc, steps);
+
+            Assert.Equal(new[] { "FAILED", "SUCCESS", "" }, rows.Select(r => r.Result));
+            Assert.Equal(new[] { "5|Access denied", "0", null }, rows.Select(r => r.Opterrorcode));
+            Assert.Equal(new[] { 1, 2, 0 }, rows.Select(r => r.Errorcode));
+            Assert.Equal(new[] { "Setting Type : recommended\nError Code :  1\nError String :  first",
+                "Setting Type : recommended\nError Code :  2\nError String :  second", "Setting Type : optional" }, rows.Select(r => r.Errorstring));
+            Assert.All(rows, r => Assert.True(r.IsCollected));
+            Assert.True(steps["gs"].IsVisibleInResult);
+            Assert.False(steps["gu"].IsVisibleInResult);
         }
 
         [Fact]
