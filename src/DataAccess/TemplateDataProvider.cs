@@ -77,13 +77,12 @@ namespace RalmeTec.DataAccess
         {
             foreach (XmlNode xmlNode in nodeList)
             {
-                // This is return, not continue: the first non-element child (text, comment) or
-                // unnamed node stops the numbering of the rest of its sibling list, so later nodes
-                // get no Id.
-                if (xmlNode.NodeType != XmlNodeType.Element) return;
+                // A non-element child (text, comment) or an unnamed node gets no Id; numbering
+                // goes on with its later siblings.
+                if (xmlNode.NodeType != XmlNodeType.Element) continue;
                 // Name of a present attribute is "name" and of a missing one null, so this only
                 // tests that a "name" attribute exists.
-                if (xmlNode.Attributes?["name"]?.Name == null) return;
+                if (xmlNode.Attributes?["name"]?.Name == null) continue;
 
                 switch (xmlNode.Name.ToLower())
                 {
@@ -287,8 +286,9 @@ namespace RalmeTec.DataAccess
         /// </summary>
         private XmlNode BuildXmlActionNodeFromStepModel(BaseAction actionParam)
         {
+            // A step built without an action (shell execute, or none) keeps the action it has.
             if (actionParam == null)
-                throw new ArgumentNullException("BuildXmlActionNodeFromStepModel actionParam parameter is NULL");
+                return null;
 
             var actionNode = TemplateDoc.CreateElement("action");
 
@@ -348,8 +348,22 @@ namespace RalmeTec.DataAccess
 
                             paramNode.AppendChild(keyNameForUNLoad);
                             break;
-                        // DELETEKEY and DELETEVALUE get an empty params element, so their key and
-                        // value names are not written back.
+                        case "DELETEKEY":
+                            var keyNameForDelete = TemplateDoc.CreateElement("keyName");
+                            keyNameForDelete.InnerText = regAction.KeyName;
+
+                            paramNode.AppendChild(keyNameForDelete);
+                            break;
+                        case "DELETEVALUE":
+                            var keyNameOfValue = TemplateDoc.CreateElement("keyName");
+                            keyNameOfValue.InnerText = regAction.KeyName;
+
+                            var valueNameToDelete = TemplateDoc.CreateElement("valueName");
+                            valueNameToDelete.InnerText = regAction.ValueName;
+
+                            paramNode.AppendChild(keyNameOfValue);
+                            paramNode.AppendChild(valueNameToDelete);
+                            break;
                         default:
                             break;
                     }
@@ -384,7 +398,9 @@ namespace RalmeTec.DataAccess
                     status.InnerText = schtaskAction.Status;
                     paramSchtaskNode.AppendChild(status);
 
-                    // The elevated flag is not written, so it reads back as "false" after an edit.
+                    var elevated = TemplateDoc.CreateElement("elevated");
+                    elevated.InnerText = schtaskAction.Elevated;
+                    paramSchtaskNode.AppendChild(elevated);
                     break;
                 default:
                     break;

@@ -214,15 +214,18 @@ namespace RalmeTec.Tests
         {
             var provider = Provider("<group name='a' description='A'>"
                 + "<step name='reg'><action><type>Registry</type><command>ADD</command><params><keyName>K</keyName><valueName>V</valueName><type>REG_DWORD</type><data>1</data></params></action></step>"
-                + "<group name='inner' description=''/>"
+                + "<group name='inner' description=''/><!-- services -->"
                 + "<step name='svc'><action><type>Service</type><params><serviceName>S</serviceName><startMode>DISABLED</startMode></params></action></step>"
                 + "<step name='task'><action><type>SchTasks</type><params><taskName>T</taskName><status>DISABLED</status></params></action></step>"
                 + "<step name='odd'><action><type>Other</type></action></step>"
+                + "<step name='del'><action><type>Registry</type><command>DELETEVALUE</command><params><keyName>K</keyName><valueName>V</valueName></params></action></step>"
+                + "<step name='etask'><action><type>SchTasks</type><params><taskName>E</taskName><status>DISABLED</status><elevated>true</elevated></params></action></step>"
+                + "<step name='cmd'><action><type>ShellExecute</type><command>echo</command></action></step>"
                 + "</group><group name='b' description='B'/>");
 
-            Assert.Equal("1:a 7:b", string.Join(" ", provider.GetFirstLevelGroup().Select(g => g.Id + ":" + g.Name)));
+            Assert.Equal("1:a 10:b", string.Join(" ", provider.GetFirstLevelGroup().Select(g => g.Id + ":" + g.Name)));
             BaseTemplateEntity[] children = provider.GetChildNodes("1");
-            Assert.Equal("reg inner svc task", string.Join(" ", children.Select(c => c.Name)));
+            Assert.Equal("2:reg 3:inner 4:svc 5:task 7:del 8:etask 9:cmd", string.Join(" ", children.Select(c => c.Id + ":" + c.Name)));
             var registry = (RegistryAction)((Step)children[0]).ActionParam;
             Assert.Equal("ADD K V REG_DWORD 1", $"{registry.Command} {registry.KeyName} {registry.ValueName} {registry.Type} {registry.Data}");
             var service = (ServiceAction)((Step)children[2]).ActionParam;
@@ -236,6 +239,18 @@ namespace RalmeTec.Tests
             Assert.Equal("reg2 d optional 10", $"{read.Name} {read.Description} {read.Category} {read.RunonOS}");
             Assert.Equal("S2 MANUAL", ((ServiceAction)read.ActionParam).ServiceName + " " + ((ServiceAction)read.ActionParam).StartMode);
             Assert.Equal(1, provider.TemplateDoc.SelectNodes("//step[@Id=2]/action").Count);
+
+            // Steps edited as read keep their params, and a step without an action its own.
+            foreach (Step step in children.Skip(4))
+            {
+                step.Description = "edited";
+                provider.UpdateStep(step);
+            }
+            BaseTemplateEntity[] again = provider.GetChildNodes("1");
+            var deleted = (RegistryAction)((Step)again[4]).ActionParam;
+            Assert.Equal("DELETEVALUE K V", $"{deleted.Command} {deleted.KeyName} {deleted.ValueName}");
+            Assert.Equal("true", ((ScheduleAction)((Step)again[5]).ActionParam).Elevated);
+            Assert.Equal("edited echo", $"{again[6].Description} {provider.TemplateDoc.SelectSingleNode("//step[@Id=9]/action/command").InnerText}");
         }
 
         [Fact]
