@@ -385,11 +385,9 @@ namespace RalmeTec
                                 hd.OperationType = "Rollback";
                                 hd.IsTemplateRollback = false;
 
-                                // This flags the entry added just before this one, which is the
-                                // same file's optimization row when one was added. If that file
-                                // had no optimization row, the previous file's last entry is
-                                // flagged instead.
-                                if (_lstHistoryDetails.Count > 0)
+                                // This flags the entry added just before this one when it is
+                                // the same file's optimization row.
+                                if (_lstHistoryDetails.Count > 0 && _lstHistoryDetails[_lstHistoryDetails.Count - 1].TemplateName == fileName)
                                 {
                                     _lstHistoryDetails[_lstHistoryDetails.Count - 1].IsTemplateRollback = true;
                                 }

@@ -98,11 +98,11 @@ namespace RalmeTec
                     Directory.CreateDirectory(_folderPath);
                 }
 
-                string path = "";
+                string path = _folderPath;
                 // Adds a separator only when the folder path lacks one.
                 if (!_folderPath.EndsWith("\\"))
                 {
-                    path = _folderPath + "\\";
+                    path += "\\";
                 }
                 path += strFileName;
 

@@ -93,7 +93,7 @@ namespace RalmeTec.CloudTemplate
         public static List<TemplateMark> GetAllPublicTemplateMark()
         {
             var templateMarkList = new List<TemplateMark>();
-            var publicTemplateList = ListAllPublicTemplates(null);
+            var publicTemplateList = ListAllPublicTemplates(null) ?? new List<OSOT.CloudTemplate.TemplateInfo>();
 
             foreach (var publicTemplate in publicTemplateList)
             {

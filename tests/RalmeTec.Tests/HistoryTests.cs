@@ -31,6 +31,8 @@ namespace RalmeTec.Tests
         public void OptimizationThenRollbackGiveTwoHistoryEntries()
         {
             string folder = NewArchive();
+            // A folder given with its closing separator names the same folder.
+            HistoryManager.Instance.ArchiveFolder = folder + "\\";
             var doc = Result("first run");
             Assert.True(HistoryBAL.SaveOptimizeResult("Renvivan\\Win11[2024_01_02_03_04_05].xml", doc));
 

@@ -166,6 +166,7 @@ namespace RalmeTec.Tests
             LoadRepositories();
             Assert.Null(PublicTemplateManager.ListAllPublicTemplates(null));
             Assert.Empty(PublicTemplateItem.LoadAll(null));
+            Assert.Empty(PublicTemplateManager.GetAllPublicTemplateMark());
         }
 
         [Fact]
