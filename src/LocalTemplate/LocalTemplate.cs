@@ -276,11 +276,12 @@ namespace RalmeTec.LocalTemplate
 
         /* Method to generate unique ID each time while copying the existing template */
 
+        // One generator for the process: generators seeded in the same tick give the same uid.
+        private static readonly Random UidRandom = new Random();
+
         public static string GenerateUID()
         {
-            Random rand = new Random(Environment.TickCount);
-
-            int uid = rand.Next(100000, 999999);
+            int uid = UidRandom.Next(100000, 999999);
 
             return uid.ToString();
         }
