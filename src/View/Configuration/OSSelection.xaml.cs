@@ -12,8 +12,8 @@ namespace RalmeTec.View.Configuration
     public partial class OSSelection : Window
     {
         /// <summary>
-        /// Values start at 1, so a default (0) _userAction means the window closed without OK,
-        /// Cancel or an error, for example via the title bar.
+        /// A window closed without OK, Cancel or an error, for example via the title bar, counts
+        /// as a cancel.
         /// </summary>
         public enum WindowAction
         {
@@ -22,7 +22,7 @@ namespace RalmeTec.View.Configuration
         }
 
         private OSSelectionModel viewModel = null;
-        private WindowAction _userAction;
+        private WindowAction _userAction = WindowAction.OSSELECTION_CANCEL;
         
         public OSSelection()
         {
@@ -168,8 +168,7 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
-        /// Only an explicit cancel returns the original value; OK and a close with no recorded
-        /// action both return the edited selection.
+        /// Only OK returns the edited selection; any other close returns the original value.
         /// </summary>
         public string GetResult()
         {

@@ -15,12 +15,12 @@ namespace RalmeTec.View.Configuration
     public partial class ReleaseVersionSelection : Window
     {
         /// <summary>
-        /// Explicit values start at 1, so a window closed without a button click leaves _userAction
-        /// at 0, matching neither member.
+        /// A window closed without a button click, for example from its title bar, counts as a
+        /// cancel.
         /// </summary>
         public enum WindowAction { OSSELECTION_OK = 1, OSSELECTION_CANCEL = 2 };
         private ReleaseVersionSelectionModel viewModel;
-        private WindowAction _userAction;
+        private WindowAction _userAction = WindowAction.OSSELECTION_CANCEL;
 
         public ReleaseVersionSelection()
         {
@@ -184,8 +184,7 @@ namespace RalmeTec.View.Configuration
         }
 
         /// <summary>
-        /// Returns the original value only for an explicit cancel; closing the window without OK or
-        /// Cancel returns the current selection.
+        /// Returns the original value unless the window was closed with OK.
         /// </summary>
         public string GetResult()
         {
