@@ -636,7 +636,7 @@ namespace RalmeTec.View.Configuration
                 XmlNode oldxmlnode = xmlDoc.SelectSingleNode("//step[@Id=" + step.Id.ToString() + "]");
                 XmlNode newxmlnode = xmlDocAddStep.SelectSingleNode("//step");
                 XmlAttribute attr = xmlDocAddStep.CreateAttribute("Id");
-                if (attr != null)
+                if (attr != null && oldxmlnode != null)
                 {
                     attr.Value = oldxmlnode.Attributes["Id"].Value;
                     newxmlnode.Attributes.Append(attr);

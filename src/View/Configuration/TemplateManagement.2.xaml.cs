@@ -1124,7 +1124,7 @@ namespace RalmeTec.View.Configuration
                 this.btnAddStepClear.IsEnabled = false;
 
                 //isRebootRequired
-                if (stepNode.Attributes["isRebootRequired"] != null)
+                if (stepNode.Attributes["isRebootRequired"] != null && bool.TryParse(stepNode.Attributes["isRebootRequired"].Value, out bool bRebootRequired) && bRebootRequired)
                 {
                     this.cmbIsRebootRequired.SelectedIndex = 0;
                 }

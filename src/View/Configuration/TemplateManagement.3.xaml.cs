@@ -17,10 +17,11 @@ namespace RalmeTec.View.Configuration
             // first) among its parent's children.
             System.Xml.XmlNode nextNode = selectedXmlNode.NextSibling;
             System.Xml.XmlNode prevNode = selectedXmlNode.PreviousSibling;
-            // This loop only ever sets IsEnabled to false. Items that are not disabled here keep
-            // whatever state the menu already had.
+            // Every item is enabled first, then Up and Down are disabled where the step has no
+            // neighbour, so a state left by an earlier right-click does not stay.
             foreach (System.Windows.Controls.MenuItem item in txtImageMenu.Items)
             {
+                item.IsEnabled = true;
                 // The header is compared with the exact strings "Down" and "Up", so renaming a
                 // menu item header in XAML stops it from being disabled.
                 if (nextNode == null && item.Header.Equals("Down"))
@@ -38,6 +39,7 @@ namespace RalmeTec.View.Configuration
             // same treatment.
             foreach (System.Windows.Controls.MenuItem item2 in txtMenu.Items)
             {
+                item2.IsEnabled = true;
                 if (nextNode == null && item2.Header.Equals("Down"))
                 {
                     item2.IsEnabled = false;

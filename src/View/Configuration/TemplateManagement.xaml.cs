@@ -500,9 +500,8 @@ namespace RalmeTec.View.Configuration
                     //Enable reset
                     btnReset.IsEnabled = true;
 
-                    // After the move, the step is last when the node it passed had nothing after
-                    // it.
-                    if (nextNode.NextSibling == null)
+                    // After the move, the step is last when nothing follows it.
+                    if (selectedNode.NextSibling == null)
                     {
                         btnDown.IsEnabled = false;
                         imgDownArrow.Opacity = .5;
