@@ -255,11 +255,16 @@ namespace RalmeTec.View.Configuration
                 {
                     if (!txtLess.Text.Equals(""))
                     {
-                        // Convert.ToInt64 throws on non-digit text or on a value beyond the Int64
-                        // range. The Disk Count box filters keys through onlyNumber, but the Disk
-                        // Space box attaches no key filter, and pasted text reaches this line
-                        // unfiltered.
-                        less = Convert.ToInt64(txtLess.Text);
+                        // The Disk Count box filters keys through onlyNumber, but the Disk Space
+                        // box attaches no key filter, and pasted text reaches this line
+                        // unfiltered. Text that is not a number in the Int64 range is refused, and
+                        // clearing it takes the empty branch below on the second pass.
+                        if (!Int64.TryParse(txtLess.Text, out less))
+                        {
+                            System.Windows.Forms.MessageBox.Show(RalmeTec.Properties.MessageBox.content_past_text_must_be_number, CAction.StrWarning, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                            txtLess.Text = "";
+                            return;
+                        }
                         if (txtaddStepName.Text.Equals(""))
                         {
                             System.Windows.Forms.MessageBox.Show(RalmeTec.Properties.MessageBox.content_please_enter_name, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -319,9 +324,14 @@ namespace RalmeTec.View.Configuration
                 {
                     if (!txtGreater.Text.Equals(""))
                     {
-                        // This parse can throw in the same cases as the parse in
-                        // txtLess_TextChanged: non-digit text, or a value outside Int64.
-                        greater = Convert.ToInt64(txtGreater.Text);
+                        // As in txtLess_TextChanged, text that is not a number in the Int64 range
+                        // is refused and cleared.
+                        if (!Int64.TryParse(txtGreater.Text, out greater))
+                        {
+                            System.Windows.Forms.MessageBox.Show(RalmeTec.Properties.MessageBox.content_past_text_must_be_number, CAction.StrWarning, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                            txtGreater.Text = "";
+                            return;
+                        }
                         if (txtaddStepName.Text.Equals(""))
                         {
                             System.Windows.Forms.MessageBox.Show(RalmeTec.Properties.MessageBox.content_please_enter_name, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
