@@ -28,12 +28,12 @@ namespace RalmeTec.View.Configuration
 
         public override string ToString()
         {
-            return new Dictionary<string, object>()
+            return JsonConvert.SerializeObject(new Dictionary<string, object>()
             {
                 { "Entity", Entity },
                 { "Step", Step },
                 { "IsSelected", IsSelected }
-            }.ToString();
+            });
         }
     }
 
@@ -96,12 +96,12 @@ namespace RalmeTec.View.Configuration
 
         public override string ToString()
         {
-            return new Dictionary<string, string>()
+            return JsonConvert.SerializeObject(new Dictionary<string, string>()
             {
                 { "Entity", Entity },
                 { "Step", Step },
                 { "IsSelected", IsSelected }
-            }.ToString();
+            });
         }
     }
 
