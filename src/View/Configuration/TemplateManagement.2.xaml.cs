@@ -1198,8 +1198,8 @@ namespace RalmeTec.View.Configuration
 
         /// <summary>
         /// Group Id 1 cannot be removed, from the button or from either context menu. Groups can
-        /// never be moved, so Up and Down are always disabled. Menu items are matched by their
-        /// literal Header text.
+        /// never be moved, so Up and Down are always disabled. Every other item is enabled, also
+        /// after DisabaledGroupContextMenu. Menu items are matched by their literal Header text.
         /// </summary>
         private void EnabaledGroupContextMenu(System.Windows.Controls.ContextMenu txtImageMenu, System.Windows.Controls.ContextMenu txtMenu, int groupId)
         {
@@ -1213,6 +1213,7 @@ namespace RalmeTec.View.Configuration
             }
             foreach (System.Windows.Controls.MenuItem imgMenuItem in txtImageMenu.Items)
             {
+                imgMenuItem.IsEnabled = true;
                 // Header.Equals compares the header object with the string, so the match works
                 // only when the header is that exact string.
                 if (groupId == 1 && imgMenuItem.Header.Equals("Remove"))
@@ -1226,6 +1227,7 @@ namespace RalmeTec.View.Configuration
             }
             foreach (System.Windows.Controls.MenuItem txtMenuItem in txtMenu.Items)
             {
+                txtMenuItem.IsEnabled = true;
                 if (groupId == 1)
                 {
                     if (txtMenuItem.Header.Equals("Remove") || txtMenuItem.Header.Equals("Down") || txtMenuItem.Header.Equals("Up"))
