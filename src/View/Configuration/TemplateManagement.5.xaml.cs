@@ -160,6 +160,7 @@ namespace RalmeTec.View.Configuration
                             cmbType.Items.Add(msz);
 
                             cmbType.SelectedIndex = 0;
+                            registryType = string.Empty;
 
                             Grid.SetRow(cmbType, 4);
                             Grid.SetColumn(cmbType, 1);
@@ -539,14 +540,14 @@ namespace RalmeTec.View.Configuration
         private void cmbTypeRegistry_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Only selections made while the combo box has focus are handled. The initial
-            // SelectedIndex = 0 runs before any focus, so it is ignored and registryType is not
-            // set by it.
+            // SelectedIndex = 0 runs before any focus, so it is ignored; registryType is reset
+            // where the combo box is built.
             if (bTypeRegistryFocus)
             {
                 System.Windows.Controls.ComboBox cbx = (System.Windows.Controls.ComboBox)sender;
                 // Unlike the text boxes, the selection is not undone here. Only the message is
                 // shown, and registryType below is still updated to the new choice.
-                if (txtaddStepName.Text.Equals("") && !cbx.Text.Equals(""))
+                if (txtaddStepName.Text.Equals("") && !((ComboBoxItem)cbx.SelectedItem).Content.ToString().Equals(""))
                 {
                     MessageBox.Show(RalmeTec.Properties.MessageBox.content_please_enter_name, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     txtaddStepName.Focus();
@@ -616,9 +617,10 @@ namespace RalmeTec.View.Configuration
         /// <param name="e"></param>
         private void onlyNumber(System.Windows.Input.KeyEventArgs e)
         {
-            // The allowed keys are the top-row and numpad digits, Backspace, Left and Right. Every
-            // other key, including Delete and Tab, is blocked by the final else.
-            if ((e.Key >= System.Windows.Input.Key.D0 && e.Key <= System.Windows.Input.Key.D9)
+            // The allowed keys are the top-row digits without Shift, the numpad digits, Backspace,
+            // Left and Right. Every other key, including Delete and Tab, is blocked by the final
+            // else.
+            if ((e.Key >= System.Windows.Input.Key.D0 && e.Key <= System.Windows.Input.Key.D9 && e.KeyboardDevice.Modifiers != ModifierKeys.Shift)
             || (e.Key >= System.Windows.Input.Key.NumPad0 && e.Key <= System.Windows.Input.Key.NumPad9)
             || e.Key == System.Windows.Input.Key.Back || e.Key == System.Windows.Input.Key.Left || e.Key == System.Windows.Input.Key.Right)
             {
@@ -651,10 +653,10 @@ namespace RalmeTec.View.Configuration
         /// <param name="e"></param>
         private void onlyBinary(System.Windows.Input.KeyEventArgs e)
         {
-            // The allowed keys are 0 and 1 from either the top row or the numpad, plus Backspace,
-            // Left and Right.
+            // The allowed keys are 0 and 1 from either the top row (without Shift) or the numpad,
+            // plus Backspace, Left and Right.
             if (e.Key == System.Windows.Input.Key.NumPad0 || e.Key == System.Windows.Input.Key.NumPad1
-            || e.Key == System.Windows.Input.Key.D0 || e.Key == System.Windows.Input.Key.D1
+            || ((e.Key == System.Windows.Input.Key.D0 || e.Key == System.Windows.Input.Key.D1) && e.KeyboardDevice.Modifiers != ModifierKeys.Shift)
             || e.Key == System.Windows.Input.Key.Back || e.Key == System.Windows.Input.Key.Left || e.Key == System.Windows.Input.Key.Right)
             {
                 e.Handled = false;

@@ -442,9 +442,9 @@ namespace RalmeTec.View.Configuration
                     cmbAddType.IsEnabled = true;
                     btnActionParamSet.IsEnabled = true;
                     btnAddStepClear.IsEnabled = true;
-                    // Add Step is offered here only when an action exists and the page is not in
-                    // template mode.
-                    if (flagAddActionIsExist && !flagAddInTemplate)
+                    // Add Step is offered here only when an action exists and the page is in
+                    // template mode, the only mode where it adds a step.
+                    if (flagAddActionIsExist && flagAddInTemplate)
                         btnAddStep.IsEnabled = true;
                 }
             }

@@ -27,10 +27,9 @@ namespace RalmeTec.View.Configuration
         /// <summary>
         /// Reads the parameter controls in gridActionParam by grid row, checks the required ones
         /// for the given action type, fills the step XML through FillStepParams and shows it in
-        /// txtPreview. Returns false only when a required field is empty or unselected; in that
-        /// case btnAddStep is disabled and flagAddActionIsExist is cleared. Any exception is shown
-        /// in a message box and the method then returns true, so a caller cannot tell a thrown
-        /// error from a passed check.
+        /// txtPreview. Returns false when a required field is empty or unselected; in that case
+        /// btnAddStep is disabled and flagAddActionIsExist is cleared. Any exception is shown in a
+        /// message box and the method then returns false as well.
         /// </summary>
         private bool validateTypeDetails(string type)
         {
@@ -53,8 +52,7 @@ namespace RalmeTec.View.Configuration
                                     Dictionary<string, string> erParams = new Dictionary<string, string>();
                                     // Row 0 must hold a CheckBox. First() throws when none exists,
                                     // so the null check below never catches a missing control; the
-                                    // throw goes to the catch block and the method still returns
-                                    // true.
+                                    // throw goes to the catch block and the method returns false.
                                     var messageOnly = gridActionParam.Children
                                     .Cast<UIElement>()
                                     .OfType<CheckBox>()
@@ -205,7 +203,7 @@ namespace RalmeTec.View.Configuration
                                                     {
                                                         // This throws when no type is selected, because
                                                         // SelectedItem is null. The exception goes to the
-                                                        // catch block, so the method returns true and no
+                                                        // catch block, so the method returns false and no
                                                         // step is built.
                                                         string SelectedValue = ((ComboBoxItem)cmbTYPE.SelectedItem).Content.ToString();
                                                         if (SelectedValue != null)
@@ -637,9 +635,8 @@ namespace RalmeTec.View.Configuration
             catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(ex.Message, OSOT.Common.CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                return false;
             }
-            // Also reached after an exception has been reported, so true does not on its own mean
-            // the parameters were valid.
             return true;
         }
         #endregion

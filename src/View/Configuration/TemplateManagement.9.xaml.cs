@@ -350,7 +350,7 @@ namespace RalmeTec.View.Configuration
                     SetStep();
 
                 // 필수 입력 항목 체크
-                if (!txtaddStepOsReleaseId.Text.Equals("") && flagAddActionIsExist)
+                if (!txtaddStepName.Text.Equals("") && flagAddActionIsExist)
                 {
                     btnAddStep.IsEnabled = true;
                 }
@@ -730,9 +730,9 @@ namespace RalmeTec.View.Configuration
                     cmbEnablerule.IsEnabled = true;
                     btnActionParamSet.IsEnabled = true;
                     btnAddStepClear.IsEnabled = true;
-                    // Add is enabled only in editing mode when an action already exists. In add
-                    // mode it is enabled from the text handlers or from SetStepActionParams.
-                    if (flagAddActionIsExist && !flagAddInTemplate)
+                    // Add is enabled only in add mode, where it adds the step, and when an action
+                    // already exists.
+                    if (flagAddActionIsExist && flagAddInTemplate)
                     {
                         btnAddStep.IsEnabled = true;
                     }
