@@ -22,8 +22,10 @@ namespace RalmeTec.UserControls
 
         private void Image_Loaded(object sender, RoutedEventArgs e)
         {
-            // Hidden once the image has loaded, so the spinner stays out of sight until Start.
-            Visibility = Visibility.Collapsed;
+            // Hidden once the image has loaded, so the spinner stays out of sight until Start; a
+            // spinner already started stays shown.
+            if (_story == null || _story.GetCurrentState(image) != ClockState.Active)
+                Visibility = Visibility.Collapsed;
         }
 
         public void Start()

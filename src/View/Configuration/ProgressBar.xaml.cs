@@ -114,6 +114,11 @@ namespace RalmeTec.View.Configuration
         {
             try
             {
+                // A failure thrown by the work is shown as the work's own failures are.
+                if (e.Error != null)
+                {
+                    System.Windows.Forms.MessageBox.Show(e.Error.Message, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                }
                 // Fills the bar whatever the outcome, because the reported progress may stop short
                 // of 100.
                 PBar.Value = PBar.Maximum;

@@ -81,8 +81,9 @@ namespace RalmeTec.View.Configuration
             {
             }
 
-            MS.Close();
+            // The writer flushes into the stream when closed, so it is closed first.
             W.Close();
+            MS.Close();
 
             return Result;
         }
