@@ -343,16 +343,11 @@ namespace RalmeTec.DataAccess
                             break;
 
                         case "UNLOAD":
+                        case "DELETEKEY":
                             var keyNameForUNLoad = TemplateDoc.CreateElement("keyName");
                             keyNameForUNLoad.InnerText = regAction.KeyName;
 
                             paramNode.AppendChild(keyNameForUNLoad);
-                            break;
-                        case "DELETEKEY":
-                            var keyNameForDelete = TemplateDoc.CreateElement("keyName");
-                            keyNameForDelete.InnerText = regAction.KeyName;
-
-                            paramNode.AppendChild(keyNameForDelete);
                             break;
                         case "DELETEVALUE":
                             var keyNameOfValue = TemplateDoc.CreateElement("keyName");
