@@ -1,6 +1,6 @@
 // Stand-in for System.Management.Automation.Runspaces.RunspaceState (PowerShellStandard.Library).
-// src/View/Configuration/TemplateManagement.6.xaml.cs imports this namespace without naming any
-// of its types; this one real type makes the namespace exist so that its using compiles.
+// The Template Management page's code-behind (src/View/Configuration) imports this namespace without
+// naming any of its types; this one real type makes the namespace exist so that its using compiles.
 namespace System.Management.Automation.Runspaces
 {
     public enum RunspaceState
