@@ -17,7 +17,7 @@ namespace WindowsHost
                     Dictionary<string, object> row = Row();
                     row["Caption"] = drive.Name;
                     row["Size"] = (ulong)drive.TotalSize;
-                    return (IDictionary<string, object>)row;
+                    return row;
                 }).ToList();
         }
     }

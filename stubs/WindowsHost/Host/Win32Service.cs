@@ -20,7 +20,7 @@ namespace WindowsHost
                 row["Name"] = name;
                 row["StartMode"] = ServiceTable.StartMode(name);
                 row["State"] = ServiceTable.State(name);
-                return (IDictionary<string, object>)row;
+                return row;
             });
         }
 

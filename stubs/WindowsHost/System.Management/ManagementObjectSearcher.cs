@@ -9,7 +9,7 @@ namespace System.Management
     {
         private readonly string query;
 
-        public ManagementObjectSearcher(string queryString) : this((string)null, queryString)
+        public ManagementObjectSearcher(string queryString) : this(null, queryString)
         {
         }
 
