@@ -34,7 +34,7 @@ namespace RalmeTec.Tests
     {
         private static readonly RegistryKey[] Roots = { Registry.LocalMachine, Registry.Users, Registry.CurrentUser };
 
-        private readonly Dictionary<string, Values>[] _roots = Roots.Select(Read).ToArray();
+        private readonly Dictionary<string, Values>[] _keys = Roots.Select(Read).ToArray();
 
         public static HostSnapshot Take()
         {
@@ -66,7 +66,7 @@ namespace RalmeTec.Tests
         {
             for (int i = 0; i < Roots.Length; i++)
             {
-                Dictionary<string, Values> now = Read(Roots[i]), before = _roots[i];
+                Dictionary<string, Values> now = Read(Roots[i]), before = _keys[i];
                 foreach (string added in now.Keys.Where(path => !before.ContainsKey(path)))
                 {
                     Roots[i].DeleteSubKeyTree(added, false);
