@@ -54,13 +54,13 @@ namespace RalmeTec.Tests
                 // folder of this run links those names to the stand-ins (MONO_IOMAP would turn their
                 // backslashes into folders, so the links are made through libc).
                 StandIns = Path.Combine(folder, "stubs", "bin");
-                string bin = StandIns, windowsPaths = Path.Combine(ProgramData, "bin");
+                string windowsPaths = Path.Combine(ProgramData, "bin");
                 Directory.CreateDirectory(windowsPaths);
-                symlink(Path.Combine(bin, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
-                symlink(Path.Combine(bin, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework\v4.0.30319\ngen.exe");
-                symlink(Path.Combine(bin, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\ngen.exe");
-                symlink(Path.Combine(bin, "sdelete64.exe"), windowsPaths + "/" + @"\sdelete64.exe");
-                Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+                symlink(Path.Combine(StandIns, "sysprep.exe"), windowsPaths + "/" + @"C:\Windows\System32\Sysprep\sysprep.exe");
+                symlink(Path.Combine(StandIns, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework\v4.0.30319\ngen.exe");
+                symlink(Path.Combine(StandIns, "ngen.exe"), windowsPaths + "/" + @"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\ngen.exe");
+                symlink(Path.Combine(StandIns, "sdelete64.exe"), windowsPaths + "/" + @"\sdelete64.exe");
+                Environment.SetEnvironmentVariable("PATH", StandIns + Path.PathSeparator + windowsPaths + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             }
             StartUp();
         }
