@@ -54,11 +54,11 @@ namespace RalmeTec.Tests
         private static extern int close(int fd);
 
         /// <summary>
-        /// Runs parse and returns what it printed. The help sets Console.OutputEncoding, which
+        /// Runs job and returns what it printed. The help sets Console.OutputEncoding, which
         /// makes Mono write to a new writer on the standard output, so the output is taken from
         /// the standard output file itself.
         /// </summary>
-        internal static string Run(Func<bool> parse, out bool parsed)
+        internal static string Run(Func<bool> job, out bool result)
         {
             string file = Path.Combine(TestHost.ProgramData, Guid.NewGuid().ToString("N"));
             TextWriter console = Console.Out;
@@ -71,7 +71,7 @@ namespace RalmeTec.Tests
             Console.SetOut(output);
             try
             {
-                parsed = parse();
+                result = job();
             }
             finally
             {
