@@ -27,16 +27,16 @@ namespace RalmeTec.View.Configuration
     {
         private readonly BackgroundWorker _workerThread = new BackgroundWorker();
         private XmlDocument _templateDocumentNode;
-        private string _scriptConent;
+        private string _scriptContent;
         private ActionName _eActionName;
 
         /// <summary>
         /// Does not call InitializeComponent, so the named controls stay null and the window has no
         /// content.
         /// </summary>
-        public ProgressBar(string scriptConent)
+        public ProgressBar(string scriptContent)
         {
-            _scriptConent = scriptConent;
+            _scriptContent = scriptContent;
         }
 
         /// <summary>
@@ -184,13 +184,13 @@ namespace RalmeTec.View.Configuration
                     );
 
                     int iReturnCode;
-                    string strerorString;
+                    string errorString;
                     // false means a normal run; the Rollback case passes true. On failure the code
                     // and text are shown as "code: text".
-                    if (!optimizationManager.Optimize(false, out iReturnCode, out strerorString))
+                    if (!optimizationManager.Optimize(false, out iReturnCode, out errorString))
                     {
-                        strerorString = iReturnCode + @": " + strerorString;
-                        System.Windows.Forms.MessageBox.Show(strerorString, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK,System.Windows.Forms.MessageBoxIcon.Error);
+                        errorString = iReturnCode + @": " + errorString;
+                        System.Windows.Forms.MessageBox.Show(errorString, CAction.StrError, System.Windows.Forms.MessageBoxButtons.OK,System.Windows.Forms.MessageBoxIcon.Error);
                     }
 
                     break;
@@ -208,11 +208,11 @@ namespace RalmeTec.View.Configuration
                     );
 
                     int iReturnCode;
-                    string strerorString;
-                    if (!optimizationManager.Optimize(true, out iReturnCode, out strerorString))
+                    string errorString;
+                    if (!optimizationManager.Optimize(true, out iReturnCode, out errorString))
                     {
-                        strerorString = iReturnCode + @": " + strerorString;
-                        System.Windows.Forms.MessageBox.Show(strerorString, CAction.StrError,System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        errorString = iReturnCode + @": " + errorString;
+                        System.Windows.Forms.MessageBox.Show(errorString, CAction.StrError,System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
 
                     break;
