@@ -139,25 +139,25 @@ namespace RalmeTec.View.Configuration
                 string strErrorString = item.Tag.ToString().Trim();
                 if (strErrorString != "")
                 {
-                    List<ErrorData> customers = new List<ErrorData>();
-                    ErrorData objC = new ErrorData();
+                    List<ErrorData> errors = new List<ErrorData>();
+                    ErrorData errorData = new ErrorData();
                     // Splits at the first '|' only, so "5|bad|path" gives code "5" and text
                     // "bad|path". Without a '|' the whole string becomes the code.
-                    int iFirstOccuranceOfColon = strErrorString.IndexOf('|');
+                    int separatorIndex = strErrorString.IndexOf('|');
 
-                    if (iFirstOccuranceOfColon != -1)
+                    if (separatorIndex != -1)
                     {
-                        objC.ErrorCode = strErrorString.Substring(0, iFirstOccuranceOfColon);
-                        objC.ErrorString = strErrorString.Substring(iFirstOccuranceOfColon + 1, strErrorString.Length - (iFirstOccuranceOfColon + 1));
+                        errorData.ErrorCode = strErrorString.Substring(0, separatorIndex);
+                        errorData.ErrorString = strErrorString.Substring(separatorIndex + 1, strErrorString.Length - (separatorIndex + 1));
                     }
                     else
                     {
-                        objC.ErrorCode = strErrorString;
-                        objC.ErrorString = CAction.StrNotFound;
+                        errorData.ErrorCode = strErrorString;
+                        errorData.ErrorString = CAction.StrNotFound;
                     }
 
-                    customers.Add(objC);
-                    _listError.ItemsSource = customers;
+                    errors.Add(errorData);
+                    _listError.ItemsSource = errors;
 
                     ConnectPopup.Placement = PlacementMode.Mouse;
                     ConnectPopup.IsOpen = true;
