@@ -35,18 +35,18 @@ namespace RalmeTec.View.Configuration
         {
             // A missing LGPO.exe disables and unchecks its option on load, so a stale checked
             // state cannot carry into the finalize run.
-            bool isFileExit = _bal.CheckFileInCurrentDirOrSystem32("LGPO.exe");
-            this.LGPO_Checkbox.IsEnabled = isFileExit;
-            this.LGPOPrompt.Visibility = isFileExit ? Visibility.Collapsed : Visibility.Visible;
-            if (!isFileExit)
+            bool lgpoExists = _bal.CheckFileInCurrentDirOrSystem32("LGPO.exe");
+            this.LGPO_Checkbox.IsEnabled = lgpoExists;
+            this.LGPOPrompt.Visibility = lgpoExists ? Visibility.Collapsed : Visibility.Visible;
+            if (!lgpoExists)
             {
                 this.LGPO_Checkbox.IsChecked = false;
             }
 
-            bool isSDeleteExit = _bal.CheckFileInCurrentDirOrSystem32(FinalizeBal.Sdelete);
-            this.Sdelete_Checkbox.IsEnabled = isSDeleteExit;
-            this.SdeletePrompt.Visibility = isSDeleteExit ? Visibility.Collapsed : Visibility.Visible;
-            if (!isSDeleteExit)
+            bool sDeleteExists = _bal.CheckFileInCurrentDirOrSystem32(FinalizeBal.Sdelete);
+            this.Sdelete_Checkbox.IsEnabled = sDeleteExists;
+            this.SdeletePrompt.Visibility = sDeleteExists ? Visibility.Collapsed : Visibility.Visible;
+            if (!sDeleteExists)
             {
                 this.Sdelete_Checkbox.IsChecked = false;
             }
