@@ -85,7 +85,6 @@ namespace RalmeTec.View.Configuration
             // The archive file the row was read from, without its folder and extension: the row's
             // date and time are those of the run, which may differ from the file name's stamp.
             _templatename = ((HistoryModel)((FrameworkElement)sender).DataContext).ArchiveName;
-            _strTemplatePath = Environment.CurrentDirectory;
             _strTemplatePath = HistoryManager.Instance.ArchiveFolder + @"\" + this._templatename + ".xml";
             // A missing archive only warns and reloads the list. The button stays enabled and the
             // path is kept, so the rollback handler checks the file again.
