@@ -10,7 +10,7 @@ using System.Xml;
 namespace RalmeTec.View.Configuration
 {
     /// <summary>
-    /// Interaction logic for ReleaseIdSelection.xaml
+    /// Interaction logic for ReleaseVersionSelection.xaml
     /// </summary>
     public partial class ReleaseVersionSelection : Window
     {
