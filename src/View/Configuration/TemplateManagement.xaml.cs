@@ -573,7 +573,7 @@ namespace RalmeTec.View.Configuration
             TemplateXMLBAL tBal = new TemplateXMLBAL();
             d.SelectedPath = tBal.GetRepositoryPath();
             // Cancelling the dialog leaves the template folder unchanged.
-            if (!(bool)d.DoModel())
+            if (!(bool)d.DoModal())
             {
                 return;
             }

@@ -22,7 +22,7 @@ namespace RalmeTec.View.DashboardNS
         /// Shows the folder dialog over the owner window; true when a folder was chosen, which is
         /// then in SelectedPath.
         /// </summary>
-        public bool? DoModel()
+        public bool? DoModal()
         {
             using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = SelectedPath ?? string.Empty })
             {
