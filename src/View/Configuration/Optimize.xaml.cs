@@ -64,12 +64,12 @@ namespace RalmeTec.View.Configuration
                 saveFileDialog.RestoreDirectory = true;
                 saveFileDialog.FileName = CAction.SuggestReportName();
 
-                using (System.Windows.Forms.SaveFileDialog openSaveFileDialog = saveFileDialog)
+                using (saveFileDialog)
                 {
-                    if (openSaveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         XmlDocument optimizationResult = OptimizeBAL.GetPropertyInApplicationScope<XmlDocument>("OptimizeResult");
-                        _optimizeBal.WriteReport(openSaveFileDialog.FileName, optimizationResult);
+                        _optimizeBal.WriteReport(saveFileDialog.FileName, optimizationResult);
                     }
                 }
             }
