@@ -434,7 +434,7 @@ namespace RalmeTec
            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(typeNum)));
            policyFile.Write(ConvertToUnicode(";"));
             string dataValue;
-            int dateSize;
+            int dataSize;
             // Binary, DWORD and QWORD data are written as their bytes, after dataValue.
             byte[] dataBytes = null;
             switch(type)
@@ -445,31 +445,31 @@ namespace RalmeTec
                     // String kinds get a trailing null (a multi-string one after each string, then
                     // one more), and the size is counted in bytes.
                     dataValue = (value is string[] strings ? string.Join("\0", strings) + "\0" : value.ToString()) + "\0";
-                    dateSize = dataValue.Length * sizeof(char);
+                    dataSize = dataValue.Length * sizeof(char);
                     break;
                 case RegistryValueKind.Binary:
                     dataValue = "";
                     dataBytes = (byte[])value;
-                    dateSize = dataBytes.Length;
+                    dataSize = dataBytes.Length;
                     break;
                 case RegistryValueKind.DWord:
                     dataValue = "";
                     dataBytes = BitConverter.GetBytes(Convert.ToInt32(value));
                     // For DWORD and QWORD the size is the binary width of the data.
-                    dateSize = sizeof(Int32);
+                    dataSize = sizeof(Int32);
                     break;
                 case RegistryValueKind.QWord:
                     dataValue = "";
                     dataBytes = BitConverter.GetBytes(Convert.ToInt64(value));
-                    dateSize = sizeof(Int64);
+                    dataSize = sizeof(Int64);
                     break;
                 default:
                     dataValue = "";
-                    dateSize = 0;
+                    dataSize = 0;
                     break;
             }
 
-            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(dateSize)));
+            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(dataSize)));
             policyFile.Write(";");
             policyFile.Write(ConvertToUnicode(dataValue));
             if (dataBytes != null)
