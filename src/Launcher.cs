@@ -300,11 +300,11 @@ namespace RalmeTec
         private static void InitTemplateDirectory()
         {
             // Initial OSOT folder
-            string pathToFakerTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
+            string pathToRenvivanTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
 
-            if (!Directory.Exists(pathToFakerTemplateDir))
+            if (!Directory.Exists(pathToRenvivanTemplateDir))
             {
-                Directory.CreateDirectory(pathToFakerTemplateDir);
+                Directory.CreateDirectory(pathToRenvivanTemplateDir);
             }
 
             string pathToMyTemplateDir = LocalTemplateManager.GetMyTemplatesPath();
