@@ -600,7 +600,7 @@ namespace RalmeTec
 
                         // Stops without optimizing when the template's SupportCommonOptions is not
                         // "true" or "false".
-                        if (!bool.TryParse(consoleMode.GetTempalateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
+                        if (!bool.TryParse(consoleMode.GetTemplateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
                         {
                             Console.WriteLine("Template attribute named SupportCommonOptions is not set to right value.");
                             return;

@@ -91,7 +91,7 @@ namespace RalmeTec.CLI
             _finalizeConfig = finalizeConfig;
         }
 
-        public LocalTemplate.LocalTemplateInfo GetTempalateInfo()
+        public LocalTemplate.LocalTemplateInfo GetTemplateInfo()
         {
             return _templateInfo;
         }
