@@ -327,10 +327,10 @@ namespace RalmeTec.CLI
         }
 
         /// <summary>
-        ///     update _optimizationItemDic after validating optimized file
+        ///     add the step's selection to the optimization record
         /// </summary>
         /// <param name="model"></param>
-        private void UpdateOptimizationItemDic(AnalyzeCollectionModel model)
+        private void AddToOptimizationRecord(AnalyzeCollectionModel model)
         {
             TemplateItem item = new TemplateItem(model.Entity, model.Step, model.ValueChildIsChecked);
             _loadHelper.GetOptimizationRecord().TemplateItemList.Add(item);
@@ -470,7 +470,7 @@ namespace RalmeTec.CLI
             AnalyzeCollectionBAL analyzeBal = new AnalyzeCollectionBAL();
             foreach (AnalyzeCollectionModel model in analyzeBal.getAnalyzeCollection(templateXmlDoc))
             {
-                UpdateOptimizationItemDic(model);
+                AddToOptimizationRecord(model);
             }
             // Common options are recorded only when the template's SupportCommonOptions text
             // parses as true. A missing or unparsable value counts as not supported.
@@ -487,7 +487,7 @@ namespace RalmeTec.CLI
             _loadHelper.GetOptimizationRecord().SupportedOsList = _templateInfo.supportedOSList;
             _loadHelper.GetOptimizationRecord().TemplateName = CAction.TemplateNameWithPrefix;
 
-            // update _optimizationItemDic to the file
+            // write the optimization record to the file
             File.WriteAllText(CAction.OptimizedTemplateDataFilePath,
                 Newtonsoft.Json.JsonConvert.SerializeObject(_loadHelper.GetOptimizationRecord()));
         }
