@@ -78,7 +78,7 @@ namespace RalmeTec.CLI
         {
             _loadHelper = loadHelper;
             _xmlDocSysprep = String.IsNullOrEmpty(externalAnswerFile)? _loadHelper.GetGeneralizeBal().LoadBuildInAnswerFile(): _loadHelper.GetGeneralizeBal().LoadExternalAnswerFile(CmdOptions.SysprepPath);
-            _ExternalAnswerFileApplied = string.IsNullOrEmpty(externalAnswerFile) ? false : true;
+            _ExternalAnswerFileApplied = !string.IsNullOrEmpty(externalAnswerFile);
             if (_xmlDocSysprep == null)
             {
                 throw new ArgumentNullException("Generalize answer file was not loaded.");
