@@ -109,8 +109,6 @@ namespace RalmeTec
             string versioLabel = string.Empty;
             try
             {
-                versioLabel = string.Empty;
-
                 string asmVersion = GetVersion();
                 versioLabel += asmVersion;
             }
@@ -166,7 +164,7 @@ namespace RalmeTec
             if (tabItem == null)
                 return;
 
-            if ((dep as TabItem).Name.Equals("tabITemplate"))
+            if (tabItem.Name.Equals("tabITemplate"))
                 return;
 
             // A prompt appears only when the user leaves the Templates tab with unsaved group or
