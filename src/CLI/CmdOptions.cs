@@ -1125,9 +1125,9 @@ namespace RalmeTec.CLI
 
             // Looks through the whole command line, not just this option's values. The match is
             // case-sensitive, so "Keep-All" together with "remove-all" passes this test.
-            var imputtedArgsList = args.ToList<string>();
-            if ((true == imputtedArgsList.Contains("keep-all") && true == imputtedArgsList.Contains("remove-all")) ||
-                (true == imputtedArgsList.Contains("keep-all") && true == imputtedArgsList.Contains("--exclude")))
+            var inputArgsList = args.ToList<string>();
+            if ((true == inputArgsList.Contains("keep-all") && true == inputArgsList.Contains("remove-all")) ||
+                (true == inputArgsList.Contains("keep-all") && true == inputArgsList.Contains("--exclude")))
             {
                 return false;
             }
@@ -1151,8 +1151,8 @@ namespace RalmeTec.CLI
                 }
                 else
                 {
-                    string space = args[i].Trim();
-                    if (space.StartsWith("-") && space.Equals("--exclude") == false)
+                    string nextArg = args[i].Trim();
+                    if (nextArg.StartsWith("-") && nextArg.Equals("--exclude") == false)
                     {
                         CommonOptions.BuildInApp.KeepAllBuildInApps = false;
                         CommonOptions.BuildInApp.RemoveAllBuildInApps = true;
