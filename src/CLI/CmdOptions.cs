@@ -1071,9 +1071,8 @@ namespace RalmeTec.CLI
                 {
                     if (background.StartsWith("#"))
                     {
-                        string color = background;
                         CommonOptions.Background.AllowSolidBackground = true;
-                        CommonOptions.Background.ColorValue = color;
+                        CommonOptions.Background.ColorValue = background;
                     }
                     else if (background.Equals("EnableCustomization", StringComparison.InvariantCultureIgnoreCase))
                     {
