@@ -576,10 +576,10 @@ namespace RalmeTec
                     if (IsParameterExisted(args, "-optimize") || IsParameterExisted(args, "-r"))
                     {
                         Logger.SetExecutionContext("Optimize");                      
-                        ConsoleModel consoleMode = new ConsoleModel(new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose), CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
+                        ConsoleModel consoleModel = new ConsoleModel(new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose), CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
                         if (CmdOptions.DefaultSelectAttributeForAllSteps != null)
                         {
-                            consoleMode.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
+                            consoleModel.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
                         }
 
 
@@ -593,14 +593,14 @@ namespace RalmeTec
 
                         if (IsParameterExisted(args, "-r") && !IsParameterExisted(args, "-optimize"))
                         {
-                            consoleMode.GenerateAnalysisReport();
+                            consoleModel.GenerateAnalysisReport();
                             Console.WriteLine("Analysis report was successfully created");
                             return;
                         }
 
                         // Stops without optimizing when the template's SupportCommonOptions is not
                         // "true" or "false".
-                        if (!bool.TryParse(consoleMode.GetTemplateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
+                        if (!bool.TryParse(consoleModel.GetTemplateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
                         {
                             Console.WriteLine("Template attribute named SupportCommonOptions is not set to right value.");
                             return;
@@ -614,7 +614,7 @@ namespace RalmeTec
                             Console.WriteLine("Only Windows 10 and Windows Server edition (after 2016) are compatible with Common Options CLI, please use '-t' to specify it.");
                             return;
                         }
-                        consoleMode.AnalysisAndOptimize();
+                        consoleModel.AnalysisAndOptimize();
                     }
                     if (IsParameterExisted(args, "-generalize"))
                     {
@@ -631,8 +631,8 @@ namespace RalmeTec
                     if (IsParameterExisted(args, "-rollback"))
                     {
                         Logger.SetExecutionContext("Rollback");
-                        ConsoleModel consoleMode = new ConsoleModel(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose));
-                        consoleMode.Rollback(CmdOptions.RollbackXmlPath);
+                        ConsoleModel consoleModel = new ConsoleModel(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose));
+                        consoleModel.Rollback(CmdOptions.RollbackXmlPath);
                     }
                     // Forced reboot and shutdown run after all the work above, with a five-second
                     // delay.
