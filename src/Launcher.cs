@@ -337,7 +337,7 @@ namespace RalmeTec
         {
             // The interop DLL is rewritten on every start so the work directory always holds the
             // copy embedded in this build.
-            var targetSQliteInteropDllPath = Path.Combine(Path.Combine(@ProgramDataPath, @"Renvivan\Renvivan OS Optimization Tool"), "SQLite.Interop.dll");
+            var targetSQliteInteropDllPath = Path.Combine(Path.Combine(ProgramDataPath, @"Renvivan\Renvivan OS Optimization Tool"), "SQLite.Interop.dll");
             CopyResourceToDestination(typeof(App).Namespace + ".SQLite.Interop.dll", targetSQliteInteropDllPath);
 
         }
