@@ -69,14 +69,14 @@ namespace RalmeTec.Common
             return Registry.GetValue(CurrentVersionKey, valueName, null)?.ToString();
         }
 
-        public static string GeOsBuildNumber()
+        public static string GetOsBuildNumber()
         {
             return ReadCurrentVersion("CurrentBuildNumber") ?? ReadCurrentVersion("CurrentBuild") ?? string.Empty;
         }
 
         public static int GetCurrentBuildNumber()
         {
-            int.TryParse(GeOsBuildNumber(), out int build);
+            int.TryParse(GetOsBuildNumber(), out int build);
             return build;
         }
 

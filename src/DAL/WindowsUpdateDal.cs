@@ -57,7 +57,7 @@ namespace RalmeTec.DAL
         {
             // A build string that does not parse leaves buildNumInt at 0, so the method returns
             // "32".
-            var buildNumStr = CommonHelper.GeOsBuildNumber();
+            var buildNumStr = CommonHelper.GetOsBuildNumber();
             int.TryParse(buildNumStr, out var buildNumInt);
 
             // For example, build 18362 or 19041 gives "16", and 17763 gives "32".
