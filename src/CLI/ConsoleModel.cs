@@ -800,8 +800,8 @@ namespace RalmeTec.CLI
                     continue;
                 }
 
-                var checkType = node.Attributes?["messageOnly"]?.Value;
-                if ("true".Equals(checkType))
+                var messageOnly = node.Attributes?["messageOnly"]?.Value;
+                if ("true".Equals(messageOnly))
                 {
                     node.ParentNode?.RemoveChild(node);
                     continue;
