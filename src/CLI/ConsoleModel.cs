@@ -130,10 +130,10 @@ namespace RalmeTec.CLI
 
                 if (CmdOptions.DisableAntivirusInFirstLogon)
                 {
-                    string executeCmdDrive = AppDomain.CurrentDomain.BaseDirectory;
+                    string programFolder = AppDomain.CurrentDomain.BaseDirectory;
                     // BaseDirectory ends with a separator, which is trimmed so the folder is
                     // passed without a trailing backslash.
-                    _loadHelper.GetGeneralizeBal().AppendAntivirusCmdToAnswerFile(_xmlDocSysprep, executeCmdDrive.Substring(0, executeCmdDrive.Length-1));
+                    _loadHelper.GetGeneralizeBal().AppendAntivirusCmdToAnswerFile(_xmlDocSysprep, programFolder.Substring(0, programFolder.Length-1));
                 }
                 
                 _xmlDoc = _loadHelper.GetGeneralizeBal().UpdateGeneralizeStepByOsCondition(_xmlDocSysprep);
