@@ -664,30 +664,30 @@ namespace RalmeTec.CLI
                 return false;
             }
 
-            ViewModel.AnalyzeViewModel.Security _Security = CommonOptions.Security;
-            PropertyInfo _Property = _Security.GetType().GetProperty(securityOption, BindingFlags.Public | BindingFlags.Instance);
+            ViewModel.AnalyzeViewModel.Security security = CommonOptions.Security;
+            PropertyInfo property = security.GetType().GetProperty(securityOption, BindingFlags.Public | BindingFlags.Instance);
             if (securitySetting.Equals("Enable", StringComparison.InvariantCultureIgnoreCase) || securitySetting.Equals("Disable", StringComparison.InvariantCultureIgnoreCase))
             {
                 bool enableSettings = securitySetting.Equals("Enable", StringComparison.InvariantCultureIgnoreCase);
-                if (_Property != null && _Property.CanWrite)
+                if (property != null && property.CanWrite)
                 {
                     // These properties store the opposite sense of the CLI word. For example,
                     // "-Firewall Disable" writes true and "-Firewall Enable" writes false. Names
                     // not in this list, such as Hvci, get the word's own value.
-                    if (_Property.Name.Equals("Firewall") ||
-                        _Property.Name.Equals("Antivirus") ||
-                        _Property.Name.Equals("SecurityCenter") ||
-                        _Property.Name.Equals("Smartscreen") ||
-                        _Property.Name.Equals("OneDrive") ||
-                        _Property.Name.Equals("DeviceEncryption") ||
-                        _Property.Name.Equals("Bitlocker")
+                    if (property.Name.Equals("Firewall") ||
+                        property.Name.Equals("Antivirus") ||
+                        property.Name.Equals("SecurityCenter") ||
+                        property.Name.Equals("Smartscreen") ||
+                        property.Name.Equals("OneDrive") ||
+                        property.Name.Equals("DeviceEncryption") ||
+                        property.Name.Equals("Bitlocker")
                         )
                     {
                         enableSettings = !enableSettings;
                     }
                     Logger.Write(LogLevel.Debug, "CLI Parameter: -" + securityOption + " " + securitySetting);
                     Logger.Write(LogLevel.Information, "Security options configured via CLI");
-                    _Property.SetValue(_Security, enableSettings, null);
+                    property.SetValue(security, enableSettings, null);
                 }
 
                 return true;
