@@ -1355,10 +1355,10 @@ namespace RalmeTec.CLI
         private static void ShowUsage()
         {
             var usage = new StringBuilder();
-            var _ExeAssembly = Assembly.GetExecutingAssembly();
+            var exeAssembly = Assembly.GetExecutingAssembly();
             var language = LocalizationBal.GetTwoLetterLanguageName();
-            var helpTextFilename = _ExeAssembly.GetName().Name + ".CLI.HelpText.Help_" + language + ".txt";
-            using (var helpText = _ExeAssembly.GetManifestResourceStream(helpTextFilename))
+            var helpTextFilename = exeAssembly.GetName().Name + ".CLI.HelpText.Help_" + language + ".txt";
+            using (var helpText = exeAssembly.GetManifestResourceStream(helpTextFilename))
             {
                 if (null != helpText)
                 {
