@@ -484,7 +484,7 @@ namespace RalmeTec
         {
             try
             {
-                using (Stream tempstream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
+                using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
                 {
                     // Clears read-only and similar attributes first, since File.Delete fails on a
                     // read-only file.
@@ -498,13 +498,13 @@ namespace RalmeTec
                     {
                         // Copies in 0x19000-byte (102400) chunks; a missing resource gives a null
                         // stream and leaves an empty file at destination.
-                        byte[] _byteArray = new Byte[0x19000];
+                        byte[] buffer = new Byte[0x19000];
                         int i;
-                        while (tempstream != null && (i = tempstream.Read(_byteArray, 0, _byteArray.Length)) > 0)
+                        while (resourceStream != null && (i = resourceStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            output.Write(_byteArray, 0, i);
+                            output.Write(buffer, 0, i);
                         }
-                        tempstream?.Close();
+                        resourceStream?.Close();
                         output.Close();
                     }
                 }
