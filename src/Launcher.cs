@@ -300,11 +300,11 @@ namespace RalmeTec
         private static void InitTemplateDirectory()
         {
             // Initial OSOT folder
-            string pathToFakerTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
+            string pathToRenvivanTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
 
-            if (!Directory.Exists(pathToFakerTemplateDir))
+            if (!Directory.Exists(pathToRenvivanTemplateDir))
             {
-                Directory.CreateDirectory(pathToFakerTemplateDir);
+                Directory.CreateDirectory(pathToRenvivanTemplateDir);
             }
 
             string pathToMyTemplateDir = LocalTemplateManager.GetMyTemplatesPath();
@@ -337,7 +337,7 @@ namespace RalmeTec
         {
             // The interop DLL is rewritten on every start so the work directory always holds the
             // copy embedded in this build.
-            var targetSQliteInteropDllPath = Path.Combine(Path.Combine(@ProgramDataPath, @"Renvivan\Renvivan OS Optimization Tool"), "SQLite.Interop.dll");
+            var targetSQliteInteropDllPath = Path.Combine(Path.Combine(ProgramDataPath, @"Renvivan\Renvivan OS Optimization Tool"), "SQLite.Interop.dll");
             CopyResourceToDestination(typeof(App).Namespace + ".SQLite.Interop.dll", targetSQliteInteropDllPath);
 
         }
@@ -434,7 +434,7 @@ namespace RalmeTec
            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(typeNum)));
            policyFile.Write(ConvertToUnicode(";"));
             string dataValue;
-            int dateSize;
+            int dataSize;
             // Binary, DWORD and QWORD data are written as their bytes, after dataValue.
             byte[] dataBytes = null;
             switch(type)
@@ -445,31 +445,31 @@ namespace RalmeTec
                     // String kinds get a trailing null (a multi-string one after each string, then
                     // one more), and the size is counted in bytes.
                     dataValue = (value is string[] strings ? string.Join("\0", strings) + "\0" : value.ToString()) + "\0";
-                    dateSize = dataValue.Length * sizeof(char);
+                    dataSize = dataValue.Length * sizeof(char);
                     break;
                 case RegistryValueKind.Binary:
                     dataValue = "";
                     dataBytes = (byte[])value;
-                    dateSize = dataBytes.Length;
+                    dataSize = dataBytes.Length;
                     break;
                 case RegistryValueKind.DWord:
                     dataValue = "";
                     dataBytes = BitConverter.GetBytes(Convert.ToInt32(value));
                     // For DWORD and QWORD the size is the binary width of the data.
-                    dateSize = sizeof(Int32);
+                    dataSize = sizeof(Int32);
                     break;
                 case RegistryValueKind.QWord:
                     dataValue = "";
                     dataBytes = BitConverter.GetBytes(Convert.ToInt64(value));
-                    dateSize = sizeof(Int64);
+                    dataSize = sizeof(Int64);
                     break;
                 default:
                     dataValue = "";
-                    dateSize = 0;
+                    dataSize = 0;
                     break;
             }
 
-            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(dateSize)));
+            policyFile.Write(System.Text.Encoding.Unicode.GetString(BitConverter.GetBytes(dataSize)));
             policyFile.Write(";");
             policyFile.Write(ConvertToUnicode(dataValue));
             if (dataBytes != null)
@@ -484,7 +484,7 @@ namespace RalmeTec
         {
             try
             {
-                using (Stream tempstream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
+                using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
                 {
                     // Clears read-only and similar attributes first, since File.Delete fails on a
                     // read-only file.
@@ -498,13 +498,13 @@ namespace RalmeTec
                     {
                         // Copies in 0x19000-byte (102400) chunks; a missing resource gives a null
                         // stream and leaves an empty file at destination.
-                        byte[] _byteArray = new Byte[0x19000];
+                        byte[] buffer = new Byte[0x19000];
                         int i;
-                        while (tempstream != null && (i = tempstream.Read(_byteArray, 0, _byteArray.Length)) > 0)
+                        while (resourceStream != null && (i = resourceStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            output.Write(_byteArray, 0, i);
+                            output.Write(buffer, 0, i);
                         }
-                        tempstream?.Close();
+                        resourceStream?.Close();
                         output.Close();
                     }
                 }
@@ -576,10 +576,10 @@ namespace RalmeTec
                     if (IsParameterExisted(args, "-optimize") || IsParameterExisted(args, "-r"))
                     {
                         Logger.SetExecutionContext("Optimize");                      
-                        ConsoleModel consoleMode = new ConsoleModel(new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose), CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
+                        ConsoleModel consoleModel = new ConsoleModel(new LoaderHelper(new GeneralizeBal(), new FinalizeBal(), new OptimizationRecord(), CmdOptions.Verbose), CmdOptions.Template, CmdOptions.Level, CmdOptions.ReportFile, CmdOptions.CommonOptions, CmdOptions.OptimizationSelectionFilePath);
                         if (CmdOptions.DefaultSelectAttributeForAllSteps != null)
                         {
-                            consoleMode.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
+                            consoleModel.UpdateDefaultSelectAttributeForAllStep(CmdOptions.DefaultSelectAttributeForAllSteps.Value);
                         }
 
 
@@ -593,14 +593,14 @@ namespace RalmeTec
 
                         if (IsParameterExisted(args, "-r") && !IsParameterExisted(args, "-optimize"))
                         {
-                            consoleMode.GenerateAnalysisReport();
+                            consoleModel.GenerateAnalysisReport();
                             Console.WriteLine("Analysis report was successfully created");
                             return;
                         }
 
                         // Stops without optimizing when the template's SupportCommonOptions is not
                         // "true" or "false".
-                        if (!bool.TryParse(consoleMode.GetTempalateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
+                        if (!bool.TryParse(consoleModel.GetTemplateInfo().SupportCommonOptions, out var templateSupportCommonOptions))
                         {
                             Console.WriteLine("Template attribute named SupportCommonOptions is not set to right value.");
                             return;
@@ -614,7 +614,7 @@ namespace RalmeTec
                             Console.WriteLine("Only Windows 10 and Windows Server edition (after 2016) are compatible with Common Options CLI, please use '-t' to specify it.");
                             return;
                         }
-                        consoleMode.AnalysisAndOptimize();
+                        consoleModel.AnalysisAndOptimize();
                     }
                     if (IsParameterExisted(args, "-generalize"))
                     {
@@ -631,8 +631,8 @@ namespace RalmeTec
                     if (IsParameterExisted(args, "-rollback"))
                     {
                         Logger.SetExecutionContext("Rollback");
-                        ConsoleModel consoleMode = new ConsoleModel(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose));
-                        consoleMode.Rollback(CmdOptions.RollbackXmlPath);
+                        ConsoleModel consoleModel = new ConsoleModel(new LoaderHelper(null, null, new OptimizationRecord(), CmdOptions.Verbose));
+                        consoleModel.Rollback(CmdOptions.RollbackXmlPath);
                     }
                     // Forced reboot and shutdown run after all the work above, with a five-second
                     // delay.

@@ -664,30 +664,30 @@ namespace RalmeTec.CLI
                 return false;
             }
 
-            ViewModel.AnalyzeViewModel.Security _Security = CommonOptions.Security;
-            PropertyInfo _Property = _Security.GetType().GetProperty(securityOption, BindingFlags.Public | BindingFlags.Instance);
+            ViewModel.AnalyzeViewModel.Security security = CommonOptions.Security;
+            PropertyInfo property = security.GetType().GetProperty(securityOption, BindingFlags.Public | BindingFlags.Instance);
             if (securitySetting.Equals("Enable", StringComparison.InvariantCultureIgnoreCase) || securitySetting.Equals("Disable", StringComparison.InvariantCultureIgnoreCase))
             {
                 bool enableSettings = securitySetting.Equals("Enable", StringComparison.InvariantCultureIgnoreCase);
-                if (_Property != null && _Property.CanWrite)
+                if (property != null && property.CanWrite)
                 {
                     // These properties store the opposite sense of the CLI word. For example,
                     // "-Firewall Disable" writes true and "-Firewall Enable" writes false. Names
                     // not in this list, such as Hvci, get the word's own value.
-                    if (_Property.Name.Equals("Firewall") ||
-                        _Property.Name.Equals("Antivirus") ||
-                        _Property.Name.Equals("SecurityCenter") ||
-                        _Property.Name.Equals("Smartscreen") ||
-                        _Property.Name.Equals("OneDrive") ||
-                        _Property.Name.Equals("DeviceEncryption") ||
-                        _Property.Name.Equals("Bitlocker")
+                    if (property.Name.Equals("Firewall") ||
+                        property.Name.Equals("Antivirus") ||
+                        property.Name.Equals("SecurityCenter") ||
+                        property.Name.Equals("Smartscreen") ||
+                        property.Name.Equals("OneDrive") ||
+                        property.Name.Equals("DeviceEncryption") ||
+                        property.Name.Equals("Bitlocker")
                         )
                     {
                         enableSettings = !enableSettings;
                     }
                     Logger.Write(LogLevel.Debug, "CLI Parameter: -" + securityOption + " " + securitySetting);
                     Logger.Write(LogLevel.Information, "Security options configured via CLI");
-                    _Property.SetValue(_Security, enableSettings, null);
+                    property.SetValue(security, enableSettings, null);
                 }
 
                 return true;
@@ -1071,9 +1071,8 @@ namespace RalmeTec.CLI
                 {
                     if (background.StartsWith("#"))
                     {
-                        string color = background;
                         CommonOptions.Background.AllowSolidBackground = true;
-                        CommonOptions.Background.ColorValue = color;
+                        CommonOptions.Background.ColorValue = background;
                     }
                     else if (background.Equals("EnableCustomization", StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -1125,9 +1124,9 @@ namespace RalmeTec.CLI
 
             // Looks through the whole command line, not just this option's values. The match is
             // case-sensitive, so "Keep-All" together with "remove-all" passes this test.
-            var imputtedArgsList = args.ToList<string>();
-            if ((true == imputtedArgsList.Contains("keep-all") && true == imputtedArgsList.Contains("remove-all")) ||
-                (true == imputtedArgsList.Contains("keep-all") && true == imputtedArgsList.Contains("--exclude")))
+            var inputArgsList = args.ToList<string>();
+            if ((true == inputArgsList.Contains("keep-all") && true == inputArgsList.Contains("remove-all")) ||
+                (true == inputArgsList.Contains("keep-all") && true == inputArgsList.Contains("--exclude")))
             {
                 return false;
             }
@@ -1151,8 +1150,8 @@ namespace RalmeTec.CLI
                 }
                 else
                 {
-                    string space = args[i].Trim();
-                    if (space.StartsWith("-") && space.Equals("--exclude") == false)
+                    string nextArg = args[i].Trim();
+                    if (nextArg.StartsWith("-") && nextArg.Equals("--exclude") == false)
                     {
                         CommonOptions.BuildInApp.KeepAllBuildInApps = false;
                         CommonOptions.BuildInApp.RemoveAllBuildInApps = true;
@@ -1356,10 +1355,10 @@ namespace RalmeTec.CLI
         private static void ShowUsage()
         {
             var usage = new StringBuilder();
-            var _ExeAssembly = Assembly.GetExecutingAssembly();
+            var exeAssembly = Assembly.GetExecutingAssembly();
             var language = LocalizationBal.GetTwoLetterLanguageName();
-            var helpTextFilename = _ExeAssembly.GetName().Name + ".CLI.HelpText.Help_" + language + ".txt";
-            using (var helpText = _ExeAssembly.GetManifestResourceStream(helpTextFilename))
+            var helpTextFilename = exeAssembly.GetName().Name + ".CLI.HelpText.Help_" + language + ".txt";
+            using (var helpText = exeAssembly.GetManifestResourceStream(helpTextFilename))
             {
                 if (null != helpText)
                 {

@@ -78,7 +78,7 @@ namespace RalmeTec.CLI
         {
             _loadHelper = loadHelper;
             _xmlDocSysprep = String.IsNullOrEmpty(externalAnswerFile)? _loadHelper.GetGeneralizeBal().LoadBuildInAnswerFile(): _loadHelper.GetGeneralizeBal().LoadExternalAnswerFile(CmdOptions.SysprepPath);
-            _ExternalAnswerFileApplied = string.IsNullOrEmpty(externalAnswerFile) ? false : true;
+            _ExternalAnswerFileApplied = !string.IsNullOrEmpty(externalAnswerFile);
             if (_xmlDocSysprep == null)
             {
                 throw new ArgumentNullException("Generalize answer file was not loaded.");
@@ -91,7 +91,7 @@ namespace RalmeTec.CLI
             _finalizeConfig = finalizeConfig;
         }
 
-        public LocalTemplate.LocalTemplateInfo GetTempalateInfo()
+        public LocalTemplate.LocalTemplateInfo GetTemplateInfo()
         {
             return _templateInfo;
         }
@@ -130,10 +130,10 @@ namespace RalmeTec.CLI
 
                 if (CmdOptions.DisableAntivirusInFirstLogon)
                 {
-                    string executeCmdDrive = AppDomain.CurrentDomain.BaseDirectory;
+                    string programFolder = AppDomain.CurrentDomain.BaseDirectory;
                     // BaseDirectory ends with a separator, which is trimmed so the folder is
                     // passed without a trailing backslash.
-                    _loadHelper.GetGeneralizeBal().AppendAntivirusCmdToAnswerFile(_xmlDocSysprep, executeCmdDrive.Substring(0, executeCmdDrive.Length-1));
+                    _loadHelper.GetGeneralizeBal().AppendAntivirusCmdToAnswerFile(_xmlDocSysprep, programFolder.Substring(0, programFolder.Length-1));
                 }
                 
                 _xmlDoc = _loadHelper.GetGeneralizeBal().UpdateGeneralizeStepByOsCondition(_xmlDocSysprep);
@@ -327,10 +327,10 @@ namespace RalmeTec.CLI
         }
 
         /// <summary>
-        ///     update _optimizationItemDic after validating optimized file
+        ///     add the step's selection to the optimization record
         /// </summary>
         /// <param name="model"></param>
-        private void UpdateOptimizationItemDic(AnalyzeCollectionModel model)
+        private void AddToOptimizationRecord(AnalyzeCollectionModel model)
         {
             TemplateItem item = new TemplateItem(model.Entity, model.Step, model.ValueChildIsChecked);
             _loadHelper.GetOptimizationRecord().TemplateItemList.Add(item);
@@ -470,7 +470,7 @@ namespace RalmeTec.CLI
             AnalyzeCollectionBAL analyzeBal = new AnalyzeCollectionBAL();
             foreach (AnalyzeCollectionModel model in analyzeBal.getAnalyzeCollection(templateXmlDoc))
             {
-                UpdateOptimizationItemDic(model);
+                AddToOptimizationRecord(model);
             }
             // Common options are recorded only when the template's SupportCommonOptions text
             // parses as true. A missing or unparsable value counts as not supported.
@@ -487,7 +487,7 @@ namespace RalmeTec.CLI
             _loadHelper.GetOptimizationRecord().SupportedOsList = _templateInfo.supportedOSList;
             _loadHelper.GetOptimizationRecord().TemplateName = CAction.TemplateNameWithPrefix;
 
-            // update _optimizationItemDic to the file
+            // write the optimization record to the file
             File.WriteAllText(CAction.OptimizedTemplateDataFilePath,
                 Newtonsoft.Json.JsonConvert.SerializeObject(_loadHelper.GetOptimizationRecord()));
         }
@@ -800,8 +800,8 @@ namespace RalmeTec.CLI
                     continue;
                 }
 
-                var checkType = node.Attributes?["messageOnly"]?.Value;
-                if ("true".Equals(checkType))
+                var messageOnly = node.Attributes?["messageOnly"]?.Value;
+                if ("true".Equals(messageOnly))
                 {
                     node.ParentNode?.RemoveChild(node);
                     continue;
