@@ -1,6 +1,8 @@
+using System.Windows.Controls;
+
 namespace RalmeTec.View.Configuration
 {
-    public partial class TemplateManagement : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector 
+    public partial class TemplateManagement : Page
     {
         /// <summary>
         /// Loads one template step into the parameter grid. xmlNodefillAction is the action-name

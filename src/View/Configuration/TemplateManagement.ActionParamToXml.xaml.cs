@@ -17,7 +17,7 @@ using System.Xml.Linq;
 namespace RalmeTec.View.Configuration
 {
     /// <summary>
-    /// TemplateManagement.xaml 的交互逻辑
+    /// Interaction logic for TemplateManagement.xaml
     /// </summary>
     public partial class TemplateManagement : Page
     {

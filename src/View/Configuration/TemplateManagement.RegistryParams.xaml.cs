@@ -17,7 +17,7 @@ namespace RalmeTec.View.Configuration
     /// <summary>
     /// Interaction logic for TemplateManagement.xaml
     /// </summary>
-    public partial class TemplateManagement
+    public partial class TemplateManagement : Page
     {
         /// <summary>
         /// Switch content of params panel when changing the command type

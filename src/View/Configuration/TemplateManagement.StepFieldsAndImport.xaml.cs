@@ -24,7 +24,7 @@ using System.Management;
 namespace RalmeTec.View.Configuration
 {
     /// <summary>
-    /// TemplateManagement.xaml에 대한 상호 작용 논리
+    /// Interaction logic for TemplateManagement.xaml
     /// </summary>
     public partial class TemplateManagement : Page
     {

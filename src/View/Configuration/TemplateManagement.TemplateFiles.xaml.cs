@@ -33,7 +33,7 @@ namespace RalmeTec.View.Configuration
     /// <summary>
     /// Interaction logic for TemplateManagement.xaml
     /// </summary>
-    public partial class TemplateManagement : System.Windows.Controls.Page
+    public partial class TemplateManagement : Page
     {
         private void ExportTemplate(ref string exportFullPath, RalmeTec.LocalTemplate.TemplateFile templateFile)
         {

@@ -1,9 +1,10 @@
 using System.Linq;
+using System.Windows.Controls;
 
 namespace RalmeTec.View.Configuration
 {
     /* The code behind of the TemplateManagement page. */
-    public partial class TemplateManagement : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class TemplateManagement : Page
     {
         /* Synchronize the step selection of a template file tree list with the context menu. */
         private void EnabledStepContextMenu(Step selectedStep, System.Windows.Controls.ContextMenu txtImageMenu, System.Windows.Controls.ContextMenu txtMenu)

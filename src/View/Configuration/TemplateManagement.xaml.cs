@@ -27,8 +27,7 @@ namespace RalmeTec.View.Configuration
     /// <summary>
     /// Interaction logic for TemplateManagement.xaml
     /// </summary>
-    public partial class TemplateManagement : System.Windows.Controls.Page
-
+    public partial class TemplateManagement : Page
     {
         private bool bAddStepOsReleaseIdFocus;
         private bool bAddStepNameFocus;
