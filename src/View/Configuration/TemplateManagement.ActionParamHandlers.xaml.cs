@@ -475,14 +475,14 @@ namespace RalmeTec.View.Configuration
 
         private void combStatus_GotFocus(object sender, RoutedEventArgs e)
         {
-            bSatusFocus = true;
+            bStatusFocus = true;
         }
 
         private void combStatus_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // This event fires while the ComboBox is populated or set from code. The focus flag
             // keeps those changes from being saved as user edits.
-            if (bSatusFocus)
+            if (bStatusFocus)
             {
                 ComboBox combStatus = (ComboBox)sender;
                 SetStepActionParams();
@@ -492,7 +492,7 @@ namespace RalmeTec.View.Configuration
 
         private void combStatus_LostFocus(object sender, RoutedEventArgs e)
         {
-            bSatusFocus = false;
+            bStatusFocus = false;
         }
 
 

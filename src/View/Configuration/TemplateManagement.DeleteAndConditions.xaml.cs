@@ -574,17 +574,17 @@ namespace RalmeTec.View.Configuration
 
         private void txtConditionKey_GotFocus(object sender, RoutedEventArgs e)
         {
-            bConditioKeynFocus = true;
+            bConditionKeyFocus = true;
         }
 
         private void txtConditionKey_LostFocus(object sender, RoutedEventArgs e)
         {
-            bConditioKeynFocus = false;
+            bConditionKeyFocus = false;
         }
 
         private void conditionKey_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (bConditioKeynFocus)
+            if (bConditionKeyFocus)
             {
                 SetStepConditionParams();
             }

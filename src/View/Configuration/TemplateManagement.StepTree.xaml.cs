@@ -579,7 +579,7 @@ namespace RalmeTec.View.Configuration
             bIsRebootRequiredFocus = false;
             bRunOnOsFocus = false;
             bDefaultSelectedFocus = false;
-            bSatusFocus = false;
+            bStatusFocus = false;
             bTaskNameFocus = false;
             bShellExecCmdFocus = false;
             bStartModeFocus = false;
@@ -590,7 +590,7 @@ namespace RalmeTec.View.Configuration
             bDataFocus = false;
             bFileFocus = false;
             bEnableruleFocus = false;
-            bConditioKeynFocus = false;
+            bConditionKeyFocus = false;
             bQueryFocus = false;
             bOperatorFocus = false;
             bWMIOperatorFocus = false;

@@ -38,7 +38,7 @@ namespace RalmeTec.View.Configuration
         private bool bDefaultSelectedFocus;
         private bool bMessageOnlyFocus;
         private bool bSkipForHkuFocus;
-        private bool bSatusFocus;
+        private bool bStatusFocus;
         private bool bTaskNameFocus;
         private bool bShellExecCmdFocus;
         private bool bStartModeFocus;
@@ -51,7 +51,7 @@ namespace RalmeTec.View.Configuration
         private bool bGreaterFocus;
         private bool bLessFocus;
         private bool bEnableruleFocus;
-        private bool bConditioKeynFocus;
+        private bool bConditionKeyFocus;
         private bool bQueryFocus;
         private bool bOperatorFocus;
         private bool bWMIOperatorFocus;
