@@ -407,13 +407,13 @@ namespace RalmeTec.View.Configuration
             {
                 lbl.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 
-                ComboBox cbCommend = ((System.Windows.Controls.Grid)this.FindName("gridActionParam")).Children.Cast<UIElement>().OfType<ComboBox>().Where(c => Grid.GetRow(c) == 1).First();
-                cbCommend.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+                ComboBox cbCommand = ((System.Windows.Controls.Grid)this.FindName("gridActionParam")).Children.Cast<UIElement>().OfType<ComboBox>().Where(c => Grid.GetRow(c) == 1).First();
+                cbCommand.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
                 if (!show)
                 {
                     // Hiding the command row also resets its selection to the first item, so a
                     // value the user can no longer see is not kept in the step.
-                    cbCommend.SelectedIndex = 0;
+                    cbCommand.SelectedIndex = 0;
                 }
 
             }

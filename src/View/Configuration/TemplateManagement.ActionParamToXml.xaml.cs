@@ -85,7 +85,7 @@ namespace RalmeTec.View.Configuration
                                         ComboBoxItem CMBSelectedValue = (ComboBoxItem)CMB.SelectedItem;
                                         if (CMBSelectedValue != null)
                                         {
-                                            string kle = CMBSelectedValue.Content.ToString();
+                                            string command = CMBSelectedValue.Content.ToString();
                                             // The command is written only for a real action. With
                                             // messageOnly checked, or indeterminate, the
                                             // parameters carry no "command" entry.
@@ -93,7 +93,7 @@ namespace RalmeTec.View.Configuration
                                             {
                                                 if (messageOnly.IsChecked == false)
                                                 {
-                                                    erParams.Add("command", kle);
+                                                    erParams.Add("command", command);
                                                 }
                                             }
                                             // The grid row of the skip-for-HKU CheckBox depends on
@@ -104,11 +104,11 @@ namespace RalmeTec.View.Configuration
                                             // numbers.
                                             int line = -1;
 
-                                            if (kle.Equals("ADD"))
+                                            if (command.Equals("ADD"))
                                             {
                                                 line = 6;
                                             }
-                                            else if (kle.Equals("DELETEVALUE"))
+                                            else if (command.Equals("DELETEVALUE"))
                                             {
                                                 line = 4;
                                             }
@@ -156,7 +156,7 @@ namespace RalmeTec.View.Configuration
                                             // An empty required field returns false before
                                             // FillStepParams is called, so xmlDocAddStep and the
                                             // preview keep their last valid content.
-                                            switch (kle)
+                                            switch (command)
                                             {
                                                 case "ADD":
                                                     if (actionkeyNameText != null)

@@ -348,10 +348,10 @@ namespace RalmeTec.View.Configuration
                     XmlNode conditionNode = conditionsNode.SelectSingleNode(".//condition");
                     if (conditionNode != null)
                     {
-                        XmlNode condtionTypeNode = conditionNode.SelectSingleNode(".//type");
-                        if (condtionTypeNode != null)
+                        XmlNode conditionTypeNode = conditionNode.SelectSingleNode(".//type");
+                        if (conditionTypeNode != null)
                         {
-                            string conditionType = condtionTypeNode.InnerText;
+                            string conditionType = conditionTypeNode.InnerText;
                             // Indexes 1 to 4 must match the order of cmbEnablerule items. Index 0
                             // stands for no condition.
                             switch (conditionType)

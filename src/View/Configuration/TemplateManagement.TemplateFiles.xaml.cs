@@ -385,8 +385,8 @@ namespace RalmeTec.View.Configuration
             // item itself.
             if (this.bGroupModified || this.bStepModified)
             {
-                String messgeContent = String.Format(RalmeTec.Properties.MessageBox.content_save_template_before_leave, this.SelectedTemplateFileViewModel.Name);
-                var result = System.Windows.Forms.MessageBox.Show(messgeContent, OSOT.Common.CAction.StrWarning, System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Warning);
+                String messageContent = String.Format(RalmeTec.Properties.MessageBox.content_save_template_before_leave, this.SelectedTemplateFileViewModel.Name);
+                var result = System.Windows.Forms.MessageBox.Show(messageContent, OSOT.Common.CAction.StrWarning, System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Warning);
                 if (System.Windows.Forms.DialogResult.Cancel == result)
                 {
                     // Marking the event handled keeps the tree from selecting the clicked item, so
