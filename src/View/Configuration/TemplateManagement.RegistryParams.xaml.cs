@@ -17,7 +17,7 @@ namespace RalmeTec.View.Configuration
     /// <summary>
     /// Interaction logic for TemplateManagement.xaml
     /// </summary>
-    public partial class TemplateManagement : Page
+    public partial class TemplateManagement
     {
         /// <summary>
         /// Switch content of params panel when changing the command type
