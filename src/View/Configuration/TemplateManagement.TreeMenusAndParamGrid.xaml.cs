@@ -165,7 +165,7 @@ namespace RalmeTec.View.Configuration
                 System.Windows.DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(obj, i);
                 if (child != null && child is childItem)
                 {
-                    return (childItem)((object)child);
+                    return (childItem)child;
                 }
                 // The search recurses into a child only when that child is not a match itself, so
                 // a match's own descendants are never searched.
@@ -244,7 +244,6 @@ namespace RalmeTec.View.Configuration
                 // The command does nothing unless a group is selected in the tree.
                 if (treeViewTemplate.SelectedItem is Group)
                 {
-                    _ = (Group)treeViewTemplate.SelectedItem;
                     bool isOpenedAddGroupWindow = false;
                     System.Windows.WindowCollection windows = System.Windows.Application.Current.Windows;
                     // Only one AddGroup window is allowed. If one is already open it is brought to
