@@ -490,10 +490,10 @@ namespace RalmeTec.View.Configuration
                 return;
             // The descendant search finds the first programName at any depth under the parameters
             // node.
-            System.Xml.XmlNode xmlNode = xmlNodeParams.SelectSingleNode(".//programName");
-            if (xmlNode == null)
+            XmlNode programNameNode = xmlNodeParams.SelectSingleNode(".//programName");
+            if (programNameNode == null)
                 return;
-            System.Linq.Enumerable.First<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Where<System.Windows.Controls.TextBox>(System.Linq.Enumerable.OfType<System.Windows.Controls.TextBox>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.gridActionParam.Children)), (System.Func<System.Windows.Controls.TextBox, bool>)(c => System.Windows.Controls.Grid.GetRow((System.Windows.UIElement)c) == 1))).Text = xmlNode.InnerText;
+            this.gridActionParam.Children.Cast<UIElement>().OfType<TextBox>().Where(c => Grid.GetRow(c) == 1).First().Text = programNameNode.InnerText;
         }
     }
 }
