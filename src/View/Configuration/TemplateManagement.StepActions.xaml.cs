@@ -326,12 +326,11 @@ namespace RalmeTec.View.Configuration
 
                         if (xmlDocuSelectNode.Attributes["category"] != null)
                         {
-                            ComboBoxOption cmbbox = null;
                             object sltNodeComboBoxItem = cmbAddStepType.SelectedItem;
                             if (sltNodeComboBoxItem != null)
                             {
-                                cmbbox = (ComboBoxOption)sltNodeComboBoxItem;
-                                xmlDocuSelectNode.Attributes["category"].Value = cmbbox.FieldValue;
+                                ComboBoxOption categoryOption = (ComboBoxOption)sltNodeComboBoxItem;
+                                xmlDocuSelectNode.Attributes["category"].Value = categoryOption.FieldValue;
                             }
                         }
 
