@@ -407,13 +407,13 @@ namespace RalmeTec.View.Configuration
             {
                 lbl.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 
-                ComboBox cbCommend = ((System.Windows.Controls.Grid)this.FindName("gridActionParam")).Children.Cast<UIElement>().OfType<ComboBox>().Where(c => Grid.GetRow(c) == 1).First();
-                cbCommend.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+                ComboBox cbCommand = ((System.Windows.Controls.Grid)this.FindName("gridActionParam")).Children.Cast<UIElement>().OfType<ComboBox>().Where(c => Grid.GetRow(c) == 1).First();
+                cbCommand.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
                 if (!show)
                 {
                     // Hiding the command row also resets its selection to the first item, so a
                     // value the user can no longer see is not kept in the step.
-                    cbCommend.SelectedIndex = 0;
+                    cbCommand.SelectedIndex = 0;
                 }
 
             }
@@ -475,14 +475,14 @@ namespace RalmeTec.View.Configuration
 
         private void combStatus_GotFocus(object sender, RoutedEventArgs e)
         {
-            bSatusFocus = true;
+            bStatusFocus = true;
         }
 
         private void combStatus_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // This event fires while the ComboBox is populated or set from code. The focus flag
             // keeps those changes from being saved as user edits.
-            if (bSatusFocus)
+            if (bStatusFocus)
             {
                 ComboBox combStatus = (ComboBox)sender;
                 SetStepActionParams();
@@ -492,7 +492,7 @@ namespace RalmeTec.View.Configuration
 
         private void combStatus_LostFocus(object sender, RoutedEventArgs e)
         {
-            bSatusFocus = false;
+            bStatusFocus = false;
         }
 
 
