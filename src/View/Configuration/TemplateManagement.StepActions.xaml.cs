@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using System.Management.Automation;
-using System.Management.Automation.Runspaces;
 using System.Xml.Linq;
 using System.ServiceProcess;
 using RalmeTec.BAL;
