@@ -15,7 +15,7 @@ namespace RalmeTec.DataAccess
         public XmlDocument TemplateDoc = new XmlDocument();
         public bool IsFirstLoaded = true;
 
-        public event EventHandler TemplateSelctionChanged;
+        public event EventHandler TemplateSelectionChanged;
         
         public event EventHandler InvalidTemplateSelection;
 
@@ -62,7 +62,7 @@ namespace RalmeTec.DataAccess
                 LoadXmlWithId();
                 // Raised even when loading failed, after InvalidTemplateSelection has already been
                 // raised.
-                TemplateSelctionChanged?.Invoke(this, null);
+                TemplateSelectionChanged?.Invoke(this, null);
             }
             get { return _currentTemplate; }
         }
@@ -250,7 +250,7 @@ namespace RalmeTec.DataAccess
 
         public BaseTemplateEntity[] GetChildNodes(string Id)
         {
-            List<BaseTemplateEntity> _baseNode = new List<BaseTemplateEntity>();
+            List<BaseTemplateEntity> childEntities = new List<BaseTemplateEntity>();
 
             // An empty Id gives an empty array without querying the document.
             if (Id != string.Empty)
@@ -259,7 +259,7 @@ namespace RalmeTec.DataAccess
                 // number makes this throw an XPathException.
                 XmlNode element = TemplateDoc.SelectSingleNode($"//group[@Id={Id}]");
 
-                if (element?.ChildNodes == null) return _baseNode.ToArray();
+                if (element?.ChildNodes == null) return childEntities.ToArray();
                 foreach (XmlNode node in element.ChildNodes)
                 {
                     switch (node.Name.ToLower())
@@ -267,17 +267,17 @@ namespace RalmeTec.DataAccess
                         case "group":
                             // A nested group without an Id or name attribute throws here, because
                             // .Value is read from a null attribute.
-                            _baseNode.Add(new Group(node.Attributes?["Id"].Value, node.Attributes?["name"].Value, node.Attributes?["description"].Value));
+                            childEntities.Add(new Group(node.Attributes?["Id"].Value, node.Attributes?["name"].Value, node.Attributes?["description"].Value));
                             break;
                         case "step":
                             Step resultantStep = BuildStepNode(node);
-                            if (resultantStep != null) _baseNode.Add(resultantStep);
+                            if (resultantStep != null) childEntities.Add(resultantStep);
                             break;
                     }
                 }
             }
 
-            return _baseNode.ToArray();
+            return childEntities.ToArray();
         }
 
         /// <summary>
@@ -368,9 +368,9 @@ namespace RalmeTec.DataAccess
                     var paramServNode = TemplateDoc.CreateElement("params");
                     actionNode.AppendChild(paramServNode);
 
-                    var serverice = TemplateDoc.CreateElement("serviceName");
-                    serverice.InnerText = serviceAction.ServiceName;
-                    paramServNode.AppendChild(serverice);
+                    var serviceName = TemplateDoc.CreateElement("serviceName");
+                    serviceName.InnerText = serviceAction.ServiceName;
+                    paramServNode.AppendChild(serviceName);
 
 
                     var startmode = TemplateDoc.CreateElement("startMode");
