@@ -155,7 +155,7 @@ namespace RalmeTec.DataAccess
         /// <returns>List of template files</returns>
         public static List<TemplateFile> GetAllTemplateFiles()
         {
-            List<TemplateFile> allTeamplate = new List<TemplateFile>();
+            List<TemplateFile> allTemplates = new List<TemplateFile>();
             List<TemplateFile> templateFileCollection, myTemplateFileCollection;
             TemplateDirectory newTemplateDirectory;
 
@@ -163,10 +163,10 @@ namespace RalmeTec.DataAccess
             // discarded. Built-in templates come first, then My Templates.
             templateFileCollection = GetRenvivanTemplate(out newTemplateDirectory);
             myTemplateFileCollection = GetMyTemplatesTemplate(out newTemplateDirectory);
-            allTeamplate.AddRange(templateFileCollection);
-            allTeamplate.AddRange(myTemplateFileCollection);
+            allTemplates.AddRange(templateFileCollection);
+            allTemplates.AddRange(myTemplateFileCollection);
 
-            return allTeamplate;
+            return allTemplates;
         }
 
         /// <summary>
