@@ -94,9 +94,9 @@ namespace RalmeTec
             // archive's current contents.
             this.GetHistoryDetails();
 
-            foreach (var list in this._lstHistoryDetails)
+            foreach (var entry in this._lstHistoryDetails)
             {
-                yield return list;
+                yield return entry;
             }
         }
 
@@ -338,9 +338,9 @@ namespace RalmeTec
                                 {
                                     dtOpt = DateTime.ParseExact(optDate + " " + optTime, "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                 }
-                                catch (Exception exception1)
+                                catch (Exception exception)
                                 {
-                                    Logger.Write(LogLevel.Debug, exception1);
+                                    Logger.Write(LogLevel.Debug, exception);
                                     continue;
                                 }
                             }
