@@ -92,9 +92,9 @@ namespace RalmeTec.DataAccess
                             prms.CurrentState = childNode.InnerText;
                             break;
                         case "ERROR":
-                            foreach (XmlNode childNode1 in childNode.ChildNodes)
+                            foreach (XmlNode errorChild in childNode.ChildNodes)
                             {
-                                GetErrorData(childNode1, ref prms);
+                                GetErrorData(errorChild, ref prms);
                             }
                             break;
                     }
@@ -106,29 +106,29 @@ namespace RalmeTec.DataAccess
          */
         private void ProcessOptimization(XmlNode subChild, ref OptimizeDAL.Parameters prms)
         {
-            foreach (XmlNode childNode1 in subChild.ChildNodes)
+            foreach (XmlNode childNode in subChild.ChildNodes)
             {
-                if (childNode1.NodeType == XmlNodeType.Element)
+                if (childNode.NodeType == XmlNodeType.Element)
                 {
-                    switch (childNode1.Name.ToUpper())
+                    switch (childNode.Name.ToUpper())
                     {
                         case "RESULT":
-                            prms.Result = childNode1.InnerText;
+                            prms.Result = childNode.InnerText;
                             break;
                         case "ERRORCODE":
-                            if (childNode1.InnerText != "")
+                            if (childNode.InnerText != "")
                             {
-                                prms.Opterrorcode = childNode1.InnerText;
+                                prms.Opterrorcode = childNode.InnerText;
                             }
 
                             break;
                         case "ERRORSTRING":
-                            if (childNode1.InnerText != "")
+                            if (childNode.InnerText != "")
                             {
                                 // An error string is appended after "|". For example, code "5"
                                 // with string "Access denied" gives "5|Access denied". With no
                                 // code, the value begins with "|".
-                                prms.Opterrorcode += "|" + childNode1.InnerText;
+                                prms.Opterrorcode += "|" + childNode.InnerText;
                             }
 
                             break;
