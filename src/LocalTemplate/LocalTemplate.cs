@@ -231,7 +231,7 @@ namespace RalmeTec.LocalTemplate
             return new OSSelectionModel(xmlDoc.SelectSingleNode("sequence").Attributes["runOnOs"]);
         }
 
-        public static ReleaseVersionSelectionModel GetOSReleaseVersionSeclection(XmlDocument xmlDoc)
+        public static ReleaseVersionSelectionModel GetOSReleaseVersionSelection(XmlDocument xmlDoc)
         {
             return new ReleaseVersionSelectionModel(xmlDoc.SelectSingleNode("sequence").Attributes["osReleaseId"]);
         }

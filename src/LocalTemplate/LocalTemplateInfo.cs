@@ -78,8 +78,8 @@ namespace RalmeTec.LocalTemplate
 
         public override string ToString()
         {
-            var suppoertedOsNames = SupportedOSList.Select(o=>o.OsName);
-            string supportedOsStr = string.Join(",", suppoertedOsNames.ToArray());
+            var supportedOsNames = SupportedOSList.Select(o=>o.OsName);
+            string supportedOsStr = string.Join(",", supportedOsNames.ToArray());
             return $"Id={this.Id}\r\nName={this.Name}\r\nDescription={this.Description}\r\nAuthor={this.Author}\r\nContactInfo={this.ContactInfo}\r\nVersion={this.Version}\r\nSupportedOS{supportedOsStr}\r\nWebsite{this.Website}\r\nSupportCommonOptions{this.SupportCommonOptions}\r\n";
         }
     }
