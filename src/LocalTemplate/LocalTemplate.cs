@@ -96,7 +96,6 @@ namespace RalmeTec.LocalTemplate
 
         public static string GetTemplateSupportedOS(TemplateFile templateFile)
         {
-            string supportedOs = string.Empty;
             var originXml = TemplateCollectionManager.LoadTemplate(templateFile.Path);
             return CommonHelper.GetXmlNodeAttr(originXml.SelectSingleNode("sequence"), "runOnOs");
         }
@@ -239,7 +238,6 @@ namespace RalmeTec.LocalTemplate
         public static string GenerateCopyedTemplateName(TemplateFile templateFile, List<string> templNameList)
         {
             string newName = string.Empty;
-            var templateDir = myTemplatePath;
             string currName = templateFile.Name;
             ulong num = 1;
             if (currName.Contains("My_"))
