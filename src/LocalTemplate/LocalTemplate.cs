@@ -225,7 +225,7 @@ namespace RalmeTec.LocalTemplate
             return changeLogs;
         }
 
-        public static OSSelectionModel GetOSSeclection(XmlDocument xmlDoc)
+        public static OSSelectionModel GetOSSelection(XmlDocument xmlDoc)
         {
             return new OSSelectionModel(xmlDoc.SelectSingleNode("sequence").Attributes["runOnOs"]);
         }

@@ -192,7 +192,7 @@ namespace RalmeTec.Tests
             Assert.Equal("second", info.CurrentVerisonChangeLog.Log);
             Assert.Equal(2, info.ChangeLogs.Count);
             // The template tab shows every system, ticking those the template supports.
-            Assert.Equal(Model.Os.DicOS.Count, LocalTemplateManager.GetOSSeclection(doc).AllOsCollection.Count);
+            Assert.Equal(Model.Os.DicOS.Count, LocalTemplateManager.GetOSSelection(doc).AllOsCollection.Count);
             // A fresh uid for an import, and the author key a first publish saves in <uid>.key.
             Assert.Matches("^[0-9]{6}$", LocalTemplateManager.GenerateUID());
             Assert.Matches("^[0-9]{18}$", LocalTemplateManager.GenerateKey());

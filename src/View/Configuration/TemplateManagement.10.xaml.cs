@@ -219,7 +219,7 @@ namespace RalmeTec.View.Configuration
             OsCollection.Clear();
             // This reads from the page's xmlDoc field, not from templInfo, so the template must
             // already be loaded into that field.
-            OSSelectionModel osModel = LocalTemplateManager.GetOSSeclection(xmlDoc);
+            OSSelectionModel osModel = LocalTemplateManager.GetOSSelection(xmlDoc);
             int firstIndexOfItemToBeSelected = -1;
             // The full OS list is shown, and each OS the template supports is ticked.
             // firstIndexOfItemToBeSelected records the first ticked entry so the list can scroll
