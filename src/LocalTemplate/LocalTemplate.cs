@@ -189,7 +189,7 @@ namespace RalmeTec.LocalTemplate
 
                 templInfo.SupportCommonOptions = CommonHelper.GetXmlNodeAttr(sequence, "supportCommonOptions");
 
-                templInfo.CurrentVerisonChangeLog = templInfo.ChangeLogs.Where(changeLog => changeLog.Version.Equals(templInfo.Version)).FirstOrDefault();
+                templInfo.CurrentVersionChangeLog = templInfo.ChangeLogs.Where(changeLog => changeLog.Version.Equals(templInfo.Version)).FirstOrDefault();
 
                 OSSelectionModel runOnOsSelection = new OSSelectionModel(sequence.Attributes["runOnOs"]);
                 foreach (OSInfo osInfo in runOnOsSelection.IncludeOSCollection)

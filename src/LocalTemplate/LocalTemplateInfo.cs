@@ -25,18 +25,18 @@ namespace RalmeTec.LocalTemplate
 
         public string SupportCommonOptions { get; set; }
 
-        private ChangeLog currentVerisonChangeLog;
-        public ChangeLog CurrentVerisonChangeLog
+        private ChangeLog currentVersionChangeLog;
+        public ChangeLog CurrentVersionChangeLog
         {
             get
             {
-                if (currentVerisonChangeLog == null)
+                if (currentVersionChangeLog == null)
                 {
-                    currentVerisonChangeLog = new ChangeLog();
+                    currentVersionChangeLog = new ChangeLog();
                 }
-                return currentVerisonChangeLog;
+                return currentVersionChangeLog;
             }
-            set { currentVerisonChangeLog = value; }
+            set { currentVersionChangeLog = value; }
         }
 
         public List<ChangeLog> ChangeLogs { get; set; }
@@ -71,7 +71,7 @@ namespace RalmeTec.LocalTemplate
             this.Content = t.Content;
             this.supportedOSList = t.supportedOSList;
             this.Website = t.Website;
-            this.CurrentVerisonChangeLog = t.CurrentVerisonChangeLog;
+            this.CurrentVersionChangeLog = t.CurrentVersionChangeLog;
             this.ChangeLogs = t.ChangeLogs;
             this.SupportCommonOptions = t.SupportCommonOptions;
         }

@@ -189,7 +189,7 @@ namespace RalmeTec.Tests
 
             Assert.Equal("Imported 123456 1.1 me", $"{info.Name} {info.Id} {info.Version} {info.Author}");
             Assert.Equal("Windows 10", info.SupportedOSList.Single().OsName);
-            Assert.Equal("second", info.CurrentVerisonChangeLog.Log);
+            Assert.Equal("second", info.CurrentVersionChangeLog.Log);
             Assert.Equal(2, info.ChangeLogs.Count);
             // The template tab shows every system, ticking those the template supports.
             Assert.Equal(Model.Os.DicOS.Count, LocalTemplateManager.GetOSSelection(doc).AllOsCollection.Count);
