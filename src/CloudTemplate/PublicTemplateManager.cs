@@ -19,7 +19,6 @@ namespace RalmeTec.CloudTemplate
 
         static PublicTemplateManager()
         {
-            repositoryList = new List<string>();
             RepositoryManager.resetEvent.WaitOne();
             // First Time get repository list from RepositoryManager
             repositoryList = RepositoryManager.GetConfigRepositories();
