@@ -222,8 +222,8 @@ namespace RalmeTec.DataAccess
                         // with no action type still builds, with a null action.
                         if (node.SelectSingleNode("./action/type") != null)
                         {
-                            // The XPath here contains spaces, so the message text will not match
-                            // the one read above.
+                            // The XPath here contains spaces, which XPath ignores, so the message
+                            // names the type read above.
                             throw new NotImplementedException("Action " + node.SelectSingleNode("./ action / type")?.InnerText + " not implemented");
                         }
                         break;
