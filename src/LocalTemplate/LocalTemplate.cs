@@ -96,7 +96,6 @@ namespace RalmeTec.LocalTemplate
 
         public static string GetTemplateSupportedOS(TemplateFile templateFile)
         {
-            string supportedOs = string.Empty;
             var originXml = TemplateCollectionManager.LoadTemplate(templateFile.Path);
             return CommonHelper.GetXmlNodeAttr(originXml.SelectSingleNode("sequence"), "runOnOs");
         }
@@ -190,7 +189,7 @@ namespace RalmeTec.LocalTemplate
 
                 templInfo.SupportCommonOptions = CommonHelper.GetXmlNodeAttr(sequence, "supportCommonOptions");
 
-                templInfo.CurrentVerisonChangeLog = templInfo.ChangeLogs.Where(changeLog => changeLog.Version.Equals(templInfo.Version)).FirstOrDefault();
+                templInfo.CurrentVersionChangeLog = templInfo.ChangeLogs.Where(changeLog => changeLog.Version.Equals(templInfo.Version)).FirstOrDefault();
 
                 OSSelectionModel runOnOsSelection = new OSSelectionModel(sequence.Attributes["runOnOs"]);
                 foreach (OSInfo osInfo in runOnOsSelection.IncludeOSCollection)
@@ -226,12 +225,12 @@ namespace RalmeTec.LocalTemplate
             return changeLogs;
         }
 
-        public static OSSelectionModel GetOSSeclection(XmlDocument xmlDoc)
+        public static OSSelectionModel GetOSSelection(XmlDocument xmlDoc)
         {
             return new OSSelectionModel(xmlDoc.SelectSingleNode("sequence").Attributes["runOnOs"]);
         }
 
-        public static ReleaseVersionSelectionModel GetOSReleaseVersionSeclection(XmlDocument xmlDoc)
+        public static ReleaseVersionSelectionModel GetOSReleaseVersionSelection(XmlDocument xmlDoc)
         {
             return new ReleaseVersionSelectionModel(xmlDoc.SelectSingleNode("sequence").Attributes["osReleaseId"]);
         }
@@ -239,7 +238,6 @@ namespace RalmeTec.LocalTemplate
         public static string GenerateCopyedTemplateName(TemplateFile templateFile, List<string> templNameList)
         {
             string newName = string.Empty;
-            var templateDir = myTemplatePath;
             string currName = templateFile.Name;
             ulong num = 1;
             if (currName.Contains("My_"))

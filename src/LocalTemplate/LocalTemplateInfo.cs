@@ -25,18 +25,18 @@ namespace RalmeTec.LocalTemplate
 
         public string SupportCommonOptions { get; set; }
 
-        private ChangeLog currentVerisonChangeLog;
-        public ChangeLog CurrentVerisonChangeLog
+        private ChangeLog currentVersionChangeLog;
+        public ChangeLog CurrentVersionChangeLog
         {
             get
             {
-                if (currentVerisonChangeLog == null)
+                if (currentVersionChangeLog == null)
                 {
-                    currentVerisonChangeLog = new ChangeLog();
+                    currentVersionChangeLog = new ChangeLog();
                 }
-                return currentVerisonChangeLog;
+                return currentVersionChangeLog;
             }
-            set { currentVerisonChangeLog = value; }
+            set { currentVersionChangeLog = value; }
         }
 
         public List<ChangeLog> ChangeLogs { get; set; }
@@ -71,15 +71,15 @@ namespace RalmeTec.LocalTemplate
             this.Content = t.Content;
             this.supportedOSList = t.supportedOSList;
             this.Website = t.Website;
-            this.CurrentVerisonChangeLog = t.CurrentVerisonChangeLog;
+            this.CurrentVersionChangeLog = t.CurrentVersionChangeLog;
             this.ChangeLogs = t.ChangeLogs;
             this.SupportCommonOptions = t.SupportCommonOptions;
         }
 
         public override string ToString()
         {
-            var suppoertedOsNames = SupportedOSList.Select(o=>o.OsName);
-            string supportedOsStr = string.Join(",", suppoertedOsNames.ToArray());
+            var supportedOsNames = SupportedOSList.Select(o=>o.OsName);
+            string supportedOsStr = string.Join(",", supportedOsNames.ToArray());
             return $"Id={this.Id}\r\nName={this.Name}\r\nDescription={this.Description}\r\nAuthor={this.Author}\r\nContactInfo={this.ContactInfo}\r\nVersion={this.Version}\r\nSupportedOS{supportedOsStr}\r\nWebsite{this.Website}\r\nSupportCommonOptions{this.SupportCommonOptions}\r\n";
         }
     }
