@@ -207,9 +207,9 @@ namespace RalmeTec.DAL
                                 detCollection.ValueChildIsChecked = false;
                                 detCollection.IsCollected = false;
                             }
-                            else if (detCollection._expectedValue.ToLower().Equals(detCollection.ActualValue.ToLower()) || (!string.IsNullOrEmpty(detCollection._expectedValue) && detCollection.ActualValue.ToLower().Contains(detCollection._expectedValue.ToLower())))
+                            else if (detCollection.ExpectedValue.ToLower().Equals(detCollection.ActualValue.ToLower()) || (!string.IsNullOrEmpty(detCollection.ExpectedValue) && detCollection.ActualValue.ToLower().Contains(detCollection.ExpectedValue.ToLower())))
                             {
-                                if (detCollection._expectedValue.Equals("N.A"))
+                                if (detCollection.ExpectedValue.Equals("N.A"))
                                 {
                                     detCollection.IsShouldOptimize = true;
                                     detCollection.IsCollected = false;

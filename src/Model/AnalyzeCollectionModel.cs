@@ -33,7 +33,7 @@ namespace RalmeTec.Model
         public bool ValueChildIsChecked { get; set; } = true;
 
         /// <summary>The same value as RecommendedState.</summary>
-        public string _expectedValue => RecommendedState;
+        public string ExpectedValue => RecommendedState;
 
         /// <summary>The same value as CurrentState.</summary>
         public string ActualValue => CurrentState;

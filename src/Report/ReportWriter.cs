@@ -58,7 +58,7 @@ namespace RalmeTec.Report
                 // match.
                 GetStatusInfo(analyzeCollectionModel.Category, 
                               MatchExpected(analyzeCollectionModel.ActualValue, 
-                                            analyzeCollectionModel._expectedValue), 
+                                            analyzeCollectionModel.ExpectedValue), 
                                             out int severity, out string statusIcon);
 
                 string rowClass = "sev" + severity;
@@ -76,7 +76,7 @@ namespace RalmeTec.Report
                         statusIcon,
                         WebUtility.HtmlEncode(analyzeCollectionModel.Step),
                         WebUtility.HtmlEncode(analyzeCollectionModel.Description),
-                        WebUtility.HtmlEncode(analyzeCollectionModel._expectedValue),
+                        WebUtility.HtmlEncode(analyzeCollectionModel.ExpectedValue),
                         WebUtility.HtmlEncode(analyzeCollectionModel.ActualValue));                   
             }
 

@@ -192,8 +192,8 @@ namespace RalmeTec.View.Configuration
                 // still counts as matching if its values are equal ignoring case, or if the actual
                 // value contains a non-empty expected value. For example, expected "1" matches
                 // actual "Enabled (1)".
-                if (o._expectedValue.ToLower().Equals(o.ActualValue.ToLower()) ||
-                    !string.IsNullOrEmpty(o._expectedValue) && o.ActualValue.ToLower().Contains(o._expectedValue.ToLower()))
+                if (o.ExpectedValue.ToLower().Equals(o.ActualValue.ToLower()) ||
+                    !string.IsNullOrEmpty(o.ExpectedValue) && o.ActualValue.ToLower().Contains(o.ExpectedValue.ToLower()))
                 {
                     // A matching failed item is coloured by category only when its error code is
                     // COLLECTION_FAIL. Any other code shows it as default.
