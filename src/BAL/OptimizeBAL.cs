@@ -209,7 +209,7 @@ namespace RalmeTec.BAL
                     reportWriter.Set("user.name.title", Properties.Optimize.system_info_user_name);
                     reportWriter.Set("user.name", Environment.UserName);
                     reportWriter.Set("locale.title", Properties.Optimize.system_info_windows_locale);
-                    reportWriter.Set("locale", systemInfoModel.Locate);
+                    reportWriter.Set("locale", systemInfoModel.Locale);
                     reportWriter.Set("timestamp.title", Properties.History.date);
                     // Timestamp uses InvariantCulture so the report format does not depend on the
                     // user's locale.

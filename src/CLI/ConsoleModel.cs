@@ -934,7 +934,7 @@ namespace RalmeTec.CLI
             writer.Set("user.name.title", Properties.Optimize.system_info_user_name);
             writer.Set("user.name", Environment.UserName);
             writer.Set("locale.title", Properties.Optimize.system_info_windows_locale);
-            writer.Set("locale", systemInfo.Locate);
+            writer.Set("locale", systemInfo.Locale);
             writer.Set("timestamp.title", Properties.History.date);
             writer.Set("timestamp",
                 DateTime.Now.ToString(CultureInfo.InvariantCulture));

@@ -54,7 +54,7 @@ namespace RalmeTec.DAL
                 Processor = Query("Win32_Processor", "Name"),
                 SystemType = Query("Win32_ComputerSystem", "SystemType"),
                 Ram = Query("Win32_ComputerSystem", "TotalPhysicalMemory"),
-                Locate = CultureInfo.InstalledUICulture.Name
+                Locale = CultureInfo.InstalledUICulture.Name
             };
         }
     }

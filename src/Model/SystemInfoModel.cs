@@ -18,6 +18,6 @@ namespace RalmeTec.Model
         public string Processor { get; set; }
         public string SystemType { get; set; }
         public string Ram { get; set; }
-        public string Locate { get; set; }
+        public string Locale { get; set; }
     }
 }
