@@ -296,12 +296,12 @@ namespace OSOT.CollectorMechanism
                                             break;
 
                                         case "load":
-                                            int out_errorCode00=0;
-                                                bIsRegCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out out_errorCode00, out strResult);
+                                            int loadErrorCode;
+                                                bIsRegCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out loadErrorCode, out strResult);
                                             break;
                                         case "unload":
-                                            int out_errorCode01=0;
-                                            bIsRegCollected = registryCollector.UnLoadRegistryKey(strKeyName, out out_errorCode01, out strResult);
+                                            int unloadErrorCode;
+                                            bIsRegCollected = registryCollector.UnLoadRegistryKey(strKeyName, out unloadErrorCode, out strResult);
                                             break;
 
                                         default:
