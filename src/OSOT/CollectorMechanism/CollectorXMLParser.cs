@@ -116,12 +116,12 @@ namespace OSOT.CollectorMechanism
                     ++count;
 
                     // custom optimizaion may meet condition when default optimizaiton is not pass
-                    XmlNode limitNodeRes = actionNode.SelectSingleNode(".//customOptimization");
-                    if (limitNodeRes != null)
+                    XmlNode customOptimizationNode = actionNode.SelectSingleNode(".//customOptimization");
+                    if (customOptimizationNode != null)
                     {
                         // A custom optimization is collected separately, because it may meet its
                         // condition when the default optimization does not pass.
-                        SetNodeCollection(limitNodeRes);
+                        SetNodeCollection(customOptimizationNode);
                     }
                 }
             }
