@@ -104,7 +104,7 @@ namespace OSOT.CollectorMechanism
                         // Progress is reported before the action is processed, so the first report
                         // is 0 and the last is below 100; for example, with 4 actions the reports
                         // are 0, 25, 50 and 75.
-                        double div = ((double)count / (double)total) * 100;
+                        double div = ((double)count / total) * 100;
                         // A parent without a name attribute throws here, because only the parent
                         // itself is null-checked.
                         var name = actionNode.ParentNode?.Attributes["name"].Value;
