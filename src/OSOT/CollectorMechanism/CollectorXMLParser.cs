@@ -23,8 +23,8 @@ namespace OSOT.CollectorMechanism
 
         private bool _isLoaded = false;
 
-        //Collector Class
-        private IAbstractCollectorFactory collectorClass;
+        //Collector factory and collectors
+        private IAbstractCollectorFactory _collectorFactory;
         private IAbstractRegistryCollector registryCollector;
         private IAbstractServicesCollector servicesCollector;
         private IAbstractSchedulerCollector schedulerCollector;
@@ -51,7 +51,7 @@ namespace OSOT.CollectorMechanism
         /// </summary>
         public CollectorXMLParser(XmlDocument xmlDocNode, IAbstractCollectorFactory collectorFactory)
         {
-            collectorClass = collectorFactory;
+            _collectorFactory = collectorFactory;
             // load xml doc if input param is not null
             if (xmlDocNode != null)
             {
@@ -180,7 +180,7 @@ namespace OSOT.CollectorMechanism
             {
                 case "registry": //case 1)
                     if (registryCollector == null)
-                        registryCollector = collectorClass.CreateRegistryCollector();
+                        registryCollector = _collectorFactory.CreateRegistryCollector();
                     if (registryCollector != null)
                     {
                         if (paramNode != null)
@@ -350,7 +350,7 @@ namespace OSOT.CollectorMechanism
                 case "service": //case 2
                     bIsserviceAction = true;
                     if (servicesCollector == null)
-                        servicesCollector = collectorClass.CreateServiceCollector();
+                        servicesCollector = _collectorFactory.CreateServiceCollector();
                     if (servicesCollector != null)
                     {
                         if (paramNode != null)
@@ -409,7 +409,7 @@ namespace OSOT.CollectorMechanism
                 case "schtasks":    //case 3
                     bIscheduleTaskAction = true;
                     if (schedulerCollector == null)
-                        schedulerCollector = collectorClass.CreateSchedulerCollector();
+                        schedulerCollector = _collectorFactory.CreateSchedulerCollector();
                     if (schedulerCollector != null)
                     {
                         if (paramNode != null)
@@ -469,7 +469,7 @@ namespace OSOT.CollectorMechanism
                             case "Disk Count":
                                 // Unlike the other collectors, disk and program collectors are
                                 // recreated on every call rather than cached.
-                                diskCollector = collectorClass.CreateDiskCollector();
+                                diskCollector = _collectorFactory.CreateDiskCollector();
                                 int count = diskCollector.GetDiskCount();
                                 strResult = count.ToString();
                                 if (paramNode != null)
@@ -513,7 +513,7 @@ namespace OSOT.CollectorMechanism
                                 break;
 
                             case "Disk Space":
-                                diskCollector = collectorClass.CreateDiskCollector();
+                                diskCollector = _collectorFactory.CreateDiskCollector();
                                 List<double> listDisk = diskCollector.GetDiskSpace(ref strResult);
                                 if (paramNode != null)
                                 {
@@ -564,7 +564,7 @@ namespace OSOT.CollectorMechanism
                                 break;
 
                             case "Installed Program":
-                                programCollector = collectorClass.CreateProgramCollector();
+                                programCollector = _collectorFactory.CreateProgramCollector();
                                 if (paramNode != null)
                                 {
                                     // A params node without a programName child throws a null
