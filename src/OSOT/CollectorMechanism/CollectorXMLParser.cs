@@ -167,9 +167,9 @@ namespace OSOT.CollectorMechanism
             bool bIsRegCollected = true;
             bool bIsServicesCollected = true;
 
-            Boolean bIsregAction = false;
-            bool bIsserviceAction = false;
-            bool bIscheduleTaskAction = false;
+            bool bIsRegAction = false;
+            bool bIsServiceAction = false;
+            bool bIsScheduleTaskAction = false;
 
             string strResult = "";
             string strExpected = "";
@@ -269,7 +269,7 @@ namespace OSOT.CollectorMechanism
                                                             strResult = string.Empty;
                                                         }
 
-                                                        bIsregAction = true;
+                                                        bIsRegAction = true;
                                                         break;
                                                     }
                                                 }
@@ -281,7 +281,7 @@ namespace OSOT.CollectorMechanism
                                             }
 
 
-                                            bIsregAction = true;
+                                            bIsRegAction = true;
                                             break;
 
                                         case "deletekey":
@@ -348,7 +348,7 @@ namespace OSOT.CollectorMechanism
                     break;
 
                 case "service": //case 2
-                    bIsserviceAction = true;
+                    bIsServiceAction = true;
                     if (servicesCollector == null)
                         servicesCollector = _collectorFactory.CreateServiceCollector();
                     if (servicesCollector != null)
@@ -407,7 +407,7 @@ namespace OSOT.CollectorMechanism
                     break;
 
                 case "schtasks":    //case 3
-                    bIscheduleTaskAction = true;
+                    bIsScheduleTaskAction = true;
                     if (schedulerCollector == null)
                         schedulerCollector = _collectorFactory.CreateSchedulerCollector();
                     if (schedulerCollector != null)
@@ -615,7 +615,7 @@ namespace OSOT.CollectorMechanism
 
 
             //add result value only when only one type is to be collected
-            if ((bIsRegCollected == false) && (!bIsregAction) && (!bIsserviceAction) && (!bIscheduleTaskAction))
+            if ((bIsRegCollected == false) && (!bIsRegAction) && (!bIsServiceAction) && (!bIsScheduleTaskAction))
             {
                 XmlNode errNode = _templateXMLDocNode.CreateElement("error");
 
