@@ -153,8 +153,8 @@ namespace OSOT.CollectorMechanism
             //1) Registry
             //2) Services
             //3) Schedule Task
-            XmlNode valType = actionNode.SelectSingleNode("./type");
-            if (valType == null)
+            XmlNode typeNode = actionNode.SelectSingleNode("./type");
+            if (typeNode == null)
                 return;
             XmlNode paramNode = actionNode.SelectSingleNode("./params");
 
@@ -176,7 +176,7 @@ namespace OSOT.CollectorMechanism
             bool meetRule = false;
             // The type is matched case-insensitively; unknown types record "N.A" for both the
             // actual and the expected value.
-            switch (valType.InnerText.ToLower())
+            switch (typeNode.InnerText.ToLower())
             {
                 case "registry": //case 1)
                     if (registryCollector == null)
@@ -464,7 +464,7 @@ namespace OSOT.CollectorMechanism
                     {
                         // The kind of custom check comes from the element that directly follows
                         // type; an unknown kind still writes a pass node set to false.
-                        switch (valType.NextSibling.InnerText)
+                        switch (typeNode.NextSibling.InnerText)
                         {
                             case "Disk Count":
                                 // Unlike the other collectors, disk and program collectors are
@@ -629,7 +629,7 @@ namespace OSOT.CollectorMechanism
                 errNode.AppendChild(errorStringNode);
                 collectionRootNode.AppendChild(errNode);
 
-                if (valType.InnerText.ToLower() == "service")
+                if (typeNode.InnerText.ToLower() == "service")
                 {
                     strActualValue.InnerText = strResult;
                 }
