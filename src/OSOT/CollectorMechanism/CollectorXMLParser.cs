@@ -603,15 +603,15 @@ namespace OSOT.CollectorMechanism
             // succeeded.
             bool meetCondition = helper.MeetCondition(actionNode);
 
-            XmlNode strActualValue = _templateXMLDocNode.CreateElement("actualValue");
-            XmlNode strExpectedValue = _templateXMLDocNode.CreateElement("expectedValue");
-            XmlNode strMeetCondition = _templateXMLDocNode.CreateElement("meetCondition");
-            strExpectedValue.InnerText = strExpected;
+            XmlNode actualValueNode = _templateXMLDocNode.CreateElement("actualValue");
+            XmlNode expectedValueNode = _templateXMLDocNode.CreateElement("expectedValue");
+            XmlNode meetConditionNode = _templateXMLDocNode.CreateElement("meetCondition");
+            expectedValueNode.InnerText = strExpected;
 
-            collectionRootNode.AppendChild(strActualValue);
-            collectionRootNode.AppendChild(strExpectedValue);
-            strMeetCondition.InnerText = meetCondition ? string.Empty : "condition not met";
-            collectionRootNode.AppendChild(strMeetCondition);
+            collectionRootNode.AppendChild(actualValueNode);
+            collectionRootNode.AppendChild(expectedValueNode);
+            meetConditionNode.InnerText = meetCondition ? string.Empty : "condition not met";
+            collectionRootNode.AppendChild(meetConditionNode);
 
 
             //add result value only when only one type is to be collected
@@ -631,12 +631,12 @@ namespace OSOT.CollectorMechanism
 
                 if (typeNode.InnerText.ToLower() == "service")
                 {
-                    strActualValue.InnerText = strResult;
+                    actualValueNode.InnerText = strResult;
                 }
             }
             // The actual value is always written, which makes the service branch above redundant
             // in effect.
-            strActualValue.InnerText = strResult;
+            actualValueNode.InnerText = strResult;
             actionNode.AppendChild(collectionRootNode);
         }
         #endregion
