@@ -25,9 +25,9 @@ namespace OSOT.CollectorMechanism.Local
                 {
                     // When several products share a name, only the first version returned is
                     // reported.
-                    ManagementObject wmi_OS = collection.OfType<ManagementObject>().FirstOrDefault();
-                    if (wmi_OS != null)
-                        Result = wmi_OS["Version"].ToString();
+                    ManagementObject product = collection.OfType<ManagementObject>().FirstOrDefault();
+                    if (product != null)
+                        Result = product["Version"].ToString();
                 }
                 else
                 {
