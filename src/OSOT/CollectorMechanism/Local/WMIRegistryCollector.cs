@@ -117,10 +117,6 @@ namespace OSOT.CollectorMechanism.Local
 
                     inputParameters["hDefKey"] = GetBaseKeyFromPath(strKeyPath);
 
-                    // This result is discarded; the same substring is computed again on the next
-                    // statement.
-                    strKeyPath.Substring(strKeyPath.IndexOf("\\", StringComparison.Ordinal) + 1);
-
                     // The hive prefix is removed up to the first backslash: "HKLM\Software\X"
                     // becomes "Software\X".
                     inputParameters["sSubKeyName"] = strKeyPath.Substring(strKeyPath.IndexOf("\\", StringComparison.Ordinal) + 1);
