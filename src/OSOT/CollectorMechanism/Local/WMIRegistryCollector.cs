@@ -109,7 +109,6 @@ namespace OSOT.CollectorMechanism.Local
                 try
                 {
                     var method = ConvertGetValueType(valType);
-                    var val = string.Empty;
 
                     var getKeyValue = new ManagementClass(_connectionScope, new ManagementPath("DEFAULT:StdRegProv"), new ObjectGetOptions());
 
@@ -142,14 +141,12 @@ namespace OSOT.CollectorMechanism.Local
                                 break;
                             case "REG_MULTI_SZ":
                                 var strings = (string[])outParameters["sValue"];
-                                val = string.Join(" ", strings);
-                                strResult = val;
+                                strResult = string.Join(" ", strings);
                                 break;
                             case "REG_EXPAND_SZ":
                             case "REG_SZ":
                             default:
-                                val = outParameters["sValue"].ToString();
-                                strResult = val;
+                                strResult = outParameters["sValue"].ToString();
                                 break;
                         }
                     }
