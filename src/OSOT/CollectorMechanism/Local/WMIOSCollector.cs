@@ -12,7 +12,7 @@ namespace OSOT.CollectorMechanism.Local
 
         private string _errorMessage;
         /// <summary>
-        /// This is never cleared in the code shown, so the error branch below is not reached.
+        /// Nothing clears this, so the error branch below is not reached.
         /// </summary>
         private bool _isConnected = true;
         private ManagementObjectSearcher _searcher;

@@ -12,7 +12,8 @@ namespace OSOT.CollectorMechanism.Local
         private ConnectionOptions _optionsObj;
         private ManagementScope _connectionScope;
         /// <summary>
-        /// This is never set to true in the code shown, and GetValue checks it before querying.
+        /// Set by RegistryConnection.ConnectionScope when the connection succeeds; GetValue checks it
+        /// before querying.
         /// </summary>
         public bool _isConnected;
 
