@@ -164,7 +164,7 @@ namespace OSOT.CollectorMechanism
             XmlNode collectionRootNode = _templateXMLDocNode.CreateElement("collection");
 
             //generate collection nodes
-            bool bIsRegCollected = true;
+            bool bIsCollected = true;
             bool bIsServicesCollected = true;
 
             bool bIsRegAction = false;
@@ -224,19 +224,19 @@ namespace OSOT.CollectorMechanism
                                         case "add":
                                             // For add, a missing HKCU value is retried against the
                                             // default-user path when sync to default user is on.
-                                            bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
                                             //if collection failed and there is a HKEY_CURRENT_USER key,
                                             //maybe this key only doesn't exist in current user, but the value in Default user is default value
                                             //reset value to default user and collect again.
 
-                                            if (bIsRegCollected == false)
+                                            if (bIsCollected == false)
                                             {
                                                 if (CommonOptionsModel.SyncToDefaultUser)
                                                 {
                                                     if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
                                                     {
-                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+                                                        bIsCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
                                                     }
                                                 }
                                             }
@@ -249,22 +249,22 @@ namespace OSOT.CollectorMechanism
                                         // suppresses the error node.
                                         case "deletevalue":
                                             //Try to get value from current user key
-                                            bIsRegCollected=registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected=registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
                                             //if collection failed and there is a HKEY_CURRENT_USER key,
                                             //maybe this key only doesn't exist in current user, but the value in Default user is default value
                                             //reset value to default user and collect again.
 
-                                            if (bIsRegCollected==false)
+                                            if (bIsCollected==false)
                                             {
                                                 if (CommonOptionsModel.SyncToDefaultUser)
                                                 {
                                                     if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
                                                     {
-                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+                                                        bIsCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
 
                                                         //if continue failed, don't report error
-                                                        if (bIsRegCollected == false)
+                                                        if (bIsCollected == false)
                                                         {
                                                             strResult = string.Empty;
                                                         }
@@ -275,7 +275,7 @@ namespace OSOT.CollectorMechanism
                                                 }
                                             }
 
-                                            if(bIsRegCollected==false)
+                                            if(bIsCollected==false)
                                             {
                                                 strResult = string.Empty;
                                             }
@@ -287,9 +287,9 @@ namespace OSOT.CollectorMechanism
                                         case "deletekey":
                                             // Success is inverted here: a key that cannot be
                                             // collected counts as the desired deleted state.
-                                            bIsRegCollected = !registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected = !registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
-                                            if (bIsRegCollected == false)
+                                            if (bIsCollected == false)
                                             {
                                                 strResult = string.Empty;
                                             }
@@ -297,23 +297,23 @@ namespace OSOT.CollectorMechanism
 
                                         case "load":
                                             int loadErrorCode;
-                                                bIsRegCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out loadErrorCode, out strResult);
+                                                bIsCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out loadErrorCode, out strResult);
                                             break;
                                         case "unload":
                                             int unloadErrorCode;
-                                            bIsRegCollected = registryCollector.UnLoadRegistryKey(strKeyName, out unloadErrorCode, out strResult);
+                                            bIsCollected = registryCollector.UnLoadRegistryKey(strKeyName, out unloadErrorCode, out strResult);
                                             break;
 
                                         default:
                                             strResult = "[Error -> TemplateParser Module] Inavlid Command specified for this registry setting.";
-                                            bIsRegCollected = false;
+                                            bIsCollected = false;
                                             break;
                                     }
 
                                     // Any failed registry collection overwrites the detailed
                                     // message with "N.A"; the error node below then carries "N.A"
                                     // as its text.
-                                    if (bIsRegCollected == false)
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -321,8 +321,8 @@ namespace OSOT.CollectorMechanism
                                 }
                                 else
                                 {
-                                    bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
-                                    if (bIsRegCollected == false)
+                                    bIsCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -331,19 +331,19 @@ namespace OSOT.CollectorMechanism
                             else
                             {
                                 strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting";
-                                bIsRegCollected = false;
+                                bIsCollected = false;
                             }
                         }
                         else
                         {
                             strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting.";
-                            bIsRegCollected = false;
+                            bIsCollected = false;
                         }
                     }
                     else
                     {
                         strResult = "[Error -> TemplateParser Module] Unable to instantiate the Registry collector.";
-                        bIsRegCollected = false;
+                        bIsCollected = false;
                     }
                     break;
 
@@ -436,8 +436,8 @@ namespace OSOT.CollectorMechanism
                                     }
                                 }
 
-                                bIsRegCollected = schedulerCollector.Collect(taskName, dataType, ref strResult);
-                                if (!bIsRegCollected)
+                                bIsCollected = schedulerCollector.Collect(taskName, dataType, ref strResult);
+                                if (!bIsCollected)
                                 {
                                     // A task that cannot be read reports the expected value as the
                                     // actual value, so a missing task is not shown as a mismatch.
@@ -570,8 +570,8 @@ namespace OSOT.CollectorMechanism
                                     // A params node without a programName child throws a null
                                     // reference here.
                                     string programName = paramNode.SelectSingleNode(".//programName").InnerText;
-                                    bIsRegCollected = programCollector.Collect(programName, ref strResult);
-                                    if (bIsRegCollected == false)
+                                    bIsCollected = programCollector.Collect(programName, ref strResult);
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -615,7 +615,7 @@ namespace OSOT.CollectorMechanism
 
 
             //add result value only when only one type is to be collected
-            if ((bIsRegCollected == false) && (!bIsRegAction) && (!bIsServiceAction) && (!bIsScheduleTaskAction))
+            if ((bIsCollected == false) && (!bIsRegAction) && (!bIsServiceAction) && (!bIsScheduleTaskAction))
             {
                 XmlNode errNode = _templateXMLDocNode.CreateElement("error");
 
