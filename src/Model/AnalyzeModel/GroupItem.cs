@@ -47,7 +47,7 @@ namespace RalmeTec.Model.AnalyzeModel
         {
             group.SubGroups.ForEach(InitGroupSelection);
             var states = group.Steps.Select(step => (bool?)step.IsChecked).Concat(group.SubGroups.Select(sub => sub.IsChecked)).Distinct().ToList();
-            group.IsChecked = states.Count == 1 ? states[0] : (bool?)null;
+            group.IsChecked = states.Count == 1 ? states[0] : null;
         }
 
         /// <summary>
