@@ -23,8 +23,8 @@ namespace OSOT.CollectorMechanism
 
         private bool _isLoaded = false;
 
-        //Collector Class
-        private IAbstractCollectorFactory collectorClass;
+        //Collector factory and collectors
+        private IAbstractCollectorFactory _collectorFactory;
         private IAbstractRegistryCollector registryCollector;
         private IAbstractServicesCollector servicesCollector;
         private IAbstractSchedulerCollector schedulerCollector;
@@ -51,7 +51,7 @@ namespace OSOT.CollectorMechanism
         /// </summary>
         public CollectorXMLParser(XmlDocument xmlDocNode, IAbstractCollectorFactory collectorFactory)
         {
-            collectorClass = collectorFactory;
+            _collectorFactory = collectorFactory;
             // load xml doc if input param is not null
             if (xmlDocNode != null)
             {
@@ -104,7 +104,7 @@ namespace OSOT.CollectorMechanism
                         // Progress is reported before the action is processed, so the first report
                         // is 0 and the last is below 100; for example, with 4 actions the reports
                         // are 0, 25, 50 and 75.
-                        double div = ((double)count / (double)total) * 100;
+                        double div = ((double)count / total) * 100;
                         // A parent without a name attribute throws here, because only the parent
                         // itself is null-checked.
                         var name = actionNode.ParentNode?.Attributes["name"].Value;
@@ -116,12 +116,12 @@ namespace OSOT.CollectorMechanism
                     ++count;
 
                     // custom optimizaion may meet condition when default optimizaiton is not pass
-                    XmlNode limitNodeRes = actionNode.SelectSingleNode(".//customOptimization");
-                    if (limitNodeRes != null)
+                    XmlNode customOptimizationNode = actionNode.SelectSingleNode(".//customOptimization");
+                    if (customOptimizationNode != null)
                     {
                         // A custom optimization is collected separately, because it may meet its
                         // condition when the default optimization does not pass.
-                        SetNodeCollection(limitNodeRes);
+                        SetNodeCollection(customOptimizationNode);
                     }
                 }
             }
@@ -153,8 +153,8 @@ namespace OSOT.CollectorMechanism
             //1) Registry
             //2) Services
             //3) Schedule Task
-            XmlNode valType = actionNode.SelectSingleNode("./type");
-            if (valType == null)
+            XmlNode typeNode = actionNode.SelectSingleNode("./type");
+            if (typeNode == null)
                 return;
             XmlNode paramNode = actionNode.SelectSingleNode("./params");
 
@@ -164,23 +164,23 @@ namespace OSOT.CollectorMechanism
             XmlNode collectionRootNode = _templateXMLDocNode.CreateElement("collection");
 
             //generate collection nodes
-            bool bIsRegCollected = true;
+            bool bIsCollected = true;
             bool bIsServicesCollected = true;
 
-            Boolean bIsregAction = false;
-            bool bIsserviceAction = false;
-            bool bIscheduleTaskAction = false;
+            bool bIsRegAction = false;
+            bool bIsServiceAction = false;
+            bool bIsScheduleTaskAction = false;
 
             string strResult = "";
             string strExpected = "";
             bool meetRule = false;
             // The type is matched case-insensitively; unknown types record "N.A" for both the
             // actual and the expected value.
-            switch (valType.InnerText.ToLower())
+            switch (typeNode.InnerText.ToLower())
             {
                 case "registry": //case 1)
                     if (registryCollector == null)
-                        registryCollector = collectorClass.CreateRegistryCollector();
+                        registryCollector = _collectorFactory.CreateRegistryCollector();
                     if (registryCollector != null)
                     {
                         if (paramNode != null)
@@ -224,19 +224,19 @@ namespace OSOT.CollectorMechanism
                                         case "add":
                                             // For add, a missing HKCU value is retried against the
                                             // default-user path when sync to default user is on.
-                                            bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
                                             //if collection failed and there is a HKEY_CURRENT_USER key,
                                             //maybe this key only doesn't exist in current user, but the value in Default user is default value
                                             //reset value to default user and collect again.
 
-                                            if (bIsRegCollected == false)
+                                            if (bIsCollected == false)
                                             {
                                                 if (CommonOptionsModel.SyncToDefaultUser)
                                                 {
                                                     if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
                                                     {
-                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+                                                        bIsCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
                                                     }
                                                 }
                                             }
@@ -249,71 +249,71 @@ namespace OSOT.CollectorMechanism
                                         // suppresses the error node.
                                         case "deletevalue":
                                             //Try to get value from current user key
-                                            bIsRegCollected=registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected=registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
                                             //if collection failed and there is a HKEY_CURRENT_USER key,
                                             //maybe this key only doesn't exist in current user, but the value in Default user is default value
                                             //reset value to default user and collect again.
 
-                                            if (bIsRegCollected==false)
+                                            if (bIsCollected==false)
                                             {
                                                 if (CommonOptionsModel.SyncToDefaultUser)
                                                 {
                                                     if (strKeyName.StartsWith("HKCU") || strKeyName.StartsWith("HKEY_CURRENT_USER"))
                                                     {
-                                                        bIsRegCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
+                                                        bIsCollected = registryCollector.Collect(CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName), strValueName, strValType, ref strResult);
 
                                                         //if continue failed, don't report error
-                                                        if (bIsRegCollected == false)
+                                                        if (bIsCollected == false)
                                                         {
                                                             strResult = string.Empty;
                                                         }
 
-                                                        bIsregAction = true;
+                                                        bIsRegAction = true;
                                                         break;
                                                     }
                                                 }
                                             }
 
-                                            if(bIsRegCollected==false)
+                                            if(bIsCollected==false)
                                             {
                                                 strResult = string.Empty;
                                             }
 
 
-                                            bIsregAction = true;
+                                            bIsRegAction = true;
                                             break;
 
                                         case "deletekey":
                                             // Success is inverted here: a key that cannot be
                                             // collected counts as the desired deleted state.
-                                            bIsRegCollected = !registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                            bIsCollected = !registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
 
-                                            if (bIsRegCollected == false)
+                                            if (bIsCollected == false)
                                             {
                                                 strResult = string.Empty;
                                             }
                                             break;
 
                                         case "load":
-                                            int out_errorCode00=0;
-                                                bIsRegCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out out_errorCode00, out strResult);
+                                            int loadErrorCode;
+                                                bIsCollected = registryCollector.LoadRegistryKey(strKeyName, strValueName, out loadErrorCode, out strResult);
                                             break;
                                         case "unload":
-                                            int out_errorCode01=0;
-                                            bIsRegCollected = registryCollector.UnLoadRegistryKey(strKeyName, out out_errorCode01, out strResult);
+                                            int unloadErrorCode;
+                                            bIsCollected = registryCollector.UnLoadRegistryKey(strKeyName, out unloadErrorCode, out strResult);
                                             break;
 
                                         default:
                                             strResult = "[Error -> TemplateParser Module] Inavlid Command specified for this registry setting.";
-                                            bIsRegCollected = false;
+                                            bIsCollected = false;
                                             break;
                                     }
 
                                     // Any failed registry collection overwrites the detailed
                                     // message with "N.A"; the error node below then carries "N.A"
                                     // as its text.
-                                    if (bIsRegCollected == false)
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -321,8 +321,8 @@ namespace OSOT.CollectorMechanism
                                 }
                                 else
                                 {
-                                    bIsRegCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
-                                    if (bIsRegCollected == false)
+                                    bIsCollected = registryCollector.Collect(strKeyName, strValueName, strValType, ref strResult);
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -331,26 +331,26 @@ namespace OSOT.CollectorMechanism
                             else
                             {
                                 strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting";
-                                bIsRegCollected = false;
+                                bIsCollected = false;
                             }
                         }
                         else
                         {
                             strResult = "[Error -> TemplateParser Module] Unable to find collection parameters for this registry setting.";
-                            bIsRegCollected = false;
+                            bIsCollected = false;
                         }
                     }
                     else
                     {
                         strResult = "[Error -> TemplateParser Module] Unable to instantiate the Registry collector.";
-                        bIsRegCollected = false;
+                        bIsCollected = false;
                     }
                     break;
 
                 case "service": //case 2
-                    bIsserviceAction = true;
+                    bIsServiceAction = true;
                     if (servicesCollector == null)
-                        servicesCollector = collectorClass.CreateServiceCollector();
+                        servicesCollector = _collectorFactory.CreateServiceCollector();
                     if (servicesCollector != null)
                     {
                         if (paramNode != null)
@@ -407,9 +407,9 @@ namespace OSOT.CollectorMechanism
                     break;
 
                 case "schtasks":    //case 3
-                    bIscheduleTaskAction = true;
+                    bIsScheduleTaskAction = true;
                     if (schedulerCollector == null)
-                        schedulerCollector = collectorClass.CreateSchedulerCollector();
+                        schedulerCollector = _collectorFactory.CreateSchedulerCollector();
                     if (schedulerCollector != null)
                     {
                         if (paramNode != null)
@@ -436,8 +436,8 @@ namespace OSOT.CollectorMechanism
                                     }
                                 }
 
-                                bIsRegCollected = schedulerCollector.Collect(taskName, dataType, ref strResult);
-                                if (!bIsRegCollected)
+                                bIsCollected = schedulerCollector.Collect(taskName, dataType, ref strResult);
+                                if (!bIsCollected)
                                 {
                                     // A task that cannot be read reports the expected value as the
                                     // actual value, so a missing task is not shown as a mismatch.
@@ -464,12 +464,12 @@ namespace OSOT.CollectorMechanism
                     {
                         // The kind of custom check comes from the element that directly follows
                         // type; an unknown kind still writes a pass node set to false.
-                        switch (valType.NextSibling.InnerText)
+                        switch (typeNode.NextSibling.InnerText)
                         {
                             case "Disk Count":
                                 // Unlike the other collectors, disk and program collectors are
                                 // recreated on every call rather than cached.
-                                diskCollector = collectorClass.CreateDiskCollector();
+                                diskCollector = _collectorFactory.CreateDiskCollector();
                                 int count = diskCollector.GetDiskCount();
                                 strResult = count.ToString();
                                 if (paramNode != null)
@@ -513,7 +513,7 @@ namespace OSOT.CollectorMechanism
                                 break;
 
                             case "Disk Space":
-                                diskCollector = collectorClass.CreateDiskCollector();
+                                diskCollector = _collectorFactory.CreateDiskCollector();
                                 List<double> listDisk = diskCollector.GetDiskSpace(ref strResult);
                                 if (paramNode != null)
                                 {
@@ -564,14 +564,14 @@ namespace OSOT.CollectorMechanism
                                 break;
 
                             case "Installed Program":
-                                programCollector = collectorClass.CreateProgramCollector();
+                                programCollector = _collectorFactory.CreateProgramCollector();
                                 if (paramNode != null)
                                 {
                                     // A params node without a programName child throws a null
                                     // reference here.
                                     string programName = paramNode.SelectSingleNode(".//programName").InnerText;
-                                    bIsRegCollected = programCollector.Collect(programName, ref strResult);
-                                    if (bIsRegCollected == false)
+                                    bIsCollected = programCollector.Collect(programName, ref strResult);
+                                    if (bIsCollected == false)
                                     {
                                         strResult = "N.A";
                                     }
@@ -603,19 +603,19 @@ namespace OSOT.CollectorMechanism
             // succeeded.
             bool meetCondition = helper.MeetCondition(actionNode);
 
-            XmlNode strActualValue = _templateXMLDocNode.CreateElement("actualValue");
-            XmlNode strExpectedValue = _templateXMLDocNode.CreateElement("expectedValue");
-            XmlNode strMeetCondition = _templateXMLDocNode.CreateElement("meetCondition");
-            strExpectedValue.InnerText = strExpected;
+            XmlNode actualValueNode = _templateXMLDocNode.CreateElement("actualValue");
+            XmlNode expectedValueNode = _templateXMLDocNode.CreateElement("expectedValue");
+            XmlNode meetConditionNode = _templateXMLDocNode.CreateElement("meetCondition");
+            expectedValueNode.InnerText = strExpected;
 
-            collectionRootNode.AppendChild(strActualValue);
-            collectionRootNode.AppendChild(strExpectedValue);
-            strMeetCondition.InnerText = meetCondition ? string.Empty : "condition not met";
-            collectionRootNode.AppendChild(strMeetCondition);
+            collectionRootNode.AppendChild(actualValueNode);
+            collectionRootNode.AppendChild(expectedValueNode);
+            meetConditionNode.InnerText = meetCondition ? string.Empty : "condition not met";
+            collectionRootNode.AppendChild(meetConditionNode);
 
 
             //add result value only when only one type is to be collected
-            if ((bIsRegCollected == false) && (!bIsregAction) && (!bIsserviceAction) && (!bIscheduleTaskAction))
+            if ((bIsCollected == false) && (!bIsRegAction) && (!bIsServiceAction) && (!bIsScheduleTaskAction))
             {
                 XmlNode errNode = _templateXMLDocNode.CreateElement("error");
 
@@ -629,14 +629,14 @@ namespace OSOT.CollectorMechanism
                 errNode.AppendChild(errorStringNode);
                 collectionRootNode.AppendChild(errNode);
 
-                if (valType.InnerText.ToLower() == "service")
+                if (typeNode.InnerText.ToLower() == "service")
                 {
-                    strActualValue.InnerText = strResult;
+                    actualValueNode.InnerText = strResult;
                 }
             }
             // The actual value is always written, which makes the service branch above redundant
             // in effect.
-            strActualValue.InnerText = strResult;
+            actualValueNode.InnerText = strResult;
             actionNode.AppendChild(collectionRootNode);
         }
         #endregion

@@ -12,7 +12,8 @@ namespace OSOT.CollectorMechanism.Local
         private ConnectionOptions _optionsObj;
         private ManagementScope _connectionScope;
         /// <summary>
-        /// This is never set to true in the code shown, and GetValue checks it before querying.
+        /// Set by RegistryConnection.ConnectionScope when the connection succeeds; GetValue checks it
+        /// before querying.
         /// </summary>
         public bool _isConnected;
 
@@ -109,17 +110,12 @@ namespace OSOT.CollectorMechanism.Local
                 try
                 {
                     var method = ConvertGetValueType(valType);
-                    var val = string.Empty;
 
                     var getKeyValue = new ManagementClass(_connectionScope, new ManagementPath("DEFAULT:StdRegProv"), new ObjectGetOptions());
 
                     var inputParameters = getKeyValue.GetMethodParameters(method);
 
                     inputParameters["hDefKey"] = GetBaseKeyFromPath(strKeyPath);
-
-                    // This result is discarded; the same substring is computed again on the next
-                    // statement.
-                    strKeyPath.Substring(strKeyPath.IndexOf("\\", StringComparison.Ordinal) + 1);
 
                     // The hive prefix is removed up to the first backslash: "HKLM\Software\X"
                     // becomes "Software\X".
@@ -146,14 +142,12 @@ namespace OSOT.CollectorMechanism.Local
                                 break;
                             case "REG_MULTI_SZ":
                                 var strings = (string[])outParameters["sValue"];
-                                val = string.Join(" ", strings);
-                                strResult = val;
+                                strResult = string.Join(" ", strings);
                                 break;
                             case "REG_EXPAND_SZ":
                             case "REG_SZ":
                             default:
-                                val = outParameters["sValue"].ToString();
-                                strResult = val;
+                                strResult = outParameters["sValue"].ToString();
                                 break;
                         }
                     }
