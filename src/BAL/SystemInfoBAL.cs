@@ -4,10 +4,9 @@ using RalmeTec.DAL;
 namespace RalmeTec.BAL
 {
     /// <summary>
-    /// Inherits SystemInfoModel, but its own fields are not used; getTemplateDetails returns a
-    /// fresh model from the DAL.
+    /// getTemplateDetails returns a fresh model from the DAL on every call.
     /// </summary>
-    public class SystemInfoBAL: SystemInfoModel
+    public class SystemInfoBAL
     {
         public SystemInfoModel getTemplateDetails()
         {
