@@ -8,7 +8,7 @@ namespace RalmeTec.BAL
     /// Static TemplateCollectionManager state behind instance methods, so every instance shares the
     /// same repository path.
     /// </summary>
-    public class TemplateXMLBAL : AnalyzeCollectionModel
+    public class TemplateXMLBAL
     {
         public string[] GetTemplateNames()
         {
