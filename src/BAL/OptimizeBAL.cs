@@ -182,7 +182,7 @@ namespace RalmeTec.BAL
                 SystemInfoBAL objSystemInfoModel = new SystemInfoBAL();
 
                 // System details are read fresh on each report.
-                SystemInfoModel systemInfoModel = objSystemInfoModel.getTemplateDetails();
+                SystemInfoModel systemInfoModel = objSystemInfoModel.GetSystemInfo();
                 {
                     reportWriter.Set("result_head", Properties.Result.result);
                     reportWriter.Set("system_info", Properties.Optimize.system_info);

@@ -4,11 +4,11 @@ using RalmeTec.DAL;
 namespace RalmeTec.BAL
 {
     /// <summary>
-    /// getTemplateDetails returns a fresh model from the DAL on every call.
+    /// GetSystemInfo returns a fresh model from the DAL on every call.
     /// </summary>
     public class SystemInfoBAL
     {
-        public SystemInfoModel getTemplateDetails()
+        public SystemInfoModel GetSystemInfo()
         {
            return (SystemInfoDAL.GetOperatingSystemInfo());
         }

@@ -908,7 +908,7 @@ namespace RalmeTec.CLI
         internal static ReportWriter NewAnalysisReport(string templateName)
         {
             ReportWriter writer = new ReportWriter(ReportType.REPORTANALYSIS);
-            SystemInfoModel systemInfo = new SystemInfoBAL().getTemplateDetails();
+            SystemInfoModel systemInfo = new SystemInfoBAL().GetSystemInfo();
             writer.Set("analysis_head", Properties.Optimize.analysis_summary);
             writer.Set("system_info", Properties.Optimize.system_info);
             writer.Set("OS.title", Properties.Optimize.system_info_os);
