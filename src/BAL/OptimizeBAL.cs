@@ -24,8 +24,8 @@ namespace RalmeTec.BAL
     {
         private void GetOptimization(XmlNodeList objNodeListOptimize, ref List<OptimizeModel> optimizeCollectionModel)
         {
-            OptimizeDAL objCollectionDAL = new OptimizeDAL();
-            objCollectionDAL.GetOptimization(objNodeListOptimize, ref optimizeCollectionModel);
+            OptimizeDAL optimizeDal = new OptimizeDAL();
+            optimizeDal.GetOptimization(objNodeListOptimize, ref optimizeCollectionModel);
         }
 
         /// <summary>
@@ -179,10 +179,10 @@ namespace RalmeTec.BAL
             try
             {
                 ReportWriter reportWriter = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
-                SystemInfoBAL objSystemInfoModel = new SystemInfoBAL();
+                SystemInfoBAL systemInfoBal = new SystemInfoBAL();
 
                 // System details are read fresh on each report.
-                SystemInfoModel systemInfoModel = objSystemInfoModel.GetSystemInfo();
+                SystemInfoModel systemInfoModel = systemInfoBal.GetSystemInfo();
                 {
                     reportWriter.Set("result_head", Properties.Result.result);
                     reportWriter.Set("system_info", Properties.Optimize.system_info);
