@@ -142,7 +142,6 @@ public class LocalizationBal : ILocalizationBal, System.IDisposable
     {
         var name = Thread.CurrentThread.CurrentUICulture.Name;
         var twoLetterISOLanguageName = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
-        _ = string.Empty;
         if (twoLetterISOLanguageName.Equals(LanguageSupport.en.ToString()) ||
             twoLetterISOLanguageName.Equals(LanguageSupport.fr.ToString()) ||
             twoLetterISOLanguageName.Equals(LanguageSupport.es.ToString()) ||
