@@ -106,7 +106,7 @@ namespace RalmeTec.BAL
                 {
                     CopyExternalToolToSystem32(Sdelete);
                 }
-                UpdateSdeletetStepCommand(finalizeTemplateDoc);
+                UpdateSdeleteStepCommand(finalizeTemplateDoc);
             }
             if (finalize.LGPO && !File.Exists(Path.Combine(Environment.SystemDirectory, LGPO)))
             {
@@ -121,7 +121,7 @@ namespace RalmeTec.BAL
         /// Update sdelete step command with the correct path 
         /// </summary>
         /// <param name="xmlDocument"></param>
-        private void UpdateSdeletetStepCommand(XmlDocument xmlDocument)
+        private void UpdateSdeleteStepCommand(XmlDocument xmlDocument)
         {
             var sdeleteStepNode = xmlDocument.SelectSingleNode("//step[@name='ZeroFreeSpace']");
             if (sdeleteStepNode != null)
