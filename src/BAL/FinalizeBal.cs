@@ -171,7 +171,7 @@ namespace RalmeTec.BAL
         {
             try
             {
-                var analysisWindow = new ProgressBar(stepXmlDocument, ActionName.Analyse); ;
+                var analysisWindow = new ProgressBar(stepXmlDocument, ActionName.Analyse);
                 analysisWindow.Closed += AnalysisWindowCloseEventHandler;
                 analysisWindow.ShowDialog();
 
@@ -213,7 +213,7 @@ namespace RalmeTec.BAL
         public void DoFinalize(XmlDocument stepXmlDocument)
         {
             var finalizeOptimization = new ProgressBar(stepXmlDocument, ActionName.Finalize);
-            finalizeOptimization.ShowDialog(); ;
+            finalizeOptimization.ShowDialog();
         }
 
         public bool NoOptionSelected(FinalizeModel model)
