@@ -52,7 +52,6 @@ internal partial class WindowsUpdateBal
 
         foreach (XmlNode item in xmlNodeList)
         {
-            var type = typeof(ActionType);
             var innerText = item.SelectSingleNode("./action/type")?.InnerText;
             // A step without an action type throws, aborting the whole backup with nothing saved.
             if (innerText == null)
@@ -62,7 +61,7 @@ internal partial class WindowsUpdateBal
 
             // Enum.Parse throws on a type name ActionType does not define; an unhandled defined
             // type reaches the default branch and also throws.
-            var actionType = (ActionType)Enum.Parse(type, innerText);
+            var actionType = (ActionType)Enum.Parse(typeof(ActionType), innerText);
             if (item.Attributes == null)
             {
                 continue;
