@@ -64,10 +64,10 @@ namespace RalmeTec.BAL
                 //filetr node based on Operating System
                 try
                 {
-                    XmlAttribute runOnOsAttribute1 = stepNode.Attributes["runOnOs"];
-                    if (runOnOsAttribute1 != null)
+                    XmlAttribute runOnOsAttr = stepNode.Attributes["runOnOs"];
+                    if (runOnOsAttr != null)
                     {
-                        runOnOsAttribute = runOnOsAttribute1.Value;
+                        runOnOsAttribute = runOnOsAttr.Value;
                     }
                     else
                         runOnOsAttribute = string.Empty;
