@@ -208,20 +208,20 @@ namespace RalmeTec.BAL
         public static bool ValidateAttributeSyntax(string value)
         {
 
-            string s1 = @"^\d{4,4}[+]$";    //c1
+            string openRangePattern = @"^\d{4,4}[+]$";
 
             //e.g  1234+   , ( 1238+, !(  1239, 1240, ..)) 
-            string s2 = @"^\d{4,4}[+][\s]*[,][\s]*[!][(]([\s]*\d{4,4}[\s]*[,]?[\s]*)+[)]$";      //c2
+            string openRangeWithExclusionsPattern = @"^\d{4,4}[+][\s]*[,][\s]*[!][(]([\s]*\d{4,4}[\s]*[,]?[\s]*)+[)]$";
 
             //4 digit - 4 digit   e.g  1234 - 1278 
-            string s3 = @"^\d{4,4}[-]\d{4,4}$";  //c3
+            string closedRangePattern = @"^\d{4,4}[-]\d{4,4}$";
 
             //e.g  1234 - 1278 , (1234 - 1278, !(1239, 1240, ..)) 
-            string s4 = @"^\d{4,4}[-]\d{4,4}[\s]*[,][\s]*[!][(]([\s]*\d{4,4}[\s]*[,]?[\s]*)+[)]$";  //c4
+            string closedRangeWithExclusionsPattern = @"^\d{4,4}[-]\d{4,4}[\s]*[,][\s]*[!][(]([\s]*\d{4,4}[\s]*[,]?[\s]*)+[)]$";
 
 
 
-            if (Regex.IsMatch(value, s1) || Regex.IsMatch(value, s2) || Regex.IsMatch(value, s3) || Regex.IsMatch(value, s4))
+            if (Regex.IsMatch(value, openRangePattern) || Regex.IsMatch(value, openRangeWithExclusionsPattern) || Regex.IsMatch(value, closedRangePattern) || Regex.IsMatch(value, closedRangeWithExclusionsPattern))
                 return true;
 
             return false;
