@@ -343,7 +343,7 @@ namespace RalmeTec.BAL
             int pos = 0;
             foreach (Match m in mc)
             {
-                arr[pos++] = Int32.Parse(m.Value.ToString());
+                arr[pos++] = Int32.Parse(m.Value);
             }
             return arr;
         }
