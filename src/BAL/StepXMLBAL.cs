@@ -291,12 +291,12 @@ namespace RalmeTec.BAL
         /// Maps runOnOs tokens to display keys prefixed with '+' or '-', each mapped to the raw
         /// token. Unknown OS ids throw KeyNotFoundException, and duplicate tokens throw on Add.
         /// </summary>
-        public Dictionary<string, string> GetOSFilterlist(string xmlNodeStep)
+        public Dictionary<string, string> GetOSFilterlist(string runOnOs)
         {
             Dictionary<string, string> OSFilterlist = new Dictionary<string, string>();
 
          //for windows
-            foreach (var os in  new List<string>(xmlNodeStep.Split(new char[] { ',' })))
+            foreach (var os in runOnOs.Split(new char[] { ',' }))
             {
                 var trimmedOs = os;
                 bool isNotOS = false;
