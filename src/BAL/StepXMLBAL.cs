@@ -246,7 +246,7 @@ namespace RalmeTec.BAL
         public XmlDocument RemoveStep(XmlDocument xmlDocAddStep, string actionType)
         {
             // Throws NullReferenceException if no action element exists.
-            XmlNode stepNode_ = xmlDocAddStep.SelectSingleNode("//action");
+            XmlNode actionNode = xmlDocAddStep.SelectSingleNode("//action");
 
 
             if (actionType.Contains("Custom Optimization"))
@@ -279,10 +279,10 @@ namespace RalmeTec.BAL
                 }
             }
 
-            stepNode_ = xmlDocAddStep.SelectSingleNode("//action");
-            if (!stepNode_.HasChildNodes)
+            actionNode = xmlDocAddStep.SelectSingleNode("//action");
+            if (!actionNode.HasChildNodes)
             {
-                stepNode_.ParentNode.RemoveChild(stepNode_);
+                actionNode.ParentNode.RemoveChild(actionNode);
             }
             return xmlDocAddStep;
         }
