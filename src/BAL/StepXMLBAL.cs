@@ -108,9 +108,9 @@ namespace RalmeTec.BAL
                         else
                         {
 
-                            XmlAttribute skipAttribute = xmlDocAddStep.CreateAttribute("messageOnly");
-                            skipAttribute.Value = item.Value;
-                            parameterListNode.Attributes.Append(skipAttribute);
+                            XmlAttribute messageOnlyAttribute = xmlDocAddStep.CreateAttribute("messageOnly");
+                            messageOnlyAttribute.Value = item.Value;
+                            parameterListNode.Attributes.Append(messageOnlyAttribute);
                         }
 
                     }
