@@ -165,7 +165,7 @@ namespace RalmeTec.BAL
                 switch (dicConditionParams["type"])
                 {
                     case "Never":
-                        RemoveConditonsNode(ref xmlDocAddStep);
+                        RemoveConditionsNode(xmlDocAddStep);
                         break;
                     case "System environment":
                     case "Registry value":
@@ -181,7 +181,7 @@ namespace RalmeTec.BAL
             return xmlDocAddStep;
         }
 
-        private void RemoveConditonsNode(ref XmlDocument xmlDocAddStep)
+        private void RemoveConditionsNode(XmlDocument xmlDocAddStep)
         {
             XmlNode conditionsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
             if (conditionsNode != null)
