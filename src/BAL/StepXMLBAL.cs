@@ -171,7 +171,7 @@ namespace RalmeTec.BAL
                     case "Registry value":
                     case "WMI query":
                     case "Command":
-                        FillConditonNode(xmlDocAddStep, dicConditionParams);
+                        FillConditionNode(xmlDocAddStep, dicConditionParams);
 
                         break;
                     default:
@@ -193,7 +193,7 @@ namespace RalmeTec.BAL
             }
         }
 
-        private void FillConditonNode(XmlDocument xmlDocAddStep, Dictionary<string, string> dicConditionParams)
+        private void FillConditionNode(XmlDocument xmlDocAddStep, Dictionary<string, string> dicConditionParams)
         {
             XmlNode conditionNode = AddConditionNode(xmlDocAddStep);
 
