@@ -222,19 +222,19 @@ namespace RalmeTec.BAL
         /// </summary>
         private XmlNode AddConditionNode(XmlDocument xmlDocAddStep)
         {
-            XmlNode conditonsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
-            if (conditonsNode == null)
+            XmlNode conditionsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
+            if (conditionsNode == null)
             {
                 XmlNode stepNode = xmlDocAddStep.SelectSingleNode(".//step");
-                conditonsNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "conditions", null);
-                stepNode.AppendChild(conditonsNode);
+                conditionsNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "conditions", null);
+                stepNode.AppendChild(conditionsNode);
             }
 
-            XmlNode conditionNode = conditonsNode.SelectSingleNode(".//condition");
+            XmlNode conditionNode = conditionsNode.SelectSingleNode(".//condition");
             if (conditionNode == null)
             {
                 conditionNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "condition", null);
-                conditonsNode.AppendChild(conditionNode);
+                conditionsNode.AppendChild(conditionNode);
             }
             return conditionNode;
         }
