@@ -40,9 +40,9 @@ namespace RalmeTec.BAL
             // the following lookup finds the new one.
             if (actionType.Contains("Custom Optimization"))
             {
-                XmlNode customOptimizatioNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
-                if (customOptimizatioNode != null)
-                    customOptimizatioNode.ParentNode.RemoveChild(customOptimizatioNode);
+                XmlNode customOptimizationNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
+                if (customOptimizationNode != null)
+                    customOptimizationNode.ParentNode.RemoveChild(customOptimizationNode);
 
                 XmlNode actionOptimization_Node = xmlDocAddStep.CreateNode(XmlNodeType.Element, "customOptimization", null);
                 stepNode_.AppendChild(actionOptimization_Node);
@@ -251,9 +251,9 @@ namespace RalmeTec.BAL
 
             if (actionType.Contains("Custom Optimization"))
             {
-                XmlNode customOptimizatioNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
-                if (customOptimizatioNode != null)
-                    customOptimizatioNode.ParentNode.RemoveChild(customOptimizatioNode);
+                XmlNode customOptimizationNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
+                if (customOptimizationNode != null)
+                    customOptimizationNode.ParentNode.RemoveChild(customOptimizationNode);
             }
             else if (actionType.Contains("Custom RollBack"))
             {
