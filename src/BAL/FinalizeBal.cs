@@ -52,11 +52,11 @@ namespace RalmeTec.BAL
         {
             try
             {
-                var fileDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, toolName);
-                var targetDir = Path.Combine(Environment.SystemDirectory, toolName);
+                var sourcePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, toolName);
+                var targetPath = Path.Combine(Environment.SystemDirectory, toolName);
                 // Overwrites an existing copy. Any failure, including lack of rights to the system
                 // directory, is reported as the tool missing.
-                File.Copy(fileDir, targetDir, true);
+                File.Copy(sourcePath, targetPath, true);
             }
             catch (Exception)
             {
