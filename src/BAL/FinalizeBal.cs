@@ -156,14 +156,14 @@ namespace RalmeTec.BAL
 
         public void RemoveUnselectedStep(XmlDocument xmlDocument)
         {
-            var nodeCollection = xmlDocument.SelectSingleNode("//group[@name='Finalize jobs']");
+            var finalizeJobsGroup = xmlDocument.SelectSingleNode("//group[@name='Finalize jobs']");
 
             // Only direct children of the "Finalize jobs" group can be removed; an unselected step
             // elsewhere makes RemoveChild throw.
             var stepList = xmlDocument.SelectNodes("//step[@defaultSelected='false']");
             foreach (XmlNode step in stepList)
             {
-                nodeCollection.RemoveChild(step);
+                finalizeJobsGroup.RemoveChild(step);
             }
         }
 
