@@ -89,13 +89,13 @@ public class LocalizationBal : ILocalizationBal, System.IDisposable
             }
 
             // Every node matched by the XPath has a nodeId attribute, so this lookup cannot miss.
-            var value = item.Attributes["nodeId"].Value;
-            if (!allDataByTableName.ContainsKey(value))
+            var nodeId = item.Attributes["nodeId"].Value;
+            if (!allDataByTableName.ContainsKey(nodeId))
             {
                 continue;
             }
 
-            var tuple = allDataByTableName[value];
+            var tuple = allDataByTableName[nodeId];
             // "log" is compared case-sensitively and takes only the description (Item2) as its
             // text; null entries leave the text unchanged.
             if (item.Name.Equals("log"))
