@@ -52,16 +52,16 @@ internal partial class WindowsUpdateBal
 
         foreach (XmlNode item in xmlNodeList)
         {
-            var innerText = item.SelectSingleNode("./action/type")?.InnerText;
+            var actionTypeName = item.SelectSingleNode("./action/type")?.InnerText;
             // A step without an action type throws, aborting the whole backup with nothing saved.
-            if (innerText == null)
+            if (actionTypeName == null)
             {
                 throw new InvalidOperationException();
             }
 
             // Enum.Parse throws on a type name ActionType does not define; an unhandled defined
             // type reaches the default branch and also throws.
-            var actionType = (ActionType)Enum.Parse(typeof(ActionType), innerText);
+            var actionType = (ActionType)Enum.Parse(typeof(ActionType), actionTypeName);
             if (item.Attributes == null)
             {
                 continue;
