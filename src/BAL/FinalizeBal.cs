@@ -52,11 +52,11 @@ namespace RalmeTec.BAL
         {
             try
             {
-                var fileDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, toolName);
-                var targetDir = Path.Combine(Environment.SystemDirectory, toolName);
+                var sourcePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, toolName);
+                var targetPath = Path.Combine(Environment.SystemDirectory, toolName);
                 // Overwrites an existing copy. Any failure, including lack of rights to the system
                 // directory, is reported as the tool missing.
-                File.Copy(fileDir, targetDir, true);
+                File.Copy(sourcePath, targetPath, true);
             }
             catch (Exception)
             {
@@ -106,7 +106,7 @@ namespace RalmeTec.BAL
                 {
                     CopyExternalToolToSystem32(Sdelete);
                 }
-                UpdateSdeletetStepCommand(finalizeTemplateDoc);
+                UpdateSdeleteStepCommand(finalizeTemplateDoc);
             }
             if (finalize.LGPO && !File.Exists(Path.Combine(Environment.SystemDirectory, LGPO)))
             {
@@ -121,7 +121,7 @@ namespace RalmeTec.BAL
         /// Update sdelete step command with the correct path 
         /// </summary>
         /// <param name="xmlDocument"></param>
-        private void UpdateSdeletetStepCommand(XmlDocument xmlDocument)
+        private void UpdateSdeleteStepCommand(XmlDocument xmlDocument)
         {
             var sdeleteStepNode = xmlDocument.SelectSingleNode("//step[@name='ZeroFreeSpace']");
             if (sdeleteStepNode != null)
@@ -156,14 +156,14 @@ namespace RalmeTec.BAL
 
         public void RemoveUnselectedStep(XmlDocument xmlDocument)
         {
-            var nodeCollection = xmlDocument.SelectSingleNode("//group[@name='Finalize jobs']");
+            var finalizeJobsGroup = xmlDocument.SelectSingleNode("//group[@name='Finalize jobs']");
 
             // Only direct children of the "Finalize jobs" group can be removed; an unselected step
             // elsewhere makes RemoveChild throw.
             var stepList = xmlDocument.SelectNodes("//step[@defaultSelected='false']");
             foreach (XmlNode step in stepList)
             {
-                nodeCollection.RemoveChild(step);
+                finalizeJobsGroup.RemoveChild(step);
             }
         }
 
@@ -171,7 +171,7 @@ namespace RalmeTec.BAL
         {
             try
             {
-                var analysisWindow = new ProgressBar(stepXmlDocument, ActionName.Analyse); ;
+                var analysisWindow = new ProgressBar(stepXmlDocument, ActionName.Analyse);
                 analysisWindow.Closed += AnalysisWindowCloseEventHandler;
                 analysisWindow.ShowDialog();
 
@@ -213,7 +213,7 @@ namespace RalmeTec.BAL
         public void DoFinalize(XmlDocument stepXmlDocument)
         {
             var finalizeOptimization = new ProgressBar(stepXmlDocument, ActionName.Finalize);
-            finalizeOptimization.ShowDialog(); ;
+            finalizeOptimization.ShowDialog();
         }
 
         public bool NoOptionSelected(FinalizeModel model)

@@ -40,9 +40,9 @@ namespace RalmeTec.BAL
             // the following lookup finds the new one.
             if (actionType.Contains("Custom Optimization"))
             {
-                XmlNode customOptimizatioNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
-                if (customOptimizatioNode != null)
-                    customOptimizatioNode.ParentNode.RemoveChild(customOptimizatioNode);
+                XmlNode customOptimizationNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
+                if (customOptimizationNode != null)
+                    customOptimizationNode.ParentNode.RemoveChild(customOptimizationNode);
 
                 XmlNode actionOptimization_Node = xmlDocAddStep.CreateNode(XmlNodeType.Element, "customOptimization", null);
                 stepNode_.AppendChild(actionOptimization_Node);
@@ -108,9 +108,9 @@ namespace RalmeTec.BAL
                         else
                         {
 
-                            XmlAttribute skipAttribute = xmlDocAddStep.CreateAttribute("messageOnly");
-                            skipAttribute.Value = item.Value;
-                            parameterListNode.Attributes.Append(skipAttribute);
+                            XmlAttribute messageOnlyAttribute = xmlDocAddStep.CreateAttribute("messageOnly");
+                            messageOnlyAttribute.Value = item.Value;
+                            parameterListNode.Attributes.Append(messageOnlyAttribute);
                         }
 
                     }
@@ -165,13 +165,13 @@ namespace RalmeTec.BAL
                 switch (dicConditionParams["type"])
                 {
                     case "Never":
-                        RemoveConditonsNode(ref xmlDocAddStep);
+                        RemoveConditionsNode(xmlDocAddStep);
                         break;
                     case "System environment":
                     case "Registry value":
                     case "WMI query":
                     case "Command":
-                        FillConditonNode(xmlDocAddStep, dicConditionParams);
+                        FillConditionNode(xmlDocAddStep, dicConditionParams);
 
                         break;
                     default:
@@ -181,7 +181,7 @@ namespace RalmeTec.BAL
             return xmlDocAddStep;
         }
 
-        private void RemoveConditonsNode(ref XmlDocument xmlDocAddStep)
+        private void RemoveConditionsNode(XmlDocument xmlDocAddStep)
         {
             XmlNode conditionsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
             if (conditionsNode != null)
@@ -193,7 +193,7 @@ namespace RalmeTec.BAL
             }
         }
 
-        private void FillConditonNode(XmlDocument xmlDocAddStep, Dictionary<string, string> dicConditionParams)
+        private void FillConditionNode(XmlDocument xmlDocAddStep, Dictionary<string, string> dicConditionParams)
         {
             XmlNode conditionNode = AddConditionNode(xmlDocAddStep);
 
@@ -222,19 +222,19 @@ namespace RalmeTec.BAL
         /// </summary>
         private XmlNode AddConditionNode(XmlDocument xmlDocAddStep)
         {
-            XmlNode conditonsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
-            if (conditonsNode == null)
+            XmlNode conditionsNode = xmlDocAddStep.SelectSingleNode(".//conditions");
+            if (conditionsNode == null)
             {
                 XmlNode stepNode = xmlDocAddStep.SelectSingleNode(".//step");
-                conditonsNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "conditions", null);
-                stepNode.AppendChild(conditonsNode);
+                conditionsNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "conditions", null);
+                stepNode.AppendChild(conditionsNode);
             }
 
-            XmlNode conditionNode = conditonsNode.SelectSingleNode(".//condition");
+            XmlNode conditionNode = conditionsNode.SelectSingleNode(".//condition");
             if (conditionNode == null)
             {
                 conditionNode = xmlDocAddStep.CreateNode(XmlNodeType.Element, "condition", null);
-                conditonsNode.AppendChild(conditionNode);
+                conditionsNode.AppendChild(conditionNode);
             }
             return conditionNode;
         }
@@ -246,14 +246,14 @@ namespace RalmeTec.BAL
         public XmlDocument RemoveStep(XmlDocument xmlDocAddStep, string actionType)
         {
             // Throws NullReferenceException if no action element exists.
-            XmlNode stepNode_ = xmlDocAddStep.SelectSingleNode("//action");
+            XmlNode actionNode = xmlDocAddStep.SelectSingleNode("//action");
 
 
             if (actionType.Contains("Custom Optimization"))
             {
-                XmlNode customOptimizatioNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
-                if (customOptimizatioNode != null)
-                    customOptimizatioNode.ParentNode.RemoveChild(customOptimizatioNode);
+                XmlNode customOptimizationNode = xmlDocAddStep.SelectSingleNode("//customOptimization");
+                if (customOptimizationNode != null)
+                    customOptimizationNode.ParentNode.RemoveChild(customOptimizationNode);
             }
             else if (actionType.Contains("Custom RollBack"))
             {
@@ -279,10 +279,10 @@ namespace RalmeTec.BAL
                 }
             }
 
-            stepNode_ = xmlDocAddStep.SelectSingleNode("//action");
-            if (!stepNode_.HasChildNodes)
+            actionNode = xmlDocAddStep.SelectSingleNode("//action");
+            if (!actionNode.HasChildNodes)
             {
-                stepNode_.ParentNode.RemoveChild(stepNode_);
+                actionNode.ParentNode.RemoveChild(actionNode);
             }
             return xmlDocAddStep;
         }
@@ -291,12 +291,12 @@ namespace RalmeTec.BAL
         /// Maps runOnOs tokens to display keys prefixed with '+' or '-', each mapped to the raw
         /// token. Unknown OS ids throw KeyNotFoundException, and duplicate tokens throw on Add.
         /// </summary>
-        public Dictionary<string, string> GetOSFilterlist(string xmlNodeStep)
+        public Dictionary<string, string> GetOSFilterlist(string runOnOs)
         {
             Dictionary<string, string> OSFilterlist = new Dictionary<string, string>();
 
          //for windows
-            foreach (var os in  new List<string>(xmlNodeStep.Split(new char[] { ',' })))
+            foreach (var os in runOnOs.Split(new char[] { ',' }))
             {
                 var trimmedOs = os;
                 bool isNotOS = false;
