@@ -14,13 +14,13 @@ namespace RalmeTec.OptimizerMechanism
     {
         private readonly IOptimizerXmlParser _objOptimizerXmlParser;
         private readonly IProgressReporter _bwProgressHandlerThread;
-        private readonly IConditionHelper _chelper;
+        private readonly IConditionHelper _conditionHelper;
 
-        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper chelper, IProgressReporter bwThreadObject)
+        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper conditionHelper, IProgressReporter bwThreadObject)
         {
             _objOptimizerXmlParser = objOptimizerXmlParser ?? throw new ArgumentNullException();
             _bwProgressHandlerThread = bwThreadObject ?? throw new ArgumentNullException();
-            _chelper = chelper ?? throw new ArgumentNullException();
+            _conditionHelper = conditionHelper ?? throw new ArgumentNullException();
         }
 
         #region private
@@ -225,7 +225,7 @@ namespace RalmeTec.OptimizerMechanism
             // action. InternalClass and ShellExecute steps have no restore value, so they are
             // skipped.
             bool bCondition = (localParams.Rollback && (ActionType.customRollback.ToString() != dtParams[ActionType.customAction.ToString()]));
-            bool bConditionMet = _chelper.MeetCondition(actionNode);
+            bool bConditionMet = _conditionHelper.MeetCondition(actionNode);
             if (false == bConditionMet)
             {
                 localParams.Skip = true;
