@@ -13,13 +13,13 @@ namespace RalmeTec.OptimizerMechanism
     public class OptimizationManager : IOptimizationManager
     {
         private readonly IOptimizerXmlParser _objOptimizerXmlParser;
-        private readonly IProgressReporter _bwProgressHandlerThread;
+        private readonly IProgressReporter _progressReporter;
         private readonly IConditionHelper _conditionHelper;
 
-        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper conditionHelper, IProgressReporter bwThreadObject)
+        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper conditionHelper, IProgressReporter progressReporter)
         {
             _objOptimizerXmlParser = objOptimizerXmlParser ?? throw new ArgumentNullException();
-            _bwProgressHandlerThread = bwThreadObject ?? throw new ArgumentNullException();
+            _progressReporter = progressReporter ?? throw new ArgumentNullException();
             _conditionHelper = conditionHelper ?? throw new ArgumentNullException();
         }
 
@@ -99,14 +99,14 @@ namespace RalmeTec.OptimizerMechanism
                 try
                 {
                     Logger.Logger.Write(Logger.LogLevel.Debug, "Executing action number: " + actionStepIndex.ToString());
-                    if (_bwProgressHandlerThread != null)
+                    if (_progressReporter != null)
                     {
                         // Progress reflects steps started, not steps finished. For example, with
                         // index 3 of 12 it reports 25, so 100 is never reported from inside the
                         // loop.
                         double value = (((double)actionStepIndex / (double)actionCount) * 100);
                         Logger.Logger.Write(Logger.LogLevel.Trace, "Total " + value.ToString(CultureInfo.InvariantCulture) + "% Action Execution completed.");
-                        _bwProgressHandlerThread.ReportProgress(Convert.ToInt32(value), stepName);
+                        _progressReporter.ReportProgress(Convert.ToInt32(value), stepName);
                     }
 
                     // An optimization step runs only when the actual value differs from the
