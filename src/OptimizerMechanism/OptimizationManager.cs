@@ -33,8 +33,7 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         private static Dictionary<string, string> GetResultDictonary(LocalParams localParams)
         {
-            Dictionary<string, string> resultCollection = null;
-            resultCollection = new Dictionary<string, string>(3);
+            Dictionary<string, string> resultCollection = new Dictionary<string, string>(3);
             string resultValue = ResultValue.SKIPPED.ToString();
 
             if (!localParams.Skip)
@@ -171,8 +170,7 @@ namespace RalmeTec.OptimizerMechanism
                             {
                                 if (askUser == true)
                                 {
-                                    System.Windows.MessageBoxResult msgResult = System.Windows.MessageBoxResult.No;
-                                    msgResult = System.Windows.MessageBox.Show("The optimization for step \"" + stepName + "\" has failed. The system reboot has been aborted. Do you want to continue with the remaining optimization ?",
+                                    System.Windows.MessageBoxResult msgResult = System.Windows.MessageBox.Show("The optimization for step \"" + stepName + "\" has failed. The system reboot has been aborted. Do you want to continue with the remaining optimization ?",
                                                                                "Optimization failed", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No);
                                     if (msgResult == System.Windows.MessageBoxResult.No)
                                         break;
