@@ -191,9 +191,9 @@ namespace RalmeTec.OptimizerMechanism
                             OptimizeAfterReboot.SaveInstance();
 
                             /* Perform system reboot and start optimization */
-                            String domain, user;
-                            bool result = _objOptimizerXmlParser.IsDefaultLoginEntry(out domain, out user);
-                            OptimizeAfterReboot.PerformRebootAndLaunch(result, domain, user);
+                            String userName, password;
+                            bool result = _objOptimizerXmlParser.IsDefaultLoginEntry(out userName, out password);
+                            OptimizeAfterReboot.PerformRebootAndLaunch(result, userName, password);
                             Environment.Exit(0);
                         }
                     }
