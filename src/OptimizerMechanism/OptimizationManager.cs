@@ -122,10 +122,10 @@ namespace RalmeTec.OptimizerMechanism
 
                     Dictionary<string, string> tmpParams;
                     XmlNode actionNode;
-                    bool b = _objOptimizerXmlParser.GetAction(actionStepIndex, out eActionType, bRollback, out tmpParams, out actionNode);
+                    bool bGotAction = _objOptimizerXmlParser.GetAction(actionStepIndex, out eActionType, bRollback, out tmpParams, out actionNode);
                     Dictionary<string, string> tmpResult = null;
                     bool runSuccess = false;
-                    if (b)
+                    if (bGotAction)
                     {
                         runSuccess = runActionFunc(actionNode, eActionType, tmpParams, bRollback, out tmpResult);
                     }
@@ -133,13 +133,13 @@ namespace RalmeTec.OptimizerMechanism
                     // A step whose parameters cannot be read is recorded as SKIPPED but still
                     // makes the overall result false. A step that fails to run is recorded as
                     // FAILED.
-                    if (false == b || false == runSuccess)
+                    if (false == bGotAction || false == runSuccess)
                     {
                         optimizationResult = false;
                         iErrorCode = CommonHelper.ErrorCode;
                         strErrorMessage = string.Empty;
                         bool bSkip = false;
-                        if (!b)
+                        if (!bGotAction)
                         {
                             strErrorMessage = ModuleName + "Failed to get Action parameters of step " + stepName + ". Please check template.";
                             bSkip = true;
@@ -222,7 +222,7 @@ namespace RalmeTec.OptimizerMechanism
             // A rollback is treated as a restore unless the step declares its own customRollback
             // action. InternalClass and ShellExecute steps have no restore value, so they are
             // skipped.
-            bool bCondition = (localParams.Rollback && (ActionType.customRollback.ToString() != dtParams[ActionType.customAction.ToString()]));
+            bool bRestore = (localParams.Rollback && (ActionType.customRollback.ToString() != dtParams[ActionType.customAction.ToString()]));
             bool bConditionMet = _conditionHelper.MeetCondition(actionNode);
             if (false == bConditionMet)
             {
@@ -234,7 +234,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.InternalClass:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.Create.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             localParams.Skip = true;
                             return;
@@ -261,18 +261,18 @@ namespace RalmeTec.OptimizerMechanism
                                     // value or had no value before ("N.A"). Otherwise the previous
                                     // data is written back, or the value is deleted when
                                     // collection reported an error.
-                                    if (bCondition)
+                                    if (bRestore)
                                     {
-                                        String existingMACValue = dtParams[Result.actualValue.ToString()];
+                                        String existingValue = dtParams[Result.actualValue.ToString()];
                                         String existingErrorCode = dtParams[Result.collectionErrorCode.ToString()];
-                                        if ("" == dtParams[RegistryParams.valueName.ToString()] || "N.A" == existingMACValue)
+                                        if ("" == dtParams[RegistryParams.valueName.ToString()] || "N.A" == existingValue)
                                         {
                                             dtParams[RegistryParams.methodName.ToString()] = MethodName.DeleteValue.ToString();
                                         }
-                                        else if ("" != existingMACValue || "0" == existingErrorCode || "" == existingErrorCode)
+                                        else if ("" != existingValue || "0" == existingErrorCode || "" == existingErrorCode)
                                         {
                                             dtParams[RegistryParams.methodName.ToString()] = MethodName.CreateKey.ToString();
-                                            dtParams[RegistryParams.data.ToString()] = existingMACValue;
+                                            dtParams[RegistryParams.data.ToString()] = existingValue;
                                         }
                                         else
                                         {
@@ -325,7 +325,7 @@ namespace RalmeTec.OptimizerMechanism
                         }
                         // A service restore puts back the collected start mode or attribute as the
                         // target value: the part before the collected state ("Auto , Running").
-                        if (bCondition)
+                        if (bRestore)
                         {
                             dtParams[changeProperty] = dtParams[Result.actualValue.ToString()].Split(',')[0].Trim();
                             break;
@@ -335,7 +335,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.ShellExecute:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.Create.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             localParams.Skip = true;
                             return;
@@ -345,7 +345,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.SchTasks:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.ChangeTaskState.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             dtParams[SchTasksParams.status.ToString()] = dtParams[Result.actualValue.ToString()];
                             break;
