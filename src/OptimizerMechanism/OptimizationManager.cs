@@ -38,7 +38,7 @@ namespace RalmeTec.OptimizerMechanism
 
             if (!localParams.Skip)
             {
-                if (localParams.Error == -3)
+                if (localParams.Error == (int)ResultValue.UNKNOWN)
                 {
                     resultValue = ResultValue.UNKNOWN.ToString();
                 }
@@ -103,7 +103,7 @@ namespace RalmeTec.OptimizerMechanism
                         // Progress reflects steps started, not steps finished. For example, with
                         // index 3 of 12 it reports 25, so 100 is never reported from inside the
                         // loop.
-                        double value = (((double)actionStepIndex / (double)actionCount) * 100);
+                        double value = (((double)actionStepIndex / actionCount) * 100);
                         Logger.Logger.Write(Logger.LogLevel.Trace, "Total " + value.ToString(CultureInfo.InvariantCulture) + "% Action Execution completed.");
                         _progressReporter.ReportProgress(Convert.ToInt32(value), stepName);
                     }
