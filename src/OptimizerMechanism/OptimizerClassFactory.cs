@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace RalmeTec.OptimizerMechanism
 {
-    internal abstract class OptimizerClassFactory
+    internal static class OptimizerClassFactory
     {
         /// <summary>
         /// Builds the optimizer for one action type. It returns null when the WMI connection fails,
@@ -37,8 +37,8 @@ namespace RalmeTec.OptimizerMechanism
                     var serviceName = dtInParams[ServiceParams.serviceName.ToString()];
                     // The service name goes into the object path unescaped, so a quote in the name
                     // breaks the path.
-                    string s = @"\\.\root\cimv2:Win32_Service.Name='" + serviceName + "'";
-                    if (!ConnectToLocalRoot(out mMsConnection, s))
+                    string servicePath = @"\\.\root\cimv2:Win32_Service.Name='" + serviceName + "'";
+                    if (!ConnectToLocalRoot(out mMsConnection, servicePath))
                     {
                         Logger.Logger.Write(Logger.LogLevel.Error, "Failed initializing WmiRegistryOptimizer class.Cannot connect to localhost WMI " + @"\\.\root\DEFAULT:StdRegProv" + " database");
                         break;
