@@ -68,7 +68,7 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         /// <param name="hexString">intput string having values in hexadecimal</param>
         /// <returns>array of bytes</returns>
-        private static byte[] StrToToHexByte(string hexString)
+        private static byte[] StrToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
@@ -100,7 +100,7 @@ namespace RalmeTec.OptimizerMechanism
                     _Logger.Logger.Write(string.Format("Data {0}", strData));
                     break;
                 case "REG_BINARY":
-                    strReturn = StrToToHexByte(strData);
+                    strReturn = StrToHexByte(strData);
                     break;
                 case "REG_DWORD":
                     //convert to unit
