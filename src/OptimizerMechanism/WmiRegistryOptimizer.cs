@@ -394,8 +394,7 @@ namespace RalmeTec.OptimizerMechanism
                         if (CommonHelper.IsHkcuScope(strKeyName) && AnalyzeViewModel.CommonOptionsModel.SyncToDefaultUser && !bSkipForHKU)
                         {
                             //get HKU key
-                            string strNewKeyName;
-                            strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
+                            string strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
 
                             //change for HKU
                             bResultCu = AddKey(strNewKeyName, strValueName, strData, strDataType,
@@ -428,11 +427,10 @@ namespace RalmeTec.OptimizerMechanism
                         if (CommonHelper.IsHkcuScope(strKeyName) && AnalyzeViewModel.CommonOptionsModel.SyncToDefaultUser && !bSkipForHKU)
                         {
                             //get HKU key
-                            string strNewKeyName;
-                            strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
-                            bResultCu = DeleteKey(strNewKeyName, out iErrorCode, out string strErrorMessageHku1);
+                            string strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
+                            bResultCu = DeleteKey(strNewKeyName, out iErrorCode, out string strErrorMessageHku);
 
-                            strErrorMessage = $"{strErrorMessage} \r\n HKU error: {strErrorMessageHku1}";
+                            strErrorMessage = $"{strErrorMessage} \r\n HKU error: {strErrorMessageHku}";
                             bResult = bResult || bResultCu;
                         }
                         break;
