@@ -100,7 +100,7 @@ namespace RalmeTec.OptimizerMechanism
                 _mMrEvent.Reset();
                 // The watcher is subscribed and started before the process is created, so a
                 // process that ends quickly still raises an event.
-                _mMWatcher.AddEvent(ProcessStoptEventArrived);
+                _mMWatcher.AddEvent(ProcessStopEventArrived);
                 _mMWatcher.Start();
 
                 using (ManagementBaseObject inParamsProcess = _mMcProcess.GetMethodParameters(MethodName.Create.ToString()))
@@ -212,7 +212,7 @@ namespace RalmeTec.OptimizerMechanism
                 // The watcher is stopped and the handler removed on every path, so a later call
                 // starts with one handler.
                 _mMWatcher.Stop();
-                _mMWatcher.RemoveEvent(ProcessStoptEventArrived);
+                _mMWatcher.RemoveEvent(ProcessStopEventArrived);
             }
             return bSuccess;
         }
@@ -223,7 +223,7 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         /// <param name="sender">Event generator instance</param>
         /// <param name="eaeArgs">Information about the arrived event</param>
-        private void ProcessStoptEventArrived(object sender, EventArrivedEventArgs eaeArgs)
+        private void ProcessStopEventArrived(object sender, EventArrivedEventArgs eaeArgs)
         {
             lock (_lockthis)
             {
