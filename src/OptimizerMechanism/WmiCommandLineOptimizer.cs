@@ -175,7 +175,7 @@ namespace RalmeTec.OptimizerMechanism
                 if (_mIExitCode != 0)
                 {
                     //Exit code 3010 -	Successful completion, but a restart is required
-                    if ((_mIExitCode == 3010) && bRebootRequired)
+                    if ((_mIExitCode == (int)ResultValue.REBOOT_REQUIRED) && bRebootRequired)
                     {
                         bSuccess = true;
                     }
@@ -250,7 +250,7 @@ namespace RalmeTec.OptimizerMechanism
         private int ConvertTimeOut(string strTimeOut)
         {
             int iTimeOutInMs;
-            int iDefTimeOut = (int)Enum.Parse(typeof(ShellExecuteParams), ShellExecuteParams.timeOut.ToString());
+            int iDefTimeOut = (int)ShellExecuteParams.timeOut;
             try
             {
                 if (int.TryParse(strTimeOut, out iTimeOutInMs))
