@@ -10,9 +10,9 @@ namespace RalmeTec.OptimizerMechanism
     {
         private readonly ManagementClass _mHdl;
 
-        public ManagementClassWrapper(ManagementClass mEvent)
+        public ManagementClassWrapper(ManagementClass managementClass)
         {
-            _mHdl = mEvent ?? throw new ArgumentNullException();
+            _mHdl = managementClass ?? throw new ArgumentNullException();
         }
 
         public void Dispose()
@@ -20,7 +20,7 @@ namespace RalmeTec.OptimizerMechanism
             _mHdl.Dispose();
         }
 
-        public uint ExecuteMethodWithParameters(string method, string strCommand, string showWindows)
+        public uint ExecuteMethodWithParameters(string method, string strTmpStartMode, string strServiceName)
         {
             return 0;
         }
@@ -81,9 +81,9 @@ namespace RalmeTec.OptimizerMechanism
     public class ManagementObjectWrapper : IManagementClassWrapper
     {
         private readonly ManagementObject _mHdl;
-        public ManagementObjectWrapper(ManagementObject mEvent)
+        public ManagementObjectWrapper(ManagementObject managementObject)
         {
-            _mHdl = mEvent ?? throw new ArgumentNullException();
+            _mHdl = managementObject ?? throw new ArgumentNullException();
         }
         public uint ExecuteMethodWithParameters(string method, string strTmpStartMode, string strServiceName)
         {
