@@ -5,7 +5,7 @@ namespace RalmeTec.OptimizerMechanism
         /// <summary>
         /// Same shape as WaitHandle.WaitOne(int, bool); false means the timeout elapsed.
         /// </summary>
-        bool WaitOne(int iTimeOutInMs, bool exitContent);
+        bool WaitOne(int iTimeOutInMs, bool exitContext);
         bool Set();
         bool Reset();
     }

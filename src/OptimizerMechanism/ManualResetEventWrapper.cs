@@ -11,9 +11,9 @@ namespace RalmeTec.OptimizerMechanism
             _event = manualResetEvent;
         }
 
-        public bool WaitOne(int iTimeOutInMs, bool exitContent)
+        public bool WaitOne(int iTimeOutInMs, bool exitContext)
         {
-            return _event.WaitOne(iTimeOutInMs, exitContent);
+            return _event.WaitOne(iTimeOutInMs, exitContext);
         }
 
         public bool Set()
