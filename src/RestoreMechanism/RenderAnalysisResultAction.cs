@@ -124,9 +124,9 @@ namespace RalmeTec.RestoreMechanism
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
             // These three keys are read back by the deserialization constructor.
-            info.AddValue("actionName", (object)this._actionName);
-            info.AddValue("receiverCode", (object)this._actionReceiver);
-            info.AddValue("analysisResultDoc", (object)this._analysisResultDoc);
+            info.AddValue("actionName", this._actionName);
+            info.AddValue("receiverCode", this._actionReceiver);
+            info.AddValue("analysisResultDoc", this._analysisResultDoc);
         }
     }
 

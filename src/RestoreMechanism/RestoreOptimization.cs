@@ -122,11 +122,11 @@ namespace RalmeTec.RestoreMechanism
         /// <param name="ctxt">Serialization context information</param>
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
-            info.AddValue("actionName", (object)this._actionName);
-            info.AddValue("receiverCode", (object)this._actionReceiver);
+            info.AddValue("actionName", this._actionName);
+            info.AddValue("receiverCode", this._actionReceiver);
             // These keys are read back by the deserialization constructor, and renaming one breaks
             // actions saved earlier.
-            info.AddValue("optimizeResultDoc", (object)this._optimizationResultDoc);
+            info.AddValue("optimizeResultDoc", this._optimizationResultDoc);
         }
     }
 

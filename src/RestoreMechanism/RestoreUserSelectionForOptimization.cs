@@ -106,8 +106,8 @@ namespace RalmeTec.RestoreMechanism
         /// <param name="ctxt">Serialization context information</param>
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
-            info.AddValue("actionName", (object)this._actionName);
-            info.AddValue("receiverCode", (object)this._actionReceiver);
+            info.AddValue("actionName", this._actionName);
+            info.AddValue("receiverCode", this._actionReceiver);
             // Written as an int under "checkBoxState". The deserialization constructor reads the
             // same key, so both sides change together.
             info.AddValue("checkBoxState", this._checkBoxState);
