@@ -549,7 +549,7 @@ namespace RalmeTec.RestoreMechanism
 	#region Class ComboSelection
 
 	[Serializable]
-	class ComboSelectionAction : IActions, ISerializable
+	class ComboSelectionAction : IActions
 	{
 		#region Member Variables
 

@@ -12,7 +12,7 @@ namespace RalmeTec.RestoreMechanism
     /// This class represents a action that is used to restore analysis
     /// </summary>
     [Serializable]
-    class RenderAnalysisResultAction : IActions, ISerializable
+    class RenderAnalysisResultAction : IActions
     {
         /// <summary>
         /// Receiver that is responsible to execute this action

@@ -12,7 +12,7 @@ namespace RalmeTec.RestoreMechanism
     /// This class represents the restoring action for the optimization.
     /// </summary>
     [Serializable]
-    class RestoreOptimization : IActions, ISerializable
+    class RestoreOptimization : IActions
     {
         /// <summary>
         /// Receiver that is responsible to execute this action

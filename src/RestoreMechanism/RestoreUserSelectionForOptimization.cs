@@ -11,7 +11,7 @@ namespace RalmeTec.RestoreMechanism
     /// This class represents the restoring action for the user selection during optimization.
     /// </summary>
     [Serializable]
-    class RestoreUserSelectionForOptimization : IActions, ISerializable
+    class RestoreUserSelectionForOptimization : IActions
     {
         /// <summary>
         /// Receiver that is responsible to execute this action
