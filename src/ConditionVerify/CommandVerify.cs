@@ -56,9 +56,9 @@ namespace RalmeTec.ConditionVerify
                 process.StandardInput.AutoFlush = true;
 
                 // Get execution result
-                string output1 = process.StandardOutput.ReadToEnd();
+                string rawOutput = process.StandardOutput.ReadToEnd();
 
-                output = output1.Substring(output1.LastIndexOf(cmdLine, System.StringComparison.Ordinal) + cmdLine.Length);
+                output = rawOutput.Substring(rawOutput.LastIndexOf(cmdLine, System.StringComparison.Ordinal) + cmdLine.Length);
                 process.WaitForExit();
             }
 
