@@ -31,7 +31,7 @@ namespace RalmeTec.OptimizerMechanism
         /// SKIPPED whatever the error. Error -3 gives UNKNOWN, and only FAILED is logged at error
         /// level.
         /// </summary>
-        private static Dictionary<string, string> GetResultDictonary(LocalParams localParams)
+        private static Dictionary<string, string> GetResultDictionary(LocalParams localParams)
         {
             Dictionary<string, string> resultCollection = new Dictionary<string, string>(3);
             string resultValue = ResultValue.SKIPPED.ToString();
@@ -149,7 +149,7 @@ namespace RalmeTec.OptimizerMechanism
                             strErrorMessage = ModuleName + "Failed to execute Action of step " + stepName + " & of type " + eActionType.ToString() + ".";
                         }
                         Logger.Logger.Write(Logger.LogLevel.Error, strErrorMessage);
-                        tmpResult = GetResultDictonary(new LocalParams { Error = iErrorCode, Message = strErrorMessage, Skip = bSkip, Result = optimizationResult });
+                        tmpResult = GetResultDictionary(new LocalParams { Error = iErrorCode, Message = strErrorMessage, Skip = bSkip, Result = optimizationResult });
                     }
 
                     if (!_objOptimizerXmlParser.SetActionResult(actionStepIndex, optimizationType, tmpResult))
@@ -380,7 +380,7 @@ namespace RalmeTec.OptimizerMechanism
                 SelectActionWithParameters(actionNode, ref localParams, dtParams);
                 if (localParams.Skip)
                 {
-                    dtResult = GetResultDictonary(localParams);
+                    dtResult = GetResultDictionary(localParams);
                     return true;
                 }
                 IOptimizer optBase = OptimizerClassFactory.CreateOptimizer(eActionType, dtParams);
@@ -394,7 +394,7 @@ namespace RalmeTec.OptimizerMechanism
                 localParams.Result = optBase.Optimize(dtParams, out errorCode, out message);
                 localParams.Message = message;
                 localParams.Error = errorCode;
-                dtResult = GetResultDictonary(localParams);
+                dtResult = GetResultDictionary(localParams);
                 return true;
             }
             catch (Exception exc)
