@@ -36,20 +36,20 @@ namespace RalmeTec.OptimizerMechanism
         {
             iErrorCode = 0;
             strErrorMessage = string.Empty;
-            string strServiceType = strStartMode;
+            string strWmiStartMode = strStartMode;
             try
             {
-                if (string.Equals(strServiceType.ToUpper(), "AUTO"))
+                if (string.Equals(strWmiStartMode.ToUpper(), "AUTO"))
                 {
-                    strServiceType = Enum.GetName(typeof(ServiceStartMode), ServiceStartMode.Automatic);
+                    strWmiStartMode = Enum.GetName(typeof(ServiceStartMode), ServiceStartMode.Automatic);
                 }
 
-                _Logger.Logger.Write("changing the start mode of service " + strServiceName + " to " + strServiceType);
-                uint uiReturn = _wrapper.ExecuteMethodWithParameters(MethodName.ChangeStartMode.ToString(), strServiceType, strServiceName);
+                _Logger.Logger.Write("changing the start mode of service " + strServiceName + " to " + strWmiStartMode);
+                uint uiReturn = _wrapper.ExecuteMethodWithParameters(MethodName.ChangeStartMode.ToString(), strWmiStartMode, strServiceName);
                 if (uiReturn != 0)
                 {
                     //failed to change the start mode
-                    throw new Exception(OptimizationManager.ModuleName + " Failed to change start mode of service " + strServiceName + " to " + strServiceType + ".");
+                    throw new Exception(OptimizationManager.ModuleName + " Failed to change start mode of service " + strServiceName + " to " + strWmiStartMode + ".");
                 }
                 return true;
             }
