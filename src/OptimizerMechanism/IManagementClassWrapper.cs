@@ -11,7 +11,7 @@ namespace RalmeTec.OptimizerMechanism
         /// Registry overload; uiRootKey takes a root handle like those in BaseKey, for example
         /// 0x80000002 for HKEY_LOCAL_MACHINE.
         /// </summary>
-        uint ExecuteMethodWithParameters(string method, uint uiRootKey, string strKey, string strValueName, string strVeriableName, Object objValue);
+        uint ExecuteMethodWithParameters(string method, uint uiRootKey, string strKey, string strValueName, string strVariableName, Object objValue);
         ManagementBaseObject InvokeMethod(string method, ManagementBaseObject inParams, InvokeMethodOptions options);
         void AddProperty(string param, Object value);
         ManagementClass Get();
