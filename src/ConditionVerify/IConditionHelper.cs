@@ -1,7 +1,4 @@
 using System.Xml;
-using _Logger;
-using RalmeTec.OptimizerMechanism;
-using RalmeTec.DAL;
 
 namespace RalmeTec.ConditionVerify
 {

@@ -1,7 +1,3 @@
-using _Logger;
-using RalmeTec.OptimizerMechanism;
-using RalmeTec.DAL;
-
 namespace RalmeTec.ConditionVerify
 {
     /// <summary>

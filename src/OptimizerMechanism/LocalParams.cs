@@ -1,5 +1,3 @@
-using RalmeTec.Common;
-
 namespace RalmeTec.OptimizerMechanism
 {
     /// <summary>

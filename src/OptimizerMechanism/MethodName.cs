@@ -1,6 +1,3 @@
-using _Logger;
-using RalmeTec.Common;
-
 namespace RalmeTec.OptimizerMechanism
 {
     /// <summary>
