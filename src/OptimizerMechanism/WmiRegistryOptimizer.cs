@@ -27,36 +27,36 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         /// <param name="strValueType">value type of value to be set. e.g. REG_DWORD, REG_QWORD, etc</param>
         /// <param name="strMethodName">out parameter sets windows method corresponding to the given strValueType</param>
-        /// <param name="strVeriableName">out parameter sets the corresponding variable name needed for the windows method</param>
-        private void RegValueTypeToMethodName(string strValueType, out string strMethodName, out string strVeriableName)
+        /// <param name="strVariableName">out parameter sets the corresponding variable name needed for the windows method</param>
+        private void RegValueTypeToMethodName(string strValueType, out string strMethodName, out string strVariableName)
         {
             strMethodName = string.Empty;
-            strVeriableName = string.Empty;
+            strVariableName = string.Empty;
             switch (strValueType)
             {
                 case "REG_SZ":
                     strMethodName = "SetStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 case "REG_BINARY":
                     strMethodName = "SetBinaryValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_DWORD":
                     strMethodName = "SetDWORDValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_QWORD":
                     strMethodName = "SetQWORDValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_EXPAND_SZ":
                     strMethodName = "SetExpandedStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 case "REG_MULTI_SZ":
                     strMethodName = "SetMultiStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 default:
                     break;
