@@ -68,14 +68,13 @@ namespace RalmeTec.RestoreMechanism
         /// </summary>
         /// <param name="receiverObj">Receiver that should handle the action</param>
         /// <param name="actionName">Name of the action</param>
-        /// <param name="analysisResult">Analysis result as XML document</param>
-        public RestoreOptimization(OptimizeAfterReboot.ReceiverCollection receiverObj, string actionName, XmlDocument analysisResult)
+        /// <param name="optimizationResult">Optimization result as XML document</param>
+        public RestoreOptimization(OptimizeAfterReboot.ReceiverCollection receiverObj, string actionName, XmlDocument optimizationResult)
         {
             this._actionReceiver = receiverObj;
             this._actionName = actionName;
-            // The document passed as analysisResult is what gets stored as the optimization
-            // result. It is copied to text here.
-            this.OptimizationResult = analysisResult;
+            // The document is copied to text here.
+            this.OptimizationResult = optimizationResult;
         }
 
         /// <summary>
