@@ -63,11 +63,11 @@ namespace RalmeTec.OptimizerMechanism
                     // The process stop trace watcher and the reset event are set up so the command
                     // optimizer can wait for the started process to finish.
                     var wmqQuery = new WqlEventQuery(@"Win32_ProcessStopTrace");
-                    var objOwnerReadyEvent = new ManualResetEventWrapper(new ManualResetEvent(false));
+                    var processStoppedEvent = new ManualResetEventWrapper(new ManualResetEvent(false));
                     var mWatcher = new ManagementEventWatcherWrapper(new ManagementEventWatcher(mMsConnection, wmqQuery));
                     var mProcess = new ManagementClassWrapper(new ManagementClass(mMsConnection, mMsConnection.Path, new ObjectGetOptions())); // Win32_process path is root\CIMV2:Win32_Process. So no need to explicitly mention,
                     var mStartInfo = new ManagementClassWrapper(new ManagementClass(mMsConnection, new ManagementPath("CIMV2:Win32_ProcessStartup"), new ObjectGetOptions()));
-                    optBase = new WmiCommandLineOptimizer(objOwnerReadyEvent, mWatcher, mProcess, mStartInfo);
+                    optBase = new WmiCommandLineOptimizer(processStoppedEvent, mWatcher, mProcess, mStartInfo);
                     break;
                 default:
                     throw new NotImplementedException(string.Format("Action type {0} not implemented", eActionType));
