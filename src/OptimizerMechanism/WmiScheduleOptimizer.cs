@@ -8,7 +8,7 @@ namespace RalmeTec.OptimizerMechanism
     #endregion usings
 
     /// <summary>
-    /// WmiScheduledTaskOptimizer class implementing the IScheduleOptimizer interface.
+    /// WmiScheduleOptimizer class implementing the IScheduleOptimizer interface.
     /// </summary>
     
     internal class WmiScheduleOptimizer : IScheduleOptimizer
