@@ -13,14 +13,14 @@ namespace RalmeTec.OptimizerMechanism
     public class OptimizationManager : IOptimizationManager
     {
         private readonly IOptimizerXmlParser _objOptimizerXmlParser;
-        private readonly IProgressReporter _bwProgressHandlerThread;
-        private readonly IConditionHelper _chelper;
+        private readonly IProgressReporter _progressReporter;
+        private readonly IConditionHelper _conditionHelper;
 
-        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper chelper, IProgressReporter bwThreadObject)
+        public OptimizationManager(IOptimizerXmlParser objOptimizerXmlParser, IConditionHelper conditionHelper, IProgressReporter progressReporter)
         {
             _objOptimizerXmlParser = objOptimizerXmlParser ?? throw new ArgumentNullException();
-            _bwProgressHandlerThread = bwThreadObject ?? throw new ArgumentNullException();
-            _chelper = chelper ?? throw new ArgumentNullException();
+            _progressReporter = progressReporter ?? throw new ArgumentNullException();
+            _conditionHelper = conditionHelper ?? throw new ArgumentNullException();
         }
 
         #region private
@@ -31,15 +31,14 @@ namespace RalmeTec.OptimizerMechanism
         /// SKIPPED whatever the error. Error -3 gives UNKNOWN, and only FAILED is logged at error
         /// level.
         /// </summary>
-        private static Dictionary<string, string> GetResultDictonary(LocalParams localParams)
+        private static Dictionary<string, string> GetResultDictionary(LocalParams localParams)
         {
-            Dictionary<string, string> resultCollection = null;
-            resultCollection = new Dictionary<string, string>(3);
+            Dictionary<string, string> resultCollection = new Dictionary<string, string>(3);
             string resultValue = ResultValue.SKIPPED.ToString();
 
             if (!localParams.Skip)
             {
-                if (localParams.Error == -3)
+                if (localParams.Error == (int)ResultValue.UNKNOWN)
                 {
                     resultValue = ResultValue.UNKNOWN.ToString();
                 }
@@ -99,14 +98,14 @@ namespace RalmeTec.OptimizerMechanism
                 try
                 {
                     Logger.Logger.Write(Logger.LogLevel.Debug, "Executing action number: " + actionStepIndex.ToString());
-                    if (_bwProgressHandlerThread != null)
+                    if (_progressReporter != null)
                     {
                         // Progress reflects steps started, not steps finished. For example, with
                         // index 3 of 12 it reports 25, so 100 is never reported from inside the
                         // loop.
-                        double value = (((double)actionStepIndex / (double)actionCount) * 100);
+                        double value = (((double)actionStepIndex / actionCount) * 100);
                         Logger.Logger.Write(Logger.LogLevel.Trace, "Total " + value.ToString(CultureInfo.InvariantCulture) + "% Action Execution completed.");
-                        _bwProgressHandlerThread.ReportProgress(Convert.ToInt32(value), stepName);
+                        _progressReporter.ReportProgress(Convert.ToInt32(value), stepName);
                     }
 
                     // An optimization step runs only when the actual value differs from the
@@ -123,10 +122,10 @@ namespace RalmeTec.OptimizerMechanism
 
                     Dictionary<string, string> tmpParams;
                     XmlNode actionNode;
-                    bool b = _objOptimizerXmlParser.GetAction(actionStepIndex, out eActionType, bRollback, out tmpParams, out actionNode);
+                    bool bGotAction = _objOptimizerXmlParser.GetAction(actionStepIndex, out eActionType, bRollback, out tmpParams, out actionNode);
                     Dictionary<string, string> tmpResult = null;
                     bool runSuccess = false;
-                    if (b)
+                    if (bGotAction)
                     {
                         runSuccess = runActionFunc(actionNode, eActionType, tmpParams, bRollback, out tmpResult);
                     }
@@ -134,13 +133,13 @@ namespace RalmeTec.OptimizerMechanism
                     // A step whose parameters cannot be read is recorded as SKIPPED but still
                     // makes the overall result false. A step that fails to run is recorded as
                     // FAILED.
-                    if (false == b || false == runSuccess)
+                    if (false == bGotAction || false == runSuccess)
                     {
                         optimizationResult = false;
                         iErrorCode = CommonHelper.ErrorCode;
                         strErrorMessage = string.Empty;
                         bool bSkip = false;
-                        if (!b)
+                        if (!bGotAction)
                         {
                             strErrorMessage = ModuleName + "Failed to get Action parameters of step " + stepName + ". Please check template.";
                             bSkip = true;
@@ -150,7 +149,7 @@ namespace RalmeTec.OptimizerMechanism
                             strErrorMessage = ModuleName + "Failed to execute Action of step " + stepName + " & of type " + eActionType.ToString() + ".";
                         }
                         Logger.Logger.Write(Logger.LogLevel.Error, strErrorMessage);
-                        tmpResult = GetResultDictonary(new LocalParams { Error = iErrorCode, Message = strErrorMessage, Skip = bSkip, Result = optimizationResult });
+                        tmpResult = GetResultDictionary(new LocalParams { Error = iErrorCode, Message = strErrorMessage, Skip = bSkip, Result = optimizationResult });
                     }
 
                     if (!_objOptimizerXmlParser.SetActionResult(actionStepIndex, optimizationType, tmpResult))
@@ -171,8 +170,7 @@ namespace RalmeTec.OptimizerMechanism
                             {
                                 if (askUser == true)
                                 {
-                                    System.Windows.MessageBoxResult msgResult = System.Windows.MessageBoxResult.No;
-                                    msgResult = System.Windows.MessageBox.Show("The optimization for step \"" + stepName + "\" has failed. The system reboot has been aborted. Do you want to continue with the remaining optimization ?",
+                                    System.Windows.MessageBoxResult msgResult = System.Windows.MessageBox.Show("The optimization for step \"" + stepName + "\" has failed. The system reboot has been aborted. Do you want to continue with the remaining optimization ?",
                                                                                "Optimization failed", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No);
                                     if (msgResult == System.Windows.MessageBoxResult.No)
                                         break;
@@ -193,9 +191,9 @@ namespace RalmeTec.OptimizerMechanism
                             OptimizeAfterReboot.SaveInstance();
 
                             /* Perform system reboot and start optimization */
-                            String domain, user;
-                            bool result = _objOptimizerXmlParser.IsDefaultLoginEntry(out domain, out user);
-                            OptimizeAfterReboot.PerformRebootAndLaunch(result, domain, user);
+                            String userName, password;
+                            bool result = _objOptimizerXmlParser.IsDefaultLoginEntry(out userName, out password);
+                            OptimizeAfterReboot.PerformRebootAndLaunch(result, userName, password);
                             Environment.Exit(0);
                         }
                     }
@@ -224,8 +222,8 @@ namespace RalmeTec.OptimizerMechanism
             // A rollback is treated as a restore unless the step declares its own customRollback
             // action. InternalClass and ShellExecute steps have no restore value, so they are
             // skipped.
-            bool bCondition = (localParams.Rollback && (ActionType.customRollback.ToString() != dtParams[ActionType.customAction.ToString()]));
-            bool bConditionMet = _chelper.MeetCondition(actionNode);
+            bool bRestore = (localParams.Rollback && (ActionType.customRollback.ToString() != dtParams[ActionType.customAction.ToString()]));
+            bool bConditionMet = _conditionHelper.MeetCondition(actionNode);
             if (false == bConditionMet)
             {
                 localParams.Skip = true;
@@ -236,7 +234,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.InternalClass:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.Create.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             localParams.Skip = true;
                             return;
@@ -263,18 +261,18 @@ namespace RalmeTec.OptimizerMechanism
                                     // value or had no value before ("N.A"). Otherwise the previous
                                     // data is written back, or the value is deleted when
                                     // collection reported an error.
-                                    if (bCondition)
+                                    if (bRestore)
                                     {
-                                        String existingMACValue = dtParams[Result.actualValue.ToString()];
+                                        String existingValue = dtParams[Result.actualValue.ToString()];
                                         String existingErrorCode = dtParams[Result.collectionErrorCode.ToString()];
-                                        if ("" == dtParams[RegistryParams.valueName.ToString()] || "N.A" == existingMACValue)
+                                        if ("" == dtParams[RegistryParams.valueName.ToString()] || "N.A" == existingValue)
                                         {
                                             dtParams[RegistryParams.methodName.ToString()] = MethodName.DeleteValue.ToString();
                                         }
-                                        else if ("" != existingMACValue || "0" == existingErrorCode || "" == existingErrorCode)
+                                        else if ("" != existingValue || "0" == existingErrorCode || "" == existingErrorCode)
                                         {
                                             dtParams[RegistryParams.methodName.ToString()] = MethodName.CreateKey.ToString();
-                                            dtParams[RegistryParams.data.ToString()] = existingMACValue;
+                                            dtParams[RegistryParams.data.ToString()] = existingValue;
                                         }
                                         else
                                         {
@@ -327,7 +325,7 @@ namespace RalmeTec.OptimizerMechanism
                         }
                         // A service restore puts back the collected start mode or attribute as the
                         // target value: the part before the collected state ("Auto , Running").
-                        if (bCondition)
+                        if (bRestore)
                         {
                             dtParams[changeProperty] = dtParams[Result.actualValue.ToString()].Split(',')[0].Trim();
                             break;
@@ -337,7 +335,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.ShellExecute:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.Create.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             localParams.Skip = true;
                             return;
@@ -347,7 +345,7 @@ namespace RalmeTec.OptimizerMechanism
                 case ActionType.SchTasks:
                     {
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.ChangeTaskState.ToString();
-                        if (bCondition)
+                        if (bRestore)
                         {
                             dtParams[SchTasksParams.status.ToString()] = dtParams[Result.actualValue.ToString()];
                             break;
@@ -382,7 +380,7 @@ namespace RalmeTec.OptimizerMechanism
                 SelectActionWithParameters(actionNode, ref localParams, dtParams);
                 if (localParams.Skip)
                 {
-                    dtResult = GetResultDictonary(localParams);
+                    dtResult = GetResultDictionary(localParams);
                     return true;
                 }
                 IOptimizer optBase = OptimizerClassFactory.CreateOptimizer(eActionType, dtParams);
@@ -396,7 +394,7 @@ namespace RalmeTec.OptimizerMechanism
                 localParams.Result = optBase.Optimize(dtParams, out errorCode, out message);
                 localParams.Message = message;
                 localParams.Error = errorCode;
-                dtResult = GetResultDictonary(localParams);
+                dtResult = GetResultDictionary(localParams);
                 return true;
             }
             catch (Exception exc)

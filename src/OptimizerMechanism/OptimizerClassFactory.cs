@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace RalmeTec.OptimizerMechanism
 {
-    internal abstract class OptimizerClassFactory
+    internal static class OptimizerClassFactory
     {
         /// <summary>
         /// Builds the optimizer for one action type. It returns null when the WMI connection fails,
@@ -37,8 +37,8 @@ namespace RalmeTec.OptimizerMechanism
                     var serviceName = dtInParams[ServiceParams.serviceName.ToString()];
                     // The service name goes into the object path unescaped, so a quote in the name
                     // breaks the path.
-                    string s = @"\\.\root\cimv2:Win32_Service.Name='" + serviceName + "'";
-                    if (!ConnectToLocalRoot(out mMsConnection, s))
+                    string servicePath = @"\\.\root\cimv2:Win32_Service.Name='" + serviceName + "'";
+                    if (!ConnectToLocalRoot(out mMsConnection, servicePath))
                     {
                         Logger.Logger.Write(Logger.LogLevel.Error, "Failed initializing WmiRegistryOptimizer class.Cannot connect to localhost WMI " + @"\\.\root\DEFAULT:StdRegProv" + " database");
                         break;
@@ -63,11 +63,11 @@ namespace RalmeTec.OptimizerMechanism
                     // The process stop trace watcher and the reset event are set up so the command
                     // optimizer can wait for the started process to finish.
                     var wmqQuery = new WqlEventQuery(@"Win32_ProcessStopTrace");
-                    var objOwnerReadyEvent = new ManualResetEventWrapper(new ManualResetEvent(false));
+                    var processStoppedEvent = new ManualResetEventWrapper(new ManualResetEvent(false));
                     var mWatcher = new ManagementEventWatcherWrapper(new ManagementEventWatcher(mMsConnection, wmqQuery));
                     var mProcess = new ManagementClassWrapper(new ManagementClass(mMsConnection, mMsConnection.Path, new ObjectGetOptions())); // Win32_process path is root\CIMV2:Win32_Process. So no need to explicitly mention,
                     var mStartInfo = new ManagementClassWrapper(new ManagementClass(mMsConnection, new ManagementPath("CIMV2:Win32_ProcessStartup"), new ObjectGetOptions()));
-                    optBase = new WmiCommandLineOptimizer(objOwnerReadyEvent, mWatcher, mProcess, mStartInfo);
+                    optBase = new WmiCommandLineOptimizer(processStoppedEvent, mWatcher, mProcess, mStartInfo);
                     break;
                 default:
                     throw new NotImplementedException(string.Format("Action type {0} not implemented", eActionType));

@@ -27,36 +27,36 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         /// <param name="strValueType">value type of value to be set. e.g. REG_DWORD, REG_QWORD, etc</param>
         /// <param name="strMethodName">out parameter sets windows method corresponding to the given strValueType</param>
-        /// <param name="strVeriableName">out parameter sets the corresponding variable name needed for the windows method</param>
-        private void RegValueTypeToMethodName(string strValueType, out string strMethodName, out string strVeriableName)
+        /// <param name="strVariableName">out parameter sets the corresponding variable name needed for the windows method</param>
+        private void RegValueTypeToMethodName(string strValueType, out string strMethodName, out string strVariableName)
         {
             strMethodName = string.Empty;
-            strVeriableName = string.Empty;
+            strVariableName = string.Empty;
             switch (strValueType)
             {
                 case "REG_SZ":
                     strMethodName = "SetStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 case "REG_BINARY":
                     strMethodName = "SetBinaryValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_DWORD":
                     strMethodName = "SetDWORDValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_QWORD":
                     strMethodName = "SetQWORDValue";
-                    strVeriableName = "uValue";
+                    strVariableName = "uValue";
                     break;
                 case "REG_EXPAND_SZ":
                     strMethodName = "SetExpandedStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 case "REG_MULTI_SZ":
                     strMethodName = "SetMultiStringValue";
-                    strVeriableName = "sValue";
+                    strVariableName = "sValue";
                     break;
                 default:
                     break;
@@ -68,7 +68,7 @@ namespace RalmeTec.OptimizerMechanism
         /// </summary>
         /// <param name="hexString">intput string having values in hexadecimal</param>
         /// <returns>array of bytes</returns>
-        private static byte[] StrToToHexByte(string hexString)
+        private static byte[] StrToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
@@ -100,7 +100,7 @@ namespace RalmeTec.OptimizerMechanism
                     _Logger.Logger.Write(string.Format("Data {0}", strData));
                     break;
                 case "REG_BINARY":
-                    strReturn = StrToToHexByte(strData);
+                    strReturn = StrToHexByte(strData);
                     break;
                 case "REG_DWORD":
                     //convert to unit
@@ -394,8 +394,7 @@ namespace RalmeTec.OptimizerMechanism
                         if (CommonHelper.IsHkcuScope(strKeyName) && AnalyzeViewModel.CommonOptionsModel.SyncToDefaultUser && !bSkipForHKU)
                         {
                             //get HKU key
-                            string strNewKeyName;
-                            strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
+                            string strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
 
                             //change for HKU
                             bResultCu = AddKey(strNewKeyName, strValueName, strData, strDataType,
@@ -428,11 +427,10 @@ namespace RalmeTec.OptimizerMechanism
                         if (CommonHelper.IsHkcuScope(strKeyName) && AnalyzeViewModel.CommonOptionsModel.SyncToDefaultUser && !bSkipForHKU)
                         {
                             //get HKU key
-                            string strNewKeyName;
-                            strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
-                            bResultCu = DeleteKey(strNewKeyName, out iErrorCode, out string strErrorMessageHku1);
+                            string strNewKeyName = CommonHelper.UpdateKeyNameToDefaultUserPath(strKeyName);
+                            bResultCu = DeleteKey(strNewKeyName, out iErrorCode, out string strErrorMessageHku);
 
-                            strErrorMessage = $"{strErrorMessage} \r\n HKU error: {strErrorMessageHku1}";
+                            strErrorMessage = $"{strErrorMessage} \r\n HKU error: {strErrorMessageHku}";
                             bResult = bResult || bResultCu;
                         }
                         break;

@@ -12,7 +12,7 @@ namespace RalmeTec.RestoreMechanism
     /// This class represents the restoring action for the optimization.
     /// </summary>
     [Serializable]
-    class RestoreOptimization : IActions, ISerializable
+    class RestoreOptimization : IActions
     {
         /// <summary>
         /// Receiver that is responsible to execute this action
@@ -68,14 +68,13 @@ namespace RalmeTec.RestoreMechanism
         /// </summary>
         /// <param name="receiverObj">Receiver that should handle the action</param>
         /// <param name="actionName">Name of the action</param>
-        /// <param name="analysisResult">Analysis result as XML document</param>
-        public RestoreOptimization(OptimizeAfterReboot.ReceiverCollection receiverObj, string actionName, XmlDocument analysisResult)
+        /// <param name="optimizationResult">Optimization result as XML document</param>
+        public RestoreOptimization(OptimizeAfterReboot.ReceiverCollection receiverObj, string actionName, XmlDocument optimizationResult)
         {
             this._actionReceiver = receiverObj;
             this._actionName = actionName;
-            // The document passed as analysisResult is what gets stored as the optimization
-            // result. It is copied to text here.
-            this.OptimizationResult = analysisResult;
+            // The document is copied to text here.
+            this.OptimizationResult = optimizationResult;
         }
 
         /// <summary>
@@ -122,11 +121,11 @@ namespace RalmeTec.RestoreMechanism
         /// <param name="ctxt">Serialization context information</param>
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
-            info.AddValue("actionName", (object)this._actionName);
-            info.AddValue("receiverCode", (object)this._actionReceiver);
+            info.AddValue("actionName", this._actionName);
+            info.AddValue("receiverCode", this._actionReceiver);
             // These keys are read back by the deserialization constructor, and renaming one breaks
             // actions saved earlier.
-            info.AddValue("optimizeResultDoc", (object)this._optimizationResultDoc);
+            info.AddValue("optimizeResultDoc", this._optimizationResultDoc);
         }
     }
 
