@@ -104,15 +104,15 @@ namespace RalmeTec.CLI
         {
             if (!_loadHelper.GetGeneralizeBal().IsAuditMode())
             {
-                _loadHelper.GetReportedInstance().ReportProgress("\r\nYour OS is not in Audit Mode.Generalize cant't be finished.");
+                _loadHelper.GetReporterInstance().ReportProgress("\r\nYour OS is not in Audit Mode.Generalize cant't be finished.");
                 return false;
             }
 
-            _loadHelper.GetReportedInstance().ReportProgress("Starting Generalize Prechecks");
+            _loadHelper.GetReporterInstance().ReportProgress("Starting Generalize Prechecks");
             if(!_generalizeBal.GetGeneralizePrecheckResult(out string returnMsg))
             {
                 _Logger.Logger.Write(returnMsg);
-                _loadHelper.GetReportedInstance().ReportProgress(returnMsg);
+                _loadHelper.GetReporterInstance().ReportProgress(returnMsg);
                 return false;
             }
 
@@ -150,7 +150,7 @@ namespace RalmeTec.CLI
             }
             catch (Exception ex)
             {
-                _loadHelper.GetReportedInstance().ReportProgress("\r\n" + ex.StackTrace);
+                _loadHelper.GetReporterInstance().ReportProgress("\r\n" + ex.StackTrace);
                 return false;
             }
         }
@@ -183,7 +183,7 @@ namespace RalmeTec.CLI
             }
             catch (Exception ex)
             {
-                _loadHelper.GetReportedInstance().ReportProgress("\r\n" + ex.StackTrace);
+                _loadHelper.GetReporterInstance().ReportProgress("\r\n" + ex.StackTrace);
                 return false;
             }
         }
@@ -210,7 +210,7 @@ namespace RalmeTec.CLI
             catch (Exception ex)
             {
                 _Logger.Logger.Write("Failed to run finalize task due to " + ex.Message + " \r\n" + ex.StackTrace);
-                _loadHelper.GetReportedInstance().ReportProgress("\r\n" + ex.Message);
+                _loadHelper.GetReporterInstance().ReportProgress("\r\n" + ex.Message);
                 return false;
             }
             finally
@@ -231,7 +231,7 @@ namespace RalmeTec.CLI
             {
                 if (string.IsNullOrWhiteSpace(rollbackXmlPath))
                 {
-                    _loadHelper.GetReportedInstance().ReportProgress("\r\nRollback XML path is not specified.");
+                    _loadHelper.GetReporterInstance().ReportProgress("\r\nRollback XML path is not specified.");
                     return false;
                 }
                 _xmlDoc = new XmlDocument();
@@ -256,7 +256,7 @@ namespace RalmeTec.CLI
             catch (Exception ex)
             {
                 _Logger.Logger.Write("Failed to run rollback task due to " + ex.Message + " \r\n" + ex.StackTrace);
-                _loadHelper.GetReportedInstance().ReportProgress("\r\n" + ex.Message);
+                _loadHelper.GetReporterInstance().ReportProgress("\r\n" + ex.Message);
                 return false;
             }
         }
@@ -279,7 +279,7 @@ namespace RalmeTec.CLI
 
                 if (string.IsNullOrEmpty(content) || string.IsNullOrWhiteSpace(content))
                 {
-                    _loadHelper.GetReportedInstance().ReportProgress("Empty file can't be applied.");
+                    _loadHelper.GetReporterInstance().ReportProgress("Empty file can't be applied.");
                     return false;
                 }
 
@@ -297,7 +297,7 @@ namespace RalmeTec.CLI
             {
                 _Logger.Logger.Write(_Logger.LogLevel.Error, "Exception: " + ex.Message);
                 _Logger.Logger.Write(_Logger.LogLevel.Error, "Exception StackTrace: " + ex.StackTrace);
-                _loadHelper.GetReportedInstance().ReportProgress(
+                _loadHelper.GetReporterInstance().ReportProgress(
                     "Failed to load last selections. OSOT doesn't support content format of the imported file.");
                 return false;
             }
@@ -397,14 +397,14 @@ namespace RalmeTec.CLI
                 }
 
                 var optimizeByTemplateRst = RunOptimizationByTemplate();
-                _loadHelper.GetReportedInstance().ReportProgress("Done.");
+                _loadHelper.GetReporterInstance().ReportProgress("Done.");
 
 
                 return optimizeByTemplateRst;
             }
             catch (Exception ex)
             {
-                _loadHelper.GetReportedInstance().ReportProgress("Failed to execute optimization. Error info: \\r\\n" + ex.Message);
+                _loadHelper.GetReporterInstance().ReportProgress("Failed to execute optimization. Error info: \\r\\n" + ex.Message);
                 return false;
             }
         }
@@ -498,7 +498,7 @@ namespace RalmeTec.CLI
         /// </summary>
         private void LoadTemplate(string template)
         {
-            _loadHelper.GetReportedInstance().ReportProgress("Loading template...");
+            _loadHelper.GetReporterInstance().ReportProgress("Loading template...");
             if (string.IsNullOrEmpty(template))
             {
                 template = DataAccess.TemplateCollectionManager.GetDefaultTemplateByOs();
@@ -527,7 +527,7 @@ namespace RalmeTec.CLI
                         .Where(file => file.Name.Equals(template)).FirstOrDefault();
                     if (renvivanTemplate == null)
                     {
-                        _loadHelper.GetReportedInstance().ReportProgress("Invalid specified Renvivan template: " + template);
+                        _loadHelper.GetReporterInstance().ReportProgress("Invalid specified Renvivan template: " + template);
                         return;
                     }
                     CAction.TemplateNameWithPrefix = renvivanTemplate.NameWithPreFix;
@@ -883,11 +883,11 @@ namespace RalmeTec.CLI
 
         private void DoAnalysis()
         {
-            _loadHelper.GetReportedInstance().ReportProgress("[Analyzing]...");
+            _loadHelper.GetReporterInstance().ReportProgress("[Analyzing]...");
             CollectorXMLParser collector = new CollectorXMLParser(_xmlDoc, new WMICollectorFactory());
-            collector.SetProgressUpdateHandler(_loadHelper.GetReportedInstance());
+            collector.SetProgressUpdateHandler(_loadHelper.GetReporterInstance());
             _xmlDocAnalysis = collector.SetCollectionValues();
-            _loadHelper.GetReportedInstance().ReportProgress("");
+            _loadHelper.GetReporterInstance().ReportProgress("");
         }
 
         private void ReportAnalysisResult(string path)
@@ -1003,7 +1003,7 @@ namespace RalmeTec.CLI
         {
             if (!Enum.IsDefined(typeof(OperationType), operation))
             {
-                _loadHelper.GetReportedInstance().ReportProgress("\r\nUnknown optimization method");
+                _loadHelper.GetReporterInstance().ReportProgress("\r\nUnknown optimization method");
                 return false;
             }
 
@@ -1020,7 +1020,7 @@ namespace RalmeTec.CLI
             {
                 message = errLine + ": " + message;
                 Console.Write(message);
-                _loadHelper.GetReportedInstance().ReportProgress($"\r\n{operation} failed during execution");
+                _loadHelper.GetReporterInstance().ReportProgress($"\r\n{operation} failed during execution");
                 return false;
             }
 
@@ -1044,16 +1044,16 @@ namespace RalmeTec.CLI
             switch (operation)
             {
                 case OperationType.Generalize:
-                    _loadHelper.GetReportedInstance().ReportProgress("\r\nGeneralize is done, please reboot your computer.");
+                    _loadHelper.GetReporterInstance().ReportProgress("\r\nGeneralize is done, please reboot your computer.");
                     break;
                 case OperationType.Finalize:
-                    _loadHelper.GetReportedInstance().ReportProgress("\r\nFinalize is done.");
+                    _loadHelper.GetReporterInstance().ReportProgress("\r\nFinalize is done.");
                     break;
                 case OperationType.Optimization:
-                    _loadHelper.GetReportedInstance().ReportProgress("\r\nOptimization is done.");
+                    _loadHelper.GetReporterInstance().ReportProgress("\r\nOptimization is done.");
                     break;
                 case OperationType.Rollback:
-                    _loadHelper.GetReportedInstance().ReportProgress("\r\nRollback is done.");
+                    _loadHelper.GetReporterInstance().ReportProgress("\r\nRollback is done.");
                     break;
             }
             return true;

@@ -15,7 +15,7 @@ namespace RalmeTec.CLI
         /// Only this getter takes input; the manager is built for one template document.
         /// </summary>
         IOptimizationManager GetOptimizationManagerInstance(XmlDocument xmlDoc);
-        IProgressReporter GetReportedInstance();
+        IProgressReporter GetReporterInstance();
         IGeneralizeBal GetGeneralizeBal();
         IFinalizeBal GetFinalizeBal();
         OptimizationRecord GetOptimizationRecord();

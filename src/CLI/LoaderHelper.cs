@@ -12,7 +12,7 @@ namespace RalmeTec.CLI
     {
         /// <summary>
         /// One reporter is chosen at construction and shared by every manager this helper builds
-        /// and by GetReportedInstance, so all output for a run goes to the same target.
+        /// and by GetReporterInstance, so all output for a run goes to the same target.
         /// </summary>
         private readonly IProgressReporter _reporter;
         private readonly BAL.IGeneralizeBal _generalizeBal;
@@ -47,7 +47,7 @@ namespace RalmeTec.CLI
         /// <summary>
         /// Returns the reporter instance (console or null).
         /// </summary>
-        public IProgressReporter GetReportedInstance()
+        public IProgressReporter GetReporterInstance()
         {
             return _reporter;
         }

@@ -72,7 +72,7 @@ namespace RalmeTec.Tests
         }
 
         public IOptimizationManager GetOptimizationManagerInstance(XmlDocument xmlDoc) => new StepLoop(xmlDoc);
-        public IProgressReporter GetReportedInstance() => _loaderHelper.GetReportedInstance();
+        public IProgressReporter GetReporterInstance() => _loaderHelper.GetReporterInstance();
         public IGeneralizeBal GetGeneralizeBal() => _loaderHelper.GetGeneralizeBal();
         public IFinalizeBal GetFinalizeBal() => _loaderHelper.GetFinalizeBal();
         public OptimizationRecord GetOptimizationRecord() => _loaderHelper.GetOptimizationRecord();
