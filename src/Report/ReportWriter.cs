@@ -88,7 +88,7 @@ namespace RalmeTec.Report
         /// here string.Empty, then stays in place. Only action/collection/actualValue and
         /// expectedValue are read.
         /// </summary>
-        private static void ParserAnalysisStepNode(System.Xml.XmlNode stepNode,
+        private static void ParseAnalysisStepNode(System.Xml.XmlNode stepNode,
                                                    ref string strExpectedValue,
                                                    ref string strActualValue)
         {
@@ -212,7 +212,7 @@ namespace RalmeTec.Report
 
                                         string strActualValue = string.Empty;
                                         string strExpectedValue = string.Empty;
-                                        ParserAnalysisStepNode(stepNode,
+                                        ParseAnalysisStepNode(stepNode,
                                                                ref strExpectedValue,
                                                                ref strActualValue);
 
@@ -320,7 +320,7 @@ namespace RalmeTec.Report
                                 // actual and expected value
                                 string strActualValue = string.Empty;
                                 string strExpectedValue = string.Empty;
-                                ParserAnalysisStepNode(stepNode,
+                                ParseAnalysisStepNode(stepNode,
                                                        ref strExpectedValue,
                                                        ref strActualValue);
                                 // filtering the loading template
@@ -348,7 +348,7 @@ namespace RalmeTec.Report
         /// Collects details in this order: the step's own action type, then customOptimization,
         /// then customRollback. Each section adds lines to strDetails.
         /// </summary>
-        private static void ParserStepNode(System.Xml.XmlNode stepNode,
+        private static void ParseStepNode(System.Xml.XmlNode stepNode,
                                            ref string strExpectedResult,
                                            ref string strDetails)
         {
@@ -360,7 +360,7 @@ namespace RalmeTec.Report
                 if (actionNode != null)
                 {
                     // retrieve the 'type' node
-                    ParserTypeNode(actionNode.SelectSingleNode("./type"), ref strExpectedResult, ref strDetails);
+                    ParseTypeNode(actionNode.SelectSingleNode("./type"), ref strExpectedResult, ref strDetails);
 
                     // extract the details of the 'customOptimization' node
                     System.Xml.XmlNode customOpNode = actionNode.SelectSingleNode("./customOptimization");
@@ -371,7 +371,7 @@ namespace RalmeTec.Report
                         string customExpectedResult = string.Empty;
                         // Custom sections get a throwaway expected result. Only the main action
                         // type can set strExpectedResult; custom sections only add detail lines.
-                        ParserTypeNode(customOpNode.SelectSingleNode("./type"), ref customExpectedResult, ref strDetails);
+                        ParseTypeNode(customOpNode.SelectSingleNode("./type"), ref customExpectedResult, ref strDetails);
                     }
 
                     // extract the details of the 'customRollback' node
@@ -381,7 +381,7 @@ namespace RalmeTec.Report
                         strDetails += "=== Custom Rollback ===" + "\n";
                         // retrieve the 'type' node
                         string customExpectedResult = string.Empty;
-                        ParserTypeNode(customRBNode.SelectSingleNode("./type"), ref customExpectedResult, ref strDetails);
+                        ParseTypeNode(customRBNode.SelectSingleNode("./type"), ref customExpectedResult, ref strDetails);
                     }
                 }
             }
@@ -391,7 +391,7 @@ namespace RalmeTec.Report
         /// The params and command nodes are read from the type node's parent. They must be siblings
         /// of &lt;type&gt; under action, customOptimization or customRollback.
         /// </summary>
-        private static void ParserTypeNode(System.Xml.XmlNode typeNode,
+        private static void ParseTypeNode(System.Xml.XmlNode typeNode,
                                            ref string strExpectedResult,
                                            ref string strDetails)
         {
@@ -712,7 +712,7 @@ namespace RalmeTec.Report
                                     strdefaultSelected = "Yes"; 
                                 }
                                 // extract the details of the 'action' node
-                                ParserStepNode(stepNode,
+                                ParseStepNode(stepNode,
                                                ref strExpectedResult,
                                                ref strDetails);
                                 
