@@ -300,11 +300,11 @@ namespace RalmeTec
         private static void InitTemplateDirectory()
         {
             // Initial OSOT folder
-            string pathToRenvivanTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
+            string pathToFakerTemplateDir = LocalTemplateManager.GetRenvivanTemplatePath();
 
-            if (!Directory.Exists(pathToRenvivanTemplateDir))
+            if (!Directory.Exists(pathToFakerTemplateDir))
             {
-                Directory.CreateDirectory(pathToRenvivanTemplateDir);
+                Directory.CreateDirectory(pathToFakerTemplateDir);
             }
 
             string pathToMyTemplateDir = LocalTemplateManager.GetMyTemplatesPath();
