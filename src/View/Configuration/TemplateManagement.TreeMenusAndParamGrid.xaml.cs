@@ -38,17 +38,17 @@ namespace RalmeTec.View.Configuration
             }
             // The image and the text of a tree row carry separate context menus, so both get the
             // same treatment.
-            foreach (System.Windows.Controls.MenuItem item2 in txtMenu.Items)
+            foreach (System.Windows.Controls.MenuItem textMenuItem in txtMenu.Items)
             {
-                item2.IsEnabled = true;
-                if (nextNode == null && item2.Header.Equals("Down"))
+                textMenuItem.IsEnabled = true;
+                if (nextNode == null && textMenuItem.Header.Equals("Down"))
                 {
-                    item2.IsEnabled = false;
+                    textMenuItem.IsEnabled = false;
                     continue;
                 }
-                if (prevNode == null && item2.Header.Equals("Up"))
+                if (prevNode == null && textMenuItem.Header.Equals("Up"))
                 {
-                    item2.IsEnabled = false;
+                    textMenuItem.IsEnabled = false;
                 }
             }
         }
@@ -113,13 +113,13 @@ namespace RalmeTec.View.Configuration
                         // The detail box is filled from the XML for this step before its menus are
                         // adjusted, so a right click also shows the step's details.
                         FillNodeInformationWithGroupBox(selectedStep.Id);
-                        System.Windows.Controls.Image image2 = FindVisualChild<System.Windows.Controls.Image>(treeViewItem);
-                        System.Windows.Controls.TextBlock textBlock2 = FindVisualChild<System.Windows.Controls.TextBlock>(treeViewItem);
-                        if (image2 != null && textBlock2 != null)
+                        System.Windows.Controls.Image image = FindVisualChild<System.Windows.Controls.Image>(treeViewItem);
+                        System.Windows.Controls.TextBlock textBlock = FindVisualChild<System.Windows.Controls.TextBlock>(treeViewItem);
+                        if (image != null && textBlock != null)
                         {
-                            System.Windows.Controls.ContextMenu txtImageMenu2 = image2.ContextMenu;
-                            System.Windows.Controls.ContextMenu txtMenu2 = textBlock2.ContextMenu;
-                            if (txtImageMenu2 != null && txtMenu2 != null)
+                            System.Windows.Controls.ContextMenu txtImageMenu = image.ContextMenu;
+                            System.Windows.Controls.ContextMenu txtMenu = textBlock.ContextMenu;
+                            if (txtImageMenu != null && txtMenu != null)
                             {
                                 // This uses the same template-type rule as for groups: a key file
                                 // is needed for Renvivan templates, and MyTemplates are always
@@ -129,15 +129,15 @@ namespace RalmeTec.View.Configuration
                                     case OSOT.Common.TemplateType.Renvivan:
                                         if (ExistKeyFile(SelectedTemplateFileViewModel, out _))
                                         {
-                                            EnabledStepContextMenu(selectedStep, txtImageMenu2, txtMenu2);
+                                            EnabledStepContextMenu(selectedStep, txtImageMenu, txtMenu);
                                         }
                                         else
                                         {
-                                            DisabledStepContextMenu(txtImageMenu2, txtMenu2);
+                                            DisabledStepContextMenu(txtImageMenu, txtMenu);
                                         }
                                         break;
                                     case OSOT.Common.TemplateType.MyTemplates:
-                                        EnabledStepContextMenu(selectedStep, txtImageMenu2, txtMenu2);
+                                        EnabledStepContextMenu(selectedStep, txtImageMenu, txtMenu);
                                         break;
                                 }
                             }
