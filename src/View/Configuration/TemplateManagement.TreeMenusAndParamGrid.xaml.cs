@@ -202,7 +202,7 @@ namespace RalmeTec.View.Configuration
                 btnAddStepClear.IsEnabled = false;
                 btnAddStepRemove.IsEnabled = false;
                 cmbAddType.SelectedIndex = 0;
-                cmbActionType.SelectedIndex = 0x0;
+                cmbActionType.SelectedIndex = 0;
                 btnAddStep.Visibility = System.Windows.Visibility.Visible;
                 btnAddStep.Content = "Add";
                 btnAddStep.IsEnabled = false;
@@ -285,23 +285,23 @@ namespace RalmeTec.View.Configuration
                 Group selectedGroup = (Group)treeViewTemplate.SelectedItem;
                 System.Xml.XmlNode selectedXmlNode = xmlDoc.SelectSingleNode("//group[@Id=" + selectedGroup.Id.ToString() + "]");
                 System.Xml.XmlNode childNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "group", null);
-                System.Xml.XmlAttribute attribute = xmlDoc.CreateAttribute("name");
-                if (attribute != null)
+                System.Xml.XmlAttribute nameAttribute = xmlDoc.CreateAttribute("name");
+                if (nameAttribute != null)
                 {
-                    attribute.Value = groupName;
-                    childNode.Attributes.Append(attribute);
+                    nameAttribute.Value = groupName;
+                    childNode.Attributes.Append(nameAttribute);
                 }
-                System.Xml.XmlAttribute attribute2 = xmlDoc.CreateAttribute("description");
-                if (attribute2 != null)
+                System.Xml.XmlAttribute descriptionAttribute = xmlDoc.CreateAttribute("description");
+                if (descriptionAttribute != null)
                 {
-                    attribute2.Value = desc;
-                    childNode.Attributes.Append(attribute2);
+                    descriptionAttribute.Value = desc;
+                    childNode.Attributes.Append(descriptionAttribute);
                 }
-                System.Xml.XmlAttribute attribute3 = xmlDoc.CreateAttribute("Id");
-                if (attribute3 != null)
+                System.Xml.XmlAttribute idAttribute = xmlDoc.CreateAttribute("Id");
+                if (idAttribute != null)
                 {
-                    attribute3.Value = group.Id.ToString();
-                    childNode.Attributes.Append(attribute3);
+                    idAttribute.Value = group.Id.ToString();
+                    childNode.Attributes.Append(idAttribute);
                 }/* Now childNode : seted all propertys */
                 /* modify xmlDoc */
                 if (selectedXmlNode != null)
@@ -459,11 +459,11 @@ namespace RalmeTec.View.Configuration
                     System.Collections.Generic.IEnumerable<System.Windows.Controls.Label> labels =
                         gridActionParam.Children.Cast<System.Windows.UIElement>().OfType<System.Windows.Controls.Label>().Where(c => System.Windows.Controls.Grid.GetRow(c) == 4);
                     System.Windows.Controls.Label label = null;
-                    foreach (System.Windows.Controls.Label item2 in labels)
+                    foreach (System.Windows.Controls.Label rowLabel in labels)
                     {
-                        if (item2.Name.Equals("lblStarFlag"))
+                        if (rowLabel.Name.Equals("lblStarFlag"))
                         {
-                            label = item2;
+                            label = rowLabel;
                             break;
                         }
                     }
