@@ -502,17 +502,17 @@ namespace RalmeTec.View.Configuration
                             // The ShowMessageOnly checkbox sits in row 0. The command combo is in
                             // row 1.
                             gridActionParam.Children.Clear();
-                            System.Windows.Controls.CheckBox checkBox1 = new System.Windows.Controls.CheckBox();
-                            checkBox1.Content = _showMessageOnlyCheckboxText;
+                            System.Windows.Controls.CheckBox registryShowMessageOnlyCheckBox = new System.Windows.Controls.CheckBox();
+                            registryShowMessageOnlyCheckBox.Content = _showMessageOnlyCheckboxText;
                             /* ShowMessageOnly CheckBox */
-                            checkBox1.Height = 23;
-                            System.Windows.Controls.Grid.SetRow(checkBox1, 0);
-                            System.Windows.Controls.Grid.SetColumn(checkBox1, 1);
-                            gridActionParam.Children.Add(checkBox1);
-                            checkBox1.Checked += chbShowMessage_Checked;
-                            checkBox1.Unchecked += chbShowMessage_Unchecked;
-                            checkBox1.GotFocus += chbShowMessage_GotFocus;
-                            checkBox1.LostFocus += chbShowMessage_LostFocus;
+                            registryShowMessageOnlyCheckBox.Height = 23;
+                            System.Windows.Controls.Grid.SetRow(registryShowMessageOnlyCheckBox, 0);
+                            System.Windows.Controls.Grid.SetColumn(registryShowMessageOnlyCheckBox, 1);
+                            gridActionParam.Children.Add(registryShowMessageOnlyCheckBox);
+                            registryShowMessageOnlyCheckBox.Checked += chbShowMessage_Checked;
+                            registryShowMessageOnlyCheckBox.Unchecked += chbShowMessage_Unchecked;
+                            registryShowMessageOnlyCheckBox.GotFocus += chbShowMessage_GotFocus;
+                            registryShowMessageOnlyCheckBox.LostFocus += chbShowMessage_LostFocus;
                             System.Windows.Controls.Label commandLabel = new System.Windows.Controls.Label();
                             commandLabel.Name = "lblCommand";
                             commandLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -522,46 +522,46 @@ namespace RalmeTec.View.Configuration
                             System.Windows.Controls.Grid.SetRow(commandLabel, 1);
                             System.Windows.Controls.Grid.SetColumn(commandLabel, 0);
                             /* Above is Command Label */
-                            System.Windows.Controls.ComboBox comboBox1 = new System.Windows.Controls.ComboBox();
-                            comboBox1.Name = "cmbCmdType";
-                            comboBox1.Height = 23;
-                            comboBox1.SelectionChanged += cmbCmdType_SelectionChanged;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem1 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem1.Content = "ADD";
-                            comboBox1.Items.Add(comboBoxItem1);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem2 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem2.Content = "DELETEKEY";
-                            comboBox1.Items.Add(comboBoxItem2);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem3 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem3.Content = "DELETEVALUE";
-                            comboBox1.Items.Add(comboBoxItem3);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem4 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem4.Content = "LOAD";
-                            comboBox1.Items.Add(comboBoxItem4);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem5 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem5.Content = "UNLOAD";
-                            comboBox1.Items.Add(comboBoxItem5);
-                            System.Windows.Controls.Grid.SetRow(comboBox1, 1);
-                            System.Windows.Controls.Grid.SetColumn(comboBox1, 1);
+                            System.Windows.Controls.ComboBox cmdTypeComboBox = new System.Windows.Controls.ComboBox();
+                            cmdTypeComboBox.Name = "cmbCmdType";
+                            cmdTypeComboBox.Height = 23;
+                            cmdTypeComboBox.SelectionChanged += cmbCmdType_SelectionChanged;
+                            System.Windows.Controls.ComboBoxItem addItem = new System.Windows.Controls.ComboBoxItem();
+                            addItem.Content = "ADD";
+                            cmdTypeComboBox.Items.Add(addItem);
+                            System.Windows.Controls.ComboBoxItem deleteKeyItem = new System.Windows.Controls.ComboBoxItem();
+                            deleteKeyItem.Content = "DELETEKEY";
+                            cmdTypeComboBox.Items.Add(deleteKeyItem);
+                            System.Windows.Controls.ComboBoxItem deleteValueItem = new System.Windows.Controls.ComboBoxItem();
+                            deleteValueItem.Content = "DELETEVALUE";
+                            cmdTypeComboBox.Items.Add(deleteValueItem);
+                            System.Windows.Controls.ComboBoxItem loadItem = new System.Windows.Controls.ComboBoxItem();
+                            loadItem.Content = "LOAD";
+                            cmdTypeComboBox.Items.Add(loadItem);
+                            System.Windows.Controls.ComboBoxItem unloadItem = new System.Windows.Controls.ComboBoxItem();
+                            unloadItem.Content = "UNLOAD";
+                            cmdTypeComboBox.Items.Add(unloadItem);
+                            System.Windows.Controls.Grid.SetRow(cmdTypeComboBox, 1);
+                            System.Windows.Controls.Grid.SetColumn(cmdTypeComboBox, 1);
                             gridActionParam.Children.Add(commandLabel);
-                            gridActionParam.Children.Add(comboBox1);
+                            gridActionParam.Children.Add(cmdTypeComboBox);
                             // The SelectionChanged handler is attached before the default is set,
                             // so cmbCmdType_SelectionChanged also runs for the initial ADD.
-                            comboBox1.SelectedIndex = 0;/* Default */
+                            cmdTypeComboBox.SelectedIndex = 0;/* Default */
                             break;
                         case "Service":
                             gridActionParam.Children.Clear();
-                            System.Windows.Controls.CheckBox checkBox2 = new System.Windows.Controls.CheckBox();
-                            checkBox2.Content = _showMessageOnlyCheckboxText;
+                            System.Windows.Controls.CheckBox serviceShowMessageOnlyCheckBox = new System.Windows.Controls.CheckBox();
+                            serviceShowMessageOnlyCheckBox.Content = _showMessageOnlyCheckboxText;
                             /* 'Show message only' CheckBox */
-                            checkBox2.Height = 23;
-                            System.Windows.Controls.Grid.SetRow(checkBox2, 0);
-                            System.Windows.Controls.Grid.SetColumn(checkBox2, 1);
-                            gridActionParam.Children.Add(checkBox2);
-                            checkBox2.Checked += chbShowMessage_Checked;
-                            checkBox2.Unchecked += chbShowMessage_Unchecked;
-                            checkBox2.GotFocus += chbShowMessage_GotFocus;
-                            checkBox2.LostFocus += chbShowMessage_LostFocus;
+                            serviceShowMessageOnlyCheckBox.Height = 23;
+                            System.Windows.Controls.Grid.SetRow(serviceShowMessageOnlyCheckBox, 0);
+                            System.Windows.Controls.Grid.SetColumn(serviceShowMessageOnlyCheckBox, 1);
+                            gridActionParam.Children.Add(serviceShowMessageOnlyCheckBox);
+                            serviceShowMessageOnlyCheckBox.Checked += chbShowMessage_Checked;
+                            serviceShowMessageOnlyCheckBox.Unchecked += chbShowMessage_Unchecked;
+                            serviceShowMessageOnlyCheckBox.GotFocus += chbShowMessage_GotFocus;
+                            serviceShowMessageOnlyCheckBox.LostFocus += chbShowMessage_LostFocus;
                             System.Windows.Controls.Label serviceNameLabel = new System.Windows.Controls.Label();
                             serviceNameLabel.Name = "lblServiceName";
                             serviceNameLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -597,15 +597,15 @@ namespace RalmeTec.View.Configuration
                             System.Windows.Controls.ComboBox startModeComboBox = new System.Windows.Controls.ComboBox();
                             startModeComboBox.Name = "cmbStartMode";
                             startModeComboBox.Height = 23;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem6 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem6.Content = "AUTO";
-                            startModeComboBox.Items.Add(comboBoxItem6);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem7 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem7.Content = "DISABLED";
-                            startModeComboBox.Items.Add(comboBoxItem7);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem8 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem8.Content = "MANUAL";
-                            startModeComboBox.Items.Add(comboBoxItem8);
+                            System.Windows.Controls.ComboBoxItem autoStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            autoStartModeItem.Content = "AUTO";
+                            startModeComboBox.Items.Add(autoStartModeItem);
+                            System.Windows.Controls.ComboBoxItem disabledStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            disabledStartModeItem.Content = "DISABLED";
+                            startModeComboBox.Items.Add(disabledStartModeItem);
+                            System.Windows.Controls.ComboBoxItem manualStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            manualStartModeItem.Content = "MANUAL";
+                            startModeComboBox.Items.Add(manualStartModeItem);
                             System.Windows.Controls.Grid.SetRow(startModeComboBox, 2);
                             System.Windows.Controls.Grid.SetColumn(startModeComboBox, 1);
                             gridActionParam.Children.Add(serviceNameLabel);
@@ -681,12 +681,12 @@ namespace RalmeTec.View.Configuration
                             // This combo gets no default selection, so it starts empty until the
                             // user picks ENABLED or DISABLED. That is why both rows carry a star.
                             System.Windows.Controls.ComboBox schStatusComboBox = new System.Windows.Controls.ComboBox();
-                            System.Windows.Controls.ComboBoxItem comboBoxItem9 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem9.Content = "ENABLED";
-                            schStatusComboBox.Items.Add(comboBoxItem9);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem10 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem10.Content = "DISABLED";
-                            schStatusComboBox.Items.Add(comboBoxItem10);
+                            System.Windows.Controls.ComboBoxItem enabledStatusItem = new System.Windows.Controls.ComboBoxItem();
+                            enabledStatusItem.Content = "ENABLED";
+                            schStatusComboBox.Items.Add(enabledStatusItem);
+                            System.Windows.Controls.ComboBoxItem disabledStatusItem = new System.Windows.Controls.ComboBoxItem();
+                            disabledStatusItem.Content = "DISABLED";
+                            schStatusComboBox.Items.Add(disabledStatusItem);
                             schStatusComboBox.Height = 23;
                             System.Windows.Controls.Grid.SetRow(schStatusComboBox, 1);
                             System.Windows.Controls.Grid.SetColumn(schStatusComboBox, 1);
@@ -737,15 +737,15 @@ namespace RalmeTec.View.Configuration
                             targetComboBox.Name = "cmbTarget";
                             targetComboBox.Height = 23;
                             targetComboBox.SelectionChanged += cmbTarget_SelectionChanged;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem11 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem11.Content = "Disk Count";
-                            targetComboBox.Items.Add(comboBoxItem11);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem12 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem12.Content = "Disk Space";
-                            targetComboBox.Items.Add(comboBoxItem12);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem13 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem13.Content = "Installed Program";
-                            targetComboBox.Items.Add(comboBoxItem13);
+                            System.Windows.Controls.ComboBoxItem diskCountItem = new System.Windows.Controls.ComboBoxItem();
+                            diskCountItem.Content = "Disk Count";
+                            targetComboBox.Items.Add(diskCountItem);
+                            System.Windows.Controls.ComboBoxItem diskSpaceItem = new System.Windows.Controls.ComboBoxItem();
+                            diskSpaceItem.Content = "Disk Space";
+                            targetComboBox.Items.Add(diskSpaceItem);
+                            System.Windows.Controls.ComboBoxItem installedProgramItem = new System.Windows.Controls.ComboBoxItem();
+                            installedProgramItem.Content = "Installed Program";
+                            targetComboBox.Items.Add(installedProgramItem);
                             /* Target ComboBox */
                             System.Windows.Controls.Grid.SetRow(targetComboBox, 0);
                             System.Windows.Controls.Grid.SetColumn(targetComboBox, 1);
