@@ -72,20 +72,20 @@ namespace RalmeTec.View.Configuration
                                     // must be one of ADD, LOAD, DELETEVALUE, DELETEKEY or UNLOAD;
                                     // any other text adds no key or value entries and builds no
                                     // preview.
-                                    var CMB = gridActionParam.Children
+                                    var commandComboBox = gridActionParam.Children
                                    .Cast<UIElement>()
                                    .OfType<ComboBox>()
                                    .Where(c => Grid.GetRow(c) == 1)
                                    .First();
-                                    if (CMB != null)
+                                    if (commandComboBox != null)
                                     {
                                         // A direct cast, so this ComboBox must be filled with
                                         // ComboBoxItem objects. With no selection nothing is
                                         // checked or previewed and the method returns true.
-                                        ComboBoxItem CMBSelectedValue = (ComboBoxItem)CMB.SelectedItem;
-                                        if (CMBSelectedValue != null)
+                                        ComboBoxItem commandItem = (ComboBoxItem)commandComboBox.SelectedItem;
+                                        if (commandItem != null)
                                         {
-                                            string command = CMBSelectedValue.Content.ToString();
+                                            string command = commandItem.Content.ToString();
                                             // The command is written only for a real action. With
                                             // messageOnly checked, or indeterminate, the
                                             // parameters carry no "command" entry.
@@ -134,22 +134,22 @@ namespace RalmeTec.View.Configuration
                                             // file name. Row 3 may be absent, so it is tested with
                                             // Any(). Row 2 must exist, because First() below
                                             // throws on an empty sequence.
-                                            var TXTBoxTop = gridActionParam.Children
+                                            var keyNameTextBoxes = gridActionParam.Children
                                                .Cast<UIElement>()
                                                .OfType<TextBox>()
                                                .Where(c => Grid.GetRow(c) == 2);
 
-                                            var TXTBoxBottom = gridActionParam.Children
+                                            var valueNameTextBoxes = gridActionParam.Children
                                              .Cast<UIElement>()
                                              .OfType<TextBox>()
                                              .Where(c => Grid.GetRow(c) == 3);
 
-                                            var actionkeyNameText = TXTBoxTop.First();
+                                            var actionkeyNameText = keyNameTextBoxes.First();
                                             TextBox actionValueText = null;
 
-                                            if (TXTBoxBottom.Any())
+                                            if (valueNameTextBoxes.Any())
                                             {
-                                                actionValueText = TXTBoxBottom.First();
+                                                actionValueText = valueNameTextBoxes.First();
                                             }
 
                                             #region KeyName & ValueName 
@@ -194,18 +194,18 @@ namespace RalmeTec.View.Configuration
                                                     // For ADD, row 4 holds the registry value type
                                                     // ComboBox and row 5 the data TextBox. Both are
                                                     // found with First(), so both controls must exist.
-                                                    var cmbTYPE = gridActionParam.Children
+                                                    var valueTypeComboBox = gridActionParam.Children
                                                        .Cast<UIElement>()
                                                        .OfType<ComboBox>()
                                                        .Where(c => Grid.GetRow(c) == 4)
                                                        .First();
-                                                    if (cmbTYPE != null)
+                                                    if (valueTypeComboBox != null)
                                                     {
                                                         // This throws when no type is selected, because
                                                         // SelectedItem is null. The exception goes to the
                                                         // catch block, so the method returns false and no
                                                         // step is built.
-                                                        string SelectedValue = ((ComboBoxItem)cmbTYPE.SelectedItem).Content.ToString();
+                                                        string SelectedValue = ((ComboBoxItem)valueTypeComboBox.SelectedItem).Content.ToString();
                                                         if (SelectedValue != null)
                                                         {
                                                             if (SelectedValue == string.Empty)
