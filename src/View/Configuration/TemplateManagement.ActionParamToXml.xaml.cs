@@ -414,9 +414,9 @@ namespace RalmeTec.View.Configuration
                                         object cmbstartModeSelection = cmbstartMode.SelectedItem;
                                         if (cmbstartModeSelection != null)
                                         {
-                                            ComboBoxItem cmbstartMode1 = (ComboBoxItem)cmbstartModeSelection;
-                                            if (cmbstartMode1 != null)
-                                                erParams.Add("startMode", cmbstartMode1.Content.ToString());
+                                            ComboBoxItem startModeItem = (ComboBoxItem)cmbstartModeSelection;
+                                            if (startModeItem != null)
+                                                erParams.Add("startMode", startModeItem.Content.ToString());
                                         }
                                     }
 
@@ -492,15 +492,15 @@ namespace RalmeTec.View.Configuration
                                     .OfType<ComboBox>()
                                     .Where(c => Grid.GetRow(c) == 1)
                                     .First();
-                                    ComboBoxItem cmbtaskStatus1 = null;
+                                    ComboBoxItem taskStatusItem = null;
                                     if (cmbtaskStatus != null)
                                     {
                                         object cmbtaskStatusSelection = cmbtaskStatus.SelectedItem;
                                         if (cmbtaskStatusSelection != null)
                                         {
-                                            cmbtaskStatus1 = (ComboBoxItem)cmbtaskStatusSelection;
+                                            taskStatusItem = (ComboBoxItem)cmbtaskStatusSelection;
                                         }
-                                        if (cmbtaskStatus1 == null)
+                                        if (taskStatusItem == null)
                                         {
                                             btnAddStep.IsEnabled = false;
                                             flagAddActionIsExist = false;
@@ -508,7 +508,7 @@ namespace RalmeTec.View.Configuration
                                         }
                                         else
                                         {
-                                            erParams.Add("status", cmbtaskStatus1.Content.ToString());
+                                            erParams.Add("status", taskStatusItem.Content.ToString());
                                         }
                                     }
                                     xmlDocAddStep = objStepXMLBAL.FillStepParams(xmlDocAddStep, erParams, cbo.FieldValue, type);
@@ -530,14 +530,14 @@ namespace RalmeTec.View.Configuration
                                     .First();
                                     if (cmbCheckOption != null)
                                     {
-                                        ComboBoxItem cmbCheckOption1 = (ComboBoxItem)cmbCheckOption.SelectedItem;
-                                        if (cmbCheckOption1 != null)
+                                        ComboBoxItem checkOptionItem = (ComboBoxItem)cmbCheckOption.SelectedItem;
+                                        if (checkOptionItem != null)
                                         {
-                                            string cmbCheckOption2 = cmbCheckOption1.Content.ToString();
+                                            string target = checkOptionItem.Content.ToString();
                                             erParams.Add("type", "Custom Check");
-                                            erParams.Add("target", cmbCheckOption2);
+                                            erParams.Add("target", target);
                                             erParams.Add("params", null);
-                                            switch (cmbCheckOption1.Content.ToString())
+                                            switch (checkOptionItem.Content.ToString())
                                             {
                                                 // Disk Count and Disk Space both need a minimum in
                                                 // row 1 and a maximum in row 2. The text goes into
