@@ -38,17 +38,17 @@ namespace RalmeTec.View.Configuration
             }
             // The image and the text of a tree row carry separate context menus, so both get the
             // same treatment.
-            foreach (System.Windows.Controls.MenuItem item2 in txtMenu.Items)
+            foreach (System.Windows.Controls.MenuItem textMenuItem in txtMenu.Items)
             {
-                item2.IsEnabled = true;
-                if (nextNode == null && item2.Header.Equals("Down"))
+                textMenuItem.IsEnabled = true;
+                if (nextNode == null && textMenuItem.Header.Equals("Down"))
                 {
-                    item2.IsEnabled = false;
+                    textMenuItem.IsEnabled = false;
                     continue;
                 }
-                if (prevNode == null && item2.Header.Equals("Up"))
+                if (prevNode == null && textMenuItem.Header.Equals("Up"))
                 {
-                    item2.IsEnabled = false;
+                    textMenuItem.IsEnabled = false;
                 }
             }
         }
@@ -113,13 +113,13 @@ namespace RalmeTec.View.Configuration
                         // The detail box is filled from the XML for this step before its menus are
                         // adjusted, so a right click also shows the step's details.
                         FillNodeInformationWithGroupBox(selectedStep.Id);
-                        System.Windows.Controls.Image image2 = FindVisualChild<System.Windows.Controls.Image>(treeViewItem);
-                        System.Windows.Controls.TextBlock textBlock2 = FindVisualChild<System.Windows.Controls.TextBlock>(treeViewItem);
-                        if (image2 != null && textBlock2 != null)
+                        System.Windows.Controls.Image image = FindVisualChild<System.Windows.Controls.Image>(treeViewItem);
+                        System.Windows.Controls.TextBlock textBlock = FindVisualChild<System.Windows.Controls.TextBlock>(treeViewItem);
+                        if (image != null && textBlock != null)
                         {
-                            System.Windows.Controls.ContextMenu txtImageMenu2 = image2.ContextMenu;
-                            System.Windows.Controls.ContextMenu txtMenu2 = textBlock2.ContextMenu;
-                            if (txtImageMenu2 != null && txtMenu2 != null)
+                            System.Windows.Controls.ContextMenu txtImageMenu = image.ContextMenu;
+                            System.Windows.Controls.ContextMenu txtMenu = textBlock.ContextMenu;
+                            if (txtImageMenu != null && txtMenu != null)
                             {
                                 // This uses the same template-type rule as for groups: a key file
                                 // is needed for Renvivan templates, and MyTemplates are always
@@ -129,15 +129,15 @@ namespace RalmeTec.View.Configuration
                                     case OSOT.Common.TemplateType.Renvivan:
                                         if (ExistKeyFile(SelectedTemplateFileViewModel, out _))
                                         {
-                                            EnabledStepContextMenu(selectedStep, txtImageMenu2, txtMenu2);
+                                            EnabledStepContextMenu(selectedStep, txtImageMenu, txtMenu);
                                         }
                                         else
                                         {
-                                            DisabledStepContextMenu(txtImageMenu2, txtMenu2);
+                                            DisabledStepContextMenu(txtImageMenu, txtMenu);
                                         }
                                         break;
                                     case OSOT.Common.TemplateType.MyTemplates:
-                                        EnabledStepContextMenu(selectedStep, txtImageMenu2, txtMenu2);
+                                        EnabledStepContextMenu(selectedStep, txtImageMenu, txtMenu);
                                         break;
                                 }
                             }
@@ -202,7 +202,7 @@ namespace RalmeTec.View.Configuration
                 btnAddStepClear.IsEnabled = false;
                 btnAddStepRemove.IsEnabled = false;
                 cmbAddType.SelectedIndex = 0;
-                cmbActionType.SelectedIndex = 0x0;
+                cmbActionType.SelectedIndex = 0;
                 btnAddStep.Visibility = System.Windows.Visibility.Visible;
                 btnAddStep.Content = "Add";
                 btnAddStep.IsEnabled = false;
@@ -285,23 +285,23 @@ namespace RalmeTec.View.Configuration
                 Group selectedGroup = (Group)treeViewTemplate.SelectedItem;
                 System.Xml.XmlNode selectedXmlNode = xmlDoc.SelectSingleNode("//group[@Id=" + selectedGroup.Id.ToString() + "]");
                 System.Xml.XmlNode childNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "group", null);
-                System.Xml.XmlAttribute attribute = xmlDoc.CreateAttribute("name");
-                if (attribute != null)
+                System.Xml.XmlAttribute nameAttribute = xmlDoc.CreateAttribute("name");
+                if (nameAttribute != null)
                 {
-                    attribute.Value = groupName;
-                    childNode.Attributes.Append(attribute);
+                    nameAttribute.Value = groupName;
+                    childNode.Attributes.Append(nameAttribute);
                 }
-                System.Xml.XmlAttribute attribute2 = xmlDoc.CreateAttribute("description");
-                if (attribute2 != null)
+                System.Xml.XmlAttribute descriptionAttribute = xmlDoc.CreateAttribute("description");
+                if (descriptionAttribute != null)
                 {
-                    attribute2.Value = desc;
-                    childNode.Attributes.Append(attribute2);
+                    descriptionAttribute.Value = desc;
+                    childNode.Attributes.Append(descriptionAttribute);
                 }
-                System.Xml.XmlAttribute attribute3 = xmlDoc.CreateAttribute("Id");
-                if (attribute3 != null)
+                System.Xml.XmlAttribute idAttribute = xmlDoc.CreateAttribute("Id");
+                if (idAttribute != null)
                 {
-                    attribute3.Value = group.Id.ToString();
-                    childNode.Attributes.Append(attribute3);
+                    idAttribute.Value = group.Id.ToString();
+                    childNode.Attributes.Append(idAttribute);
                 }/* Now childNode : seted all propertys */
                 /* modify xmlDoc */
                 if (selectedXmlNode != null)
@@ -459,11 +459,11 @@ namespace RalmeTec.View.Configuration
                     System.Collections.Generic.IEnumerable<System.Windows.Controls.Label> labels =
                         gridActionParam.Children.Cast<System.Windows.UIElement>().OfType<System.Windows.Controls.Label>().Where(c => System.Windows.Controls.Grid.GetRow(c) == 4);
                     System.Windows.Controls.Label label = null;
-                    foreach (System.Windows.Controls.Label item2 in labels)
+                    foreach (System.Windows.Controls.Label rowLabel in labels)
                     {
-                        if (item2.Name.Equals("lblStarFlag"))
+                        if (rowLabel.Name.Equals("lblStarFlag"))
                         {
-                            label = item2;
+                            label = rowLabel;
                             break;
                         }
                     }
@@ -502,17 +502,17 @@ namespace RalmeTec.View.Configuration
                             // The ShowMessageOnly checkbox sits in row 0. The command combo is in
                             // row 1.
                             gridActionParam.Children.Clear();
-                            System.Windows.Controls.CheckBox checkBox1 = new System.Windows.Controls.CheckBox();
-                            checkBox1.Content = _showMessageOnlyCheckboxText;
+                            System.Windows.Controls.CheckBox registryShowMessageOnlyCheckBox = new System.Windows.Controls.CheckBox();
+                            registryShowMessageOnlyCheckBox.Content = _showMessageOnlyCheckboxText;
                             /* ShowMessageOnly CheckBox */
-                            checkBox1.Height = 23;
-                            System.Windows.Controls.Grid.SetRow(checkBox1, 0);
-                            System.Windows.Controls.Grid.SetColumn(checkBox1, 1);
-                            gridActionParam.Children.Add(checkBox1);
-                            checkBox1.Checked += chbShowMessage_Checked;
-                            checkBox1.Unchecked += chbShowMessage_Unchecked;
-                            checkBox1.GotFocus += chbShowMessage_GotFocus;
-                            checkBox1.LostFocus += chbShowMessage_LostFocus;
+                            registryShowMessageOnlyCheckBox.Height = 23;
+                            System.Windows.Controls.Grid.SetRow(registryShowMessageOnlyCheckBox, 0);
+                            System.Windows.Controls.Grid.SetColumn(registryShowMessageOnlyCheckBox, 1);
+                            gridActionParam.Children.Add(registryShowMessageOnlyCheckBox);
+                            registryShowMessageOnlyCheckBox.Checked += chbShowMessage_Checked;
+                            registryShowMessageOnlyCheckBox.Unchecked += chbShowMessage_Unchecked;
+                            registryShowMessageOnlyCheckBox.GotFocus += chbShowMessage_GotFocus;
+                            registryShowMessageOnlyCheckBox.LostFocus += chbShowMessage_LostFocus;
                             System.Windows.Controls.Label commandLabel = new System.Windows.Controls.Label();
                             commandLabel.Name = "lblCommand";
                             commandLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -522,46 +522,46 @@ namespace RalmeTec.View.Configuration
                             System.Windows.Controls.Grid.SetRow(commandLabel, 1);
                             System.Windows.Controls.Grid.SetColumn(commandLabel, 0);
                             /* Above is Command Label */
-                            System.Windows.Controls.ComboBox comboBox1 = new System.Windows.Controls.ComboBox();
-                            comboBox1.Name = "cmbCmdType";
-                            comboBox1.Height = 23;
-                            comboBox1.SelectionChanged += cmbCmdType_SelectionChanged;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem1 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem1.Content = "ADD";
-                            comboBox1.Items.Add(comboBoxItem1);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem2 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem2.Content = "DELETEKEY";
-                            comboBox1.Items.Add(comboBoxItem2);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem3 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem3.Content = "DELETEVALUE";
-                            comboBox1.Items.Add(comboBoxItem3);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem4 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem4.Content = "LOAD";
-                            comboBox1.Items.Add(comboBoxItem4);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem5 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem5.Content = "UNLOAD";
-                            comboBox1.Items.Add(comboBoxItem5);
-                            System.Windows.Controls.Grid.SetRow(comboBox1, 1);
-                            System.Windows.Controls.Grid.SetColumn(comboBox1, 1);
+                            System.Windows.Controls.ComboBox cmdTypeComboBox = new System.Windows.Controls.ComboBox();
+                            cmdTypeComboBox.Name = "cmbCmdType";
+                            cmdTypeComboBox.Height = 23;
+                            cmdTypeComboBox.SelectionChanged += cmbCmdType_SelectionChanged;
+                            System.Windows.Controls.ComboBoxItem addItem = new System.Windows.Controls.ComboBoxItem();
+                            addItem.Content = "ADD";
+                            cmdTypeComboBox.Items.Add(addItem);
+                            System.Windows.Controls.ComboBoxItem deleteKeyItem = new System.Windows.Controls.ComboBoxItem();
+                            deleteKeyItem.Content = "DELETEKEY";
+                            cmdTypeComboBox.Items.Add(deleteKeyItem);
+                            System.Windows.Controls.ComboBoxItem deleteValueItem = new System.Windows.Controls.ComboBoxItem();
+                            deleteValueItem.Content = "DELETEVALUE";
+                            cmdTypeComboBox.Items.Add(deleteValueItem);
+                            System.Windows.Controls.ComboBoxItem loadItem = new System.Windows.Controls.ComboBoxItem();
+                            loadItem.Content = "LOAD";
+                            cmdTypeComboBox.Items.Add(loadItem);
+                            System.Windows.Controls.ComboBoxItem unloadItem = new System.Windows.Controls.ComboBoxItem();
+                            unloadItem.Content = "UNLOAD";
+                            cmdTypeComboBox.Items.Add(unloadItem);
+                            System.Windows.Controls.Grid.SetRow(cmdTypeComboBox, 1);
+                            System.Windows.Controls.Grid.SetColumn(cmdTypeComboBox, 1);
                             gridActionParam.Children.Add(commandLabel);
-                            gridActionParam.Children.Add(comboBox1);
+                            gridActionParam.Children.Add(cmdTypeComboBox);
                             // The SelectionChanged handler is attached before the default is set,
                             // so cmbCmdType_SelectionChanged also runs for the initial ADD.
-                            comboBox1.SelectedIndex = 0;/* Default */
+                            cmdTypeComboBox.SelectedIndex = 0;/* Default */
                             break;
                         case "Service":
                             gridActionParam.Children.Clear();
-                            System.Windows.Controls.CheckBox checkBox2 = new System.Windows.Controls.CheckBox();
-                            checkBox2.Content = _showMessageOnlyCheckboxText;
+                            System.Windows.Controls.CheckBox serviceShowMessageOnlyCheckBox = new System.Windows.Controls.CheckBox();
+                            serviceShowMessageOnlyCheckBox.Content = _showMessageOnlyCheckboxText;
                             /* 'Show message only' CheckBox */
-                            checkBox2.Height = 23;
-                            System.Windows.Controls.Grid.SetRow(checkBox2, 0);
-                            System.Windows.Controls.Grid.SetColumn(checkBox2, 1);
-                            gridActionParam.Children.Add(checkBox2);
-                            checkBox2.Checked += chbShowMessage_Checked;
-                            checkBox2.Unchecked += chbShowMessage_Unchecked;
-                            checkBox2.GotFocus += chbShowMessage_GotFocus;
-                            checkBox2.LostFocus += chbShowMessage_LostFocus;
+                            serviceShowMessageOnlyCheckBox.Height = 23;
+                            System.Windows.Controls.Grid.SetRow(serviceShowMessageOnlyCheckBox, 0);
+                            System.Windows.Controls.Grid.SetColumn(serviceShowMessageOnlyCheckBox, 1);
+                            gridActionParam.Children.Add(serviceShowMessageOnlyCheckBox);
+                            serviceShowMessageOnlyCheckBox.Checked += chbShowMessage_Checked;
+                            serviceShowMessageOnlyCheckBox.Unchecked += chbShowMessage_Unchecked;
+                            serviceShowMessageOnlyCheckBox.GotFocus += chbShowMessage_GotFocus;
+                            serviceShowMessageOnlyCheckBox.LostFocus += chbShowMessage_LostFocus;
                             System.Windows.Controls.Label serviceNameLabel = new System.Windows.Controls.Label();
                             serviceNameLabel.Name = "lblServiceName";
                             serviceNameLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -597,15 +597,15 @@ namespace RalmeTec.View.Configuration
                             System.Windows.Controls.ComboBox startModeComboBox = new System.Windows.Controls.ComboBox();
                             startModeComboBox.Name = "cmbStartMode";
                             startModeComboBox.Height = 23;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem6 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem6.Content = "AUTO";
-                            startModeComboBox.Items.Add(comboBoxItem6);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem7 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem7.Content = "DISABLED";
-                            startModeComboBox.Items.Add(comboBoxItem7);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem8 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem8.Content = "MANUAL";
-                            startModeComboBox.Items.Add(comboBoxItem8);
+                            System.Windows.Controls.ComboBoxItem autoStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            autoStartModeItem.Content = "AUTO";
+                            startModeComboBox.Items.Add(autoStartModeItem);
+                            System.Windows.Controls.ComboBoxItem disabledStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            disabledStartModeItem.Content = "DISABLED";
+                            startModeComboBox.Items.Add(disabledStartModeItem);
+                            System.Windows.Controls.ComboBoxItem manualStartModeItem = new System.Windows.Controls.ComboBoxItem();
+                            manualStartModeItem.Content = "MANUAL";
+                            startModeComboBox.Items.Add(manualStartModeItem);
                             System.Windows.Controls.Grid.SetRow(startModeComboBox, 2);
                             System.Windows.Controls.Grid.SetColumn(startModeComboBox, 1);
                             gridActionParam.Children.Add(serviceNameLabel);
@@ -635,22 +635,22 @@ namespace RalmeTec.View.Configuration
                             cmdLabel.Content = _commandLabelText;
                             System.Windows.Controls.Grid.SetRow(cmdLabel, 0);
                             System.Windows.Controls.Grid.SetColumn(cmdLabel, 0);
-                            System.Windows.Controls.Label starFlagLabel2 = new System.Windows.Controls.Label();
-                            starFlagLabel2.Content = "*";
-                            starFlagLabel2.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                            starFlagLabel2.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                            starFlagLabel2.Margin = new System.Windows.Thickness(0, 0, 3, 0);
-                            starFlagLabel2.Foreground = System.Windows.Media.Brushes.Red;
-                            starFlagLabel2.FontSize = 20.0;
-                            System.Windows.Controls.Grid.SetRow(starFlagLabel2, 0);
-                            System.Windows.Controls.Grid.SetColumn(starFlagLabel2, 2);
+                            System.Windows.Controls.Label cmdStarFlagLabel = new System.Windows.Controls.Label();
+                            cmdStarFlagLabel.Content = "*";
+                            cmdStarFlagLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                            cmdStarFlagLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                            cmdStarFlagLabel.Margin = new System.Windows.Thickness(0, 0, 3, 0);
+                            cmdStarFlagLabel.Foreground = System.Windows.Media.Brushes.Red;
+                            cmdStarFlagLabel.FontSize = 20.0;
+                            System.Windows.Controls.Grid.SetRow(cmdStarFlagLabel, 0);
+                            System.Windows.Controls.Grid.SetColumn(cmdStarFlagLabel, 2);
                             System.Windows.Controls.TextBox cmdTextbox = new System.Windows.Controls.TextBox();
                             cmdTextbox.Height = 25;
                             System.Windows.Controls.Grid.SetRow(cmdTextbox, 0);
                             System.Windows.Controls.Grid.SetColumn(cmdTextbox, 1);
                             gridActionParam.Children.Add(cmdLabel);
                             gridActionParam.Children.Add(cmdTextbox);
-                            gridActionParam.Children.Add(starFlagLabel2);
+                            gridActionParam.Children.Add(cmdStarFlagLabel);
                             cmdTextbox.GotFocus += txtShellExecutecmd_GotFocus;
                             cmdTextbox.TextChanged += txtShellExecutecmd_TextChanged;
                             cmdTextbox.LostFocus += txtShellExecutecmd_LostFocus;
@@ -681,39 +681,39 @@ namespace RalmeTec.View.Configuration
                             // This combo gets no default selection, so it starts empty until the
                             // user picks ENABLED or DISABLED. That is why both rows carry a star.
                             System.Windows.Controls.ComboBox schStatusComboBox = new System.Windows.Controls.ComboBox();
-                            System.Windows.Controls.ComboBoxItem comboBoxItem9 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem9.Content = "ENABLED";
-                            schStatusComboBox.Items.Add(comboBoxItem9);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem10 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem10.Content = "DISABLED";
-                            schStatusComboBox.Items.Add(comboBoxItem10);
+                            System.Windows.Controls.ComboBoxItem enabledStatusItem = new System.Windows.Controls.ComboBoxItem();
+                            enabledStatusItem.Content = "ENABLED";
+                            schStatusComboBox.Items.Add(enabledStatusItem);
+                            System.Windows.Controls.ComboBoxItem disabledStatusItem = new System.Windows.Controls.ComboBoxItem();
+                            disabledStatusItem.Content = "DISABLED";
+                            schStatusComboBox.Items.Add(disabledStatusItem);
                             schStatusComboBox.Height = 23;
                             System.Windows.Controls.Grid.SetRow(schStatusComboBox, 1);
                             System.Windows.Controls.Grid.SetColumn(schStatusComboBox, 1);
-                            System.Windows.Controls.Label starFlagLabel3 = new System.Windows.Controls.Label();
-                            starFlagLabel3.Content = "*";
-                            starFlagLabel3.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                            starFlagLabel3.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                            starFlagLabel3.Margin = new System.Windows.Thickness(0, 0, 3, 0);
-                            starFlagLabel3.Foreground = System.Windows.Media.Brushes.Red;
-                            starFlagLabel3.FontSize = 20.0;
-                            System.Windows.Controls.Grid.SetRow(starFlagLabel3, 0);
-                            System.Windows.Controls.Grid.SetColumn(starFlagLabel3, 2);
-                            System.Windows.Controls.Label starFlagLabel4 = new System.Windows.Controls.Label();
-                            starFlagLabel4.Content = "*";
-                            starFlagLabel4.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                            starFlagLabel4.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                            starFlagLabel4.Margin = new System.Windows.Thickness(0, 0, 3, 0);
-                            starFlagLabel4.Foreground = System.Windows.Media.Brushes.Red;
-                            starFlagLabel4.FontSize = 20.0;
-                            System.Windows.Controls.Grid.SetRow(starFlagLabel4, 1);
-                            System.Windows.Controls.Grid.SetColumn(starFlagLabel4, 2);
+                            System.Windows.Controls.Label schTaskNameStarFlagLabel = new System.Windows.Controls.Label();
+                            schTaskNameStarFlagLabel.Content = "*";
+                            schTaskNameStarFlagLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                            schTaskNameStarFlagLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                            schTaskNameStarFlagLabel.Margin = new System.Windows.Thickness(0, 0, 3, 0);
+                            schTaskNameStarFlagLabel.Foreground = System.Windows.Media.Brushes.Red;
+                            schTaskNameStarFlagLabel.FontSize = 20.0;
+                            System.Windows.Controls.Grid.SetRow(schTaskNameStarFlagLabel, 0);
+                            System.Windows.Controls.Grid.SetColumn(schTaskNameStarFlagLabel, 2);
+                            System.Windows.Controls.Label schStatusStarFlagLabel = new System.Windows.Controls.Label();
+                            schStatusStarFlagLabel.Content = "*";
+                            schStatusStarFlagLabel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                            schStatusStarFlagLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                            schStatusStarFlagLabel.Margin = new System.Windows.Thickness(0, 0, 3, 0);
+                            schStatusStarFlagLabel.Foreground = System.Windows.Media.Brushes.Red;
+                            schStatusStarFlagLabel.FontSize = 20.0;
+                            System.Windows.Controls.Grid.SetRow(schStatusStarFlagLabel, 1);
+                            System.Windows.Controls.Grid.SetColumn(schStatusStarFlagLabel, 2);
                             gridActionParam.Children.Add(taskNameLabel);
                             gridActionParam.Children.Add(schStatusLabel);
                             gridActionParam.Children.Add(schTaskNameTextBox);
                             gridActionParam.Children.Add(schStatusComboBox);
-                            gridActionParam.Children.Add(starFlagLabel3);
-                            gridActionParam.Children.Add(starFlagLabel4);
+                            gridActionParam.Children.Add(schTaskNameStarFlagLabel);
+                            gridActionParam.Children.Add(schStatusStarFlagLabel);
                             schTaskNameTextBox.GotFocus += txtTaskName_GotFocus;
                             schTaskNameTextBox.TextChanged += txtTaskName_TextChanged;
                             schTaskNameTextBox.LostFocus += txtTaskName_LostFocus;
@@ -737,15 +737,15 @@ namespace RalmeTec.View.Configuration
                             targetComboBox.Name = "cmbTarget";
                             targetComboBox.Height = 23;
                             targetComboBox.SelectionChanged += cmbTarget_SelectionChanged;
-                            System.Windows.Controls.ComboBoxItem comboBoxItem11 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem11.Content = "Disk Count";
-                            targetComboBox.Items.Add(comboBoxItem11);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem12 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem12.Content = "Disk Space";
-                            targetComboBox.Items.Add(comboBoxItem12);
-                            System.Windows.Controls.ComboBoxItem comboBoxItem13 = new System.Windows.Controls.ComboBoxItem();
-                            comboBoxItem13.Content = "Installed Program";
-                            targetComboBox.Items.Add(comboBoxItem13);
+                            System.Windows.Controls.ComboBoxItem diskCountItem = new System.Windows.Controls.ComboBoxItem();
+                            diskCountItem.Content = "Disk Count";
+                            targetComboBox.Items.Add(diskCountItem);
+                            System.Windows.Controls.ComboBoxItem diskSpaceItem = new System.Windows.Controls.ComboBoxItem();
+                            diskSpaceItem.Content = "Disk Space";
+                            targetComboBox.Items.Add(diskSpaceItem);
+                            System.Windows.Controls.ComboBoxItem installedProgramItem = new System.Windows.Controls.ComboBoxItem();
+                            installedProgramItem.Content = "Installed Program";
+                            targetComboBox.Items.Add(installedProgramItem);
                             /* Target ComboBox */
                             System.Windows.Controls.Grid.SetRow(targetComboBox, 0);
                             System.Windows.Controls.Grid.SetColumn(targetComboBox, 1);
